@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+using UnityEngine;
+
+using Yarx.Collections;
+
+
+public class UnitView : MonoBehaviour
+{
+    internal string CacheKey;
+
+    public List<Tuple<WeaponParams, GameObject, List<AnimationClip>>> WeaponTuples;
+    public PlayMakerFSM Fsm;
+
+	public GameObject Root;
+    public GameObject Shield;
+    public GameObject Wings;
+
+    public float Scale;
+}

@@ -1,0 +1,11 @@
+namespace Evolution.Protocols
+{
+    public sealed class ModalLeveBoxFinished: Command
+    {
+        public ModalLeveBoxFinished()
+        {
+
+        }
+
+    }
+}

@@ -1,0 +1,20 @@
+using Evolution.GameModel;
+using Evolution.Protocols;
+
+namespace Evolution.Protocols
+{
+    public class PlayerEvent : Command
+    {
+        public enum EventTypeE
+        {
+            LevelUp
+        }
+        public PlayerEvent(ModelUnit player, EventTypeE eventType)
+        {
+            Player = player;
+            EventType = eventType;
+        }
+        public readonly ModelUnit Player;
+        public readonly EventTypeE EventType;
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class SwitchGUIButton : MonoBehaviour
+{
+	public GUIType SwitchTo;
+
+	private void OnClick()
+	{
+		GUIController.I.Push(SwitchTo);
+	}
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class SwitchGameStateButton : MonoBehaviour {
+    public string eventName;
+
+    private void OnClick() {
+    }
+}

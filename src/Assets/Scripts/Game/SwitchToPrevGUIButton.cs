@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SwitchToPrevGUIButton: MonoBehaviour {
+    private void OnClick() {
+        GUIController.I.Back();
+    }
+}

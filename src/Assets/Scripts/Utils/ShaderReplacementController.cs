@@ -1,0 +1,10 @@
+using Client.Utils;
+using Assets.Plugins.Common;
+using UnityEngine;
+
+public class ShaderReplacementController : MonoBehaviour
+{
+    private bool _enabled = false;
+
+    public Shader ReplacementShader = null;
+}

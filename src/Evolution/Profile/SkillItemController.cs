@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class SkillItemController : MonoBehaviour
+{
+    public PhraseLabel Label;
+    public UILabel Counter;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class NetworkProtocol : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+    
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,19 @@
+using Evolution.GameModel;
+using Evolution.Protocols;
+using ServerData;
+using Brilerex.Collections;
+
+namespace Evolution.Protocols.Game
+{
+    sealed class UpgradedMaxEnergy : Command
+    {
+        public UpgradedMaxEnergy(int maxEnergy, Tuple<Item, int>[] price)
+        {
+            MaxEnergy = maxEnergy;
+            Price = price;
+        }
+
+        public readonly int MaxEnergy;
+        public readonly Tuple<Item, int>[] Price;
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PVPTabButton : MonoBehaviour
+{
+	public WindowPVP.Tab Tab;
+}

@@ -1,0 +1,7 @@
+public class PVPWinLogEntry : PVPLogEntry
+{
+	protected override void OnInit()
+	{
+		Income.text = "+" + Record.Raiting;
+	}
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using Evolution.Protocols.GUICommands;
+using Yarx;
+
+public class EditorEvents {
+	static EditorEvents() {
+	}
+
+	static void OnHierarchyChanged() {
+        CommandsStreams.Main.OnNext(new Assets.Plugins.Evolution.Protocols.GUICommands.EditorHierarchyChanged());
+	}
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+// ReSharper disable once CheckNamespace
+internal class EmptyMonoBehaviour : MonoBehaviour {
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+using Assets.Plugins.ScriptableResources;
+using ServerData;
+
+namespace Evolution.GameModel
+{
+    class ModelBuildingInDevelopment : ModelBuilding
+    {
+        public ModelBuildingInDevelopment(BuilderController builder, IEnumerable<BuildingOnLocation> data) : base(BuildingType.InDevelopment, builder, data)
+        {
+        }
+    }
+}

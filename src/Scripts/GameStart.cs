@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class GameStart : MonoBehaviour {
+	void Start () {
+				Application.LoadLevel("game_startup");
+	}
+}

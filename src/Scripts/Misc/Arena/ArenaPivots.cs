@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class ArenaPivots : MonoBehaviour
+{	
+	public Transform Camera;
+	public Transform[] Slots;
+}

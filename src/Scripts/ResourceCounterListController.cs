@@ -1,0 +1,9 @@
+using UnityEngine;
+using Yarx;
+
+public class ResourceCounterListController : MonoBehaviour
+{
+	void Start () {
+		
+	}
+}

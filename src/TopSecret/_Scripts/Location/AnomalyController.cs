@@ -1,0 +1,10 @@
+using Evolution.GameModel;
+using UnityEngine;
+
+public class AnomalyController : MonoBehaviour {
+    public void Init(ModelAnomaly model) {
+        Model = model;
+    }
+
+    public ModelAnomaly Model { get; private set; }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+class DamageFxPivotStorage : MonoBehaviour
+{
+	public Vector3 Stored;
+}

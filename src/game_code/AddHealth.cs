@@ -1,0 +1,9 @@
+namespace Evolution.Protocols.Battle
+{
+    internal sealed class AddHealth : Command
+    {
+        public int UnitId;
+        public int HealthAdded;
+        public int Health;
+    }
+}

@@ -1,0 +1,4 @@
+namespace Evolution.Protocols.Battle {
+    internal sealed class AttackTargetTooFar : Command {
+    }
+}

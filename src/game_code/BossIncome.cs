@@ -1,0 +1,6 @@
+namespace Evolution.Protocols.Battle
+{
+    public sealed class BossIncome : Command
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Evolution.Protocols.Battle
+{
+    internal sealed class FinishSniperShotMode : Command
+    {
+    }
+}

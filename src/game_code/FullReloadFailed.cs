@@ -1,0 +1,5 @@
+namespace Assets.Plugins.Evolution.Protocols.Battle
+{
+    internal sealed class FullReloadFailed : global::Evolution.Protocols.Command {
+    }
+}

@@ -1,0 +1,5 @@
+namespace Assets.Plugins.Evolution.Protocols.Battle
+{
+    internal sealed class FullReloadSuccessed : global::Evolution.Protocols.Command {
+    }
+}

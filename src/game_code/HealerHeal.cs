@@ -1,0 +1,12 @@
+namespace Evolution.Protocols.Battle
+{
+    internal sealed class HealerHeal : Command
+    {
+        internal readonly int Id;
+
+        internal HealerHeal(int id)
+        {
+            Id = id;
+        }
+    }
+}

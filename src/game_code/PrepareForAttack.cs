@@ -1,0 +1,9 @@
+namespace Evolution.Protocols.Battle
+{
+    internal sealed class PrepareForAttack : Command
+    {
+        public int MyId;
+        public int EnemyId;
+        public WeaponE Weapon;
+    }
+}

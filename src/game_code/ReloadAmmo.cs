@@ -1,0 +1,9 @@
+namespace Evolution.Protocols.Battle
+{
+    internal sealed class ReloadAmmo : Command
+    {
+        public int UnitId;
+        public int Timeout;
+        public int TotalTime;
+    }
+}

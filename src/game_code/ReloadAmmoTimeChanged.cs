@@ -1,0 +1,8 @@
+namespace Evolution.Protocols.Battle
+{
+    internal sealed class ReloadAmmoTimeChanged : Command
+    {
+        public int UnitId;
+        public int DeltaTime;
+    }
+}

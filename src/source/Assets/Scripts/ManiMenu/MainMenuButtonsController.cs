@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class MainMenuButtonsController : MonoBehaviour
+{
+    void NewGameButtonOnClick()
+    {
+        GameController.I.SwitchToLocation();
+    }
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class RunnerRoutePoint : MonoBehaviour
+{
+	public bool DontSpawnObstacles;
+}
