@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Evolution.Client;
 using Yarx;
-using Yarx.Array;
 using Yarx.Collections;
 using Yarx.Subjects;
 

@@ -6,7 +6,6 @@ using System.Linq;
 using Evolution.GameModel;
 using Evolution.GameModel.State;
 using UnityEngine;
-using Brilerex.Collections;
 using Object = UnityEngine.Object;
 
 #endregion

@@ -3,8 +3,7 @@ using Assets.Plugins.GameModel;
 using Evolution.GameModel.GameCommands;
 using Evolution.Util.GameResources;
 using UnityEngine;
-using Brilerex;
-using Brilerex.Observables;
+using Yarx;
 
 public class TerraformingCongrats : MonoBehaviour {
     private CompositeDisposable _subscriptions;

@@ -13,7 +13,7 @@ using Evolution.Protocols.Locations;
 using ServerData;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 using Yarx.Subjects;
 using Application = UnityEngine.Application;
 using AtlasManager = Assets.Plugins.UI.AtlasManager;
@@ -26,6 +26,7 @@ using GUIGoToSearchLocation = Assets.Plugins.Evolution.Protocols.GUICommands.GUI
 using MaskData = Assets.Plugins.TiledLocation.MaskData;
 using Mine = Assets.Plugins.GameModel.Mine;
 using Path = System.IO.Path;
+using Random = UnityEngine.Random;
 using SceneLoaderTexturePack = Assets.Plugins.Common.SceneLoaderTexturePack;
 using StoreGood = Assets.Plugins.GameModel.StoreGood;
 using UnityApi = Assets.Plugins.Common.UnityApi;

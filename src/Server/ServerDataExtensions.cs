@@ -5,7 +5,6 @@ using System.Text.RegularExpressions;
 using Assets.Plugins.GameModel;
 using Evolution.GameModel.Ordeals;
 using UnityEngine;
-using Brilerex.Collections;
 
 // Extension methods for Server Data
 internal static class ServerDataExtensions

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Brilerex.Collections;
+using System;
 
 namespace ServerData
 {

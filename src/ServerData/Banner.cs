@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Brilerex.Collections;
 
 namespace ServerData
 {

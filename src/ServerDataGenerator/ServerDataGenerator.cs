@@ -6,7 +6,7 @@ namespace ServerData.CodeGenerator
     using System;
     using System.IO;
     using System.Text;
-    using Brilerex;
+    using Yarx;
     using System.Text.RegularExpressions;
 
     public class ServerDataGenerator
@@ -993,11 +993,11 @@ namespace ServerData.CodeGenerator
             if (_templates.ContainsKey(linkId))
             {
                 var targetTemplateEntry = _templates[linkId];
-                var typeName = "Brilerex.Collections.Tuple<" + targetTemplateEntry.TypeName + ",int>";
+                var typeName = "System.Tuple<" + targetTemplateEntry.TypeName + ",int>";
                 var paramName = VariableName(param.AdminLabel);
                 var varName = "_" + paramName;
                 templateEntry.sb.AppendLine("readonly Dictionary<int,int> {0} = new Dictionary<int,int>();".F(varName));
-                templateEntry.sb.AppendLine("internal IEnumerable<{0}> {1} {{ get{{ foreach(var c in {2}) yield return Brilerex.Collections.Tuple.Create( Storage.{3}[c.Key], c.Value ); }} }}".F(typeName, paramName, varName, targetTemplateEntry.VarName));
+                templateEntry.sb.AppendLine("internal IEnumerable<{0}> {1} {{ get{{ foreach(var c in {2}) yield return System.Tuple.Create( Storage.{3}[c.Key], c.Value ); }} }}".F(typeName, paramName, varName, targetTemplateEntry.VarName));
 
                 templateEntry.sbCopyConstructor.AppendLine("this.{0} = other.{0};".F(varName));
                 templateEntry.sbConstructor.AppendLine(@"g.Get(this.{0}, ""{1}"");".F(varName, param.AdminLabel));

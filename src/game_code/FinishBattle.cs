@@ -3,7 +3,7 @@ using Evolution.GameModel;
 using Evolution.GameModel.Instances;
 using Evolution.GameModel.Quests;
 using ServerData;
-using Yarx.Collections;
+using System;
 namespace Evolution.Protocols.Battle
 {
     public sealed class FinishBattle : Command

@@ -5,6 +5,7 @@ using Evolution.GameModel.LocationExplorer;
 using Evolution.Protocols;
 using ServerData;
 using UnityEngine;
+using System;
 using Yarx.Collections;
 using Yarx.Subjects;
 

@@ -15,7 +15,7 @@ public class ShopEntry : MonoBehaviour
 {
 
 	private CompositeDisposable _subscriptions = new CompositeDisposable();
-	private IDisposable _timerSubscription = Disposable.Empty;
+	private IDisposable _timerSubscription = AnonymousDisposable.Noop;
 
 	public UILabel Title;
 	public UISprite ItemIco;

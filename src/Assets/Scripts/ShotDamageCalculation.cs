@@ -7,7 +7,6 @@ using ServerData;
 using Evolution.Protocols.Battle;
 using HutongGames.PlayMaker;
 using Assets.Plugins.Common;
-using Brilerex.Collections;
 using Evolution.GameModel;
 
 namespace Evolution.Battle.LocalServer

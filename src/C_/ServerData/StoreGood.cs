@@ -7,7 +7,6 @@ using Assets.Plugins.RanLib;
 using Assets.Plugins.TimeEvents;
 using JetBrains.Annotations;
 using UnityEngine;
-using Brilerex.Collections;
 
 // auto generated
 namespace ServerData

@@ -12,7 +12,6 @@ using Assets.Plugins.GameModel;
 using Assets.Plugins.TimeEvents;
 using Log = Logger.LoggerUnity;
 using Yarx;
-using Yarx.Common;
 using Yarx.Collections;
 using Yarx.Subjects;
 using ModelWarehouse = Assets.Plugins.GameModel.ModelWarehouse;

@@ -2,7 +2,7 @@ using Evolution.GameModel;
 using Evolution.GameModel.Quests;
 using Evolution.Protocols;
 using ServerData;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.Protocols.Game
 {

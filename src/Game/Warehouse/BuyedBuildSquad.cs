@@ -2,7 +2,7 @@ using Assets.Plugins.GameModel;
 using Evolution.GameModel;
 using Evolution.Protocols;
 using ServerData;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.Protocols.Game
 {

@@ -3,8 +3,7 @@ using Assets.Plugins.Common;
 using Assets.Plugins.TiledLocation;
 using Assets.Plugins.TiledLocation.MaskSpaceModel;
 using Evolution.GameModel;
-using Brilerex;
-using Brilerex.Collections;
+using Yarx;
 using UnityEngine;
 
 public class MapZoomClient : MonoBehaviour

@@ -8,7 +8,6 @@ using ServerData;
 using UnityEngine;
 using Yarx.Collections;
 using Yarx.Subjects;
-using Yarx.TimeEvents;
 using Assets.Plugins.GameModel;
 using ServerData.Building;
 

@@ -10,7 +10,6 @@ using Evolution.Protocols.Locations;
 using ServerData;
 using UnityEngine;
 using Yarx.Collections;
-using Yarx.TimeEvents;
 using Assets.Plugins.GameModel;
 using ServerData.Building;
 

@@ -9,7 +9,6 @@ using UnityEngine;
 using Yarx.Collections;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.TimeEvents;
-using Yarx.TimeEvents;
 using ServerData.Building;
 
 namespace Evolution.GameModel

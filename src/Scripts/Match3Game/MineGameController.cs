@@ -83,21 +83,21 @@ public class MineGameController : MonoBehaviour
     private static readonly WaitForSeconds Tick3 = new WaitForSeconds(3.0f);
     public static readonly WaitForSeconds TutorDelay = new WaitForSeconds(0.33333334f);
 
-    public static readonly Yarx.Subjects.UnityBehavior<Dictionary<Yarx.Collections.Tuple<Item.TypeE>, int>> MineBonusChan =
-    new Yarx.Subjects.UnityBehavior<Dictionary<Yarx.Collections.Tuple<Item.TypeE>, int>>(new Dictionary<Yarx.Collections.Tuple<Item.TypeE>, int>());
+    public static readonly Yarx.Subjects.UnityBehavior<Dictionary<System.Tuple<Item.TypeE>, int>> MineBonusChan =
+    new Yarx.Subjects.UnityBehavior<Dictionary<System.Tuple<Item.TypeE>, int>>(new Dictionary<System.Tuple<Item.TypeE>, int>());
 
-    public static readonly Dictionary<Yarx.Collections.Tuple<Item.TypeE, int>, int> MinePickups =
-    new Dictionary<Yarx.Collections.Tuple<Item.TypeE, int>, int>();
+    public static readonly Dictionary<System.Tuple<Item.TypeE, int>, int> MinePickups =
+    new Dictionary<System.Tuple<Item.TypeE, int>, int>();
 
-    public static readonly Yarx.Collections.Tuple<Item.TypeE>[] ResourceVector =
+    public static readonly System.Tuple<Item.TypeE>[] ResourceVector =
     {
-        Yarx.Collections.Tuple.Create(Item.TypeE.Diamond),
-        Yarx.Collections.Tuple.Create(Item.TypeE.Gold),
-        Yarx.Collections.Tuple.Create(Item.TypeE.Metal),
-        Yarx.Collections.Tuple.Create(Item.TypeE.Mineral),
-        Yarx.Collections.Tuple.Create(Item.TypeE.Medal),
-        Yarx.Collections.Tuple.Create(Item.TypeE.Disc),
-        Yarx.Collections.Tuple.Create(Item.TypeE.Steklovit)
+        System.Tuple.Create(Item.TypeE.Diamond),
+        System.Tuple.Create(Item.TypeE.Gold),
+        System.Tuple.Create(Item.TypeE.Metal),
+        System.Tuple.Create(Item.TypeE.Mineral),
+        System.Tuple.Create(Item.TypeE.Medal),
+        System.Tuple.Create(Item.TypeE.Disc),
+        System.Tuple.Create(Item.TypeE.Steklovit)
     };
 
     public static GameTypeE GameType { get; private set; }
@@ -263,7 +263,7 @@ public class MineGameController : MonoBehaviour
         _inError = false;
         _subscriptions = new Yarx.CompositeDisposable();
         _subscriptions.Add(CommandsStreams.Main.Subscribe<GUISwitch>(OnGuiSwitch));
-        _subscriptions.Add(InputManager.Pinches.Subscribe<Yarx.Collections.Tuple<InputManager.PinchPhase, float, float>>(OnPinch));
+        _subscriptions.Add(InputManager.Pinches.Subscribe<System.Tuple<InputManager.PinchPhase, float, float>>(OnPinch));
 
         System.GC.Collect();
         var fillSoundSuccess = SoundController.I != null && SoundController.I.FillMatch3SoundList();
@@ -311,7 +311,7 @@ public class MineGameController : MonoBehaviour
         }
     }
 
-    private void OnPinch(Yarx.Collections.Tuple<InputManager.PinchPhase, float, float> pinch)
+    private void OnPinch(System.Tuple<InputManager.PinchPhase, float, float> pinch)
     {
         if (pinch.Item1 == InputManager.PinchPhase.Up)
         {
@@ -1100,7 +1100,7 @@ public class MineGameController : MonoBehaviour
         var data = resources[roundNumber];
 
         tile.BonusCount = data.Count;
-        tile.BonusType = GameType == GameTypeE.Two ? MineGame2GuiController.Key : Yarx.Collections.Tuple.Create(data.Item.Type);
+        tile.BonusType = GameType == GameTypeE.Two ? MineGame2GuiController.Key : System.Tuple.Create(data.Item.Type);
 
         _bonusesAtBoard++;
     }

@@ -162,13 +162,13 @@ namespace ServerData
         /// <summary>
         /// Цена перевода
         /// </summary>
-        internal IEnumerable<Brilerex.Collections.Tuple<Item, int>> UpgradePrice
+        internal IEnumerable<System.Tuple<Item, int>> UpgradePrice
         {
             get
             {
                 foreach (var kv in _UpgradePrice)
                 {
-                    yield return Brilerex.Collections.Tuple.Create(Storage.Items[kv.Key], kv.Value);
+                    yield return System.Tuple.Create(Storage.Items[kv.Key], kv.Value);
                 }
             }
         }

@@ -9,7 +9,7 @@ using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.Game;
 using Yarx;
-using Yarx.Collections;
+using System;
 using UnityEngine;
 using Yarx.Subjects;
 using Item = ServerData.Item;

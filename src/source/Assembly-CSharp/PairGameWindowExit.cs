@@ -2,7 +2,6 @@ using System;
 
 using Assets.Plugins.Evolution.Protocols.GUICommands;
 using HutongGames.PlayMaker;
-using Yarx.GUI;
 using UnityEngine;
 
 using Random = UnityEngine.Random;

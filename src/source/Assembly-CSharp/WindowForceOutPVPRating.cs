@@ -7,8 +7,7 @@ using Evolution.Client;
 using Evolution.Protocols.GUICommands;
 using Evolution.Protocols.PVP;
 using Yarx;
-using Yarx.Collections;
-using Yarx.GUI;
+using System;
 using Yarx.Subjects;
 using UnityEngine;
 

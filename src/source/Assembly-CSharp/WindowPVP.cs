@@ -7,7 +7,6 @@ using Evolution.Client;
 using Evolution.Protocols.GUICommands;
 using Evolution.Protocols.PVP;
 using ServerData;
-using Yarx.GUI;
 using UnityEngine;
 
 

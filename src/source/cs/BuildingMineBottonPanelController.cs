@@ -72,7 +72,7 @@ public class BuildingMineBottonPanelController : MonoBehaviour
         };
     }
 
-    private void OnResourceChange(Dictionary<Yarx.Collections.Tuple<ServerData.Item.TypeE>, Yarx.Collections.Tuple<int, int>> obj)
+    private void OnResourceChange(Dictionary<System.Tuple<ServerData.Item.TypeE>, System.Tuple<int, int>> obj)
     {
         if (GUIController.I.CurrentGUI == GUIType.BuildingMine) Init();
     }

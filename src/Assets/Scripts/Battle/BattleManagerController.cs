@@ -2,7 +2,7 @@ using System;
 using Evolution;
 using Evolution.Protocols;
 using UnityEngine;
-using Brilerex;
+using Yarx;
 
 public class BattleManagerController : MonoBehaviour
 {

@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Plugins.Evolution.Util;
 using Evolution;
-using Evolution.Util.Yarx;
 using Evolution.View.Communication;
 using JetBrains.Annotations;
 using ServerClientCommon.Meta;

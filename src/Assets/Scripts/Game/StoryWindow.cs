@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Plugins.GameModel;
 using UnityEngine;
-using Brilerex.Collections;
+using Yarx.Collections;
 
 public class StoryWindow: MonoBehaviour {
     public const int cPageCacheSize = 2;

@@ -716,12 +716,12 @@ public class GlobeController : MonoBehaviour
         get { return _rotTime >= 0f; }
     }
 
-    public Vector2 TileToGeo(Brilerex.Collections.Tuple<int, int> coord)
+    public Vector2 TileToGeo(System.Tuple<int, int> coord)
     {
         return Assets.Plugins.TiledLocation.MaskSpaceModel.Globe.TileToGeo(coord);
     }
 
-    public Brilerex.Collections.Tuple<int, int> GeoToTile(Vector2 geo)
+    public System.Tuple<int, int> GeoToTile(Vector2 geo)
     {
         return Assets.Plugins.TiledLocation.MaskSpaceModel.Globe.GeoToTile(geo);
     }
@@ -736,12 +736,12 @@ public class GlobeController : MonoBehaviour
         return Assets.Plugins.TiledLocation.MaskSpaceModel.Globe.VPToGeo(Quaternion.Inverse(Quaternion.Euler(SphereAngOffset)) * pos, Sphere.radius);
     }
 
-    public Vector3 TileToVP(Brilerex.Collections.Tuple<int, int> coord)
+    public Vector3 TileToVP(System.Tuple<int, int> coord)
     {
         return GeoToVP(TileToGeo(coord));
     }
 
-    public Brilerex.Collections.Tuple<int, int> VPToTile(Vector3 pos)
+    public System.Tuple<int, int> VPToTile(Vector3 pos)
     {
         return GeoToTile(VPToGeo(pos));
     }

@@ -47,7 +47,7 @@ class PromoCodesManager
         Invs.Inv(SendPromoCodeState.CurrentValue != SendPromoCodeStateE.SendPromoCode, "SendPromoCodeState.CurrentValue != SendPromoCodeStateE.SendPromoCode");
         var incomeUrl = "incomeUrl";
         var postParams = new[] {
-            Yarx.Collections.Tuple.Create("promo_code", code),
+            System.Tuple.Create("promo_code", code),
         };
 
         SendPromoCodeState.OnNext(SendPromoCodeStateE.SendPromoCode);
@@ -89,7 +89,7 @@ class PromoCodesManager
                         ModelGame.I.Values.Append("donePromocodes", code + ";");
                         ModelGame.I.SaveGame();
                         SendPromoCodeState.OnNext(SendPromoCodeStateE.Success);
-                        var bns = bonus.Items.MakeList(x => Yarx.Collections.Tuple.Create(x.Item, x.Count));
+                        var bns = bonus.Items.MakeList(x => System.Tuple.Create(x.Item, x.Count));
                         CommandsStreams.Main.OnNext(new PromoCodeTaken(bns.ToArray()));
                         return;
                     }

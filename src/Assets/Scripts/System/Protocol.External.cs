@@ -10,7 +10,7 @@ using Evolution.Protocols.External;
 using Evolution.Protocols.Locations;
 using Evolution.Protocols.PVP;
 using global::ServerData;
-using global::Brilerex.Collections;
+using System;
 using UnityEngine;
 
 namespace Evolution.Protocols.Locations

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Brilerex.Collections;
+using System;
 using ServerData;
 
 namespace Evolution.Protocols
@@ -187,7 +187,7 @@ namespace Evolution.Protocols.PVP
         /// </summary>
         public string UserCountry { get; private set; }
 
-        public Brilerex.Collections.Tuple<Item, int> Price;
+        public System.Tuple<Item, int> Price;
     }
 
 }

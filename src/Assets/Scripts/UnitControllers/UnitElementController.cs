@@ -4,7 +4,6 @@ using System.Text;
 using Evolution.GameModel;
 using Evolution.GameModel.ModelBuildingBarracks;
 using Evolution.Util;
-using Brilerex;
 using Assets.Plugins.GameModel;
 using ServerData;
 
@@ -245,16 +244,16 @@ public class UnitElementController : UnityEngine.MonoBehaviour
                 child.gameObject.Eliminate();
             }
 
-            List<Brilerex.Collections.Tuple<Item, int>> trainingCosts;
+            List<System.Tuple<Item, int>> trainingCosts;
             if (!_isTrain)
             {
-                trainingCosts = new List<Brilerex.Collections.Tuple<Item, int>>(barrackUnit.Unit.Unit.Price);
+                trainingCosts = new List<System.Tuple<Item, int>>(barrackUnit.Unit.Unit.Price);
                 NguiUtil.ShowWidgetsRecursively(LifeGroup, false);
             }
             else
             {
                 var nextRank = GetNextRank(_userUnit.Rank);
-                trainingCosts = nextRank == null ? new List<Brilerex.Collections.Tuple<Item, int>>() : new List<Brilerex.Collections.Tuple<Item, int>>(GetNextRank(_userUnit.Rank).UpgradePrice);
+                trainingCosts = nextRank == null ? new List<System.Tuple<Item, int>>() : new List<System.Tuple<Item, int>>(GetNextRank(_userUnit.Rank).UpgradePrice);
             }
             for (int i = 0; i < trainingCosts.Count; i++)
             {

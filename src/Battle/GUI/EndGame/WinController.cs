@@ -7,7 +7,6 @@ using Evolution.GameModel.Quests;
 using UnityEngine;
 using Evolution.Util;
 using ServerData;
-using Brilerex.Collections;
 using Constants = Assets.Plugins.GameModel.Constants;
 
 public class WinController: MonoBehaviour {

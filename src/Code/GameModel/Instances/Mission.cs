@@ -4,7 +4,7 @@ using Assets.Plugins.Loaders;
 using Evolution.Protocols.Battle;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 using MissionsList = ServerData.Instances.MissionsList;
 
 namespace Evolution.GameModel.Instances {

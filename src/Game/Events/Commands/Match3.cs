@@ -1,7 +1,7 @@
 using Evolution.Protocols;
 using Evolution.Protocols.Game;
 using System.Collections.Generic;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.Protocols.Game
 {

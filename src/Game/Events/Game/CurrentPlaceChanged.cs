@@ -25,7 +25,7 @@ namespace Evolution.Protocols.Game
             NewBuilding = building;
         }
 
-        public CurrentPlaceChanged(ModelMap map, ModelLocation location, Mine mine, ModelBuilding building, Brilerex.Collections.Tuple<int, int> coord, string zoneName, bool switchOnLocation)
+        public CurrentPlaceChanged(ModelMap map, ModelLocation location, Mine mine, ModelBuilding building, System.Tuple<int, int> coord, string zoneName, bool switchOnLocation)
         {
             NewMap = map;
             NewLocation = location;
@@ -40,7 +40,7 @@ namespace Evolution.Protocols.Game
         public readonly Mine NewMine;
         public readonly ModelBuilding NewBuilding;
         public readonly bool SwitchOnLocation;
-        public readonly Brilerex.Collections.Tuple<int, int> Coord;
+        public readonly System.Tuple<int, int> Coord;
         public readonly string ZoneName = string.Empty;
         
         public override string ToString()

@@ -1,7 +1,7 @@
 using Evolution.GameModel;
 using Evolution.Protocols;
 using ServerData;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.Protocols.Game
 {

@@ -8,7 +8,7 @@ using Assets.Plugins.Tutorial.Protocols;
 using Evolution.Protocols.External;
 using EvolutionsEngine.Common;
 using UnityEngine;
-using Brilerex;
+using Yarx;
 
 public class MainMenuController : MonoBehaviour
 {

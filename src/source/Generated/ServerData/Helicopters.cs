@@ -2,8 +2,6 @@ namespace ServerData
 {
     using System;
     using System.Collections.Generic;
-    using Brilerex;
-    using Brilerex.Collections;
     using Assets.Plugins.Common;
 
     public class Helicopters : ServerDataEntry
@@ -101,12 +99,12 @@ namespace ServerData
                 return Utils.GetFrom<PlayerRank>(this, Storage.PlayerRanks, _PlayerRank, "PlayerRank");
             }
         }
-        internal IEnumerable<Brilerex.Collections.Tuple<Item, int>> Price
+        internal IEnumerable<System.Tuple<Item, int>> Price
         {
             get
             {
                 foreach (KeyValuePair<int, int> kv in _Price)
-                    yield return Brilerex.Collections.Tuple.Create(Storage.Items[kv.Key], kv.Value);
+                    yield return System.Tuple.Create(Storage.Items[kv.Key], kv.Value);
             }
         }
         internal int ReqValour

@@ -4,7 +4,7 @@ using Evolution.Protocols.Battle;
 using System.Collections.Generic;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 
 public class MineGame2GuiController : MonoBehaviour
 {

@@ -1,3 +1,4 @@
+using Yarx;
 using Assets.Plugins.GameModel;
 using Evolution.Util;
 using System.Collections.Generic;

@@ -122,8 +122,8 @@ namespace Assets.Plugins.GameModel.PVP
             internal RatingEntry Player;
             internal readonly int MinPlace;
             internal readonly int MaxPlace;
-            internal readonly Yarx.Collections.Tuple<Item, int> Bonus;
-            internal PlaceRatingEntry(int minPlace, int maxPlace, Yarx.Collections.Tuple<Item, int> bonus)
+            internal readonly System.Tuple<Item, int> Bonus;
+            internal PlaceRatingEntry(int minPlace, int maxPlace, System.Tuple<Item, int> bonus)
             {
                 MinPlace = minPlace;
                 MaxPlace = maxPlace;
@@ -139,7 +139,7 @@ namespace Assets.Plugins.GameModel.PVP
 
                 foreach (var bonusEntry in ModelGame.I.ServerData.SettingsPvpRating.PvpBonuses.Entries)
                 {
-                    result.Add(new PlaceRatingEntry(bonusEntry.MinPlace, bonusEntry.MaxPlace, Yarx.Collections.Tuple.Create(bonusEntry.Bonus, bonusEntry.Count)));
+                    result.Add(new PlaceRatingEntry(bonusEntry.MinPlace, bonusEntry.MaxPlace, System.Tuple.Create(bonusEntry.Bonus, bonusEntry.Count)));
                 }
 
                 foreach (var ratingEntry in RatingEntries)
@@ -727,7 +727,7 @@ namespace Assets.Plugins.GameModel.PVP
             }
         }
 
-        internal Yarx.Collections.Tuple<Item, int> GetPVPBonusForPlace(int place)
+        internal System.Tuple<Item, int> GetPVPBonusForPlace(int place)
         {
             var bonuses = ModelGame.I.ServerData.SettingsPvpRating.PvpBonuses.Entries;
 
@@ -737,7 +737,7 @@ namespace Assets.Plugins.GameModel.PVP
                 {
                     if (place >= b.MinPlace && place <= b.MaxPlace && b.Bonus != null && b.Count > 0)
                     {
-                        return Yarx.Collections.Tuple.Create(b.Bonus, b.Count);
+                        return System.Tuple.Create(b.Bonus, b.Count);
                     }
                 }
             }
@@ -745,7 +745,7 @@ namespace Assets.Plugins.GameModel.PVP
             var defaultBonus = bonuses.Find((x) => x.MaxPlace == 0);
             if (defaultBonus != null && defaultBonus.Bonus != null && defaultBonus.Count > 0)
             {
-                return Yarx.Collections.Tuple.Create(defaultBonus.Bonus, defaultBonus.Count);
+                return System.Tuple.Create(defaultBonus.Bonus, defaultBonus.Count);
             }
 
             return null;
@@ -832,7 +832,7 @@ namespace Assets.Plugins.GameModel.PVP
                 if (AttackCooldownTimer.TimeLeft.TotalSeconds > 0)
                 {
                     var ts = AttackCooldownTimer.TimeLeft;
-                    Yarx.Collections.Tuple<Item, int> transaction = ModelGame.I.GetTimeCostInTimeOrDiamonds(ts);
+                    System.Tuple<Item, int> transaction = ModelGame.I.GetTimeCostInTimeOrDiamonds(ts);
                     ModelWarehouse.TakeResourceTransaction t = ModelGame.I.Warehouse.QueryTakeResources(transaction, "dontWait");
 
                     if (!t.IsCanBeDone)

@@ -10,7 +10,6 @@ using Assets.Plugins.TimeEvents;
 using Evolution.LocationUnits;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.GameModel.ModelWarehouse;
-using Brilerex.Collections;
 using Evolution.GameModel.Characters;
 
 namespace Evolution.GameModel

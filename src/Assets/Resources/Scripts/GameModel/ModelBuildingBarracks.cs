@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using ServerData;
 using System.Collections.Generic;
-using Brilerex.Collections;
+using System;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
 using Evolution.GameModel.Characters;

@@ -35,7 +35,7 @@ namespace Assets.Plugins.TiledLocation
         }
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public Node GetNode(Brilerex.Collections.Tuple<int, int> point)
+        public Node GetNode(System.Tuple<int, int> point)
         {
             return this.GetNode(point.Item1, point.Item2);
         }

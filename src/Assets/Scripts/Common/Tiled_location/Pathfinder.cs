@@ -22,7 +22,7 @@ namespace Assets.Plugins.TiledLocation
         }
         public MaskData MaskData { get { return _maskData; } }
 
-        public void GetPath(List<Brilerex.Collections.Tuple<int, int>> resultOut, Brilerex.Collections.Tuple<int, int> sourceTilePoint, Brilerex.Collections.Tuple<int, int> targetTilePoint)
+        public void GetPath(List<System.Tuple<int, int>> resultOut, System.Tuple<int, int> sourceTilePoint, System.Tuple<int, int> targetTilePoint)
         {
             resultOut.Clear();
             if (! this.MaskData.GetTile(sourceTilePoint))

@@ -6,7 +6,7 @@ using Evolution.Protocols.Game;
 using Evolution.Protocols.Game.Notification;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 
 namespace Evolution.GameModel.Ordeals
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brilerex.Collections;
 using UnityEngine;
 
 public class CRSpline {

@@ -7,7 +7,7 @@ using Evolution.Util;
 using ServerData;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 
 public class BuildingResourceStorageBottomPanelController : MonoBehaviour
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Yarx;
 using Yarx.Collections;
 using UnityEngine;
-using UnityExtensions = Yarx.UnityExtensions;
 using Random = UnityEngine.Random;
 using Object = UnityEngine.Object;
 using Evolution.GameModel;

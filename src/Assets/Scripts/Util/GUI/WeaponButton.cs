@@ -6,7 +6,6 @@ using Evolution.Protocols;
 using Yarx;
 using Yarx.Collections;
 using UnityEngine;
-using UnityExtensions = Yarx.UnityExtensions;
 using Random = UnityEngine.Random;
 using Object = UnityEngine.Object;
 using ServerData;

@@ -7,7 +7,7 @@ using GameModel;
 using ServerData;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 using Utils = Assets.Plugins.Common.Utils;
 
 public class ResourceDropDownEntry : MonoBehaviour, System.IDisposable

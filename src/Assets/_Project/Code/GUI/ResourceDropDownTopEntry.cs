@@ -6,8 +6,8 @@ using UnityEngine;
 using Yarx;
 using Utils = Assets.Plugins.Common.Utils;
 
-using Tuple3 = Yarx.Collections.Tuple<ServerData.Item.TypeE, int, int>;
-using Tuple1 = Yarx.Collections.Tuple<ServerData.Item.TypeE>;
+using Tuple3 = System.Tuple<ServerData.Item.TypeE, int, int>;
+using Tuple1 = System.Tuple<ServerData.Item.TypeE>;
 
 public class ResourceDropDownTopEntry : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Yarx;
 using Yarx.Collections;
 using UnityEngine;
-using UnityExtensions = Yarx.UnityExtensions;
 using Random = UnityEngine.Random;
 using Object = UnityEngine.Object;
 using Assets.Plugins.Evolution.Util;

@@ -15,7 +15,7 @@ namespace Evolution.GameModel.Technologies
     {
         public readonly Tech Owner;
         public readonly ConditionType Type;
-        public readonly Yarx.Collections.Tuple<ServerData.Item, int> Price;
+        public readonly System.Tuple<ServerData.Item, int> Price;
 
         public Condition(Tech owner, ConditionType type, ConditionDesc desc)
         {
@@ -127,10 +127,10 @@ namespace Evolution.GameModel.Technologies
 
     public class ConditionDesc
     {
-        public readonly Yarx.Collections.Tuple<ServerData.Item, int> Price;
+        public readonly System.Tuple<ServerData.Item, int> Price;
         public readonly int IterCount;
 
-        public ConditionDesc(int iterCount = 1, Yarx.Collections.Tuple<ServerData.Item, int> price = null)
+        public ConditionDesc(int iterCount = 1, System.Tuple<ServerData.Item, int> price = null)
         {
             IterCount = iterCount;
             Price = price;

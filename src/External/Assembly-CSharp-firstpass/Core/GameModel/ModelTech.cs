@@ -5,7 +5,6 @@ using Assets.Plugins.Common;
 using Assets.Plugins.Gui;
 using Evolution.GameModel.Dominators;
 using Evolution.Protocols.Game;
-using Brilerex.Collections;
 using Evolution.GameModel.Temple;
 using UnityEngine;
 

@@ -116,7 +116,7 @@ internal class FacebookAspect : LogBase
         }
     }
 
-    internal Yarx.Collections.Tuple<ServerData.Item, int> Reward
+    internal System.Tuple<ServerData.Item, int> Reward
     {
         get
         {
@@ -127,7 +127,7 @@ internal class FacebookAspect : LogBase
             )
             {
                 var settings = ModelGame.I.ServerData.Settings.EmbassySetting;
-                return Yarx.Collections.Tuple.Create(
+                return System.Tuple.Create(
                     settings.AuthReward.Resource,
                     settings.AuthReward.Capacity
                 );

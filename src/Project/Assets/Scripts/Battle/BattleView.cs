@@ -1,7 +1,6 @@
 using Evolution.Models;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
-using Brilerex.Collections;
 using JetBrains.Annotations;
 
 public sealed class BattleStats

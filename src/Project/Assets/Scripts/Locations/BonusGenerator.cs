@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Assets.Plugins.TiledLocation;
 using Evolution.Protocols.Locations;
 using System;
-using Brilerex.Collections;
-using Brilerex;
 using Evolution.Protocols.Game;
 
 namespace Evolution.GameModel

@@ -1,7 +1,7 @@
 using Evolution.Unity.Map.Client.Core;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 
 public class CameraOrbitController : MonoBehaviour
 {

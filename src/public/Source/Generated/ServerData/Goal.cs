@@ -2,8 +2,6 @@ namespace ServerData
 {
     using System;
     using System.Collections.Generic;
-    using Brilerex;
-    using Brilerex.Collections;
     using Assets.Plugins.Common;
 
     public class Goal : ServerDataEntry

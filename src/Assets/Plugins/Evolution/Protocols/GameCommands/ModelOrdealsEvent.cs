@@ -2,7 +2,7 @@ using Evolution.GameModel;
 using Evolution.GameModel.Ordeals;
 using Evolution.Protocols.Game;
 using ServerData;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.Protocols.Game
 {

@@ -1,6 +1,6 @@
 using Evolution.GameModel;
 using Assets.Plugins.GameModel;
-using Brilerex.Collections;
+using System;
 using ModelWarehouse = Assets.Plugins.GameModel.ModelWarehouse;
 
 namespace Evolution.Protocols.Locations

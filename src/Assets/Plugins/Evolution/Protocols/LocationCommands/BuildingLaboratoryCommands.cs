@@ -1,6 +1,6 @@
 using Evolution.GameModel;
 using Assets.Plugins.GameModel;
-using Brilerex.Collections;
+using System;
 using Evolution.GameModel.Technologies;
 
 namespace Evolution.Protocols.Locations

@@ -1,6 +1,6 @@
 using Evolution.GameModel;
 using ServerData;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.Protocols.Locations
 {

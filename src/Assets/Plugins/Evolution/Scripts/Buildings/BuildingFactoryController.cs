@@ -19,7 +19,6 @@ using Yarx.Subjects;
 
 using Random = UnityEngine.Random;
 
-using Unit = Yarx.Subjects.Unit;
 
 public class BuildingFactoryController : MonoBehaviour
 {

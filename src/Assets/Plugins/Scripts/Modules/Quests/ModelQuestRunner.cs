@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Plugins.Common;
 using ServerData;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.GameModel.Quests
 {

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Assets.Plugins.TiledLocation;
 using ServerData;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.GameModel.Quests
 {

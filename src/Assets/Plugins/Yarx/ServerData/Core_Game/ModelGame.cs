@@ -3459,11 +3459,11 @@ class ModelGame : MonoBehaviour, ISaveable
                 var now = InternetTime.Now;
                 if (InternetTime.IsValidDate && now != DateTime.MinValue)
                 {
-                    CommandsStreams.InternetTime.OnNext(Yarx.Collections.Tuple.Create(true, now));
+                    CommandsStreams.InternetTime.OnNext(System.Tuple.Create(true, now));
                 }
                 else
                 {
-                    CommandsStreams.InternetTime.OnNext(Yarx.Collections.Tuple.Create(false, now));
+                    CommandsStreams.InternetTime.OnNext(System.Tuple.Create(false, now));
                 }
             }
 

@@ -10,7 +10,6 @@ using Plugins.Common;
 using Plugins.Utils;
 using ServerData;
 using UnityEngine;
-using Brilerex.Collections;
 
 namespace Evolution.GameModel.LocationExplorer
 {

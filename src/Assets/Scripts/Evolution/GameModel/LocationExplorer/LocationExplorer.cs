@@ -11,7 +11,6 @@ using Assets.Plugins.GameModel;
 using Assets.Plugins.TiledLocation;
 using Plugins.Utils;
 using ServerData;
-using Brilerex.Collections;
 using UnityEngine;
 
 namespace Evolution.GameModel.LocationExplorer

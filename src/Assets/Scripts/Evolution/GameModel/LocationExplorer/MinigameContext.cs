@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Evolution.GameModel.Quests;
 using ServerData;
-using Brilerex.Collections;
+using System;
 
 namespace Evolution.GameModel.LocationExplorer
 {

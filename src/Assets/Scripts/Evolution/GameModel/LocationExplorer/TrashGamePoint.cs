@@ -4,7 +4,6 @@ using Assets.Plugins.Common;
 using Evolution.Protocols.Locations;
 using Plugins.Utils;
 using ServerData;
-using Brilerex.Collections;
 
 namespace Evolution.GameModel.LocationExplorer
 {

@@ -127,14 +127,14 @@ public class PVPRaitingRecord
     public readonly int Level;
     public readonly int Valour;
     public readonly int Place;
-    public readonly Yarx.Collections.Tuple<int, int> PlaceRange;
+    public readonly System.Tuple<int, int> PlaceRange;
     public readonly int PlaceDiff;
     public readonly string Country;
     public readonly int FlagId;
-    public readonly Yarx.Collections.Tuple<Item, int> Bonus;
+    public readonly System.Tuple<Item, int> Bonus;
     public readonly bool ShowOpponent;
 
-    internal PVPRaitingRecord(ModelPVP commonRating, ModelForceOutPVP forceOutRating, int uid, string nickname, int level, int place, Yarx.Collections.Tuple<int, int> placeRange, int placeDiff, int valour, string country, int flagId, Yarx.Collections.Tuple<Item, int> bonus, bool showOpponent = true)
+    internal PVPRaitingRecord(ModelPVP commonRating, ModelForceOutPVP forceOutRating, int uid, string nickname, int level, int place, System.Tuple<int, int> placeRange, int placeDiff, int valour, string country, int flagId, System.Tuple<Item, int> bonus, bool showOpponent = true)
     {
         CommonRating = commonRating;
         ForceOutRating = forceOutRating;

@@ -5,7 +5,6 @@ using Evolution.GameModel;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using ServerData;
-using Yarx.Rx;
 
 
 namespace Assets.Plugins.GameModel {

@@ -6,7 +6,6 @@ using Evolution.Protocols.Locations;
 using Evolution.Util;
 using ServerData;
 using UnityEngine;
-using Yarx.Extensions;
 using System;
 using Evolution.GameModel;
 

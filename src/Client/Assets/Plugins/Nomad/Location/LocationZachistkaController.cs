@@ -7,7 +7,6 @@ using UnityEngine;
 using Assets.Plugins.Common;
 using Assets.Plugins.GameModel;
 using ServerData;
-using Yarx.Extensions;
 
 
 public class LocationZachistkaController : MonoBehaviour

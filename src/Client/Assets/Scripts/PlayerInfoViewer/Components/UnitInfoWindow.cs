@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Yarx;
-using Yarx.Collections;
+using System;
 using ServerData;
 using Assets.Plugins.GameModel;
 using UnityEngine;

@@ -8,7 +8,7 @@ using EvolutionShared.Protocol;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
-using Tuple=Yarx.Collections.Tuple;
+using Tuple=System.Tuple;
 
 using Evolution.Protocols.Locations;
 

@@ -4,7 +4,6 @@ using System.Linq;
 using Assets.Plugins.GameModel;
 using Evolution.Util;
 using UnityEngine;
-using Brilerex.Collections;
 
 public class RunnerWinController : MonoBehaviour
 {

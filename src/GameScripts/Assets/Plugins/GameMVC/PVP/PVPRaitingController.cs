@@ -3,7 +3,7 @@ using Assets.Plugins.GameModel.Constants;
 using Assets.Plugins.GameModel.PVP;
 using Evolution.GameModel;
 using UnityEngine;
-using Yarx.Collections;
+using System;
 
 public class PVPRaitingController : MonoBehaviour
 {

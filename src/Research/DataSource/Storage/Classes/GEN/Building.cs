@@ -2,7 +2,7 @@ namespace ServerData
 {
 	using System.Collections.Generic;
 	using Assets.Plugins.Common;
-	using Brilerex.Collections;
+	using System;
 	
 	/// <summary>
 	/// Описание типа постройки

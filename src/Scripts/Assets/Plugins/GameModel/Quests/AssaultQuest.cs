@@ -3,7 +3,7 @@ using Assets.Plugins.Common;
 using Assets.Plugins.Evolution.Protocols;
 using Assets.Plugins.TiledLocation;
 using Yarx;
-using Yarx.Collections;
+using System;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.Locations;
 

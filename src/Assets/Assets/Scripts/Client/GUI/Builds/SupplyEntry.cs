@@ -2,7 +2,7 @@ using Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using Evolution.Util;
 using UnityEngine;
-using Yarx.Collections;
+using System;
 
 public class SupplyEntry : MonoBehaviour
 {

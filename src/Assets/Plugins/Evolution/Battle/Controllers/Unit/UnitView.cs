@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Yarx.Collections;
+using System;
 
 
 public class UnitView : MonoBehaviour

@@ -11,7 +11,6 @@ using ColorsNames = Assets.Plugins.GameModel.Constants.ColorsNames;
 using Enum = System.Enum;
 using Random = UnityEngine.Random;
 using Time = UnityEngine.Time;
-using Tuple = Yarx.Collections.Tuple;
 
 // =============================================================================================
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using Evolution.Protocols.Battle;
 using Assets.Plugins.Evolution.Protocols.Battle;
 using Assets.Plugins.Evolution.Util;
-using Brilerex.Collections;
 
 public class ReloadIndicatorController : GestureManager
 {
@@ -11,7 +10,7 @@ public class ReloadIndicatorController : GestureManager
 	const float PoseSitY = -220;
 	const float PoseStandUpY = -140;
 
-	Brilerex.CompositeDisposable _subscriptions;
+	Yarx.CompositeDisposable _subscriptions;
 
 	Transform _targetTransform;
 	float _timer;
@@ -43,7 +42,7 @@ public class ReloadIndicatorController : GestureManager
 		TweenScale.enabled = false;
 		transform.localScale = Vector3.one;
 
-		_subscriptions = new Brilerex.CompositeDisposable();
+		_subscriptions = new Yarx.CompositeDisposable();
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<StartFullReload>(OnStartFullReload));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<StopFullReloadAmmo>(OnStopFullReloadAmmo));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<FullReloadFailed>(OnFullReloadFailed));

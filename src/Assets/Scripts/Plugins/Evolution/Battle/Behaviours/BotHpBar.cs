@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Plugins.Evolution.Util;
 using UnityEngine;
-using Brilerex.Collections;
 
 public class BotHpBar : MonoBehaviour, IHealthBar
 {

@@ -8,7 +8,6 @@ using ServerData;
 using Evolution.GameModel.Building;
 using Evolution.Util;
 using Yarx;
-using Yarx.Modules;
 using Yarx.Collections;
 using Assets.Plugins.GameModel;
 using Evolution.Protocols.Locations;

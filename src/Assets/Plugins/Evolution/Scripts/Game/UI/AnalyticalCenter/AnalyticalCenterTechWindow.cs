@@ -11,7 +11,7 @@ using ServerData.Item;
 using ServerData.Technology;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 
 public class AnalyticalCenterTechWindow : MonoBehaviour
 {

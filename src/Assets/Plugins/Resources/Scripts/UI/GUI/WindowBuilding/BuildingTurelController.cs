@@ -268,7 +268,7 @@ public class BuildingTurelController : MonoBehaviour
         }
     }
 
-    private void OnResourceChange(System.Collections.Generic.Dictionary<Yarx.Collections.Tuple<ServerData.Item.TypeE>, Yarx.Collections.Tuple<int, int>> obj)
+    private void OnResourceChange(System.Collections.Generic.Dictionary<System.Tuple<ServerData.Item.TypeE>, System.Tuple<int, int>> obj)
     {
         UpdateResCount();
     }

@@ -55,7 +55,7 @@ public class BuildingWindowController : MonoBehaviour
         Utils.StretchScreenSprite(BgSprite);
     }
 
-    private void OnResourceChange(System.Collections.Generic.Dictionary<Yarx.Collections.Tuple<ServerData.Item.TypeE>, Yarx.Collections.Tuple<int, int>> obj)
+    private void OnResourceChange(System.Collections.Generic.Dictionary<System.Tuple<ServerData.Item.TypeE>, System.Tuple<int, int>> obj)
     {
         if (GUIController.I.CurrentGUI == GUIType.BuildBase && !_doNotUpdate)
         {

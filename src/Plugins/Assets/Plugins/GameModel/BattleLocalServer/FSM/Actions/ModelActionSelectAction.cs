@@ -5,7 +5,7 @@ using UnityEngine;
 using Plugins.Evolution.Protocols.Battle;
 using Evolution.Protocols.BattleOut;
 using Utils = Evolution.Battle.LocalServer.Utils;
-using Yarx.Collections;
+using System;
 using Assets.Plugins.Evolution.Protocols.Battle;
 
 namespace Evolution.Battle.LocalServer

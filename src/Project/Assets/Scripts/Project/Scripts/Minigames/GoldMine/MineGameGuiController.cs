@@ -12,11 +12,11 @@ public class MineGameGuiController : MonoBehaviour
     /**
      * Gui elements for particle fx
      */
-    public readonly List<Yarx.Collections.Tuple<ServerData.Item.TypeE, Transform>> IndicatorPositions =
-        new List<Yarx.Collections.Tuple<ServerData.Item.TypeE, Transform>>(8);
+    public readonly List<System.Tuple<ServerData.Item.TypeE, Transform>> IndicatorPositions =
+        new List<System.Tuple<ServerData.Item.TypeE, Transform>>(8);
 
     private void Awake()
     {
-        foreach (var r in ResEntries) IndicatorPositions.Add(Yarx.Collections.Tuple.Create(r.ResourceType, r.BonusIco.transform));
+        foreach (var r in ResEntries) IndicatorPositions.Add(System.Tuple.Create(r.ResourceType, r.BonusIco.transform));
     }
 }

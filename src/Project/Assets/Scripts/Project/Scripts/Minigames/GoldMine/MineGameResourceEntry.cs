@@ -3,7 +3,7 @@ using Assets.Plugins.Evolution.GUI.Location;
 using ServerData;
 using UnityEngine;
 using Yarx;
-using Yarx.Collections;
+using System;
 
 public class MineGameResourceEntry : MonoBehaviour
 {

@@ -1,6 +1,6 @@
 using Assets.Plugins.Evolution.GUI.Location;
 using UnityEngine;
-using Yarx.Collections;
+using System;
 
 /**
  * Mine tile, that is presented on screen as separate entity
