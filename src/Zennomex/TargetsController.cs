@@ -1,5 +1,4 @@
 using System;
-using GameModel;
 using Yarx;
 using System.Collections;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Common;
 using ServerData;
 using Evolution.Protocols.Battle;
 using HutongGames.PlayMaker;

@@ -1,7 +1,6 @@
 using Evolution;
 using Evolution.GameModel;
 using ServerData;
-using UI;
 using UnityEngine;
 
 public enum SquadMemberStatus

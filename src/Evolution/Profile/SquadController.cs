@@ -5,7 +5,6 @@ using ServerData;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UI;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;

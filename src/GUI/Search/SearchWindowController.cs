@@ -10,7 +10,6 @@ using Assets.Plugins.Common;
 using Assets.Plugins.Common.UI;
 using Assets.Plugins.Evolution.GUI.Inventory;
 using Assets.Plugins.GameModel;
-using ServerClientCommon;
 
 public class SearchWindowController : MonoBehaviour {
 

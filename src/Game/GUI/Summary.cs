@@ -8,7 +8,6 @@ using UnityEngine;
 using Yarx;
 using Yarx.Subjects;
 using Evolution.Util;
-using Phrase;
 using Assets.Plugins.TimeEvents;
 
 public class SummaryController : MonoBehaviour

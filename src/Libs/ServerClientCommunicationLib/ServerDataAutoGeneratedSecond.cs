@@ -7,7 +7,6 @@ using UnityEngine; //Standard Namespace
 
 using Assets.Plugins;
 using Assets.Plugins.Common; //Used for type IntEx in expression: 'public IntEx Val'.
-using ServerClientCommunicationLib.ExtendedDateTime;
 
 
 namespace ServerData {

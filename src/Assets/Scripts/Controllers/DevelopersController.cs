@@ -4,7 +4,6 @@ using Evolution;
 using Evolution.Util.Yarx;
 using Evolution.View.Communication;
 using JetBrains.Annotations;
-using ServerClientCommon.Meta;
 using UnityEngine;
 using Yarx;
 

@@ -4,7 +4,6 @@ using Assets.Plugins.Common;
 using Assets.Plugins.GameModel;
 using Evolution.Locations;
 using Evolution.Protocols.Locations;
-using Payments;
 using ServerData.Building;
 using UnityEngine;
 using Yarx;

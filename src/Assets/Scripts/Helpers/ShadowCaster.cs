@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using DarkTonic.MasterAudio;
 using UnityEngine;
 
 public class ShadowCaster : MonoBehaviour

@@ -8,8 +8,6 @@ using Assets.Plugins.TiledLocation;
 using Evolution.Protocols.Locations;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
-using Functional.Lamda;
-using Functional.Linq;
 using Yarx;
 
 public class BuildingIconController : MonoBehaviour

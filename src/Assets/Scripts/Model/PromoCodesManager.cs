@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Plugins.Common;
 using Evolution.Protocols;
-using MovementEffects;
 using ServerData;
 using UnityEngine;
 using Evolution.Protocols.Battle;

@@ -1,5 +1,4 @@
 using System;
-using Client.Utils;
 using UnityEngine;
 
 namespace Assets.Plugins.Common

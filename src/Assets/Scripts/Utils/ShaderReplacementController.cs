@@ -1,4 +1,3 @@
-using Client.Utils;
 using Assets.Plugins.Common;
 using UnityEngine;
 

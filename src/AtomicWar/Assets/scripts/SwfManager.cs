@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using pumpkin.events;
 using pumpkin.display;
-using pumpkin.geom;
 using UnityEngine;
 
 public class SwfManager : MonoBehaviour {

@@ -10,8 +10,6 @@ using Yarx.Subjects;
 namespace Evolution.GameModel.Quests
 {
     using UnityEngine;
-    using Plugins;
-    using Plugins.Common;
     using ServerData;
     using System.Linq;
 

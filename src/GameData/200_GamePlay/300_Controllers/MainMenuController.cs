@@ -6,7 +6,6 @@ using Assets.Plugins.Evolution.Protocols;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.Tutorial.Protocols;
 using Evolution.Protocols.External;
-using EvolutionsEngine.Common;
 using UnityEngine;
 using Brilerex;
 

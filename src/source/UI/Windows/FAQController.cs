@@ -1,4 +1,3 @@
-using Extensions;
 using System.Linq;
 using System.Text;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using Assets.Plugins.Common;
 using Assets.Plugins.Evolution.Protocols;
-using ClientWrite;
-using Common;
 using Evolution;
 using Evolution.Client;
 using Evolution.GameModel;

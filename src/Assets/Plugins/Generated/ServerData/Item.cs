@@ -2,7 +2,6 @@ using Assets.Plugins.Common;
 using Assets.Plugins.Common.GameSpecific;
 using Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.GameModel;
-using ZalvaRel.Levels;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -15,7 +15,6 @@ using Evolution.GameModel.ModelLocation;
 using Evolution.Util;
 using ServerData;
 
-using Common.Protocols;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;
 

@@ -1,6 +1,5 @@
 using Yarx;
 using System.IO;
-using Client.Utils;
 using System;
 using Assets.Plugins.Common;
 using UnityEngine;

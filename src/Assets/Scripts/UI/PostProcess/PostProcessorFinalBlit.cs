@@ -1,5 +1,4 @@
 using Yarx;
-using Client.Utils;
 using Assets.Plugins.Common;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using Assets.Plugins.Common;
 using CountableItem = Assets.Plugins.GameModel.ModelWarehouse.CountableItem;
 using Evolution;
 using Evolution.Protocols.Locations;
-using GameModel;
 using ServerData;
 using UnityEngine;
 using Yarx;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Assets.Plugins.GameModel;
 using CountableItem = Assets.Plugins.GameModel.ModelWarehouse.CountableItem;
 using Evolution;
-using GameModel;
 using ServerData;
 using UnityEngine;
 using Yarx;

@@ -1,6 +1,5 @@
 using CountableItem = Assets.Plugins.GameModel.ModelWarehouse.CountableItem;
 using Evolution.Protocols.Locations;
-using GameModel;
 using ServerData;
 using UnityEngine;
 using Yarx;

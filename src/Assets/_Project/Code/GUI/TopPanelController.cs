@@ -4,7 +4,6 @@ using Assets.Plugins.GameModel.Locations;
 using Evolution;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;
-using GameModel;
 using ServerData;
 using UnityEngine;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using ServerData;
-using ServerRequest;
 using UnityEngine;
 using Random = System.Random;
 

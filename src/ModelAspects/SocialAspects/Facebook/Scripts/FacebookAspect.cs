@@ -16,11 +16,9 @@ using Yarx;
 using Yarx.Collections;
 using Yarx.Subjects;
 using ServerData;
-using LibCore.Playmaker.Actions;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.GameModel.ServerData;
 using Assets.Plugins.SocialAspect;
-using LibUniSwf;
 
 internal class FacebookAspect : LogBase
 {

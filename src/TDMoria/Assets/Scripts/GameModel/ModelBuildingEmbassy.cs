@@ -7,7 +7,6 @@ using Assets.Plugins.Evolution.Logging;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.SocialAspect;
 using Assets.Scripts.Layout;
-using ClientServerExchange.Library;
 using Evolution.Protocols.External;
 using Evolution.Protocols.Locations;
 using ServerData;
@@ -20,7 +19,6 @@ namespace Evolution.GameModel
 {
     using Assets.Plugins.Common.Encoder;
     using Assets.Scripts.Layout.NGUI;
-    using Cofe.Core;
     using Assets.Plugins.SocialAspect.FacebookAspect;
     using Assets.Scripts.Layout.NGUISupport;
 

@@ -1,7 +1,5 @@
 using Assets.Plugins.Evolution.Util;
 using Evolution.Protocols;
-using GameModel;
-using GameModel.Country;
 using System;
 using Assets.Plugins.GameModel.Tasks;
 using Yarx;

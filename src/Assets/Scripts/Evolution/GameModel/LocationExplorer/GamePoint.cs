@@ -1,13 +1,10 @@
 using System;
 using Assets.Plugins.Common;
-using Common;
 using Evolution.GameModel.Quests;
 using Evolution.GameModel.Quests.Gui;
 using Evolution.Protocols;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;
-using Plugins.Common;
-using Plugins.Utils;
 using ServerData;
 using UnityEngine;
 using Brilerex.Collections;

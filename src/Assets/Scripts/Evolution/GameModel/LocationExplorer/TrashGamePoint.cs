@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Evolution.Protocols.Locations;
-using Plugins.Utils;
 using ServerData;
 using Brilerex.Collections;
 

@@ -1,10 +1,8 @@
 using System.Collections;
 using UnityEngine;
 
-using BaseM = Base.Missions;
 using ServerData;
 using System.Collections.Generic;
-using DynamicExtraResourcesM;
 
 public class LocationDropAnim : MonoBehaviour {
 	private const string GUIPath = "GUI/Location/";

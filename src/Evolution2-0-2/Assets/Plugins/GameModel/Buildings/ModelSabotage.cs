@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Assets.Plugins.Common;
 using Evolution.GameModel;
 using Evolution.GameModel.Quests;
-using EvolutionShared.Protocol;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;

@@ -2,7 +2,6 @@ using Evolution.GameModel;
 using Evolution.Protocols.Battle;
 using HutongGames.PlayMaker;
 using UnityEngine;
-using Plugins.Evolution.Protocols.Battle;
 using Evolution.Protocols.BattleOut;
 using Utils = Evolution.Battle.LocalServer.Utils;
 using Yarx.Collections;

@@ -3,7 +3,6 @@ using UnityEngine;
 using Evolution.GameModel.Battles;
 using Evolution.GameModel.Offers;
 using Evolution.Gui;
-using GameModel.Battles;
 using Assets.Plugins.GameModel.Constants;
 using Evolution.Gui.Battles;
 using Evolution.GameModel;
