@@ -3,7 +3,6 @@ using Assets.Plugins.Evolution.Util;
 using Evolution;
 using Evolution.View.Communication;
 using JetBrains.Annotations;
-using ServerClientCommon.Meta;
 using UnityEngine;
 using Yarx;
 

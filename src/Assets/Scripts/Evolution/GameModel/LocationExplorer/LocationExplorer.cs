@@ -6,10 +6,8 @@ using Evolution.GameModel.Quests.Gui;
 using Evolution.Protocols;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;
-using Plugins.Common;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.TiledLocation;
-using Plugins.Utils;
 using ServerData;
 using UnityEngine;
 
