@@ -3,7 +3,6 @@ using Evolution;
 using Evolution.GameModel;
 using Assets.Plugins.Evolution.GUI.Location;
 using Assets.Plugins.GameModel;
-using Evolution.LibUtil.Extensions.ArrayEx;
 
 using GamePoint = Evolution.GameModel.LocationExplorer.GamePoint;
 using Evolution.GameModel.ExplorerHUD;

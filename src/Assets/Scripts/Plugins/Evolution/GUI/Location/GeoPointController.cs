@@ -8,15 +8,6 @@ using Evolution.GameModel;
 using Evolution.GameModel.ModelGlobe;
 using Evolution.Util;
 using Evolution.Units;
-using Evolution.LibUtil.Extensions.ParserEx;
-using Evolution.LibUtil.UnityEx;
-using Evolution.LibUtil.GameData;
-using Evolution.LibUtil.GameData.Writers;
-using Evolution.LibUtil.Serializer;
-using Evolution.LibUtil.Extensions.ArrayEx;
-using Evolution.LibUtil.Extensions.IEnumerableEx;
-using Evolution.LibUtil.Extensions.UIntegerEx;
-using Evolution.LibUtil.Extensions.UnityEx;
 using Év = Evolution;
 
 public class GeoPointController : GeoPointBase

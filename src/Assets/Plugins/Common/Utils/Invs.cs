@@ -1,0 +1,17 @@
+using System;
+using Assets.Plugins.Common;
+
+/// <summary>Invariant checks: a broken one throws with its text and the values given.</summary>
+public static class Invs
+{
+	public static void Inv(bool condition, string text, params object[] values)
+	{
+		if (!condition) throw new InvalidOperationException("Invariant failed: " + text + " " + Utils.ParamsToString(values));
+	}
+
+	public static T NotNull<T>(T value, string text, params object[] values) where T : class
+	{
+		Inv(value != null, text + " != null", values);
+		return value;
+	}
+}

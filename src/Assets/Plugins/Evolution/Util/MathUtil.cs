@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Assets.Plugins.Evolution.Util
+{
+	public static class MathUtil
+	{
+		public static int RoundToInt(this float value)
+		{
+			return Mathf.RoundToInt(value);
+		}
+
+		/// <summary>The point on whole units (pixel-exact positions of the interface).</summary>
+		public static Vector3 RoundToInt(this Vector3 value)
+		{
+			return new Vector3(Mathf.RoundToInt(value.x), Mathf.RoundToInt(value.y), Mathf.RoundToInt(value.z));
+		}
+	}
+}
