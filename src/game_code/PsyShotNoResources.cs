@@ -1,5 +1,5 @@
 using ServerData;
-using Utils = Evolution.Utils;
+using Utils = Assets.Plugins.Common.Utils;
 namespace Assets.Plugins.Evolution.Protocols.Battle
 {
     internal sealed class PsyShotNoResources : global::Evolution.Protocols.Command

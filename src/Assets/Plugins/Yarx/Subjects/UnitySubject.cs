@@ -8,7 +8,7 @@ namespace Yarx.Subjects
 	{
 		private readonly List<Action<T>> _observers = new List<Action<T>>();
 
-		public void OnNext(T value)
+		public virtual void OnNext(T value)
 		{
 			foreach (var observer in _observers.ToArray())
 				observer(value);

@@ -5,16 +5,12 @@ using Yarx;
 using Yarx.Collections;
 using Yarx.Subjects;
 
-using Evolution.ServerRequests;
 using Evolution.Protocols;
-using Evolution.Protocols.Login;
-using Evolution.Protocols.Client;
 
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.Protocols.BattleOut;
 using Evolution.Protocols.Locations;
-using Evolution.Protocols.Track;
 
 internal static class CommandsStreams
 {

@@ -586,7 +586,7 @@ class ModelGame : MonoBehaviour, ISaveable
         var lastBattleData = StartBattleData;
         var isPvp = false;
         var energySpend = (lastBattleData.Quest != null || isPvp) ? 0 : ServerData.Settings.EnergyCostFight;
-        Yarx.Subjects.CommandsStreams.Main.OnNext(new BattleStarted(
+        CommandsStreams.Main.OnNext(new BattleStarted(
             energySpend,
             _battleLocation,
             StartBattleData.Quest,

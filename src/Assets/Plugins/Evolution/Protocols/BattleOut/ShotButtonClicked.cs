@@ -1,0 +1,7 @@
+namespace Evolution.Protocols.BattleOut
+{
+	/// <summary>The shot button was tapped.</summary>
+	public sealed class ShotButtonClicked : Command
+	{
+	}
+}

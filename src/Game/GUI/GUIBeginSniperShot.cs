@@ -1,0 +1,4 @@
+/// <summary>Aim a sniper shot.</summary>
+public sealed class GUIBeginSniperShot : Evolution.Protocols.Command
+{
+}

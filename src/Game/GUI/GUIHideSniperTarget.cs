@@ -1,0 +1,4 @@
+/// <summary>Hide the sniper target.</summary>
+public sealed class GUIHideSniperTarget : Evolution.Protocols.Command
+{
+}

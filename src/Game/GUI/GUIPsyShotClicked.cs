@@ -1,0 +1,4 @@
+/// <summary>The psy shot button was tapped.</summary>
+public sealed class GUIPsyShotClicked : Evolution.Protocols.Command
+{
+}

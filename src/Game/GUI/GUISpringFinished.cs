@@ -1,0 +1,4 @@
+/// <summary>The map has sprung back into place.</summary>
+public sealed class GUISpringFinished : Evolution.Protocols.Command
+{
+}
