@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Plugins.Evolution.GUI.Inventory;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using ServerData;
 using Evolution.Protocols;
 using Evolution.Util;

@@ -5,7 +5,7 @@ using System;
 using Yarx;
 using Assets.Plugins.Common;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Assets.Plugins.GameModel.PVP;
 
 namespace Evolution.Client

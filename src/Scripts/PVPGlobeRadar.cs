@@ -2,7 +2,7 @@ using UnityEngine;
 using Assets.Plugins.GameModel;
 using Evolution.Client;
 using Evolution.GameModel.Instances;
-using Evolution.GameModel.ModelGlobe;
+using static Evolution.GameModel.ModelGlobe;
 using Evolution.Util;
 using Yarx.Collections;
 

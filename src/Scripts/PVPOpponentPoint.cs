@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using Evolution.Client;
 using Evolution.GameModel;
-using Evolution.GameModel.ModelGlobe;
+using static Evolution.GameModel.ModelGlobe;
 
 public class PVPOpponentPoint : GeoPointBase
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Evolution.GameModel.ModelGlobe;
+using static Evolution.GameModel.ModelGlobe;
 
 public class PVPPointController : GeoPointBase
 {

@@ -1,6 +1,6 @@
 using System;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using UnityEngine;
 using Yarx;
 

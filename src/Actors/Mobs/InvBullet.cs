@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Assets.Plugins.Evolution.Navigation.Controllers.Items;
 using Assets.Plugins.Evolution.Navigation.Controllers.Map;
 using Assets.Plugins.GameModel.Abstracts;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Assets.Plugins.GameModel.Stream;
 using Assets.Plugins.GameModel.Stream.Frames;
 using Assets.Plugins.GUIController.Navigation.Controllers.Items;

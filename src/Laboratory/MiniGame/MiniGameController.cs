@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.GameModel.LocationExplorer;
 using Evolution.Protocols;
 using Evolution.Util;

@@ -9,7 +9,7 @@ using UnityEngine;
 using Yarx.Collections;
 using Yarx.Subjects;
 using Assets.Plugins.GameModel;
-using ServerData.Building;
+using static ServerData.Building;
 
 namespace Evolution.GameModel
 {

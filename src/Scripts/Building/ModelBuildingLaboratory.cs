@@ -11,7 +11,7 @@ using ServerData;
 using UnityEngine;
 using Yarx.Collections;
 using Assets.Plugins.GameModel;
-using ServerData.Building;
+using static ServerData.Building;
 
 namespace Evolution.GameModel
 {

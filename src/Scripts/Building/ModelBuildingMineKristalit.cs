@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Assets.Plugins;
 using ServerData;
 using Assets.Plugins.ScriptableResources;
-using ServerData.Building;
+using static ServerData.Building;
 
 namespace Evolution.GameModel
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Assets.Plugins.ScriptableResources;
 using ServerData;
-using ServerData.Building;
+using static ServerData.Building;
 
 namespace Evolution.GameModel
 {

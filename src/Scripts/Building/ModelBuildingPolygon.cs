@@ -9,7 +9,7 @@ using UnityEngine;
 using Yarx.Collections;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.TimeEvents;
-using ServerData.Building;
+using static ServerData.Building;
 
 namespace Evolution.GameModel
 {

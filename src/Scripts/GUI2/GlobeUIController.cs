@@ -6,7 +6,7 @@ using Assets.Plugins.Common;
 using Assets.Plugins.GameModel.PVP;
 using Evolution;
 using Evolution.Client;
-using Evolution.Client.PlayerProxy;
+using static Evolution.Client.PlayerProxy;
 using Evolution.Extensions;
 using Evolution.GameModel;
 using Evolution.GameModel.LocationExplorer;

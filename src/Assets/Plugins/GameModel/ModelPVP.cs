@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Plugins.Common;
 using Assets.Plugins.Evolution.Logging;
 using Assets.Plugins.Evolution.Protocols;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Assets.Plugins.TimeEvents;
 using Yarx;
 using Yarx.Collections;

@@ -6,7 +6,7 @@ using Assets.Plugins.Evolution.Core;
 using Assets.Plugins.Evolution.Core.GeneralDelegates;
 using Assets.Plugins.Evolution.Util;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.GameModel.LocationExplorer;
 using Evolution.Protocols;
 using ServerData;

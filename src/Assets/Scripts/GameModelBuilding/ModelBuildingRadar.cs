@@ -4,7 +4,7 @@ using Assets.Plugins.Common;
 using Assets.Plugins.GameModel;
 using Evolution.Locations;
 using Evolution.Protocols.Locations;
-using ServerData.Building;
+using static ServerData.Building;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;

@@ -1,7 +1,7 @@
 using Assets.Plugins.Common;
 using Assets.Plugins.GameModel;
 using ServerData;
-using ServerData.Building;
+using static ServerData.Building;
 using UnityEngine;
 
 namespace Evolution.GameModel {

@@ -7,7 +7,7 @@ using Assets.Plugins.TimeEvents;
 using Evolution.Protocols;
 using Evolution.Protocols.Locations;
 using ServerData;
-using ServerData.Building;
+using static ServerData.Building;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;

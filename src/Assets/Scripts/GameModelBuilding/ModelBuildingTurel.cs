@@ -4,7 +4,7 @@ using Assets.Plugins.TimeEvents;
 using Evolution.GameModel.Assaults;
 using Evolution.Protocols.Locations;
 using ServerData;
-using ServerData.Building;
+using static ServerData.Building;
 using UnityEngine;
 using Yarx;
 using Yarx.Subjects;

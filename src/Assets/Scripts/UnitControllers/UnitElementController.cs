@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Evolution.GameModel;
-using Evolution.GameModel.ModelBuildingBarracks;
+using static Evolution.GameModel.ModelBuildingBarracks;
 using Evolution.Util;
 using Assets.Plugins.GameModel;
 using ServerData;

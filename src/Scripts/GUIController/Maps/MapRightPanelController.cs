@@ -2,8 +2,8 @@ using System;
 
 using Evolution.GameModel;
 
-using Evolution.GameModel.ModelMap;
-using Evolution.GameModel.ModelLocation;
+using static Evolution.GameModel.ModelMap;
+using static Evolution.GameModel.ModelLocation;
 
 using Evolution.Protocols.Game;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using Evolution.GameModel.LocationExplorer;
 using Evolution.Util;

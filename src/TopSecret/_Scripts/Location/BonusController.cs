@@ -2,7 +2,7 @@ using Assets.Plugins.Evolution.Util;
 using Assets.Plugins.TiledLocation.MaskSpaceModel;
 using Evolution.GameModel;
 using UnityEngine;
-using Evolution.GameModel.BonusGenerator;
+using static Evolution.GameModel.BonusGenerator;
 
 public class BonusController : MonoBehaviour {
     private const string fxDropAuraPath = "Effects/UI/fx_drop_aura";

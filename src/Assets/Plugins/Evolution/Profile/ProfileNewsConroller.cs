@@ -1,5 +1,5 @@
 using Assets.Plugins.Evolution.GUI.Inventory;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution;
 using Evolution.GameModel;
 using Evolution.Protocols;

@@ -4,7 +4,7 @@ using UnityEngine;
 
 using Evolution.GameModel.Technologies;
 
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 
 using ServerData;
 

@@ -6,9 +6,9 @@ using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
 using Evolution.Protocols.Game;
 using ServerData;
-using ServerData.Item;
+using static ServerData.Item;
 using Yarx;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Yarx.Collections;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using Assets.Plugins.Common;
 using Assets.Plugins.Common.GameSpecific;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.GameModel;
 using System;
 using System.Collections;

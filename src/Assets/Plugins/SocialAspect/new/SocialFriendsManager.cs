@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Assets.Plugins.Common.UnityApi;
+using static Assets.Plugins.Common.UnityApi;
 using Evolution.Protocols;
 using Evolution.Protocols.Locations;
 using UnityEngine;

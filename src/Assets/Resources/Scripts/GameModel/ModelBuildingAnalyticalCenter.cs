@@ -9,7 +9,7 @@ using Evolution.Protocols.Locations;
 using Assets.Plugins.TimeEvents;
 using Evolution.LocationUnits;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.GameModel.Characters;
 
 namespace Evolution.GameModel

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Plugins.Evolution.Util;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.Util;
 using ServerData;
 using UnityEngine;

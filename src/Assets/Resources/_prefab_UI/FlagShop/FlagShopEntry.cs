@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Assets.Plugins.Evolution.Util;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.Net;
 using Evolution.Protocols.Game;
 using Evolution.Util;

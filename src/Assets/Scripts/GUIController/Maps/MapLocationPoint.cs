@@ -9,8 +9,8 @@ using Assets.Plugins.Evolution.GUI.Location;
 using UnityEngine;
 
 using Evolution.GameModel;
-using Evolution.GameModel.ModelMap;
-using Evolution.GameModel.ModelLocation;
+using static Evolution.GameModel.ModelMap;
+using static Evolution.GameModel.ModelLocation;
 
 using Evolution.Util;
 using ServerData;

@@ -3,7 +3,7 @@ using Assets.Plugins;
 using Assets.Plugins.Data;
 using Assets.Plugins.Evolution.Prefabs.Chars;
 using Assets.Plugins.Evolution.Protocols.GUICommands;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using Evolution.Protocols.GUICommands;
 using Evolution.Util;

@@ -7,7 +7,7 @@ using Evolution.AuthServerImpl;
 using Evolution.Common.External;
 using Evolution.ConfigModel;
 using Evolution.GameModel;
-using Evolution.GameModel.ModelLocation;
+using static Evolution.GameModel.ModelLocation;
 using Evolution.Protocols;
 using Evolution.Protocols.External;
 using Evolution.Protocols.Game;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
-using Assets.Plugins.Common.UnityApi;
+using static Assets.Plugins.Common.UnityApi;
 using Assets.Plugins.Evolution.Logging;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.SocialAspect;

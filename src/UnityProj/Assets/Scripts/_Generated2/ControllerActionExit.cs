@@ -1,5 +1,5 @@
 using Assets.Plugins.Evolution.Protocols.GUICommands;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using Yarx.Subjects;

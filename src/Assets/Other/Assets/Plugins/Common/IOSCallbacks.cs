@@ -1,5 +1,5 @@
 using Assets.Plugins.Common;
-using Assets.Plugins.Common.GoogleDrive;
+using static Assets.Plugins.Common.GoogleDrive;
 using Assets.Plugins.GameModel;
 using Evolution.Protocols.External;
 using System;

@@ -2,7 +2,7 @@
 using Assets.Plugins.Evolution.GUI.Inventory;
 using Assets.Plugins.Evolution.Protocols.GUICommands;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,5 +1,5 @@
 using System;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution;
 using Evolution.GameModel;
 using Evolution.GameModel.Locations.Zones.Buildings;

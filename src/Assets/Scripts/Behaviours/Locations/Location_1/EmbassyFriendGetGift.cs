@@ -1,4 +1,4 @@
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution;
 using Evolution.GameModel;
 using Evolution.GameModel.Locations.Zones.Buildings;

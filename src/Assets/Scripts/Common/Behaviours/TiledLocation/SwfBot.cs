@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Plugins.Evolution;
 using Assets.Plugins.TiledLocation;
-using Evolution.GameModel.ModelLocation;
+using static Evolution.GameModel.ModelLocation;
 using Evolution.Protocols;
 using ServerData;
 using UnityEngine;

@@ -6,7 +6,7 @@ using Assets.Plugins.Evolution.Protocols;
 using Assets.Plugins.GameModel;
 using Evolution;
 using Evolution.GameModel;
-using Evolution.GameModel.ModelBuildingEmbassy;
+using static Evolution.GameModel.ModelBuildingEmbassy;
 using Evolution.Protocols.External;
 using UnityEngine;
 using Yarx;

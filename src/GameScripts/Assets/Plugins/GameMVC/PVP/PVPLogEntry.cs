@@ -1,5 +1,5 @@
 using Assets.Plugins.GameModel.Common;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using UnityEngine;
 
 public class PVPLogEntry : MonoBehaviour

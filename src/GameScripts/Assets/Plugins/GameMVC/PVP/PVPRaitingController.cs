@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Assets.Plugins.GameModel.PVP;
 using Evolution.GameModel;
 using UnityEngine;

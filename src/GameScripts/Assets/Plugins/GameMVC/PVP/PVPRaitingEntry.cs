@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using Assets.Plugins.GameModel.Common;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using UnityEngine;
 using Yarx.Collections;

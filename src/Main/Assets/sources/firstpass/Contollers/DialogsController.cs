@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Assets.Plugins.Common;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Assets.Plugins.TiledLocation;
 using Assets.Plugins.TiledLocation.MaskSpaceModel;
 using Evolution;

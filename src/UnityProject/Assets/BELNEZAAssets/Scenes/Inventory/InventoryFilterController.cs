@@ -1,7 +1,7 @@
 using System;
 
 using Assets.Plugins.Evolution.GUI.Inventory;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using ServerData;
 using UnityEngine;
 

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
-using Evolution.GameModel.LocationNpc;
+using static Evolution.GameModel.LocationNpc;
 using Evolution.GameModel.Technologies;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;

@@ -1,4 +1,4 @@
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using Evolution.Util;
 using UnityEngine;

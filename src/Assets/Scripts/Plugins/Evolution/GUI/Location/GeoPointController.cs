@@ -5,7 +5,7 @@ using Evolution.Unity;
 using Evolution.DataLib;
 using Evolution.Resources;
 using Evolution.GameModel;
-using Evolution.GameModel.ModelGlobe;
+using static Evolution.GameModel.ModelGlobe;
 using Evolution.Util;
 using Evolution.Units;
 using Év = Evolution;

@@ -9,7 +9,7 @@ using Evolution.SWF;
 using UnityEngine;
 using Yarx;
 using ServerData;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 
 public class GoalIncomeCallPanelController : MonoBehaviour {
     public UISprite GoalBack;

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Plugins.Evolution.Protocols.GUICommands;
-using Assets.Plugins.GameModel.ModelWarehouse;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
 using Evolution.Protocols;

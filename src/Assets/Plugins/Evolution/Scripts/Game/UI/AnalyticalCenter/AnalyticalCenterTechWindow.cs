@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using Assets.Plugins.Evolution.Protocols;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
 using Evolution.Protocols.Game;
 using Evolution.Util;
 using ServerData;
-using ServerData.Item;
+using static ServerData.Item;
 using ServerData.Technology;
 using UnityEngine;
 using Yarx;

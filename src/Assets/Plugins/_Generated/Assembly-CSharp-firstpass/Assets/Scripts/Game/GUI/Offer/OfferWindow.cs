@@ -3,7 +3,7 @@ using UnityEngine;
 using Evolution.GameModel.Battles;
 using Evolution.GameModel.Offers;
 using Evolution.Gui;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution.Gui.Battles;
 using Evolution.GameModel;
 using Yarx;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Assets.Plugins.GameModel.Constants;
+using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel.Offers;
 
 public class OfferListEntry : MonoBehaviour
