@@ -74,12 +74,12 @@ namespace Host
 			}
 		}
 
-		/// <summary>Runs one typed line: "frames N", "tree", "quit".</summary>
+		/// <summary>Runs one typed line: "frames N", "tree", "screens", "tap PATH", "drag PATH DX DY", "type PATH TEXT", "quit".</summary>
 		public void Execute(string line)
 		{
 			var parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
 			if (parts.Length == 0) return;
-			var arg = parts.Length > 1 ? parts[1] : "";
+			var arg = parts.Length > 1 ? parts[1].Trim() : "";
 			switch (parts[0])
 			{
 				case "frames":
@@ -91,13 +91,27 @@ namespace Host
 				case "tree":
 					foreach (var root in Engine.Roots()) PrintTree(root.transform, 0);
 					break;
+				case "screens":
+				case "s":
+					PrintScreens();
+					break;
+				case "tap":
+				case "t":
+					Tap(arg);
+					break;
+				case "drag":
+					Drag(arg);
+					break;
+				case "type":
+					TypeText(arg);
+					break;
 				case "quit":
 				case "q":
 					Engine.Broadcast("OnApplicationQuit");
 					Quit = true;
 					break;
 				default:
-					Out.WriteLine("commands: frames N | tree | quit");
+					Out.WriteLine("commands: frames N | tree | screens | tap PATH | drag PATH DX DY | type PATH TEXT | quit");
 					break;
 			}
 		}
@@ -107,6 +121,206 @@ namespace Host
 			var comps = t.gameObject.GetComponents(typeof(Component)).Where(c => !(c is Transform)).Select(c => c.GetType().Name);
 			Out.WriteLine(new string(' ', depth * 2) + t.name + (t.gameObject.activeSelf ? "" : " (inactive)") + " [" + string.Join(", ", comps) + "]");
 			foreach (Transform c in t) PrintTree(c, depth + 1);
+		}
+
+		// ---- the player's screen: what the NGUI trees show ----
+
+		/// <summary>Prints each active NGUI tree (under a UIRoot, or a UIPanel outside any root) with paths.</summary>
+		void PrintScreens()
+		{
+			var tops = Engine.LiveObjects().Where(g => g.activeInHierarchy && IsScreenTop(g)).ToList();
+			if (tops.Count == 0)
+			{
+				Out.WriteLine("no active screen (no UIRoot or UIPanel in the scene)");
+				return;
+			}
+			foreach (var top in tops) PrintScreen(top.transform, 0);
+			if (UICamera.eventHandler == null) Out.WriteLine("(no UICamera: taps reach nothing)");
+			else if (UICamera.disableInput) Out.WriteLine("(input is locked)");
+		}
+
+		static bool IsScreenTop(GameObject go)
+		{
+			if (go.GetComponent<UIRoot>() == null && go.GetComponent<UIPanel>() == null) return false;
+			for (var t = go.transform.parent; t != null; t = t.parent)
+				if (t.GetComponent<UIRoot>() != null || t.GetComponent<UIPanel>() != null) return false;
+			return true;
+		}
+
+		void PrintScreen(Transform t, int depth)
+		{
+			Out.WriteLine(new string(' ', depth * 2) + PathOf(t) + Describe(t.gameObject));
+			foreach (Transform c in t)
+				if (c.gameObject.activeSelf) PrintScreen(c, depth + 1);
+		}
+
+		/// <summary>What the object shows: its labels' text, sprites, textures, inputs, bars, and whether a tap reaches it.</summary>
+		static string Describe(GameObject go)
+		{
+			var parts = new List<string>();
+			foreach (var w in go.GetComponents<UIWidget>())
+			{
+				string s;
+				var label = w as UILabel;
+				var sprite = w as UISprite;
+				if (label != null) s = "\"" + NGUITools.StripSymbols(label.text).Replace("\n", "\\n") + "\"";
+				else if (sprite != null) s = "sprite " + (sprite.spriteName ?? "(none)") + (sprite is UIFilledSprite ? " " + Mathf.RoundToInt(((UIFilledSprite)sprite).fillAmount * 100f) + "%" : "");
+				else if (w is UITexture) s = "texture " + (w.mainTexture != null ? w.mainTexture.name : "(none)");
+				else s = w.GetType().Name;
+				if (!w.enabled) s += " (hidden)";
+				else if (w.alpha <= 0f) s += " (transparent)";
+				else if (IsClipped(w)) s += " (clipped)";
+				parts.Add(s);
+			}
+			var input = go.GetComponent<UIInput>();
+			if (input != null) parts.Add("input \"" + input.text + "\"" + (input.selected ? " (selected)" : ""));
+			var slider = go.GetComponent<UISlider>();
+			if (slider != null) parts.Add("slider " + slider.sliderValue.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+			var bar = go.GetComponent<UIScrollBar>();
+			if (bar != null) parts.Add("scroll " + bar.scrollValue.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
+			if (TakesTaps(go))
+			{
+				var col = go.GetComponent<Collider>();
+				var button = go.GetComponent<UIButton>();
+				parts.Add(col == null || !col.enabled || (button != null && !button.isEnabled) ? "[button, disabled]" : "[button]");
+			}
+			return parts.Count == 0 ? "" : "  " + string.Join("  ", parts);
+		}
+
+		static bool IsClipped(UIWidget w)
+		{
+			var panel = NGUITools.FindInParents<UIPanel>(w.gameObject);
+			return panel != null && !panel.IsVisible(w.transform.position);
+		}
+
+		/// <summary>An object with a collider and something that answers NGUI's touch messages.</summary>
+		static bool TakesTaps(GameObject go)
+		{
+			if (go.GetComponent<Collider>() == null) return false;
+			foreach (var b in go.GetComponents<MonoBehaviour>())
+				for (var t = b.GetType(); t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+					if (t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Any(m => TouchMessages.Contains(m.Name))) return true;
+			return false;
+		}
+
+		static readonly string[] TouchMessages = { "OnClick", "OnPress", "OnDrag", "OnSelect" };
+
+		/// <summary>The path the tap line takes: names from the scene root, "#2" for the second sibling of the same name.</summary>
+		static string PathOf(Transform t)
+		{
+			var names = new List<string>();
+			for (; t != null; t = t.parent)
+			{
+				var siblings = t.parent != null ? t.parent.Cast<Transform>() : Engine.Roots().Select(r => r.transform);
+				var same = siblings.Where(s => s.name == t.name).ToList();
+				var index = same.IndexOf(t);
+				names.Insert(0, index > 0 ? t.name + "#" + (index + 1) : t.name);
+			}
+			return string.Join("/", names);
+		}
+
+		/// <summary>The active object at a path printed by "screens" (or null).</summary>
+		static GameObject Resolve(string path)
+		{
+			IEnumerable<Transform> level = Engine.Roots().Select(r => r.transform);
+			Transform found = null;
+			foreach (var part in path.Trim().Trim('/').Split('/'))
+			{
+				var name = part;
+				var index = 1;
+				var hash = part.LastIndexOf('#');
+				int i;
+				if (hash > 0 && int.TryParse(part.Substring(hash + 1), out i)) { name = part.Substring(0, hash); index = i; }
+				found = level.Where(x => x.name == name).Skip(index - 1).FirstOrDefault();
+				if (found == null) return null;
+				level = found.Cast<Transform>();
+			}
+			return found != null && found.gameObject.activeInHierarchy ? found.gameObject : null;
+		}
+
+		// ---- the player's touch: the host is NGUI's mouse ----
+
+		/// <summary>Points at the object and presses (one frame), then releases (the next frame).</summary>
+		void Tap(string path)
+		{
+			var go = Touchable(path);
+			if (go == null) return;
+			Press(go);
+			Release();
+			Out.WriteLine("[tap] " + PathOf(go.transform));
+		}
+
+		/// <summary>"drag PATH DX DY": presses on the object, moves DX, DY screen pixels over four frames, releases.</summary>
+		void Drag(string arg)
+		{
+			var words = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			float dx = 0, dy = 0;
+			if (words.Length < 3 || !float.TryParse(words[words.Length - 2], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dx)
+				|| !float.TryParse(words[words.Length - 1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out dy))
+			{
+				Out.WriteLine("drag PATH DX DY (screen pixels)");
+				return;
+			}
+			var go = Touchable(string.Join(" ", words.Take(words.Length - 2)));
+			if (go == null) return;
+			Press(go);
+			const int steps = 4;
+			for (var i = 1; i <= steps; i++)
+			{
+				UICamera.HostOffset = new Vector2(dx, dy) * ((float)i / steps);
+				Step(1);
+			}
+			Release();
+			UICamera.HostOffset = Vector2.zero;
+			Out.WriteLine("[drag] " + PathOf(go.transform) + " by " + dx + ", " + dy);
+		}
+
+		/// <summary>"type PATH TEXT": taps the input (it takes the selection), types TEXT and Return in one frame.</summary>
+		void TypeText(string arg)
+		{
+			var words = arg.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			GameObject go = null;
+			var k = words.Length;
+			for (; k > 0 && go == null; k--) go = Resolve(string.Join(" ", words.Take(k)));
+			if (go == null || go.GetComponent<UIInput>() == null)
+			{
+				Out.WriteLine(go == null ? "type PATH TEXT: no active object at that path" : PathOf(go.transform) + " has no UIInput");
+				return;
+			}
+			var text = string.Join(" ", words.Skip(k + 1));
+			if (Touchable(PathOf(go.transform)) == null) return;
+			Press(go);
+			Release();
+			Input.inputString = text + "\n";
+			Step(1);
+			Input.inputString = "";
+			Out.WriteLine("[type] " + PathOf(go.transform) + ": " + text);
+		}
+
+		/// <summary>The object at the path, if NGUI's touch can reach it; else says why not.</summary>
+		GameObject Touchable(string path)
+		{
+			var go = Resolve(path);
+			if (go == null) { Out.WriteLine("no active object at '" + path + "' (see: screens)"); return null; }
+			if (UICamera.eventHandler == null) { Out.WriteLine("no UICamera in the scene: taps reach nothing"); return null; }
+			var col = go.GetComponent<Collider>();
+			if (col == null || !col.enabled) { Out.WriteLine(PathOf(go.transform) + " has no enabled collider: NGUI's touch does not reach it"); return null; }
+			if (UICamera.disableInput) Out.WriteLine("(input is locked: UICamera sends nothing)");
+			return go;
+		}
+
+		void Press(GameObject go)
+		{
+			UICamera.HostPointed = go;
+			UICamera.HostOffset = Vector2.zero;
+			UICamera.HostDown = true;
+			Step(1);
+		}
+
+		void Release()
+		{
+			UICamera.HostDown = false;
+			Step(1);
 		}
 	}
 }

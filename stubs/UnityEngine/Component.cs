@@ -18,6 +18,8 @@ namespace UnityEngine
 		public override string name { get { return GameObjectRef?.name; } set { if (GameObjectRef != null) GameObjectRef.name = value; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 		public bool CompareTag(string t) { return gameObject.tag == t; }
+		/// <summary>Unity 4's obsolete shortcut to the object's active state.</summary>
+		public bool active { get { return gameObject.active; } set { gameObject.active = value; } }
 
 		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }

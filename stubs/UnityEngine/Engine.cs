@@ -436,13 +436,13 @@ namespace UnityEngine.StandIn
 			if (from is Behaviour) ((Behaviour)to).SetEnabledQuiet(((Behaviour)from).enabled);
 			for (var t = from.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(Transform); t = t.BaseType)
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (t.Assembly == StubAssembly || IsSerialized(f))
+					if ((t.Assembly == StubAssembly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType)) || IsSerialized(f))
 						f.SetValue(to, MapValue(f.GetValue(from), map, 0));
 		}
 
 		internal static bool IsSerialized(FieldInfo f)
 		{
-			if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
+			if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), false);
 		}
 

@@ -240,17 +240,17 @@ namespace UnityEngine
 		public void ResetReplacementShader() { }
 		public void RenderWithShader(Shader shader, string replacementTag) { }
 
-		/// <summary>An orthographic projection through the camera's transform (perspective treated the same).</summary>
+		/// <summary>An orthographic projection through the camera's position and rotation (its scale, as in Unity, plays no part; perspective treated the same).</summary>
 		public Vector3 WorldToViewportPoint(Vector3 position)
 		{
-			var local = transform.InverseTransformPoint(position);
+			var local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
 			var h = orthographic ? orthographicSize : Mathf.Max(0.0001f, local.z) * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 			return new Vector3(local.x / (h * aspect) * 0.5f + 0.5f, local.y / h * 0.5f + 0.5f, local.z);
 		}
 		public Vector3 ViewportToWorldPoint(Vector3 p)
 		{
 			var h = orthographic ? orthographicSize : Mathf.Max(0.0001f, p.z) * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-			return transform.TransformPoint(new Vector3((p.x - 0.5f) * 2f * h * aspect, (p.y - 0.5f) * 2f * h, p.z));
+			return transform.position + transform.rotation * new Vector3((p.x - 0.5f) * 2f * h * aspect, (p.y - 0.5f) * 2f * h, p.z);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
 		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
