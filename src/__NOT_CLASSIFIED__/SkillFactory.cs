@@ -106,7 +106,7 @@ namespace ServerData
         }
     }
     
-    internal static class SkillsLiterals
+    internal static partial class SkillsLiterals
     {
         #region Literal Constants 2
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Plugins.Common;
-using Assets.Plugins.RanLib;
 using Assets.Plugins.TimeEvents;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -5,7 +5,6 @@ using System.Linq;
 using Assets.Plugins.Evolution.ClientServerCommon;
 using Assets.Plugins.Evolution.Util;
 using Evolution.Protocols.Game;
-using ServerData.Campaign;
 using ServerData;
 using Assets.Plugins.GameModel;
 

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
 using ServerData;
-using ServerData.Technology;
+using static ServerData.Technology;
 
 public class WeaponParams {
 	internal readonly ModelUnit OwnerUnit;

@@ -1,7 +1,7 @@
 using System;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
-using ServerData.Technology;
+using static ServerData.Technology;
 
 //Вторая способность оружия: ошеломляющий заряд/граната
 public class WeaponSecondAbility {

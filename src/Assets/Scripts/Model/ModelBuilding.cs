@@ -20,7 +20,6 @@ namespace Evolution.GameModel
 	using Evolution.Protocols;
 	using Evolution.Protocols.Locations;
 	using ServerData;
-	using TypeRef = ServerData.TypeRef;
 	using Yarx;
 	using Yarx.Collections;
 

@@ -7,7 +7,6 @@ using UnityEngine;
 using Yarx;
 using Yarx.Collections;
 using Assets.Plugins.TiledLocation;
-using ServerData = Evolution.Helpers.ServerPlayerData;
 
 using System.Collections.Generic;
 

@@ -54,6 +54,15 @@ public static class JsonUtils
 			foreach (var kvp in items) table[ConvertTo<int>(kvp.Key, key, _context)] = ConvertTo<int>(kvp.Value, key, _context);
 		}
 
+		/// <summary>Fills list with the objects of a JSON array (or of a JSON object's values), each made by create.</summary>
+		public void Get<T>(List<T> list, string key, FuncD<Dictionary<string, object>, T> create)
+		{
+			object v;
+			if (!_hash.TryGetValue(key, out v) || v == null) return;
+			var items = v is Dictionary<string, object> ? ((Dictionary<string, object>)v).Values : (IEnumerable)v;
+			foreach (Dictionary<string, object> item in items) list.Add(create(item));
+		}
+
 		public int GetInt(string key, int defaultValue = 0)
 		{
 			return JsonGetInt(key, _hash, defaultValue);
@@ -104,6 +113,11 @@ public static class JsonUtils
 		{
 			return defaultValue;
 		}
+	}
+
+	public static T JsonTryGet<T>(string key, Dictionary<string, object> json)
+	{
+		return JsonTryGet(key, json, default(T));
 	}
 
 	public static int JsonGetInt(string key, Dictionary<string, object> json)

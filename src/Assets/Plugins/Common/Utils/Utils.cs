@@ -129,6 +129,12 @@ namespace Assets.Plugins.Common
 			return sb.ToString();
 		}
 
+		/// <summary>The items, each as toString gives it, joined by jointSymbol.</summary>
+		public static string ParamsToString<T>(IEnumerable<T> items, FuncD<T, string> toString, string jointSymbol)
+		{
+			return string.Join(jointSymbol, items.Select(x => toString(x)).ToArray());
+		}
+
 		/// <summary>Text of a value for ToString of the data classes: null as "null", a collection as [a, b].</summary>
 		public static string ToString(object value)
 		{
@@ -160,6 +166,22 @@ namespace Assets.Plugins.Common
 		public static bool IsNonEmpty(this string text)
 		{
 			return !string.IsNullOrEmpty(text);
+		}
+
+		/// <summary>The last character of the text ('\0' for an empty text).</summary>
+		public static char LastChar(this string text)
+		{
+			return string.IsNullOrEmpty(text) ? '\0' : text[text.Length - 1];
+		}
+
+		/// <summary>The text between the first start and the next end after it; null when either is missing.</summary>
+		public static string SubstringBetween(this string text, string start, string end)
+		{
+			var from = text.IndexOf(start, StringComparison.Ordinal);
+			if (from < 0) return null;
+			from += start.Length;
+			var to = text.IndexOf(end, from, StringComparison.Ordinal);
+			return to < 0 ? null : text.Substring(from, to - from);
 		}
 
 		public static bool IsNumber(this char c)
@@ -334,7 +356,7 @@ namespace Assets.Plugins.Common
 
 		#region Collections
 
-		public static T Find<T>(IEnumerable<T> items, FuncD<T, bool> match)
+		public static T Find<T>(this IEnumerable<T> items, FuncD<T, bool> match)
 		{
 			if (items != null)
 				foreach (var item in items)
@@ -342,7 +364,7 @@ namespace Assets.Plugins.Common
 			return default(T);
 		}
 
-		public static int IndexOf<T>(IEnumerable<T> items, FuncD<T, bool> match)
+		public static int IndexOf<T>(this IEnumerable<T> items, FuncD<T, bool> match)
 		{
 			var i = 0;
 			foreach (var item in items)
@@ -492,7 +514,7 @@ namespace Assets.Plugins.Common
 		#region Server data links
 
 		/// <summary>The entry of a link id in its table; id 0 is no link. A missing entry is logged and gives null.</summary>
-		public static T GetFrom<T>(Dictionary<int, T> table, int id, string name)
+		public static T GetFrom<T>(this Dictionary<int, T> table, int id, string name)
 		{
 			if (id == 0) return default(T);
 			T value;

@@ -1,3 +1,4 @@
+using Assets.Plugins.GameModel;
 namespace Assets.Plugins.Evolution.Protocols
 {
 	/// <summary>A saved game came from the cloud; with force it is taken even if not newer than the current one.</summary>

@@ -1,5 +1,4 @@
 using Assets.Plugins.Common;
-using Assets.Plugins.Common.GameSpecific;
 using static Assets.Plugins.GameModel.ModelWarehouse;
 using Evolution.GameModel;
 using System;

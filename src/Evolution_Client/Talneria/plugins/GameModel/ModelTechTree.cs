@@ -4,7 +4,7 @@ using System.Linq;
 using Assets.Plugins.GameModel;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;
-using ServerData.Technology;
+using static ServerData.Technology;
 using UnityEngine;
 
 namespace Evolution.GameModel.Technologies

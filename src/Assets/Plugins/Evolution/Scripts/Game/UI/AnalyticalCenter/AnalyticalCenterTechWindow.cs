@@ -8,7 +8,7 @@ using Evolution.Protocols.Game;
 using Evolution.Util;
 using ServerData;
 using static ServerData.Item;
-using ServerData.Technology;
+using static ServerData.Technology;
 using UnityEngine;
 using Yarx;
 using System;
