@@ -1,7 +1,7 @@
 using System;
 using Assets.Plugins.Common;
 using Assets.Plugins.TiledLocation;
-using Assets.Plugins.TiledLocation.MaskSpaceModel;
+using static Assets.Plugins.TiledLocation.MaskSpaceModel;
 using Evolution.GameModel;
 using Yarx;
 using UnityEngine;

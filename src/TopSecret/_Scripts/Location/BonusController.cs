@@ -1,5 +1,5 @@
 using Assets.Plugins.Evolution.Util;
-using Assets.Plugins.TiledLocation.MaskSpaceModel;
+using static Assets.Plugins.TiledLocation.MaskSpaceModel;
 using Evolution.GameModel;
 using UnityEngine;
 using static Evolution.GameModel.BonusGenerator;

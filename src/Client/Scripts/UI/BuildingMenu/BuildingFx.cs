@@ -1,6 +1,6 @@
 using System;
 using Assets.Plugins.Evolution.Util;
-using Assets.Plugins.TiledLocation.MaskSpaceModel;
+using static Assets.Plugins.TiledLocation.MaskSpaceModel;
 using Evolution.Protocols.Locations;
 using Evolution.GameModel;
 using UnityEngine;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Assets.Plugins.Evolution.Util;
 using Assets.Plugins.TiledLocation;
-using Assets.Plugins.TiledLocation.MaskSpaceModel;
+using static Assets.Plugins.TiledLocation.MaskSpaceModel;
 using Evolution.GameModel.Assaults;
 using UnityEngine;
 using Yarx;

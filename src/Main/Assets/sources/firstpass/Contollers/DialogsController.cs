@@ -6,7 +6,7 @@ using System.Text;
 using Assets.Plugins.Common;
 using static Assets.Plugins.GameModel.ModelWarehouse;
 using Assets.Plugins.TiledLocation;
-using Assets.Plugins.TiledLocation.MaskSpaceModel;
+using static Assets.Plugins.TiledLocation.MaskSpaceModel;
 using Evolution;
 using Evolution.Battle.LocalServer;
 using Evolution.GameModel;

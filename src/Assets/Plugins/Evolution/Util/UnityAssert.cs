@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Evolution.Util
+namespace Assets.Plugins.Evolution.Util
 {
 	public static class UnityAssert
 	{
