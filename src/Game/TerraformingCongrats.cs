@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Assets.Plugins.GameModel;
-using Evolution.GameModel.GameCommands;
-using Evolution.Util.GameResources;
 using UnityEngine;
 using Yarx;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
-using Assets.Plugins.Locations;
 using Evolution.Protocols.Locations;
 using ServerData;
 using UnityEngine;

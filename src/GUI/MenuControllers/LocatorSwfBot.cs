@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Evolution.GameModel;
-using Evolution.LibUniSWF;
 using Yarx;
 using UnityEngine;
 

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Evolution;
 using Evolution.GameModel;
-using Evolution.LibUniSWF;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;
 using Yarx;

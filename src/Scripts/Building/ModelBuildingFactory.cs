@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
-using Assets.Plugins.ScriptableResources;
 using Assets.Plugins.TimeEvents;
 using ServerData;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Assets.Plugins.ScriptableResources;
 using ServerData;
 
 namespace Evolution.GameModel

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Assets.Plugins.Common;
-using Assets.Plugins.ScriptableResources;
 using Assets.Plugins.TimeEvents;
 using Evolution.GameModel.Technologies;
 using Evolution.Protocols;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Assets.Plugins;
 using ServerData;
-using Assets.Plugins.ScriptableResources;
 using static ServerData.Building;
 
 namespace Evolution.GameModel

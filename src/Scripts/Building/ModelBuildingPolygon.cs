@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Plugins.Common;
-using Assets.Plugins.ScriptableResources;
 using Evolution.Protocols.Locations;
 using ServerData;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using System;
 using Assets.Plugins;
-using Evolution.ClientModel.Protocols;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
 using Evolution.Protocols.Game;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Assets.Plugins.GameModel;
-using Evolution.Locations;
 using Evolution.Protocols.Locations;
 using static ServerData.Building;
 using UnityEngine;

@@ -9,13 +9,9 @@ namespace Evolution.GameModel
 	using Random   = UnityEngine.Random;
 
 	using Assets.Plugins.Common;
-	using Assets.Plugins.GameMessages;
-	using Assets.Plugins.FB;
 	using Assets.Plugins.TiledLocation;
 	using Assets.Plugins.GameModel;
-	using Assets.Plugins.GameView;
 	using Assets.Plugins.TimeEvents;
-	using Assets.Plugins.Timer;
 	using Evolution.GameModel.Technologies;
 	using Evolution.Protocols;
 	using Evolution.Protocols.Locations;

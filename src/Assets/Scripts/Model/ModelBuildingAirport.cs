@@ -12,7 +12,6 @@ namespace Evolution.GameModel
 	using ServerData;
   	using Assets.Plugins.Common;
 	using Assets.Plugins.GameModel;
-	using Assets.Plugins.Timer;
 	using Assets.Plugins.TimeEvents;
 
     sealed class ModelBuildingAirportEvent : Command

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Evolution.CSSharp;
 using Evolution.GameModel;
 using Evolution.Protocols;
 using Evolution.Protocols.Game;
@@ -9,7 +8,6 @@ using UnityEngine;
 using Yarx;
 using Yarx.Collections;
 using Assets.Plugins.GameModel;
-using Assets.EvlenoCSSharp;
 
 namespace Evolution.GameModel
 {

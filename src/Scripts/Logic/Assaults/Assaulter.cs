@@ -11,7 +11,6 @@ using Evolution.GameModel;
 using Evolution.GameModel.Assaults;
 using Assets.Plugins.TiledLocation;
 
-using ServerData = Evolution.Helpers.ServerPlayerData;
 
 
 namespace Evolution.GameModel.Assaults

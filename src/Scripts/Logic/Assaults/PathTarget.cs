@@ -1,5 +1,4 @@
 using System;
-using Evolution.Helpers;
 
 using UnityEngine;
 

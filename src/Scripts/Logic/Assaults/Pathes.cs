@@ -1,13 +1,11 @@
 using System;
 using Evolution;
-using Evolution.Helpers;
 
 using UnityEngine;
 
 using Yarx;
 using Yarx.Collections;
 using Assets.Plugins.TiledLocation;
-using ServerData = Evolution.Helpers.ServerPlayerData;
 
 using System.Collections.Generic;
 

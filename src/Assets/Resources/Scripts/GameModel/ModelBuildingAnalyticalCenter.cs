@@ -7,10 +7,8 @@ using System.Collections.Generic;
 using ServerData;
 using Evolution.Protocols.Locations;
 using Assets.Plugins.TimeEvents;
-using Evolution.LocationUnits;
 using Assets.Plugins.GameModel;
 using static Assets.Plugins.GameModel.ModelWarehouse;
-using Evolution.GameModel.Characters;
 
 namespace Evolution.GameModel
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
-using Evolution.GameModel.Characters;
 
 namespace Evolution.GameModel
 {

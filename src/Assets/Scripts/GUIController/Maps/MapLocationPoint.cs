@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections;
 
-using Evolution.Protocols.Profile;
 
 using Assets.Plugins.Evolution.GUI.Location;
 

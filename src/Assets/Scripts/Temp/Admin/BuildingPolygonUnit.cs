@@ -1,7 +1,5 @@
 using System.Collections;
 using Assets.Plugins;
-using Assets.Plugins.Data;
-using Assets.Plugins.Evolution.Prefabs.Chars;
 using Assets.Plugins.Evolution.Protocols.GUICommands;
 using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;

@@ -1,7 +1,6 @@
 using System;
 using Assets.Plugins.Evolution.GUI.Location;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ModelCore;
 using ServerData;
 using UnityEngine;
 using BuildingType = Evolution.GameModel.BuildingType;

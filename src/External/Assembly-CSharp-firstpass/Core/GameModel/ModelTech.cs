@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Plugins.Common;
-using Assets.Plugins.Gui;
-using Evolution.GameModel.Dominators;
 using Evolution.Protocols.Game;
-using Evolution.GameModel.Temple;
 using UnityEngine;
 
 namespace Evolution.GameModel.Technologies

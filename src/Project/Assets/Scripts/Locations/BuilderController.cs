@@ -1,10 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Evolution.Protocols.Buildings;
-using Evolution.Protocols.Builder;
 using Evolution.Protocols.Locations;
 using Evolution.Protocols;
-using Evolution.Models;
 
 namespace Evolution.GameModel
 {

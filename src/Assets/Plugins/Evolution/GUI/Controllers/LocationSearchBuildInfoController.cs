@@ -1,14 +1,10 @@
 using UnityEngine;
 using System;
-using Assets.Plugins.Evolution.Classes;
 using Assets.Plugins.Evolution.GUI.Location;
 using Assets.Plugins.Evolution.Util;
-using Assets.Plugins.GameModel.Hero;
-using Assets.Plugins.GameModel.Locations;
 using Evolution.GameModel.Inventory;
 using Evolution.Util;
 using Ext = Assets.Plugins.Evolution.Util.Extensions;
-using Evolution.GameModel.Hero;
 using Yarx;
 
 public class LocationSearchBuildInfoController : MonoBehaviour

@@ -3,7 +3,6 @@ using Assets.Plugins.GameModel;
 using Evolution.Protocols;
 using Evolution.Util;
 using System;
-using Assets.Plugins.GameModel.Locations;
 using UnityEngine;
 using Yarx;
 

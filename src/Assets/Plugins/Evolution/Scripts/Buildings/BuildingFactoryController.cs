@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using Assets.Plugins.Evolution.Audio;
 using Assets.Plugins.Evolution.Logging;
-using Assets.Plugins.Evolution.Metrics;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.GameModel.Buildings;
-using Assets.Plugins.UiModel;
 using Evolution.GameModel;
 
 using ServerData;

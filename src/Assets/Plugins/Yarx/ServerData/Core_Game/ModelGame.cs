@@ -43,7 +43,6 @@ using Evolution.Protocols.Battle.AI;
 using ServerData.Battle;
 using Evolution.GameModel.Ordeals;
 using Evolution.GameModel.Instances;
-using Evolution.GameModel.Instances.Chapter;
 using Assets.Plugins.Evolution.Protocols.Questing;
 using GameStory = global::GameStory;
 using PersistId = global::PersistId;

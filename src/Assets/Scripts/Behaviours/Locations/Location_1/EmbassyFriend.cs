@@ -2,8 +2,6 @@ using System;
 using static Assets.Plugins.GameModel.Constants;
 using Evolution;
 using Evolution.GameModel;
-using Evolution.GameModel.Locations.Zones.Buildings;
-using Evolution.GUI;
 using Evolution.Protocols.Locations;
 using Evolution.Util;
 using UnityEngine;

@@ -1,7 +1,5 @@
 using Evolution;
 using Evolution.GameModel;
-using Evolution.GameModel.Locations.Zones.Buildings;
-using Evolution.GUI;
 using Evolution.Protocols.Locations;
 using Evolution.Util;
 using UnityEngine;

@@ -156,7 +156,7 @@ public class SwfBot : MonoBehaviour, ILocationActor
     {
         if (_botModel == null || _botModel.PathfinderLink.MaskData != Data.Mask)
         {
-            var pf = new Pathfinder(Data.Mask);
+            var pf = new Pathfinder(Data.Mask, false);
             _botModel = new BotModel(Assets.Plugins.TiledLocation.MaskSpaceModel.Location, pf, DefaultDirection);
         }
 

@@ -1,7 +1,6 @@
 using System;
 using Assets.Plugins.Common;
 using Evolution.GameModel.Quests;
-using Evolution.GameModel.Quests.Gui;
 using Evolution.Protocols;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Evolution.GameModel.Quests;
-using Evolution.GameModel.Quests.Gui;
 using Evolution.Protocols;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;

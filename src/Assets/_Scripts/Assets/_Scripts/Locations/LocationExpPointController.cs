@@ -1,7 +1,6 @@
 using Evolution.GameModel;
 using Evolution.GameModel.LocationExplorer;
 using Evolution.Util;
-using Evolution.Util.Events;
 using Assets.Plugins.TiledLocation;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System;
-using Evolution.Exceptions;
 using Evolution.GameModel.Quests;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using System.Collections;
-using Evolution.MainAndBattle.GUI;
 using UnityEngine;
 
 public class WorldController : MonoBehaviour

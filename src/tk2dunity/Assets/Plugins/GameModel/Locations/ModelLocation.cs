@@ -11,10 +11,8 @@ namespace Evolution.GameModel {
   using Evolution.Battle.LocalServer;
   using Assets.Plugins.Common;
   using Assets.Plugins.GameModel;
-  using Assets.Plugins.GUI.TiledLocation;
   using Assets.Plugins.TiledLocation;
   using Evolution.GameModel.Assaults;
-  using Evolution.GameModel.NpcGifts;
   using Evolution.Protocols;
   using Evolution.Protocols.Battle;
   using Evolution.Protocols.Locations;

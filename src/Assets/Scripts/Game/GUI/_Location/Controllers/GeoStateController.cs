@@ -5,7 +5,6 @@ using Assets.Plugins.Evolution.GUI.Location;
 using Assets.Plugins.GameModel;
 
 using GamePoint = Evolution.GameModel.LocationExplorer.GamePoint;
-using Evolution.GameModel.ExplorerHUD;
 
 using Evolution.Util;
 

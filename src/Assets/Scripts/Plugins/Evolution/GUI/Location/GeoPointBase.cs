@@ -1,12 +1,8 @@
 using UnityEngine;
 using Evolution;
-using Evolution.Unity;
-using Evolution.DataLib;
-using Evolution.Resources;
 using Evolution.GameModel;
 using static Evolution.GameModel.ModelGlobe;
 using Evolution.Util;
-using Evolution.Units;
 using Év = Evolution;
 
 public abstract class GeoPointBase : MonoBehaviour

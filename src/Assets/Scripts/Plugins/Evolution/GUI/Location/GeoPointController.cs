@@ -1,13 +1,9 @@
 using UnityEngine;
 using System;
 using Evolution;
-using Evolution.Unity;
-using Evolution.DataLib;
-using Evolution.Resources;
 using Evolution.GameModel;
 using static Evolution.GameModel.ModelGlobe;
 using Evolution.Util;
-using Evolution.Units;
 using Év = Evolution;
 
 public class GeoPointController : GeoPointBase

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Evolution.ContentSwitcher;
 using Evolution;
 using Evolution.GameModel;
 using ServerData;
-using Evolution.GameModel.Building;
 using Evolution.Util;
 using Yarx;
 using Yarx.Collections;

@@ -1,9 +1,7 @@
 using System;
 using Evolution;
-using Evolution.ContentSwitcher;
 using Evolution.GameModel;
 using UnityEngine;
-using Evolution.GameModel.Building;
 using Evolution.Protocols.Locations;
 using ServerData;
 

@@ -1,4 +1,3 @@
-using Evolution.GameModel.ModelAlien;
 using ServerData;
 using UnityEngine;
 

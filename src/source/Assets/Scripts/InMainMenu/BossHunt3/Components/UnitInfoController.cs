@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Evolution.GameModel;
-using Evolution.GameModel.ModelAlien;
 using Evolution.Protocols;
 using ServerData;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Evolution.GameModel;
-using Evolution.Parse;
 using Evolution.Protocols.Locations;
 using Evolution.Protocols.PVP;
 using UnityEngine;

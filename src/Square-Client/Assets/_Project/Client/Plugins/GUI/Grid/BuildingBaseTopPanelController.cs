@@ -1,7 +1,6 @@
 using UnityEngine;
 using Yarx;
 using Evolution.GameModel;
-using Evolution.GameModel.Building;
 
 public class BuildingBaseTopPanelController : MonoBehaviour
 {
