@@ -49,8 +49,8 @@ public class TerraformingCongrats : MonoBehaviour {
         BackTexture.uvRect = uvRect;
     }
 
-    private void OnGUISwitch(GUISwitch obj) {
-        if (obj.Next != GUIType.WholeSectorTerraformed) {
+    private void OnGUISwitch(GUISwitch msg) {
+        if (msg.Next != GUIType.WholeSectorTerraformed) {
             return;
         }
 

@@ -20,7 +20,6 @@ using UnityEngine;
 using Yarx;
 using Constants = Assets.Plugins.GameModel.Constants;
 using Random = UnityEngine.Random;
-using ServerData = Evolution.GameModel.ServerData;
 
 public class GlobeUIController : MonoBehaviour
 {

@@ -26,7 +26,7 @@ namespace Evolution.GameModel
 		internal ModelDominion(ModelLocation location)
 		{
 			Location = location;
-			Timer = TimeEvents.Main.CreateNonInternetTimeEvent();
+			Timer = global::Assets.Plugins.TimeEvents.Main.CreateNonInternetTimeEvent();
 			Invalidate();
 
 			_subscriptions = new CompositeDisposable
@@ -178,7 +178,7 @@ namespace Evolution.GameModel
 		/// the map holds now, a dominator captures one free terraformed location of the map (up to SettingsDominion.MaxLevel
 		/// of the player, when set).
 		/// </summary>
-		public static bool TryStartDominator(ModelMap map)
+		internal static bool TryStartDominator(ModelMap map)
 		{
 			var settings = ModelGame.I.ServerData.SettingsDominion;
 			if (map == null || settings == null || settings.Probs == null)

@@ -126,7 +126,7 @@ namespace Evolution.GameModel {
 		
 		public void Shot() {
 			if (Target != null) {
-				if (Target.Damage(DPS*ShotInterval/1000f)) {
+				if (Target.Damage(DPS*ShotInterval/1000f, false)) {
 					CheckTarget();
 				}
 			}

@@ -18,7 +18,7 @@ namespace Evolution.GameModel.Instances
 		{
 			Owner = owner;
 			Data = data;
-			Cooldown = TimeEvents.Main.CreateNonInternetTimeEvent();
+			Cooldown = global::Assets.Plugins.TimeEvents.Main.CreateNonInternetTimeEvent();
 			if (data.MissionChain != null)
 			{
 				foreach (var mission in data.MissionChain.Missions)

@@ -52,6 +52,12 @@ namespace Assets.Plugins.TiledLocation
 			return coord != null && GetTile(coord.Item1, coord.Item2);
 		}
 
+		/// <summary>The zone has no tile.</summary>
+		public bool Empty()
+		{
+			return targets.Count == 0;
+		}
+
 		public bool ContainsCoord(Tuple<int, int> coord)
 		{
 			return GetTile(coord);

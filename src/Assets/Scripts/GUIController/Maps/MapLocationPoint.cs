@@ -546,7 +546,7 @@ public class MapLocationPoint : MonoBehaviour
         if (Building != null)
         {
             var buildingPos = LocationMapController.I.GetBuildingPos(Building);
-            LocationMapController.I.MoveCamera(buildingPos, withAnim:true);
+            LocationMapController.I.MoveCamera(buildingPos, false);
         }
 
         if (ModelGame.I.CurrentLocation != Location)

@@ -16,7 +16,7 @@ namespace Evolution.GameModel
 
 		internal readonly ModelLocation Location;
 
-		public AnomalyGenerator(ModelLocation location)
+		internal AnomalyGenerator(ModelLocation location)
 		{
 			Location = location;
 		}

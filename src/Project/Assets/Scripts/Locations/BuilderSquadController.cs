@@ -32,7 +32,7 @@ namespace Evolution.GameModel
 
 		public class SquadSlot
 		{
-			public ModelBuilding Building;
+			internal ModelBuilding Building;
 			public SlotStatus Status = SlotStatus.Free;
 			public ProcessType Type;
 		}
@@ -61,7 +61,7 @@ namespace Evolution.GameModel
 		/// True (and a slot taken for the building's process) when a squad is free; else offers to buy a squad,
 		/// or says that all squads are at work, at the sender.
 		/// </summary>
-		public bool IsFreeSlotAvaliable(GameObject sender, ModelBuilding building, ProcessType type)
+		internal bool IsFreeSlotAvaliable(GameObject sender, ModelBuilding building, ProcessType type)
 		{
 			var game = ModelGame.I;
 			if (game.BuildSquadInWork < game.BuildSquadCount)

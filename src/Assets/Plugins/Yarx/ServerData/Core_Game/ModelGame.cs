@@ -5,7 +5,6 @@ using MiniJSON;
 using ServerData;
 using System.Linq;
 using Evolution.GameModel;
-using ServerData = global::ServerData;
 using Func = System.Func<ServerData.Storage>;
 using Yarx;
 using Yarx.Collections;

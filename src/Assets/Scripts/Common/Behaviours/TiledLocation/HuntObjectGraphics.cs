@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using pumpkin.display;
 using UnityEngine;
 using Yarx.Subjects;
@@ -39,6 +40,38 @@ namespace Assets.Plugins.TiledLocation
 			TurnOnChan.OnNext(false);
 		}
 
+		/// <summary>How many bot graphics use each swf file.</summary>
+		private static readonly Dictionary<string, int> _swfUsers = new Dictionary<string, int>();
+
+		public static int GetSwfUsers(string swfPath)
+		{
+			int count;
+			return swfPath != null && _swfUsers.TryGetValue(swfPath, out count) ? count : 0;
+		}
+
+		/// <summary>Forgets the swf use counts (the swf cache is dropped with them).</summary>
+		public static void ClearCounters()
+		{
+			_swfUsers.Clear();
+		}
+
+		private static void CountUser(string swfPath, int delta)
+		{
+			if (string.IsNullOrEmpty(swfPath))
+			{
+				return;
+			}
+			int count = GetSwfUsers(swfPath) + delta;
+			if (count > 0)
+			{
+				_swfUsers[swfPath] = count;
+			}
+			else
+			{
+				_swfUsers.Remove(swfPath);
+			}
+		}
+
 		private MovieClipBehaviour _swf;
 		private Transform _holder;
 		private State _state;
@@ -51,8 +84,23 @@ namespace Assets.Plugins.TiledLocation
 			SetDefaults(direction);
 		}
 
+		private string _swfPath;
+
 		/// <summary>The swf file of the bot.</summary>
-		public string SwfPath { get; set; }
+		public string SwfPath
+		{
+			get { return _swfPath; }
+			set
+			{
+				if (_swfPath == value)
+				{
+					return;
+				}
+				CountUser(_swfPath, -1);
+				_swfPath = value;
+				CountUser(_swfPath, 1);
+			}
+		}
 
 		/// <summary>Where in its animation (0..1) the clip starts, so that a group does not step in time.</summary>
 		public float AnimFrameOffset { get; set; }
@@ -137,6 +185,7 @@ namespace Assets.Plugins.TiledLocation
 			{
 				_swf.movieClip.stopAll();
 			}
+			SwfPath = null;
 			_swf = null;
 			_holder = null;
 		}

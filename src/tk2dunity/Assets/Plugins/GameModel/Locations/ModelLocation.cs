@@ -10,6 +10,7 @@ namespace Evolution.GameModel {
 
   using Evolution.Battle.LocalServer;
   using Assets.Plugins.Common;
+  using Common = Assets.Plugins.Common;
   using Assets.Plugins.GameModel;
   using Assets.Plugins.TiledLocation;
   using Evolution.GameModel.Assaults;

@@ -477,7 +477,7 @@ public class PolygonPopupController : ModalControllerBase
 		}
 		if (Bot != null)
 		{
-			Bot.Recruit();
+			Bot.Recruit(transform);
 			return;
 		}
 		if (Workshop != null)
@@ -498,7 +498,7 @@ public class PolygonPopupController : ModalControllerBase
 					var bfx = LocationMapController.I.GetBuildingFxByBuildingId(dis[0].Building.Id);
 					if (bfx)
 					{
-						LocationMapController.I.MoveCamera(bfx.transform.localPosition);
+						LocationMapController.I.MoveCamera(bfx.transform.localPosition, false);
 						VoiceController.I.ProcessComputerEvent(ServerData.SoundProfileEntry.EventE.BuildingNowAvailable);
 					}
 				}
@@ -521,11 +521,11 @@ public class PolygonPopupController : ModalControllerBase
 		{
 			if (Building.IsRepairState)
 			{
-				Building.CompleteRepair();
+				Building.CompleteRepair(transform);
 			}
 			else
 			{
-				Building.StartRepair();
+				Building.StartRepair(transform);
 			}
 			return;
 		}

@@ -252,7 +252,7 @@ public class BuildingWindowController : MonoBehaviour
         else
         {
             var b = ModelGame.I.CurrentShownBuilding;
-            LocationMapController.PushBuildingScreen(b);
+            LocationMapController.PushBuildingScreen(b, false);
         }
     }
 
