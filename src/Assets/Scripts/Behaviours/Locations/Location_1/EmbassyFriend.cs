@@ -61,7 +61,7 @@ public class EmbassyFriend : MonoBehaviour
         if (Friend.WinsMaxium)
         {
             ModelBuildingEmbassy.TakeBonusFriendResultE result = Owner.Building.TakeBonusFriend(Friend, sender.transform);
-            if (result == ModelBuildingEmbassy.TakeBonusFriendResultE.Ok)
+            if (result == ModelBuildingEmbassy.TakeBonusFriendResultE.Success)
             {
                 Invalidate();
             }

@@ -168,7 +168,7 @@ namespace Evolution.GameModel.LocationExplorer
         public void UnlockExpPoints(bool value)
         {
             UnlockedExpPoints = value;
-            CommandsStreams.Main.OnNext(new LocationModelChanged(Location, LocationModelChanged.ChangeE.Unknown));
+            CommandsStreams.Main.OnNext(new LocationModelChanged(Location, LocationModelChanged.ChangeE.Unknown, null));
         }
 
         public bool UnlockedExpPoints { get; private set; }

@@ -645,7 +645,7 @@ namespace Evolution.GameModel {
             VideoStarted = false;
             DoTerraform();
 
-            CommandsStreams.Main.OnNext(new LocationModelChanged(location: this, change: LocationModelChanged.ChangeE.Terraform, takenTuples: take.OriginalTakeTupleArray));
+            CommandsStreams.Main.OnNext(new LocationModelChanged(location: this, change: LocationModelChanged.ChangeE.Terraform, price: take.OriginalTakeTupleArray));
 
             Common.UnityApi.IncrementAchievement(Common.UnityApi.Achievements.Terraforming);
           }
@@ -887,7 +887,7 @@ namespace Evolution.GameModel {
       CommandsStreams.Main.OnNext(new LocationModelChanged(
         location: this,
         change: change,
-        takenTuples: null));
+        price: null));
     }
 
     #endregion

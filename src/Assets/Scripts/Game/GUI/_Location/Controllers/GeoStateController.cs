@@ -101,8 +101,8 @@ public class GeoStateController : MonoBehaviour
             {
                 Indicator.gameObject.SetActive(true);
                 StateSprite.atlas = ItemsAtlas;
-                BuildingIconController.SetRadialIndicator(StateSprite, IndicatorBar, IndicatorBar, IndicatorBg, Building.ResMining.ResItem, progressFill: true,
-                                                          value: Building.ResMining.ResAmount, valueMax: Building.ResMining.ResCapacity, bgScaleMagnitude: 36f);
+                BuildingIconController.SetRadialIndicator(StateSprite, IndicatorBar, IndicatorBar, IndicatorBg, Building.ResMining.ResItem, true,
+                                                          Building.ResMining.ResAmount, Building.ResMining.ResCapacity, 36f);
                 StartIconAnim(Building.ResMining.ResFullness >= 1);
             }
         }
