@@ -50,4 +50,14 @@ public class TiledLocationTests
 		}
 		Assert.Equal(5 + 6 + 6 + 1, path.Count);
 	}
+
+	[Fact]
+	public void PathfinderGoesDiagonallyWithoutOrthoMovement()
+	{
+		var mask = new TileDataParser(LocationFile("open", 6, (x, y) => true)).MaskDatas[0];
+		var path = new List<Tuple<int, int>>();
+		new Pathfinder(mask, false).GetPath(path, Tuple.Create(0, 0), Tuple.Create(4, 4));
+
+		Assert.Equal(new[] { Tuple.Create(0, 0), Tuple.Create(1, 1), Tuple.Create(2, 2), Tuple.Create(3, 3), Tuple.Create(4, 4) }, path);
+	}
 }

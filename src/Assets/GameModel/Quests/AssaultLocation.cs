@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ServerData;
+using static Evolution.GameModel.ModelGlobe;
 using Random = UnityEngine.Random;
 using UnityEngine;
 

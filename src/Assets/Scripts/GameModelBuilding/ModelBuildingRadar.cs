@@ -7,7 +7,6 @@ using static ServerData.Building;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
-using Locator = Evolution.Locations.Locator;
 using Random = UnityEngine.Random;
 
 namespace Evolution.GameModel {
