@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Assets.Plugins.GameModel;
-using Evolution.GameModel.GameCommands;
-using Evolution.Util.GameResources;
 using UnityEngine;
 using Yarx;
 
@@ -51,8 +49,8 @@ public class TerraformingCongrats : MonoBehaviour {
         BackTexture.uvRect = uvRect;
     }
 
-    private void OnGUISwitch(GUISwitch obj) {
-        if (obj.Next != GUIType.WholeSectorTerraformed) {
+    private void OnGUISwitch(GUISwitch msg) {
+        if (msg.Next != GUIType.WholeSectorTerraformed) {
             return;
         }
 

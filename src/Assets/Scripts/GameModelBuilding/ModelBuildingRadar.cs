@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Assets.Plugins.GameModel;
-using Evolution.Locations;
 using Evolution.Protocols.Locations;
 using static ServerData.Building;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
-using Locator = Evolution.Locations.Locator;
 using Random = UnityEngine.Random;
 
 namespace Evolution.GameModel {

@@ -1,6 +1,5 @@
 using System;
 using Evolution;
-using Evolution.Helpers;
 
 using UnityEngine;
 

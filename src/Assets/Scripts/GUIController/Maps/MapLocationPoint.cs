@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections;
 
-using Evolution.Protocols.Profile;
 
 using Assets.Plugins.Evolution.GUI.Location;
 
@@ -547,7 +546,7 @@ public class MapLocationPoint : MonoBehaviour
         if (Building != null)
         {
             var buildingPos = LocationMapController.I.GetBuildingPos(Building);
-            LocationMapController.I.MoveCamera(buildingPos, withAnim:true);
+            LocationMapController.I.MoveCamera(buildingPos, false);
         }
 
         if (ModelGame.I.CurrentLocation != Location)

@@ -38,7 +38,6 @@ using Evolution.Protocols.Battle.LocalServer;
 using Evolution.Protocols.Battle.AI;
 using Evolution.GameModel.Ordeals;
 using Evolution.GameModel.Instances;
-using Evolution.GameModel.Instances.Chapter;
 using Assets.Plugins.Evolution.Protocols.Questing;
 using GameStory = global::GameStory;
 using PersistId = global::PersistId;

@@ -2,8 +2,6 @@ using System;
 using static Assets.Plugins.GameModel.Constants;
 using Evolution;
 using Evolution.GameModel;
-using Evolution.GameModel.Locations.Zones.Buildings;
-using Evolution.GUI;
 using Evolution.Protocols.Locations;
 using Evolution.Util;
 using UnityEngine;
@@ -63,7 +61,7 @@ public class EmbassyFriend : MonoBehaviour
         if (Friend.WinsMaxium)
         {
             ModelBuildingEmbassy.TakeBonusFriendResultE result = Owner.Building.TakeBonusFriend(Friend, sender.transform);
-            if (result == ModelBuildingEmbassy.TakeBonusFriendResultE.Ok)
+            if (result == ModelBuildingEmbassy.TakeBonusFriendResultE.Success)
             {
                 Invalidate();
             }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Evolution.GameModel.Quests;
-using Evolution.GameModel.Quests.Gui;
 using Evolution.Protocols;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;
@@ -169,7 +168,7 @@ namespace Evolution.GameModel.LocationExplorer
         public void UnlockExpPoints(bool value)
         {
             UnlockedExpPoints = value;
-            CommandsStreams.Main.OnNext(new LocationModelChanged(Location, LocationModelChanged.ChangeE.Unknown));
+            CommandsStreams.Main.OnNext(new LocationModelChanged(Location, LocationModelChanged.ChangeE.Unknown, null));
         }
 
         public bool UnlockedExpPoints { get; private set; }

@@ -10,11 +10,10 @@ namespace Evolution.GameModel {
 
   using Evolution.Battle.LocalServer;
   using Assets.Plugins.Common;
+  using Common = Assets.Plugins.Common;
   using Assets.Plugins.GameModel;
-  using Assets.Plugins.GUI.TiledLocation;
   using Assets.Plugins.TiledLocation;
   using Evolution.GameModel.Assaults;
-  using Evolution.GameModel.NpcGifts;
   using Evolution.Protocols;
   using Evolution.Protocols.Battle;
   using Evolution.Protocols.Locations;
@@ -646,7 +645,7 @@ namespace Evolution.GameModel {
             VideoStarted = false;
             DoTerraform();
 
-            CommandsStreams.Main.OnNext(new LocationModelChanged(location: this, change: LocationModelChanged.ChangeE.Terraform, takenTuples: take.OriginalTakeTupleArray));
+            CommandsStreams.Main.OnNext(new LocationModelChanged(location: this, change: LocationModelChanged.ChangeE.Terraform, price: take.OriginalTakeTupleArray));
 
             Common.UnityApi.IncrementAchievement(Common.UnityApi.Achievements.Terraforming);
           }
@@ -888,7 +887,7 @@ namespace Evolution.GameModel {
       CommandsStreams.Main.OnNext(new LocationModelChanged(
         location: this,
         change: change,
-        takenTuples: null));
+        price: null));
     }
 
     #endregion
