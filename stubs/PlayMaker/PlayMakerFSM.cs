@@ -18,6 +18,7 @@ public class PlayMakerFSM : MonoBehaviour
 
 	public Fsm Fsm { get { return fsm; } }
 	public string FsmName { get { return fsm.Name; } set { fsm.Name = value; } }
+	public string ActiveStateName { get { return fsm.ActiveStateName; } }
 	public FsmVariables FsmVariables { get { return fsm.Variables; } }
 
 	void Awake()

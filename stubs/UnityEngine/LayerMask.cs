@@ -6,5 +6,13 @@ namespace UnityEngine
 		public int value { get; set; }
 		public static implicit operator int(LayerMask mask) { return mask.value; }
 		public static implicit operator LayerMask(int intVal) { return new LayerMask { value = intVal }; }
+
+		/// <summary>
+		/// Unity's built-in layers (0-7), then the project's own from 8 (the names the game asks for); a name
+		/// the project does not define is -1, as in Unity.
+		/// </summary>
+		static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
+			"GUI_01", "Unit", "UnitController", "LaserSight", "ObjectRenderLayer" };
+		public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : System.Array.IndexOf(Names, layerName); }
 	}
 }

@@ -40,6 +40,13 @@ namespace pumpkin.display
 			return child;
 		}
 
+		public void removeAllChildren()
+		{
+			foreach (var child in _children)
+				child.parent = null;
+			_children.Clear();
+		}
+
 		/// <summary>The child at the index, if it is a T; else null.</summary>
 		public T getChildAt<T>(int index) where T : DisplayObject
 		{

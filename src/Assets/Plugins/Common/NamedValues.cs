@@ -69,6 +69,13 @@ namespace Assets.Plugins.Common
 			_values.Clear();
 		}
 
+		/// <summary>Takes all the values of other in place of its own (a loaded save's).</summary>
+		public void ReplaceFrom(NamedValues other)
+		{
+			_values.Clear();
+			foreach (var kvp in other._values) _values[kvp.Key] = kvp.Value;
+		}
+
 		public IEnumerator<KeyValuePair<string, object>> GetEnumerator()
 		{
 			return _values.GetEnumerator();

@@ -7,7 +7,7 @@ using static Evolution.GameModel.ModelLocation;
 
 using Evolution.Protocols.Game;
 
-using Evolution.Util;
+using Assets.Plugins.Evolution.Util;
 
 using UnityEngine;
 using Debug = UnityEngine.Debug;

@@ -4,7 +4,7 @@ using Assets.Plugins.Common;
 /// <summary>Invariant checks: a broken one throws with its text and the values given.</summary>
 public static class Invs
 {
-	public static void Inv(bool condition, string text, params object[] values)
+	public static void Inv(this bool condition, string text, params object[] values)
 	{
 		if (!condition) throw new InvalidOperationException("Invariant failed: " + text + " " + Utils.ParamsToString(values));
 	}

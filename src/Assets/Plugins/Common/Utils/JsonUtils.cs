@@ -184,9 +184,25 @@ public static class JsonUtils
 	}
 
 	/// <summary>The array at key, null when json or the key is missing.</summary>
-	public static List<object> GetList(Dictionary<string, object> json, string key)
+	public static List<object> GetList(this Dictionary<string, object> json, string key)
 	{
 		return JsonTryGet<List<object>>(key, json, null);
+	}
+
+	/// <summary>The text at key, null when json or the key is missing (the arguments of an outside answer).</summary>
+	public static string GetStr(this Dictionary<string, object> json, string key)
+	{
+		return JsonGet(key, json, (string)null);
+	}
+
+	/// <summary>The objects of the array at key, empty when json or the key is missing.</summary>
+	public static List<Dictionary<string, object>> GetArr(this Dictionary<string, object> json, string key)
+	{
+		var res = new List<Dictionary<string, object>>();
+		var items = GetList(json, key);
+		if (items != null)
+			foreach (var item in items) res.Add((Dictionary<string, object>)item);
+		return res;
 	}
 
 	public static T Get<T>(Dictionary<string, object> json, string key)

@@ -395,6 +395,23 @@ namespace Assets.Plugins.Common
 			return items.Select(x => convert(x)).ToArray();
 		}
 
+		public static List<T> MakeList<T>(this IEnumerable<T> items)
+		{
+			return new List<T>(items);
+		}
+
+		/// <summary>A new list of the items that match.</summary>
+		public static List<T> MakeList<T>(this IEnumerable<T> items, FuncD<T, bool> match)
+		{
+			return items.Where(x => match(x)).ToList();
+		}
+
+		/// <summary>A new list of the items, each as convert gives it.</summary>
+		public static List<TResult> MakeList<T, TResult>(this IEnumerable<T> items, FuncD<T, TResult> convert)
+		{
+			return items.Select(x => convert(x)).ToList();
+		}
+
 		public static int Sum<T>(IEnumerable<T> items, FuncD<T, int> value)
 		{
 			var sum = 0;
@@ -555,6 +572,12 @@ namespace Assets.Plugins.Common
 			obj = null;
 		}
 
+		/// <summary>Disposes the subscriptions (none when null); a disposed CompositeDisposable drops what is added later.</summary>
+		public static void DisposeAndSetNull(this Yarx.CompositeDisposable subscriptions)
+		{
+			if (subscriptions != null) subscriptions.Dispose();
+		}
+
 		public static void CallDisposeForeach<T>(this IEnumerable<T> items) where T : IDisposable
 		{
 			if (items == null) return;
@@ -578,6 +601,34 @@ namespace Assets.Plugins.Common
 			var res = Resources.Load(path);
 			if (res == null) LogWarning("LoadResource: not found", path);
 			return res;
+		}
+
+		public static Object LoadResource(string path, Type type)
+		{
+			var res = Resources.Load(path, type);
+			if (res == null) LogWarning("LoadResource: not found", path, type.Name);
+			return res;
+		}
+
+		/// <summary>Shows the sprite named spriteName of the sprite's atlas, sized to it in pixels when makePixelPerfect.</summary>
+		public static void SetSprite(this UISprite sprite, string spriteName, bool makePixelPerfect = true)
+		{
+			sprite.spriteName = spriteName;
+			if (makePixelPerfect) sprite.MakePixelPerfect();
+		}
+
+		/// <summary>Stretches the sprite over the whole screen (a window's background).</summary>
+		public static void StretchScreenSprite(UISprite sprite)
+		{
+			sprite.transform.localScale = new Vector3(UICamera.ScreenWidth2D, UICamera.ScreenHeight2D, 1f);
+		}
+
+		/// <summary>The first of the atlases that holds a sprite named spriteName, null when none does.</summary>
+		public static UIAtlas GetAtlasWithSprite(this UIAtlas[] atlases, string spriteName)
+		{
+			foreach (var atlas in atlases)
+				if (atlas != null && atlas.GetSprite(spriteName) != null) return atlas;
+			return null;
 		}
 
 		/// <summary>

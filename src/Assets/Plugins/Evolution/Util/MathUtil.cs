@@ -9,6 +9,12 @@ namespace Assets.Plugins.Evolution.Util
 			return Mathf.RoundToInt(value);
 		}
 
+		/// <summary>The same point but for float error (each coordinate within Unity's epsilon of the other's).</summary>
+		public static bool Eqv(this Vector3 a, Vector3 b)
+		{
+			return Mathf.Approximately(a.x, b.x) && Mathf.Approximately(a.y, b.y) && Mathf.Approximately(a.z, b.z);
+		}
+
 		/// <summary>The point on whole units (pixel-exact positions of the interface).</summary>
 		public static Vector3 RoundToInt(this Vector3 value)
 		{

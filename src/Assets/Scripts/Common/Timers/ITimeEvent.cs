@@ -35,7 +35,9 @@ namespace Assets.Plugins.TimeEvents
 		/// </summary>
 		bool EatTime(TimeSpan time, bool isFaster = true);
 		string GetSerializationString();
-		/// <summary>Restores a countdown from GetSerializationString (done when empty); pushNotification schedules its push again.</summary>
-		void StartFromSerializationString(string data, bool pushNotification = true);
+		/// <summary>Restores a countdown from GetSerializationString (done when empty); for a string about the work its push is scheduled again.</summary>
+		void StartFromSerializationString(string data, bool isSerializationStringAboutTheWork = true);
+		/// <summary>Forgets its push: none is scheduled for it from now on.</summary>
+		void RemoveNotificationData();
 	}
 }

@@ -150,7 +150,7 @@ namespace Assets.Plugins.TimeEvents
 				+ _pausedAt.Ticks.ToString(CultureInfo.InvariantCulture) + GetNotificationSerializationData();
 		}
 
-		public void StartFromSerializationString(string data, bool pushNotification = true)
+		public void StartFromSerializationString(string data, bool isSerializationStringAboutTheWork = true)
 		{
 			Finish();
 			_pausedAt = DateTime.MinValue;
@@ -162,8 +162,13 @@ namespace Assets.Plugins.TimeEvents
 			_end = new DateTime(long.Parse(parts[1], CultureInfo.InvariantCulture), DateTimeKind.Utc);
 			_pausedAt = new DateTime(long.Parse(parts[2], CultureInfo.InvariantCulture), DateTimeKind.Utc);
 			_running = true;
-			if (pushNotification && !Pause) PushNotification(TimeLeft);
+			if (isSerializationStringAboutTheWork && !Pause) PushNotification(TimeLeft);
 			_timeLeftChan.OnNext(TimeLeft);
+		}
+
+		public void RemoveNotificationData()
+		{
+			SetNotificationData(null, null);
 		}
 
 		public override string ToString()

@@ -12,6 +12,7 @@ using static Evolution.GameModel.ModelMap;
 using static Evolution.GameModel.ModelLocation;
 
 using Evolution.Util;
+using Assets.Plugins.Evolution.Util;
 using ServerData;
 
 using Evolution.Protocols.Game;
@@ -19,6 +20,7 @@ using Evolution.Protocols.Locations;
 
 public class MapLocationPoint : MonoBehaviour
 {
+    new BoxCollider collider { get { return (BoxCollider)base.collider; } }
     public UISprite[] BossCounter;
     public UISprite[] Indicators;
 

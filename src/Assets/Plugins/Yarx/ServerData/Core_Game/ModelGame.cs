@@ -40,7 +40,6 @@ using Evolution.GameModel.Ordeals;
 using Evolution.GameModel.Instances;
 using Assets.Plugins.Evolution.Protocols.Questing;
 using GameStory = global::GameStory;
-using PersistId = global::PersistId;
 using Evolution.Battle.LocalServer;
 using Assets.Plugins.GameModel.Buildings;
 using Assets.Plugins.GameModel.Bank;
