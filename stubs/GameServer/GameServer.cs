@@ -1,10 +1,10 @@
 // Stand-in for the game's admin and game servers (not rebuilt): a small HTTP server on 127.0.0.1 only.
-// As the admin server it serves the game data that ships in Resources/ServerData (the config for
-// ConfigFileFromInternet and DataManagerSqlite at shr/je/config_LANG.js and shr/j/config_LANG.js, the
-// data files named in it at shr/je/NAME); as the game server it answers the friends server
-// (FriendsWinsServer, at friends/) and the PvP server (ServerInterface "incomeUrl" requests, at pvp/)
-// plainly from what it is sent (see GameServerPlayers). The address is the game's setting
-// EVOLUTION_SERVER (default http://127.0.0.1:8080/).
+// As the admin server it serves the game data that ships in Resources/ServerData: the config for
+// ConfigFileFromInternet and DataManagerSqlite (shr/je/config_LANG.js, shr/j/config_LANG.js), the data
+// files named in it (shr/je/NAME) and the tile maps for LocationZonesDownloader (shr/d/.../map_ID.map).
+// As the game server it answers the friends server (FriendsWinsServer, at friends/) and the PvP server
+// (ServerInterface "incomeUrl" requests, at pvp/) plainly from what it is sent (see GameServerPlayers).
+// The address is the game's setting EVOLUTION_SERVER (default http://127.0.0.1:8080/).
 using System;
 using System.IO;
 using System.Linq;
@@ -127,13 +127,14 @@ namespace Evolution.StandIn
 
 		/// <summary>
 		/// shr/je/config_LANG.js (or shr/j/): the config text of Resources/ServerData/config_LANG.json.txt;
-		/// shr/je/NAME.EXT: the shipped file NAME.EXT.bytes of a language folder, as it ships (compressed).
+		/// shr/je/NAME.EXT: the shipped file NAME.EXT.bytes of a language folder, as it ships (a table compressed,
+		/// a tile map as it is); also the tile maps at shr/d/locations_picture/ and shr/d/maps_picture/.
 		/// </summary>
 		byte[] DataFile(string path)
 		{
-			if (!path.StartsWith("shr/je/") && !path.StartsWith("shr/j/")) return null;
-			var name = Uri.UnescapeDataString(path.Substring(path.IndexOf('/', 4) + 1));
-			if (name.Contains("/") || name.Contains("..")) return null;
+			if (!path.StartsWith("shr/")) return null;
+			var name = Uri.UnescapeDataString(path.Substring(path.LastIndexOf('/') + 1));
+			if (name.Length == 0 || name.Contains("..")) return null;
 			if (name.StartsWith("config_") && name.EndsWith(".js"))
 			{
 				var config = Path.Combine(DataPath, Path.GetFileNameWithoutExtension(name) + ".json.txt");
