@@ -98,6 +98,10 @@ namespace ServerData {
 
 			Ordinary = 0,
 
+			Ally = 3,
+
+			InPVP = 4,
+
 			None = 2147483647
 		}
 	} // class UnitInGroup

@@ -9,7 +9,6 @@ using ServerData;
 using UnityEngine;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.TimeEvents;
-using Log = Logger.LoggerUnity;
 using Yarx;
 using Yarx.Collections;
 using Yarx.Subjects;

@@ -11,5 +11,12 @@ namespace Evolution.Util
 			var component = obj as Component;
 			Object.Destroy(component != null ? component.gameObject : obj);
 		}
+
+		/// <summary>The vector with its x replaced.</summary>
+		public static Vector3 ChangeX(this Vector3 v, float x)
+		{
+			v.x = x;
+			return v;
+		}
 	}
 }

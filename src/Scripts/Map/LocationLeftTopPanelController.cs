@@ -70,7 +70,7 @@ using Yarx;
 
    private void OnLocationBuildingEvent(LocationBuildingEvent msg)
    {
-     if (msg.EventType == LocationBuildingEvent.EventE.BuildStart ||
+     if (msg.EventType == LocationBuildingEvent.EventE.InProcess ||
          msg.EventType == LocationBuildingEvent.EventE.StartRepair)
      {
        Utils.LogForce(_building1, _building2, msg.Building);

@@ -108,7 +108,7 @@ public class BuildingLaboratoryController : MonoBehaviour
         var index = 0;
         foreach (var tech in Building.TechTree.Techs)
         {
-            if (tech.Value.Type != TechType.Research) continue;
+            if (tech.Value.Type != Tech.TypeE.Common) continue;
             if (!tech.Value.CheckAvailable()) continue;
             AddEntry(index++, tech.Value);
         }

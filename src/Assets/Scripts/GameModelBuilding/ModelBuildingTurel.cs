@@ -24,7 +24,7 @@ namespace Evolution.GameModel {
 			if (ExtCurrentLevel != null) {
 				ReloadShot();
 				if (ExtCurrentLevel.Unit != null) {
-					Unit = new ModelUnit(1, 1, new UnitInGroup(ModelGame.I.ServerData, ExtCurrentLevel.Unit.Id, 1, 1), ArenaSideE.Right, false);
+					Unit = new ModelUnit(1, 1, new UnitInGroup(ModelGame.I.ServerData, ExtCurrentLevel.Unit.Id, 1, 1, UnitInGroup.TypeE.Ordinary, false, 1, false), ArenaSideE.Right, false);
 				}
 				else {
 					Unit = null;

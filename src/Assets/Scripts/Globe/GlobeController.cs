@@ -235,7 +235,7 @@ public class GlobeController : MonoBehaviour
 
         var icon = AddGeoPointBase(geo, ForceOutPVPPoint, index, _pvpPoints);
         icon.Init(this, geo, true);
-        icon.State = Client.PVP.HasConnection ? PVPPointController.StateE.Available : PVPPointController.StateE.NotAvailable;
+        icon.State = Client.PVP.HasConnection ? PVPPointController.StateE.Normal : PVPPointController.StateE.Offline;
 
         return icon;
     }
@@ -248,7 +248,7 @@ public class GlobeController : MonoBehaviour
 
         var icon = AddGeoPointBase(geo, PVPPoint, index, _pvpPoints);
         icon.Init(this, geo, false);
-        icon.State = Client.PVP.HasConnection ? PVPPointController.StateE.Available : PVPPointController.StateE.NotAvailable;
+        icon.State = Client.PVP.HasConnection ? PVPPointController.StateE.Normal : PVPPointController.StateE.Offline;
 
         return icon;
     }

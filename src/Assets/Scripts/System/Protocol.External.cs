@@ -382,7 +382,7 @@ namespace Evolution.Protocols.Locations
             Repair
         }
 
-        public LocationBuildingEvent(ModelBuilding building, EventE eventType, Tuple<Item, int>[] price)
+        public LocationBuildingEvent(ModelBuilding building, EventE eventType, Tuple<Item, int>[] price = null)
         {
             Building = building;
             EventType = eventType;

@@ -151,7 +151,7 @@ namespace Evolution.GameModel.Quests
                     continue;
                 
                 var state = loc.GeoPoint.GetState();
-                if (state == ModelGlobe.GeoPoint.StateE.Clean || state == ModelGlobe.GeoPoint.StateE.Enemy)
+                if (state == ModelGlobe.GeoPoint.StateE.Clean || state == ModelGlobe.GeoPoint.StateE.Available)
                 {
                     var as1 = GetAssaultQuests(loc);
                     if (as1.Count >= 3)

@@ -559,7 +559,7 @@ public class LocationMapController : MonoBehaviour
     {
         switch (msg.EventType)
         {
-            case LocationNpcEvent.EventTypeE.Removed:
+            case LocationNpcEvent.EventTypeE.Recruited:
                 {
                     var bot = GetNpc(msg.Bot);
                     if (bot)
@@ -1222,7 +1222,7 @@ public class LocationMapController : MonoBehaviour
         desc.IcoName = string.Empty;
         desc.Mask = MaskData.Make("playerMask", Location.ZonesMasks[0].SizeInTiles, coord, radius, sOffset, eOffset);
         desc.Data = data;
-        desc.State = ally ? SwfBot.StateE.Friend : SwfBot.StateE.Player;
+        desc.State = ally ? SwfBot.StateE.Ally : SwfBot.StateE.Player;
         desc.Coord = coord;
         var alwaysSelected = false;
         var hasIntelFlag = ModelGame.I.Values.Get<bool>("HAS_INTEL_FLAG", false);
@@ -1314,7 +1314,7 @@ public class LocationMapController : MonoBehaviour
 
     private void OnUniqueItemEvent(UniqueItemEvent msg)
     {
-        if (msg.EventType == UniqueItemEvent.EventTypeE.Taken)
+        if (msg.EventType == UniqueItemEvent.EventTypeE.Added)
         {
             if (msg.Item.Item.Type == ServerData.Item.TypeE.Grenade || msg.Item.Item.Type == ServerData.Item.TypeE.HealPotion)
             {
@@ -1892,7 +1892,7 @@ public class LocationMapController : MonoBehaviour
 
     internal void ClickedOnSearchPoint(GameObject go, Mine point)
     {
-        if (point.State != MineState.Occupied)
+        if (point.State != Mine.StateE.InProgress)
         {
             ShowSearch(point);
         }
@@ -2193,7 +2193,7 @@ public class LocationMapController : MonoBehaviour
         bot.Init(expPoint);
         bot.Show(IsPointVisible(expPoint.Coord));
 
-        bot.State = expPoint.IsVisible || Location.Explorer.UnlockedExpPoints ? LocationExpPointController.StateE.Available : LocationExpPointController.StateE.Locked;
+        bot.State = expPoint.IsVisible || Location.Explorer.UnlockedExpPoints ? LocationExpPointController.StateE.Enabled : LocationExpPointController.StateE.Disabled;
 
         return bot;
     }
@@ -2395,7 +2395,7 @@ public class LocationMapController : MonoBehaviour
 
         bot.Init(trashPointType, trashPoint, minigame, runner, rotate, zoneName, data);
         bot.Focused = IsPointVisible(coord);
-        bot.State = available ? LocationTrashGamePointController.StateE.Available : LocationTrashGamePointController.StateE.Locked;
+        bot.State = available ? LocationTrashGamePointController.StateE.Enabled : LocationTrashGamePointController.StateE.Disabled;
 
         bot.Style = style;
 

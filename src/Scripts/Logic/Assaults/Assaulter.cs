@@ -201,7 +201,7 @@ namespace Evolution.GameModel.Assaults
                 if (Life <= 0f)
                 {
                     Life = 0f;
-                    Owner.KillUnit(this, isManual ? Protocols.Locations.LocationAssaultEvent.EventTypeE.TapUnits : Protocols.Locations.LocationAssaultEvent.EventTypeE.DeadUnits);
+                    Owner.KillUnit(this, isManual ? Protocols.Locations.LocationAssaultEvent.EventTypeE.KillUnitsTap : Protocols.Locations.LocationAssaultEvent.EventTypeE.DeadUnits);
                     return true;
                 }
             }

@@ -260,7 +260,7 @@ namespace Assets.Plugins.Common
 			return milliseconds / 1000f;
 		}
 
-		public static TimeSpan MinutesToTimespan(int minutes)
+		public static TimeSpan MinutesToTimespan(float minutes)
 		{
 			return TimeSpan.FromMinutes(minutes);
 		}
@@ -728,6 +728,92 @@ namespace Assets.Plugins.Common
 		public static float GetDuration(AnimationCurve curve)
 		{
 			return curve == null || curve.length == 0 ? 0f : curve[curve.length - 1].time;
+		}
+
+		#endregion
+
+		#region Sprites
+
+		/// <summary>Shows the named sprite of the sprite's atlas; pixelPerfect sizes it to the picture.</summary>
+		public static void SetSprite(this UISprite sprite, string spriteName, bool pixelPerfect = false)
+		{
+			if (sprite == null)
+				return;
+			sprite.spriteName = spriteName;
+			if (pixelPerfect)
+				sprite.MakePixelPerfect();
+		}
+
+		/// <summary>
+		/// Sizes a sprite (NGUI 2: its local scale) into box keeping the picture's aspect: fill covers the box
+		/// (a zero side of the box is free), else the picture fits inside it; onlyShrink leaves a picture
+		/// smaller than the box at its size; fromPicture starts from the picture's pixel size, else from
+		/// the sprite's present size.
+		/// </summary>
+		public static void StretchSprite(this UISprite sprite, Vector2 box, bool fill = false, bool onlyShrink = false, bool fromPicture = true)
+		{
+			if (sprite == null)
+				return;
+			if (fromPicture)
+				sprite.MakePixelPerfect();
+			Stretch(sprite.transform, box, fill, onlyShrink);
+		}
+
+		public static void StretchTexture(this UITexture texture, Vector2 box, bool fill = false, bool onlyShrink = false, bool fromPicture = true)
+		{
+			if (texture == null)
+				return;
+			if (fromPicture)
+				texture.MakePixelPerfect();
+			Stretch(texture.transform, box, fill, onlyShrink);
+		}
+
+		/// <summary>The first of the atlases that holds the named sprite, or null.</summary>
+		public static UIAtlas GetAtlasWithSprite(this IEnumerable<UIAtlas> atlases, string spriteName)
+		{
+			if (atlases == null)
+				return null;
+			foreach (var atlas in atlases)
+				if (atlas != null && atlas.GetSprite(spriteName) != null)
+					return atlas;
+			return null;
+		}
+
+		/// <summary>Covers the whole screen with the sprite (a background), keeping its aspect.</summary>
+		public static void StretchScreenSprite(this UISprite sprite)
+		{
+			StretchSprite(sprite, new Vector2(UICamera.ScreenWidth2D, UICamera.ScreenHeight2D), true);
+		}
+
+		static void Stretch(Transform t, Vector2 box, bool fill, bool onlyShrink)
+		{
+			var size = t.localScale;
+			if (size.x <= 0f || size.y <= 0f)
+				return;
+			var kx = box.x > 0f ? box.x / size.x : -1f;
+			var ky = box.y > 0f ? box.y / size.y : -1f;
+			float k;
+			if (kx < 0f && ky < 0f)
+				return;
+			else if (kx < 0f)
+				k = ky;
+			else if (ky < 0f)
+				k = kx;
+			else
+				k = fill ? Mathf.Max(kx, ky) : Mathf.Min(kx, ky);
+			if (onlyShrink && k > 1f)
+				k = 1f;
+			t.localScale = new Vector3(size.x * k, size.y * k, size.z);
+		}
+
+		/// <summary>Puts the object and all under it on the layer (as the cameras that draw one layer need).</summary>
+		public static void SetLayerRecursively(this GameObject go, int layer)
+		{
+			if (go == null)
+				return;
+			go.layer = layer;
+			for (var i = 0; i < go.transform.childCount; i++)
+				SetLayerRecursively(go.transform.GetChild(i).gameObject, layer);
 		}
 
 		#endregion

@@ -3,7 +3,6 @@ using Assets.Plugins;
 using Assets.Plugins.Evolution.Protocols.GUICommands;
 using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
-using Evolution.Protocols.GUICommands;
 using Evolution.Util;
 using ServerData;
 using UnityEngine;

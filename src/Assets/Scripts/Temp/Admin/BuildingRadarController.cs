@@ -81,7 +81,7 @@ public class BuildingRadarController : MonoBehaviour
         UpdateTurrets(Turrets, turrets);
 
         TurretChance.text = ModelGame.I.ServerData.GetPhrase("TurretChance");
-        TurretChanceVal.text = string.Concat(ModelGame.I.Client.PVP.GetTurretsChance(ModelGame.I.GetTurrets(true).Count), "%");
+        TurretChanceVal.text = string.Concat(ModelGame.I.Client.PVP.GetTurretsChance(ModelGame.I.GetTurrets(true).Count, ModelGame.I.GetRadar(true) != null, 0), "%");
         Vector3 postion = TurretChanceVal.transform.localPosition;
         postion.x = TurretChance.TextWidth + 90;
         TurretChanceVal.transform.localPosition = postion;

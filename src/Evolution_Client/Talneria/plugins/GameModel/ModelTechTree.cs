@@ -290,7 +290,7 @@ namespace Evolution.GameModel.Technologies
 
         private void OnUniqueItemEvent(Protocols.Game.UniqueItemEvent msg)
         {
-            if (_data.Item != null && msg.Item != null && msg.Item.Item.Id == _data.Item.Id && msg.EventType == Protocols.Game.UniqueItemEvent.EventTypeE.Collected)
+            if (_data.Item != null && msg.Item != null && msg.Item.Item.Id == _data.Item.Id && msg.EventType == Protocols.Game.UniqueItemEvent.EventTypeE.Added)
                 CompleteIteration(1, !(_data.Item.Type == ServerData.Item.TypeE.Technology));
         }
 

@@ -156,7 +156,7 @@ namespace Evolution.GameModel.Technologies
       }
     } // OnConditionCompleted
 
-    internal List<T> GetConditions<T>(ConditionType type, SelectionType select, Func<T, bool> pred, bool skipHidden = false) where T: Condition
+    internal List<T> GetConditions<T>(ConditionType type, SelectionType select, Func<T, bool> pred = null, bool skipHidden = false) where T: Condition
     {
       var ret = new List<T>();
       foreach(var c in Conditions)
@@ -395,7 +395,7 @@ namespace Evolution.GameModel.Technologies
       }
     } // ResearchTime
 
-    internal List<T> GetDiscoveryList<T>(DiscoveryType type, Func<T, bool> pred) where T: Discovery
+    internal List<T> GetDiscoveryList<T>(DiscoveryType type, Func<T, bool> pred = null) where T: Discovery
     {
       var ret = new List<T>();
       foreach(var c in DiscoveryList)

@@ -1,7 +1,6 @@
 using System;
 using Assets.Plugins.Evolution.GUI.Location;
 using Evolution.GameModel;
-using Evolution.GameModel.Inventory;
 using Evolution.GameModel.Offers;
 using Evolution.GameModel.Ordeals;
 using Evolution.Protocols;

@@ -2,9 +2,7 @@ using UnityEngine;
 using System;
 using Assets.Plugins.Evolution.GUI.Location;
 using Assets.Plugins.Evolution.Util;
-using Evolution.GameModel.Inventory;
 using Evolution.Util;
-using Ext = Assets.Plugins.Evolution.Util.Extensions;
 using Yarx;
 
 public class LocationSearchBuildInfoController : MonoBehaviour

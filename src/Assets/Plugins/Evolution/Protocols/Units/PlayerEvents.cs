@@ -7,7 +7,8 @@ namespace Evolution.Protocols
     {
         public enum EventTypeE
         {
-            LevelUp
+            LevelUp,
+            ForceOutPVPPointComplete
         }
         public PlayerEvent(ModelUnit player, EventTypeE eventType)
         {

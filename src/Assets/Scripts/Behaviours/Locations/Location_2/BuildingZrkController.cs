@@ -67,7 +67,7 @@ public class BuildingZrkController : MonoBehaviour
 
     private void OnLocationZrkEvent(LocationZrkEvent msg)
     {
-        if (msg.EventType == LocationZrkEvent.EventTypeE.OpenDialog)
+        if (msg.EventType == LocationZrkEvent.EventTypeE.BombCreated)
         {
             Init();
         }
@@ -128,7 +128,7 @@ public class BuildingZrkController : MonoBehaviour
             Tuple<Item, int>[] prices = Utils.ConvertAll(ModelGame.I.ServerData.Settings.RocketPrice, a => Tuple.Create(a.Item, a.Count));
             List<Tuple<Item, int>> withoutTime = new List<Tuple<Item, int>>(prices);
             withoutTime.RemoveAll(a => a.Item1.Type == Item.TypeE.Time);
-            BuildingPolygonController.SetPrice(withoutTime, PriceGrid, CellPrefab, color:ColorsNames.Snow);
+            BuildingPolygonController.SetPrice(withoutTime, PriceGrid, CellPrefab, normColor:ColorsNames.Snow);
             TimerTotalLabel.text = ProduceTimeText;
         }
     }

@@ -319,7 +319,7 @@ namespace Evolution.GameModel.LocationExplorer
 
         public static void RunGame(MiniGame hackGame, MinigameContext context)
         {
-            if (hackGame.Type == MiniGame.GameTypeE.Numbers)
+            if (hackGame.Type == MiniGame.GameTypeE.Colors)
             {
                 MiniGameController.ExpContext = context;
                 MiniGameController.TimeoutInSec = hackGame.Timeout;

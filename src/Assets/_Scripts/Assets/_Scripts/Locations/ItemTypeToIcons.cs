@@ -41,7 +41,7 @@ namespace Assets.Plugins.Evolution.GUI.Location {
             }
         }
 
-        public static string TypeToIcoName_64x68(Item.TypeE type) {
+        public static string TypeToIcoName_64x68(this Item.TypeE type) {
             switch (type) {
                 case Item.TypeE.Time: return "Icon_Clock";
                 case Item.TypeE.Steklovit: return "Icon_Crystall";

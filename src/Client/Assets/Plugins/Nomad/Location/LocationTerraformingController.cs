@@ -165,7 +165,7 @@ public class LocationTerraformingController : MonoBehaviour
 		
 		StartButtonLabel.text = priceText;
 
-		StartButton.SetButtonEnabled(Constants.ColorsNames.ButtonGreenText, !LocationMapController.IsDeadAnimPlaying());
+		StartButton.transform.SetButtonEnabled(Constants.ColorsNames.ButtonGreenText, !LocationMapController.IsDeadAnimPlaying());
 	}
 	
 	void OnBotDeadScenarioEnd(BotDeadScenarioEnd msg)

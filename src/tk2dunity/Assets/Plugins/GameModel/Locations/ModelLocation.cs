@@ -140,6 +140,9 @@ namespace Evolution.GameModel {
     private readonly int _id = _nextId++;
 
     internal List<UnitGroupData> UnitGroups = new List<UnitGroupData>();
+
+    /// <summary>The unit groups of the location, each with its bots and its death, as the map counts its bosses.</summary>
+    internal IEnumerable<UnitGroupAttack> AttackHistory { get { return UnitGroups.Select(x => new UnitGroupAttack(x)); } }
     private CompositeDisposable _subscriptions = new CompositeDisposable();
 
     private readonly UnityBehavior<bool> _bombMode = new UnityBehavior<bool>(false);
@@ -620,7 +623,7 @@ namespace Evolution.GameModel {
         }
       }
 
-      ModelGame.I.Dialogs.CheckDialogsLocationCondition(dispatchEvents: true, isThisVideoEntering: fromBreakedVideo);
+      ModelGame.I.Dialogs.CheckDialogsLocationCondition(true, fromBreakedVideo);
 
       if (fromBreakedVideo) {
         CommandsStreams.Main.OnNext(new HackTerraformFromSaveGame(this));
@@ -637,7 +640,7 @@ namespace Evolution.GameModel {
           VideoStarted = true;
           VoiceController.I.SkipCurrentVoice();
 
-          ModelGame.I.SaveGame(isForce: false, context: GameSaveContextE.Default);
+          ModelGame.I.SaveGame(true, GameSaveContextE.Default);
 
           ModelGame.I.PlayVideo(
             IsStartLocation ? "terraform2" : "terraform",
@@ -1036,7 +1039,7 @@ namespace Evolution.GameModel {
       if (bonus == null)
         return null;
       
-      Func<ServerData.BonusElement, bool> pred = a => !a.DropFromBaseAttackers
+      Predicate<ServerData.BonusElement> pred = a => !a.DropFromBaseAttackers
           ? (a.Item.Type == ServerData.Item.TypeE.Technology || a.Item.Type == ServerData.Item.TypeE.Document) && ModelGame.I.Warehouse.GetUniqueItemById(a.Item.Id) != null 
           : true;
       

@@ -597,7 +597,7 @@ public class PolygonPopupController : ModalControllerBase
 	}
 	private void OnLocationZrkEvent(LocationZrkEvent msg)
 	{
-		if (msg.EventType == LocationZrkEvent.EventTypeE.ZrkCompleteProgress)
+		if (msg.EventType == LocationZrkEvent.EventTypeE.BombCreated)
 		{
 			GUIController.I.HideModal();
 		}

@@ -12,6 +12,7 @@ using static ServerData.Technology;
 using UnityEngine;
 using Yarx;
 using System;
+using DiscoveryAnalyticalCenter = ServerData.Technology.DiscoveryAnalyticalCenter;
 
 public class AnalyticalCenterTechWindow : MonoBehaviour
 {
@@ -205,7 +206,7 @@ public class AnalyticalCenterTechWindow : MonoBehaviour
 	void OnBotInfoClick(GameObject sender)
 	{
 		var uai = ModelGame.I.GenerateParamsForPvPEnemies(ArenaSideE.Right, Tech.AnalyticalCenterBotKind.Bot, 0);
-		ModelGame.I.InfoViewerData = new Assets.Plugins.Evolution.Protocols.PlayerInfoViewerData(uai);
+		ModelGame.I.InfoViewerData = new Assets.Plugins.Evolution.Protocols.PlayerInfoViewerData(new[] { uai });
 		GameController.I.FireGotoPlayerInfoView();
 	}
 
