@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Evolution.GameModel.Instances;
+using Assets.Plugins.GameModel;
 
 public class InstanceReward : MonoBehaviour
 {

@@ -205,7 +205,7 @@ public class CaptureWindow : MonoBehaviour
             {
                 TraderDiscountChild.transform.gameObject.SetActive(false);
                 TraderBonusChild.transform.gameObject.SetActive(true);
-                TraderBonusDiscount.text = "{0}% {1} ".F(Trader.ReputationDiscountBase, ColorsNames.MakeSymbol("+", ColorsNames.ButtonOrangeText));
+                TraderBonusDiscount.text = "{0}% {1} ".F(Trader.ReputationDiscountBase, MakeSymbol("+", ColorsNames.ButtonOrangeText));
                 TraderBonusDiscountAdd.text = Utils.F(ModelGame.I.ServerData.GetPhrase("TraderDiscountBonus"), discBonus);
             }
             else

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Plugins;
+using Assets.Plugins.GameModel;
 using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using Evolution.Protocols.Locations;

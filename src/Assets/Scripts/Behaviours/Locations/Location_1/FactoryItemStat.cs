@@ -1,3 +1,4 @@
+using Assets.Plugins.GameModel;
 using static Assets.Plugins.GameModel.Constants;
 using UnityEngine;
 using System;
