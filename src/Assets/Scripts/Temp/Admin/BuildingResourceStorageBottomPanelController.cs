@@ -176,13 +176,13 @@ public class BuildingResourceStorageBottomPanelController : MonoBehaviour
             if (canDoUpgrade)
             {
                 Button.isEnabled = true;
-                ButtonLabel.NamedColor = ColorsNames.ButtonGreenText;
+                ButtonLabel.NamedColor = (int)ColorsNames.ButtonGreenText;
                 Utils.SetSprite(ButtonBack, "button_green");
             }
             else
             {
                 Button.isEnabled = false;
-                ButtonLabel.NamedColor = ColorsNames.ButtonGrayText;
+                ButtonLabel.NamedColor = (int)ColorsNames.ButtonGrayText;
                 Utils.SetSprite(ButtonBack, "button_gray");
             }
             ButtonLabel.text = ModelGame.I.ServerData.GetPhrase("BuildImprove");

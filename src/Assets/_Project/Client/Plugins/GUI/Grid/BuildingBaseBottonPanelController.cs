@@ -185,13 +185,13 @@ public class BuildingBaseBottonPanelController : MonoBehaviour
             if (isButtonEnabled)
             {
                 Button.isEnabled = true;
-                ButtonLabel.NamedColor = Constants.ColorsNames.Green;
+                ButtonLabel.NamedColor = (int)Constants.ColorsNames.ButtonGreenText;
                 Utils.SetSprite(ButtonBack, "button_green");
             }
             else
             {
                 Button.isEnabled = false;
-                ButtonLabel.NamedColor = Constants.ColorsNames.Gray;
+                ButtonLabel.NamedColor = (int)Constants.ColorsNames.ButtonGrayText;
                 Utils.SetSprite(ButtonBack, "button_gray");
             }
 
