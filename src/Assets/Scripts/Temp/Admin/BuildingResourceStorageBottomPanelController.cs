@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Assets.Plugins;
+using Assets.Plugins.GameModel;
 using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using Evolution.Protocols.Locations;
@@ -175,13 +176,13 @@ public class BuildingResourceStorageBottomPanelController : MonoBehaviour
             if (canDoUpgrade)
             {
                 Button.isEnabled = true;
-                ButtonLabel.NamedColor = ColorsNames.ButtonGreenText;
+                ButtonLabel.NamedColor = (int)ColorsNames.ButtonGreenText;
                 Utils.SetSprite(ButtonBack, "button_green");
             }
             else
             {
                 Button.isEnabled = false;
-                ButtonLabel.NamedColor = ColorsNames.ButtonGrayText;
+                ButtonLabel.NamedColor = (int)ColorsNames.ButtonGrayText;
                 Utils.SetSprite(ButtonBack, "button_gray");
             }
             ButtonLabel.text = ModelGame.I.ServerData.GetPhrase("BuildImprove");
