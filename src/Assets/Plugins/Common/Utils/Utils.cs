@@ -617,20 +617,6 @@ namespace Assets.Plugins.Common
 			if (makePixelPerfect) sprite.MakePixelPerfect();
 		}
 
-		/// <summary>Stretches the sprite over the whole screen (a window's background).</summary>
-		public static void StretchScreenSprite(UISprite sprite)
-		{
-			sprite.transform.localScale = new Vector3(UICamera.ScreenWidth2D, UICamera.ScreenHeight2D, 1f);
-		}
-
-		/// <summary>The first of the atlases that holds a sprite named spriteName, null when none does.</summary>
-		public static UIAtlas GetAtlasWithSprite(this UIAtlas[] atlases, string spriteName)
-		{
-			foreach (var atlas in atlases)
-				if (atlas != null && atlas.GetSprite(spriteName) != null) return atlas;
-			return null;
-		}
-
 		/// <summary>
 		/// An instance of the prefab under parent (keeping the prefab's local position, rotation and
 		/// scale), named name unless that is empty; activate makes it active.
@@ -785,16 +771,6 @@ namespace Assets.Plugins.Common
 
 		#region Sprites
 
-		/// <summary>Shows the named sprite of the sprite's atlas; pixelPerfect sizes it to the picture.</summary>
-		public static void SetSprite(this UISprite sprite, string spriteName, bool pixelPerfect = false)
-		{
-			if (sprite == null)
-				return;
-			sprite.spriteName = spriteName;
-			if (pixelPerfect)
-				sprite.MakePixelPerfect();
-		}
-
 		/// <summary>
 		/// Sizes a sprite (NGUI 2: its local scale) into box keeping the picture's aspect: fill covers the box
 		/// (a zero side of the box is free), else the picture fits inside it; onlyShrink leaves a picture
@@ -855,16 +831,6 @@ namespace Assets.Plugins.Common
 			if (onlyShrink && k > 1f)
 				k = 1f;
 			t.localScale = new Vector3(size.x * k, size.y * k, size.z);
-		}
-
-		/// <summary>Puts the object and all under it on the layer (as the cameras that draw one layer need).</summary>
-		public static void SetLayerRecursively(this GameObject go, int layer)
-		{
-			if (go == null)
-				return;
-			go.layer = layer;
-			for (var i = 0; i < go.transform.childCount; i++)
-				SetLayerRecursively(go.transform.GetChild(i).gameObject, layer);
 		}
 
 		#endregion
