@@ -132,19 +132,19 @@ namespace Assets.Plugins.GameModel
 		}
 
 
-		public static Damages CreatePlayerGrenade(ServerData.Item item, int percent = 100)
+		public static Damages CreatePlayerGrenade(Item item, int percent = 100)
 		{
 			return new Damages(item, percent, true, null);
 		}
 
 
-		public static Damages CreatePlayerSecondAbilityGrenade(ModelUnit unit, ServerData.Item item, int percent = 100)
+		public static Damages CreatePlayerSecondAbilityGrenade(ModelUnit unit, Item item, int percent = 100)
 		{
 			return new Damages(item, percent, true, unit);
 		}
 
 
-		public static Damages CreateBotGrenade(ServerData.Item item)
+		public static Damages CreateBotGrenade(Item item)
 		{
 			return new Damages(item, 100, false, null);
 		}
