@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Evolution.GameModel;
-using Evolution.GameModel.State;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

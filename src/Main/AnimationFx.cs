@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using ServerData;
-using Evolution.Protocols.GUICommands;
 using Yarx;
 
 public class AnimationFx : MonoBehaviour

@@ -10,7 +10,6 @@ using Evolution.GameModel;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.BattleOut;
-using Evolution.Protocols.LobbyIn;
 using Yarx.Collections;
 using Evolution.Util;
 

@@ -9,11 +9,11 @@ namespace Evolution.Protocols.Battle
 	{
 		public readonly int MyId;
 		public readonly int EnemyId;
-		public readonly int Damage;
+		public int Damage;
 		public readonly int EnemyHealth;
 		public readonly WeaponE AttackWeapon;
 		public readonly string DamageType;
-		public readonly bool IsCrit;
+		public bool IsCrit;
 		public readonly bool IsMainDamage = true;
 		public readonly bool ShowBlock;
 		public readonly bool IsPsyShot;

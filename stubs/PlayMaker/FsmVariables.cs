@@ -28,22 +28,26 @@ namespace HutongGames.PlayMaker
 	public class FsmFloat : NamedVariable
 	{
 		public float Value { get; set; }
+		public static implicit operator FsmFloat(float value) { return new FsmFloat { Value = value }; }
 	}
 
 	public class FsmInt : NamedVariable
 	{
 		public int Value { get; set; }
+		public static implicit operator FsmInt(int value) { return new FsmInt { Value = value }; }
 	}
 
 	public class FsmBool : NamedVariable
 	{
 		public bool Value { get; set; }
+		public static implicit operator FsmBool(bool value) { return new FsmBool { Value = value }; }
 	}
 
 	public class FsmString : NamedVariable
 	{
 		public string Value { get; set; }
 		public FsmString() { Value = ""; }
+		public static implicit operator FsmString(string value) { return new FsmString { Value = value }; }
 	}
 
 	public class FsmGameObject : NamedVariable

@@ -308,7 +308,7 @@ namespace Evolution.Battle.LocalServer
 												opponentData.OnPlayerUnitPredeath();
 											}
 
-											CommandsStreams.Main.OnNext(new KillEnemy(msg.MyId));
+											CommandsStreams.Main.OnNext(new KillEnemy(msg.MyId, msg.EnemyId));
 										}
 										else
 										{
@@ -333,7 +333,7 @@ namespace Evolution.Battle.LocalServer
 						// Самоликвидация после атаки
 						if (attackerData.Model.IsKillSelfAfterAttack)
 						{
-							CommandsStreams.Main.OnNext(new KillEnemy(attackerData.Id));
+							CommandsStreams.Main.OnNext(new KillEnemy(attackerData.Id, opponentData.Id));
 						}
 
 					}, false);

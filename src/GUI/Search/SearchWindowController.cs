@@ -7,7 +7,6 @@ using System;
 
 using System.Linq;
 using Assets.Plugins.Common;
-using Assets.Plugins.Common.UI;
 using Assets.Plugins.Evolution.GUI.Inventory;
 using Assets.Plugins.GameModel;
 

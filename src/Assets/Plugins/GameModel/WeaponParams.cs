@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
@@ -51,7 +52,7 @@ public class WeaponParams {
 	internal ServerData.Item Item {
 		get {
 			if( FictiveWeapon==null ) {
-				if( Slot==ModelUnit.CurrentWeaponSlotE.Primary ) {
+				if( Slot==ModelUnit.CurrentWeaponSlotE.Pistol ) {
 					return Secondary ? OwnerUnit.SecondaryPistol : OwnerUnit.Weapon;
 				}
 				if( Slot==ModelUnit.CurrentWeaponSlotE.HeavyWeapon ) {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Evolution.GameModel;
 using Evolution.GameModel.Technologies;
 using ServerData.Technology;

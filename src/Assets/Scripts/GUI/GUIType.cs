@@ -5,7 +5,6 @@ using ServerData;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Battle;
 
-using Assets.Plugins.ClientData.Data;
 using Yarx;
 
 /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Plugins.Evolution.Core;
-using Assets.Plugins.Evolution.Core.GeneralDelegates;
 using Assets.Plugins.Evolution.Util;
 using Assets.Plugins.GameModel;
 using static Assets.Plugins.GameModel.ModelWarehouse;
@@ -507,7 +505,7 @@ public class PairGameController : MonoBehaviour {
 			foreach (var pair in Cells) {
 				for (var i = 0; i < pair.Pair.Length; i++) {
 					var cell = pair.Pair[i];
-					if (cell.State == PairGameButtonState.Nothing) {
+					if (cell.State == PairGameButton.StateE.Showed) {
 						if (loop == 4 || MathUtil.Dice0(3)) {
 							cell.Hide();
 						}

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using Evolution.Battle.LocalServer;
 using Evolution.GameModel;
-using Evolution.GameModel.Inventory;
-using Evolution.GameModel.Player;
 using ServerData;
 using Yarx.Collections;
 using Assets.Plugins.Common;
-using Evolution.GameModel.Unit;
 
 namespace Assets.Plugins.GameModel
 {
@@ -84,7 +81,7 @@ namespace Assets.Plugins.GameModel
 
 							string dt = SkillNames.DamTypeSpecial;
 
-							foreach(string sn in Evolution.Battle.LocalServer.UnitBattleData.DotDamage.DamageTypes)
+							foreach(string sn in UnitBattleData.DotDamage.DamageTypes)
 							{
 								if(item.GetSkillNT(sn) != null)
 								{

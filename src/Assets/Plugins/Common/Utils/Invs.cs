@@ -9,6 +9,12 @@ public static class Invs
 		if (!condition) throw new InvalidOperationException("Invariant failed: " + text + " " + Utils.ParamsToString(values));
 	}
 
+	/// <summary>The text first among the values (the decompiled form of the call above).</summary>
+	public static void Inv(bool condition, params object[] values)
+	{
+		if (!condition) throw new InvalidOperationException("Invariant failed: " + Utils.ParamsToString(values));
+	}
+
 	public static T NotNull<T>(T value, string text, params object[] values) where T : class
 	{
 		Inv(value != null, text + " != null", values);

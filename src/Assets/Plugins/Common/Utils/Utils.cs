@@ -147,7 +147,7 @@ namespace Assets.Plugins.Common
 			return value.ToString();
 		}
 
-		public static string ToString<T>(IEnumerable<T> items)
+		public static string ToString<T>(this IEnumerable<T> items)
 		{
 			return ToString((object)items);
 		}
@@ -209,6 +209,24 @@ namespace Assets.Plugins.Common
 		public static int GetPercent(this int value, int percent)
 		{
 			return (int)((long)value * percent / 100);
+		}
+
+		/// <summary>percent % of value.</summary>
+		public static float GetPercent(this float value, int percent)
+		{
+			return value * percent / 100f;
+		}
+
+		/// <summary>percent % (fractional) of value.</summary>
+		public static int GetPercent(this int value, double percent)
+		{
+			return (int)(value * percent / 100.0);
+		}
+
+		/// <summary>percent % of a protected value.</summary>
+		public static int GetPercent(this IntEx value, int percent)
+		{
+			return GetPercent((int)value, percent);
 		}
 
 		/// <summary>value increased by percent %.</summary>
@@ -342,7 +360,7 @@ namespace Assets.Plugins.Common
 			return default(T);
 		}
 
-		public static int IndexOf<T>(IEnumerable<T> items, FuncD<T, bool> match)
+		public static int IndexOf<T>(this IEnumerable<T> items, FuncD<T, bool> match)
 		{
 			var i = 0;
 			foreach (var item in items)
@@ -442,6 +460,14 @@ namespace Assets.Plugins.Common
 			int n;
 			counts.TryGetValue(key, out n);
 			counts[key] = n + 1;
+		}
+
+		/// <summary>Adds count to the value of key (0 when there is none).</summary>
+		public static void AddValue<TKey>(this Dictionary<TKey, int> counts, TKey key, int count)
+		{
+			int n;
+			counts.TryGetValue(key, out n);
+			counts[key] = n + count;
 		}
 
 		/// <summary>The value of key, or defaultValue when there is none.</summary>

@@ -14,5 +14,11 @@ namespace Assets.Plugins.Evolution.Util
 		{
 			return new Vector3(Mathf.RoundToInt(value.x), Mathf.RoundToInt(value.y), Mathf.RoundToInt(value.z));
 		}
+
+		/// <summary>A die of that many sides shows its first face (0): true with probability 1/sides.</summary>
+		public static bool Dice0(int sides)
+		{
+			return Random.Range(0, sides) == 0;
+		}
 	}
 }

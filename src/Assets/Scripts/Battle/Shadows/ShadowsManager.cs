@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Yarx;
 using Evolution.Protocols.Battle;
-using Assets.SimpleScripts.Events;
-using Assets.SimpleScripts.Logic.Relations;
 
 public class ShadowsManager: MonoBehaviour
 {

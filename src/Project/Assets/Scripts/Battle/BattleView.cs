@@ -1,4 +1,3 @@
-using Evolution.Models;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using JetBrains.Annotations;

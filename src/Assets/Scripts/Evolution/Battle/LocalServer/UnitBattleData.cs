@@ -1257,9 +1257,10 @@ namespace Evolution.Battle.LocalServer
 		}
 
 		/// <summary>
-		/// Вторая способность оружия - граната: FSM ждёт после выстрела
+		/// Вторая способность оружия - граната из подствольника: тратит патроны, граната летит в слот цели
+		/// (гранаты игрока); FSM ждёт после выстрела время выстрела оружия
 		/// </summary>
-		internal void DoSecondAbilityGrenade(float waitAfterShotTime)
+		internal void DoSecondAbilityGrenade(FsmFloat waitAfterShotTime)
 		{
 			WeaponParams weapon = Model.CurrentInBattleWeaponParams;
 			if (weapon == null || weapon.SeconAbility == null || _battleData == null)
@@ -1267,15 +1268,10 @@ namespace Evolution.Battle.LocalServer
 				return;
 			}
 			UnitBattleData target = _battleData.GetUnitData(_currentTargetId);
-			if (target == null)
-			{
-				return;
-			}
-			Assets.Plugins.GameModel.Damages damages = Assets.Plugins.GameModel.Damages.CreatePlayerSecondAbilityGrenade(Model, weapon.Item);
-			_battleData._timeEventsQueue.StartOneShotTimeEvent(this, waitAfterShotTime + weapon.SeconAbility.GrenadeFlyTime, () =>
-			{
-				_battleData.ApplyGrenadeDamage(damages, Model.Side, Opponents, target.Slot);
-			});
+			weapon.SpendAmmo(Math.Min(weapon.SeconAbility.BulletsCost, weapon.AmmoCount));
+			CommandsStreams.Main.OnNext(new SetAmmo(Id, weapon.AmmoCount));
+			_battleData._playerGrenadesManager.ThrowSecondAbilityGrenade(Model, weapon.Item, target == null ? -1 : target.Slot);
+			waitAfterShotTime.Value = weapon.Timeout;
 		}
 
 		/// <summary>

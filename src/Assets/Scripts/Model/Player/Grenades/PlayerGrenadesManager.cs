@@ -133,7 +133,7 @@ namespace Assets.Plugins.GameModel {
             
             CommandsStreams.Main.OnNext(new StopFullReloadAmmo(ModelGame.I.BattleData.PlayerUnit.Id, false));
 
-            var hitsPercent = WeaponSecondAbility.AddTechBonus(item.Reload.AbilityGrenadeDamagePercent, ServerData.Technology.DiscoveryUpgrade.UpgradeTypeE.GrenadeLauncherDamage);
+            var hitsPercent = WeaponSecondAbility.AddTechBonus(item.Reload.AbilityGrenadeDamagePercent, global::ServerData.Technology.DiscoveryUpgrade.UpgradeTypeE.GrenadeLauncherDamage);
 
             Damages damages = Damages.CreatePlayerSecondAbilityGrenade(unit, item, hitsPercent);
             damages.ReplaceAllDamageType("Damage");

@@ -2,7 +2,6 @@ using HutongGames.PlayMaker;
 
 using UnityEngine;
 
-using Assets.Plugins.Connection;
 
 using Evolution.Protocols;
 
@@ -10,7 +9,6 @@ using Evolution.Protocols.Battle;
 
 using Evolution.Protocols.BattleOut;
 
-using Evolution.ServerRequests;
 
 [ActionCategory("EvoServer")]
 public class FSMActionSendCommandBattle : FsmStateAction

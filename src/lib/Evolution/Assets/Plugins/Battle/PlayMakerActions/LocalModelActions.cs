@@ -6,7 +6,6 @@ using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.BattleOut;
 using ServerData;
-using Evolution.Protocols.Server;
 using Yarx;
 
 namespace Evolution.Battle.LocalServer {

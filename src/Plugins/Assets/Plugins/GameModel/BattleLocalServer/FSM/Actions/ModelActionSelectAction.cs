@@ -3,7 +3,6 @@ using Evolution.Protocols.Battle;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using Evolution.Protocols.BattleOut;
-using Utils = Evolution.Battle.LocalServer.Utils;
 using System;
 using Assets.Plugins.Evolution.Protocols.Battle;
 
