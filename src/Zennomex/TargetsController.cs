@@ -336,7 +336,7 @@ public class TargetsController : MonoBehaviour
 			break;
 		}
 
-		if(_playerUnit.Pose == PoseE.Stance)
+		if(_playerUnit.Pose == ChangePose.PoseE.StandUp)
 		{
 			_currentTarget.gameObject.SetActive(true);
 		}
@@ -380,7 +380,7 @@ public class TargetsController : MonoBehaviour
 
 	void CheckDistance(WeaponParams weapon)
 	{
-        bool onStance = _playerUnit.Pose == PoseE.Stance && (weapon.IsCanAttackFarDistance || !weapon.IsCanAttackFarDistance && _targetUnit != null && _targetUnit.Model.Distance != MoveToDistance.DistanceE.Far);
+        bool onStance = _playerUnit.Pose == ChangePose.PoseE.StandUp && (weapon.IsCanAttackFarDistance || !weapon.IsCanAttackFarDistance && _targetUnit != null && _targetUnit.Model.Distance != MoveToDistance.DistanceE.Far);
 
 		if(_currentTarget != null)
 		{

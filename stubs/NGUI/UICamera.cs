@@ -83,8 +83,8 @@ public class UICamera : MonoBehaviour
 			return root != null ? (float)UIRoot.activeHeight / Screen.height : 1f;
 		}
 	}
-	public static float ScreenWidth2D { get { return Screen.width * Scale; } }
-	public static float ScreenHeight2D { get { return Screen.height * Scale; } }
+	public static int ScreenWidth2D { get { return Mathf.RoundToInt(Screen.width * Scale); } }
+	public static int ScreenHeight2D { get { return Mathf.RoundToInt(Screen.height * Scale); } }
 	public static Vector2 ScreenSize2D { get { return new Vector2(ScreenWidth2D, ScreenHeight2D); } }
 	public static float HalfScreenWidth2D { get { return ScreenWidth2D * 0.5f; } }
 	public static float HalfScreenHeight2D { get { return ScreenHeight2D * 0.5f; } }

@@ -53,6 +53,9 @@ namespace UnityEngine
 		public bool CompareTag(string t) { return tag == t; }
 		internal void SetActiveQuiet(bool value) { _activeSelf = value; }
 
+		/// <summary>Poses the object as the clip at that time (animation is not played here: nothing moves).</summary>
+		public void SampleAnimation(AnimationClip clip, float time) { }
+
 		public void SetActive(bool value)
 		{
 			if (_activeSelf == value) return;

@@ -177,6 +177,9 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; }
 		public int lightmapIndex { get; set; }
+		public bool useLightProbes { get; set; }
+		/// <summary>Where the renderer samples light probes (nothing is lit here).</summary>
+		public Transform lightProbeAnchor { get; set; }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer
@@ -215,6 +218,9 @@ namespace UnityEngine
 		public static Camera current { get { return main; } }
 		public static Camera[] allCameras { get { return FindObjectsOfType<Camera>(); } }
 		public float fieldOfView { get; set; } = 60f;
+		/// <summary>Unity 4's name for fieldOfView.</summary>
+		public float fov { get { return fieldOfView; } set { fieldOfView = value; } }
+		public bool useOcclusionCulling { get; set; } = true;
 		public float orthographicSize { get; set; } = 5f;
 		public bool orthographic { get; set; }
 		public float nearClipPlane { get; set; } = 0.3f;
@@ -297,7 +303,15 @@ namespace UnityEngine
 
 	public class GL
 	{
+		public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1;
 		public static void PushMatrix() { }
+		public static void Begin(int mode) { }
+		public static void End() { }
+		public static void Vertex3(float x, float y, float z) { }
+		public static void TexCoord2(float x, float y) { }
+		public static void LoadProjectionMatrix(Matrix4x4 mat) { }
+		/// <summary>The projection as the graphics device takes it: here the same matrix.</summary>
+		public static Matrix4x4 GetGPUProjectionMatrix(Matrix4x4 proj, bool renderIntoTexture) { return proj; }
 		public static void PopMatrix() { }
 		public static void LoadOrtho() { }
 		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
@@ -328,6 +342,7 @@ namespace UnityEngine
 		public float panLevel { get; set; } = 1f;
 		public float spatialBlend { get; set; }
 		public int priority { get; set; } = 128;
+		public bool bypassEffects { get; set; }
 		public AudioRolloffMode rolloffMode { get; set; }
 		/// <summary>Nothing is heard: a clip "plays" until stopped, and isPlaying tells so.</summary>
 		public bool isPlaying { get; private set; }
@@ -369,6 +384,7 @@ namespace UnityEngine
 	}
 	public class CapsuleCollider : Collider
 	{
+		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
 	}
@@ -386,6 +402,10 @@ namespace UnityEngine
 		public void AddForce(Vector3 force) { }
 		public void AddForce(Vector3 force, ForceMode mode) { }
 		public void MovePosition(Vector3 position) { transform.position = position; }
+		public bool IsSleeping() { return _sleeping; }
+		public void Sleep() { _sleeping = true; }
+		public void WakeUp() { _sleeping = false; }
+		bool _sleeping;
 	}
 
 	public static class Physics

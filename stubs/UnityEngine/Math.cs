@@ -533,6 +533,17 @@ namespace UnityEngine
 			m.m03 = -(right + left) / (right - left); m.m13 = -(top + bottom) / (top - bottom); m.m23 = -(zFar + zNear) / (zFar - zNear);
 			return m;
 		}
+		public Matrix4x4 transpose
+		{
+			get
+			{
+				var t = new Matrix4x4();
+				for (var r = 0; r < 4; r++)
+					for (var c = 0; c < 4; c++)
+						t[r, c] = this[c, r];
+				return t;
+			}
+		}
 		public Matrix4x4 inverse
 		{
 			get

@@ -35,6 +35,8 @@ namespace UnityEngine
 		internal void SetParentQuiet(Transform p) { _parent?.Children.Remove(this); _parent = p; p?.Children.Add(this); }
 		public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
 		public int childCount { get { return Children.Count; } }
+		/// <summary>Unity 3's form of childCount.</summary>
+		public int GetChildCount() { return childCount; }
 		public Transform GetChild(int index) { return Children[index]; }
 		public int GetSiblingIndex() { return _parent == null ? 0 : _parent.Children.IndexOf(this); }
 		public IEnumerator GetEnumerator() { return Children.ToList().GetEnumerator(); }
@@ -107,6 +109,8 @@ namespace UnityEngine
 			else rotation = q * rotation;
 		}
 		public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+		/// <summary>Unity 3's rotation about a local axis, the angle in radians.</summary>
+		public void RotateAroundLocal(Vector3 axis, float angle) { Rotate(axis, angle * Mathf.Rad2Deg); }
 		public void RotateAround(Vector3 point, Vector3 axis, float angle)
 		{
 			var q = Quaternion.AngleAxis(angle, axis);

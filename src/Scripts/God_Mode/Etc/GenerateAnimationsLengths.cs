@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Evolution.GameModel;
+using Yarx;
 using UnityEngine;
 
 /// <summary>

@@ -352,7 +352,7 @@ namespace Assets.Plugins.Common
 
 		#region Collections
 
-		public static T Find<T>(IEnumerable<T> items, FuncD<T, bool> match)
+		public static T Find<T>(this IEnumerable<T> items, FuncD<T, bool> match)
 		{
 			if (items != null)
 				foreach (var item in items)
@@ -609,7 +609,7 @@ namespace Assets.Plugins.Common
 			return MakeGameObj(prefab, null, string.Empty, activate);
 		}
 
-		public static GameObject MakeGameObj(string prefabPath, Transform parent, string name)
+		public static GameObject MakeGameObj(string prefabPath, Transform parent = null, string name = "")
 		{
 			var prefab = LoadResource(prefabPath) as GameObject;
 			return prefab == null ? null : MakeGameObj(prefab, parent, name);

@@ -9,7 +9,6 @@ using UnityEngine;
 using Random = UnityEngine.Random;
 using Object = UnityEngine.Object;
 using ServerData;
-using Assets.Plugins.GameModel.ModelComponents;
 using Assets.Plugins.GameModel;
 
 public class WeaponButton : MonoBehaviour
@@ -130,7 +129,7 @@ public class WeaponButton : MonoBehaviour
 	void OnSwitchWeapon(SwitchWeapon obj)
 	{
 		UpdateIcon(obj.NewWeapon);
-		if (Order == WeaponOrder.First && obj.NewWeapon.Slot == ServerData.ModelItemComponentWeaponParams.SlotE.FireRifle)
+		if (Order == WeaponOrder.First && obj.NewWeapon.Slot == Evolution.GameModel.ModelUnit.CurrentWeaponSlotE.Pistol)
 		{
 			_weapon = obj.NewWeapon;
 			UpdateAmmoBar(_weapon);

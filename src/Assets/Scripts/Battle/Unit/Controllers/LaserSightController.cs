@@ -159,7 +159,7 @@ public class LaserSightController : MonoBehaviour
       }
    }
 
-   internal void EnableLaserSight(float time, bool enable)
+   internal void EnableLaserSight(float time, bool enable = true)
    {
       _duration = time;
 

@@ -182,6 +182,7 @@ namespace Evolution.Battle.LocalServer
 		private bool _killedByPsyShot;
 		private int _psyShotKillAddHealth;
 		private float _headshotTime;
+		private bool _breakthrough;
 
 		internal UnitBattleData(BattleData battleData, BattleUnitInfo info, MoveToDistance.DistanceE distance)
 		{
@@ -953,6 +954,7 @@ namespace Evolution.Battle.LocalServer
 				return false;
 			}
 			MoveToDistance.DistanceE to = Distance;
+			bool breakthrough = false;
 			if (healer)
 			{
 				to = MoveToDistance.DistanceE.Near;
@@ -962,6 +964,7 @@ namespace Evolution.Battle.LocalServer
 				if (Model.FindAi<MoveRules.GotoNearFromFar>(x => CheckMoveRule(x.HealthPercent, x.Prob, x.ProbSuppression)) != null)
 				{
 					to = MoveToDistance.DistanceE.Near;
+					breakthrough = true;
 				}
 				else if (Model.FindAi<MoveRules.GotoMiddle>(x => CheckMoveRule(x.HealthPercent, x.Prob, x.ProbSuppression)) != null)
 				{
@@ -977,10 +980,19 @@ namespace Evolution.Battle.LocalServer
 				return false;
 			}
 			_moveToDistance.Value = (int)to;
+			_breakthrough = breakthrough;
 			PrepareStartTime = _battleData.BattleTime;
 			_moveToTimePrepareFirstCall = true;
 			CommandsStreams.Main.OnNext(new PrepareMoveToDistance(Id, _moveToTimePrepare == null ? 0f : _moveToTimePrepare.Value));
 			return true;
+		}
+
+		/// <summary>
+		/// Прорыв: бот идёт с дальней дистанции сразу на ближнюю, не останавливаясь на средней
+		/// </summary>
+		internal bool IsInBreakthrough
+		{
+			get { return _breakthrough && Distance != MoveToDistance.DistanceE.Near; }
 		}
 
 		private bool CheckMoveRule(int healthPercent, int prob, int probSuppression)
