@@ -5,7 +5,6 @@ using System.Linq;
 using Assets.Plugins.Evolution.ClientServerCommon;
 using Assets.Plugins.Evolution.Util;
 using Evolution.Protocols.Game;
-using ServerData.Campaign;
 using ServerData;
 using Assets.Plugins.GameModel;
 
@@ -897,7 +896,7 @@ public class MineGameController : MonoBehaviour
     {
         var prefab = Fx[(int)color];
 
-        var go = FxManager.I.NewFx(prefab, tr: _tr);
+        var go = FxManager.I.NewFx(prefab, parent: _tr);
         var delta = new Vector3(TILE_SIZE / 2, -TILE_SIZE / 2, 0f);
 
         go.transform.localPosition = delta + new Vector3(x * TILE_SIZE, -y * TILE_SIZE, -25f);

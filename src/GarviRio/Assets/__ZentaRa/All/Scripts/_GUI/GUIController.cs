@@ -797,7 +797,7 @@ public class GUIController : MonoBehaviour
         return result;
     }
 
-    public void ShowItemPopup(ServerData.Item item, int count, int totalCount, bool isBuff, Vector3? startPoint = null, bool preferCorner = false)
+    public void ShowItemPopup(ServerData.Item item, int count, int totalCount, bool isBuff = false, Vector3? startPoint = null, bool preferCorner = false)
     {
         ItemPopupController popup = PreparePopup<ItemPopupController>("GUI/Common/ItemPopup", ref _popupItemPrefab);
         popup.Init(item, count, totalCount, isBuff, startPoint ?? Vector3.zero, preferCorner);
@@ -1929,7 +1929,7 @@ public class GUIController : MonoBehaviour
         }
     }
 
-    public void ShowGUIPart(GameObject guiRoot, bool activate, float depthOffset = 0.5f)
+    public void ShowGUIPart(GameObject guiRoot, bool activate = true, float depthOffset = 0.5f)
     {
         if (activate)
             ShowRoot(guiRoot);
@@ -1940,7 +1940,7 @@ public class GUIController : MonoBehaviour
         EnableAnchors(guiRoot.transform, true, true, depthOffset);
     }
 
-    public void HideGUIPart(GameObject guiRoot, bool deactivate)
+    public void HideGUIPart(GameObject guiRoot, bool deactivate = true)
     {
         EnableAnchors(guiRoot.transform, false, true);
         guiRoot.transform.parent = _hideObj.transform;
