@@ -19,6 +19,7 @@ public class PlayMakerFSM : MonoBehaviour
 	public Fsm Fsm { get { return fsm; } }
 	public string FsmName { get { return fsm.Name; } set { fsm.Name = value; } }
 	public FsmVariables FsmVariables { get { return fsm.Variables; } }
+	public string ActiveStateName { get { return fsm.ActiveStateName; } }
 
 	void Awake()
 	{

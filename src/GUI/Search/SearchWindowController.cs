@@ -207,7 +207,7 @@ public class SearchWindowController : MonoBehaviour {
 	}
 
 	private void OnSearchButtonClick() {
-		if (Mine.State == Mine.StateE.NotStarted) {
+		if (Mine.State == Mine.StateE.Wait) {
 			var squads = ModelGame.I.SearchQuads;
 			var hasEmpty = squads.InWorkCount < squads.SearchSquadCount;
 			if (hasEmpty == false) {

@@ -206,7 +206,7 @@ namespace Assets.Plugins.Evolution.Protocols
     {
         internal readonly global::Evolution.Protocols.BattleUnitInfo[] Units;
 
-        internal PlayerInfoViewerData(global::Evolution.Protocols.BattleUnitInfo[] units)
+        internal PlayerInfoViewerData(params global::Evolution.Protocols.BattleUnitInfo[] units)
         {
             Units = units;
         }

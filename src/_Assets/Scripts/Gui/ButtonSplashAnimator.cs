@@ -99,7 +99,7 @@ public class ButtonSplashAnimator : MonoBehaviour {
 		_isStarted = true;
 	}
 
-	public static ButtonSplashAnimator Make(Transform button, Transform buttonSprite, bool splash, bool autoDestruct, float delay = 0, ButtonSplashAnimator prefab = null) {
+	public static ButtonSplashAnimator Make(Transform button, Transform buttonSprite, bool splash = true, bool autoDestruct = true, float delay = 0, ButtonSplashAnimator prefab = null) {
 		if (prefab == null) {
 			prefab = GameController.I.ButtonSplashPrefab;
 		}

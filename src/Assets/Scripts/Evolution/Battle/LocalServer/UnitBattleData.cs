@@ -15,7 +15,7 @@ namespace Evolution.Battle.LocalServer
 	/// снайперский режим, способности. Решения принимает FSM юнита (действия ModelAction*),
 	/// она же читает и меняет эти данные.
 	/// </summary>
-	internal class UnitBattleData : IDisposable
+	public class UnitBattleData : IDisposable
 	{
 		internal enum SummonedE
 		{
@@ -173,6 +173,9 @@ namespace Evolution.Battle.LocalServer
 		internal bool DontAdrenaline;
 		internal int PsyShotAddedHealthAccum;
 
+		/// <summary>Весь урон, что юнит получил за бой</summary>
+		internal int ReceivedDamage { get; private set; }
+
 		private float _slowK = 1f;
 		private float _slowTime;
 		private float _superShotAccum;
@@ -242,6 +245,27 @@ namespace Evolution.Battle.LocalServer
 		internal bool IsImmortalPlayer
 		{
 			get { return Model.IsImmortalPlayer && !_ressurectedOnce; }
+		}
+
+		/// <summary>
+		/// Страж (правила хода оружия): его появление объясняет диалог
+		/// </summary>
+		internal bool IsGuardian
+		{
+			get
+			{
+				WeaponParams weapon = Model.CurrentInBattleWeaponParams;
+				MoveRules rules = weapon == null ? null : weapon.Item.GetMoveRulesInBattle(Model);
+				return rules != null && rules.Guardian;
+			}
+		}
+
+		/// <summary>
+		/// Убить насовсем можно только пси-выстрелом: иначе бот встаёт снова (правило RessurectIfKilledNotByPsyshot)
+		/// </summary>
+		internal bool IsKillOnlyByPsyShot
+		{
+			get { return Model.FindAi<MoveRules.RessurectIfKilledNotByPsyshot>(x => true) != null; }
 		}
 
 		internal bool IsDontSit
@@ -340,7 +364,9 @@ namespace Evolution.Battle.LocalServer
 			Model.IsDead = true;
 			Model.IsActiveInBattle = false;
 			DeathReason = _killedByPsyShot ? UnitDeathReasonE.PsyShot : (isHeadshot ? UnitDeathReasonE.SniperShot : UnitDeathReasonE.Unknown);
-			_waitSummonAfterDeath = Model.Role == ModelUnit.RoleE.Bot && Model.FindAi<MoveRules.SummonBotsAfterDeath>(x => true) != null;
+			// бой не кончен, пока убитый призывает других или встаёт сам
+			_waitSummonAfterDeath = Model.Role == ModelUnit.RoleE.Bot && (Model.FindAi<MoveRules.SummonBotsAfterDeath>(x => true) != null
+				|| (IsKillOnlyByPsyShot && DeathReason != UnitDeathReasonE.PsyShot) || (Model.IsPvPOpponentPlayer && Model.IsImmortalPlayer));
 			_inThreat = false;
 			InShield = false;
 			_dotDamages.Clear();
@@ -411,6 +437,12 @@ namespace Evolution.Battle.LocalServer
 		internal void SummonAfterDeath()
 		{
 			_waitSummonAfterDeath = false;
+			MoveRules.RessurectIfKilledNotByPsyshot ressurect = Model.FindAi<MoveRules.RessurectIfKilledNotByPsyshot>(x => true);
+			if (ressurect != null && DeathReason != UnitDeathReasonE.PsyShot && _battleData != null)
+			{
+				RessurectSelf(ressurect.RessurectHealthPercent);
+				return;
+			}
 			if (Model.FindAi<MoveRules.SummonBotsAfterDeath>(x => true) == null || _battleData == null)
 			{
 				return;
@@ -437,8 +469,20 @@ namespace Evolution.Battle.LocalServer
 			{
 				return;
 			}
-			Ressurect();
+			RessurectSelf(100);
+		}
+
+		private void RessurectSelf(int healthPercent)
+		{
+			IsDead = false;
+			Model.IsDead = false;
+			Model.IsActiveInBattle = true;
+			Model.RestoreHealth(healthPercent);
 			Summoned = SummonedE.Ressurected;
+			if (Fsm != null)
+			{
+				Fsm.FsmVariables.GetFsmBool("SendUnitDie").Value = true;
+			}
 			CommandsStreams.Main.OnNext(new Summon(Id));
 		}
 
@@ -522,6 +566,7 @@ namespace Evolution.Battle.LocalServer
 			if (applied > 0)
 			{
 				target._damagesTimes.Add(_battleData != null ? _battleData.BattleTime : Time.time);
+				target.ReceivedDamage += applied;
 			}
 			if (onApplied != null)
 			{
