@@ -7,6 +7,7 @@ using Yarx.Subjects;
 /// щипок (OnPinch) и касание (OnTouch) идут в поток Pinches как (фаза, x, y):
 /// Begin - центр щипка от центра экрана (x вправо, y вниз), Change - во сколько раз изменилось
 /// расстояние между пальцами с начала щипка, End - щипок закончен, Up - палец снят с экрана.
+/// Провод одним пальцем от касания до снятия - возможный свайп (GestureManager).
 /// </summary>
 public class InputManager : MonoBehaviour
 {
@@ -21,6 +22,9 @@ public class InputManager : MonoBehaviour
 	internal static readonly UnitySubject<Tuple<PinchPhase, float, float>> Pinches = new UnitySubject<Tuple<PinchPhase, float, float>>();
 
 	private float _startGap;
+	private Vector2 _touchStart;
+	private float _touchStartTime;
+	private bool _multiTouch;
 
 	private void OnPinch(PinchGesture gesture)
 	{
@@ -41,9 +45,23 @@ public class InputManager : MonoBehaviour
 
 	private void OnTouch(TouchGesture gesture)
 	{
-		if (gesture.Phase == ContinuousGesturePhase.Ended)
+		switch (gesture.Phase)
 		{
-			Pinches.OnNext(Tuple.Create(PinchPhase.Up, gesture.Position.x, gesture.Position.y));
+			case ContinuousGesturePhase.Started:
+				_touchStart = gesture.Position;
+				_touchStartTime = Time.realtimeSinceStartup;
+				_multiTouch = gesture.FingerCount > 1;
+				break;
+			case ContinuousGesturePhase.Updated:
+				_multiTouch |= gesture.FingerCount > 1;
+				break;
+			case ContinuousGesturePhase.Ended:
+				Pinches.OnNext(Tuple.Create(PinchPhase.Up, gesture.Position.x, gesture.Position.y));
+				if (!_multiTouch)
+				{
+					GestureManager.OnStroke(gesture.Position - _touchStart, Time.realtimeSinceStartup - _touchStartTime);
+				}
+				break;
 		}
 	}
 }

@@ -2,8 +2,9 @@ using Evolution.Protocols.BattleOut;
 using UnityEngine;
 
 /// <summary>
-/// Распознаёт свайпы по экрану: быстрый провод пальцем дальше порога. Шлёт GUIGesture, а в бою
-/// свайп вверх/вниз - смена позы (встать/сесть), влево/вправо - смена цели.
+/// Свайпы по экрану: быстрый провод пальцем дальше порога. Касания приходят в InputManager (от
+/// FingerGestures), он отдаёт законченный провод сюда. Свайп идёт как GUIGesture, а в бою ещё и как
+/// команда бою: вверх/вниз - смена позы (встать/сесть), влево/вправо - смена цели.
 /// </summary>
 public class GestureManager : MonoBehaviour
 {
@@ -17,43 +18,12 @@ public class GestureManager : MonoBehaviour
 	}
 
 	/// <summary>Доля высоты экрана, которую надо пройти пальцем</summary>
-	public float MinSwipeScreenPart = 0.08f;
+	internal const float MinSwipeScreenPart = 0.08f;
 
 	/// <summary>Дольше этого провод - не свайп</summary>
-	public float MaxSwipeTime = 0.5f;
+	internal const float MaxSwipeTime = 0.5f;
 
-	private bool _touching;
-	private Vector2 _startPosition;
-	private Vector2 _lastPosition;
-	private float _startTime;
-
-	protected virtual void Update()
-	{
-		Touch[] touches = Input.touches;
-		if (touches.Length > 0)
-		{
-			if (!_touching)
-			{
-				_touching = true;
-				_startPosition = touches[0].position;
-				_startTime = Time.realtimeSinceStartup;
-			}
-			_lastPosition = touches[0].position;
-			return;
-		}
-		if (!_touching)
-		{
-			return;
-		}
-		_touching = false;
-		GestureType gesture = Recognize(_lastPosition - _startPosition, Time.realtimeSinceStartup - _startTime);
-		if (gesture != GestureType.None)
-		{
-			OnGesture(gesture);
-		}
-	}
-
-	private GestureType Recognize(Vector2 delta, float time)
+	internal static GestureType Recognize(Vector2 delta, float time)
 	{
 		float min = Screen.height * MinSwipeScreenPart;
 		if (time > MaxSwipeTime || delta.magnitude < min)
@@ -67,8 +37,16 @@ public class GestureManager : MonoBehaviour
 		return delta.y > 0f ? GestureType.SwipeUp : GestureType.SwipeDown;
 	}
 
-	private void OnGesture(GestureType gesture)
+	/// <summary>
+	/// Палец прошёл delta пикселей экрана за time секунд и поднят
+	/// </summary>
+	internal static void OnStroke(Vector2 delta, float time)
 	{
+		GestureType gesture = Recognize(delta, time);
+		if (gesture == GestureType.None)
+		{
+			return;
+		}
 		CommandsStreams.Main.OnNext(new GUIGesture(gesture));
 		if (ModelGame.I == null || ModelGame.I.BattleData == null)
 		{
