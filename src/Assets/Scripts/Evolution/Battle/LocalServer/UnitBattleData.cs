@@ -1284,7 +1284,7 @@ namespace Evolution.Battle.LocalServer
 		}
 
 		/// <summary>
-		/// Бот бросает гранату раз в период (правило ThrowGrenadeWithPeriod) вместо выстрела.
+		/// Бот бросает гранату раз в период (правило ThrowGrenadeWithPeriod): не чаще времени выстрела гранаты.
 		/// Возвращает оружие-гранату и бросать ли её через FSM; breakShot - выстрел в этот раз отменён
 		/// </summary>
 		internal Tuple<WeaponParams, bool> TryThrowGrenadeByRulePeriod(out bool breakShot, bool onlyCheck)
@@ -1304,12 +1304,13 @@ namespace Evolution.Battle.LocalServer
 			{
 				return null;
 			}
-			breakShot = true;
 			if (!onlyCheck)
 			{
 				ThrowGrenade();
 			}
+			// SwapGrenadeWithFire: граната летит сразу вместо выстрела; иначе её бросок играет FSM (ThrowGrenades)
 			MoveRules.SwapGrenadeWithFire swap = Model.FindAi<MoveRules.SwapGrenadeWithFire>(x => true);
+			breakShot = swap != null;
 			return Tuple.Create(grenade, swap == null);
 		}
 
@@ -1346,9 +1347,12 @@ namespace Evolution.Battle.LocalServer
 
 		#region Psy shot, super shot, wings, sniper
 
+		/// <summary>
+		/// Урон пси-выстрела: весь урон юнита всех типов разом (без брони и иммунитетов)
+		/// </summary>
 		internal int PsyShotDamage
 		{
-			get { return Model.MaxHealth.CurrentValue > 0 ? Utils.GetPercent(Model.DamageNormal + Model.DamageFire + Model.DamageChemical + Model.DamageEnergy, 100) : 0; }
+			get { return Model.DamageNormal + Model.DamageFire + Model.DamageChemical + Model.DamageEnergy + Model.DamageCombastion; }
 		}
 
 		internal void ExecutePsyShot()
