@@ -10,7 +10,6 @@ using Evolution.GameModel;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.BattleOut;
-using Evolution.Protocols.LobbyIn;
 using Yarx.Collections;
 using Evolution.Util;
 
@@ -337,7 +336,7 @@ public class TargetsController : MonoBehaviour
 			break;
 		}
 
-		if(_playerUnit.Pose == PoseE.Stance)
+		if(_playerUnit.Pose == ChangePose.PoseE.StandUp)
 		{
 			_currentTarget.gameObject.SetActive(true);
 		}
@@ -381,7 +380,7 @@ public class TargetsController : MonoBehaviour
 
 	void CheckDistance(WeaponParams weapon)
 	{
-        bool onStance = _playerUnit.Pose == PoseE.Stance && (weapon.IsCanAttackFarDistance || !weapon.IsCanAttackFarDistance && _targetUnit != null && _targetUnit.Model.Distance != MoveToDistance.DistanceE.Far);
+        bool onStance = _playerUnit.Pose == ChangePose.PoseE.StandUp && (weapon.IsCanAttackFarDistance || !weapon.IsCanAttackFarDistance && _targetUnit != null && _targetUnit.Model.Distance != MoveToDistance.DistanceE.Far);
 
 		if(_currentTarget != null)
 		{

@@ -7,7 +7,6 @@ using System;
 
 using System.Linq;
 using Assets.Plugins.Common;
-using Assets.Plugins.Common.UI;
 using Assets.Plugins.Evolution.GUI.Inventory;
 using Assets.Plugins.GameModel;
 
@@ -208,7 +207,7 @@ public class SearchWindowController : MonoBehaviour {
 	}
 
 	private void OnSearchButtonClick() {
-		if (Mine.State == Mine.StateE.NotStarted) {
+		if (Mine.State == Mine.StateE.Wait) {
 			var squads = ModelGame.I.SearchQuads;
 			var hasEmpty = squads.InWorkCount < squads.SearchSquadCount;
 			if (hasEmpty == false) {

@@ -153,7 +153,7 @@ namespace Assets.Plugins.Common
 			return value.ToString();
 		}
 
-		public static string ToString<T>(IEnumerable<T> items)
+		public static string ToString<T>(this IEnumerable<T> items)
 		{
 			return ToString((object)items);
 		}
@@ -231,6 +231,24 @@ namespace Assets.Plugins.Common
 		public static int GetPercent(this int value, int percent)
 		{
 			return (int)((long)value * percent / 100);
+		}
+
+		/// <summary>percent % of value.</summary>
+		public static float GetPercent(this float value, int percent)
+		{
+			return value * percent / 100f;
+		}
+
+		/// <summary>percent % (fractional) of value.</summary>
+		public static int GetPercent(this int value, double percent)
+		{
+			return (int)(value * percent / 100.0);
+		}
+
+		/// <summary>percent % of a protected value.</summary>
+		public static int GetPercent(this IntEx value, int percent)
+		{
+			return GetPercent((int)value, percent);
 		}
 
 		/// <summary>value increased by percent %.</summary>
@@ -483,6 +501,14 @@ namespace Assets.Plugins.Common
 			counts[key] = n + 1;
 		}
 
+		/// <summary>Adds count to the value of key (0 when there is none).</summary>
+		public static void AddValue<TKey>(this Dictionary<TKey, int> counts, TKey key, int count)
+		{
+			int n;
+			counts.TryGetValue(key, out n);
+			counts[key] = n + count;
+		}
+
 		/// <summary>The value of key, or defaultValue when there is none.</summary>
 		public static TValue GetValueAlways<TKey, TValue>(this Dictionary<TKey, TValue> dict, TKey key, TValue defaultValue = default(TValue))
 		{
@@ -642,7 +668,7 @@ namespace Assets.Plugins.Common
 			return MakeGameObj(prefab, null, string.Empty, activate);
 		}
 
-		public static GameObject MakeGameObj(string prefabPath, Transform parent, string name)
+		public static GameObject MakeGameObj(string prefabPath, Transform parent = null, string name = "")
 		{
 			var prefab = LoadResource(prefabPath) as GameObject;
 			return prefab == null ? null : MakeGameObj(prefab, parent, name);
