@@ -10,41 +10,7 @@ using Yarx.Subjects;
 
 using ServerData;
 using Evolution.GameModel;
-using Evolution.Content;
-using Features = Evolution.Client.Features;
 
-using Accuracy = Assets.Plugins.GameModel.GameModelEnums.Accuracy;
-using AccuracyE = ServerData.Quest.AccuracyE;
-using Axis = Assets.Plugins.Common.Axis;
-using BattleShellType = Assets.Plugins.GameModel.GameModelEnums.BattleShellType;
-using BuildingStateE = ServerData.BuildingBase.StateE;
-using BuildingType = Assets.Plugins.GameModel.GameModelEnums.BuildingType;
-using ButtonType = Assets.Plugins.GameModel.GameModelEnums.ButtonType;
-using DamageType = Assets.Plugins.GameModel.GameModelEnums.DamageType;
-using EffectActivationChance = Assets.Plugins.GameModel.GameModelEnums.EffectActivationChance;
-using ExtraResourceType = Assets.Plugins.GameModel.GameModelEnums.ExtraResourceType;
-using GeneratingBuildingType = Assets.Plugins.GameModel.GameModelEnums.GeneratingBuildingType;
-using GetPower = Assets.Plugins.GameModel.GameModelEnums.GetPower;
-using GetStat = Assets.Plugins.GameModel.GameModelEnums.GetStat;
-using ItemType = Assets.Plugins.GameModel.GameModelEnums.ItemType;
-using Luck = Assets.Plugins.GameModel.GameModelEnums.Luck;
-using MailActionType = Assets.Plugins.GameModel.GameModelEnums.MailActionType;
-using MailAsstId = DevConst.MailAsstId;
-using MailType = Assets.Plugins.GameModel.GameModelEnums.MailType;
-using PropertyType = Assets.Plugins.GameModel.GameModelEnums.PropertyType;
-using QuestPartOutcomeType = Assets.Plugins.GameModel.GameModelEnums.QuestPartOutcomeType;
-using QuestPartOutcomeValueType = Assets.Plugins.GameModel.GameModelEnums.QuestPartOutcomeValueType;
-using RadarState = Assets.Plugins.GameModel.GameModelEnums.RadarState;
-using SpawnsType = Assets.Plugins.GameModel.GameModelEnums.SpawnsType;
-using SquadState = Assets.Plugins.GameModel.GameModelEnums.SquadState;
-using StatusRestrict = global::Evolution.Content.StatusRestrict;
-using TestE = Evolution.Client.GameClient.TestE;
-using ThisMission = Evolution.Client.Features.ThisMission;
-using ThisMissionE = Assets.Plugins.GameModel.GameModelEnums.ThisMissionE;
-using TimePeriodSwitcher = Evolution.GameModel.TimePeriodSwitcher;
-using Vitality = Assets.Plugins.GameModel.GameModelEnums.Vitality;
-using WeaponBasic = Assets.Plugins.GameModel.GameModelEnums.WeaponBasic;
-using WeaponType = Assets.Plugins.GameModel.GameModelEnums.WeaponType;
 
 namespace Assets.Plugins.GameModel
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Evolution.Client.Components;
 using Yarx.Subjects;
 using Evolution.Client;
 using Yarx;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Assets.Plugins.IAP;
 using System;
 using Yarx;
 using Assets.Plugins.Common;

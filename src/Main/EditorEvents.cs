@@ -1,5 +1,4 @@
 using UnityEngine;
-using Evolution.Protocols.GUICommands;
 using Yarx;
 
 public class EditorEvents {

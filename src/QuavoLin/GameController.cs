@@ -17,8 +17,6 @@ using System;
 using Yarx.Subjects;
 using Application = UnityEngine.Application;
 using AtlasManager = Assets.Plugins.UI.AtlasManager;
-using BankSlotReadyInfo = Assets.Plugins.Common.BankSlotReadyInfo;
-using ButtonSplashAnimator = Assets.Plugins.UI.ButtonSplashAnimator;
 using ExitFromRunner = Assets.Plugins.Evolution.Protocols.ExitFromRunner;
 using GameSaveContextE = Assets.Plugins.GameModel.GameSaveContextE;
 using GUIExitFromBattle = Assets.Plugins.Evolution.Protocols.GUICommands.GUIExitFromBattle;
@@ -27,8 +25,6 @@ using MaskData = Assets.Plugins.TiledLocation.MaskData;
 using Mine = Assets.Plugins.GameModel.Mine;
 using Path = System.IO.Path;
 using Random = UnityEngine.Random;
-using SceneLoaderTexturePack = Assets.Plugins.Common.SceneLoaderTexturePack;
-using StoreGood = Assets.Plugins.GameModel.StoreGood;
 using UnityApi = Assets.Plugins.Common.UnityApi;
 
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Plugins.GameModel.ModelBaffs;
 
 public class InvBonus : MonoBehaviour
 {

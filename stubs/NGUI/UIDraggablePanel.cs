@@ -205,7 +205,7 @@ public class UIDraggablePanel : MonoBehaviour
 	}
 
 	/// <summary>A touch on the contents went down or up (UIDragPanelContents passes it on).</summary>
-	internal void Press(bool pressed)
+	public void Press(bool pressed)
 	{
 		if (!enabled || !gameObject.activeInHierarchy) return;
 		mPressed = pressed;
@@ -224,7 +224,7 @@ public class UIDraggablePanel : MonoBehaviour
 	}
 
 	/// <summary>The touch on the contents moved: the contents follow it (scaled per axis by scale).</summary>
-	internal void Drag()
+	public void Drag()
 	{
 		if (!enabled || !gameObject.activeInHierarchy || !mPressed || UICamera.currentCamera == null) return;
 		UICamera.currentTouch.clickNotification = UICamera.ClickNotification.BasedOnDelta;

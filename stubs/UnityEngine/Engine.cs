@@ -29,6 +29,8 @@ namespace UnityEngine.StandIn
 
 		/// <summary>The scenes that exist: name to the builder that makes its root objects.</summary>
 		public static readonly Dictionary<string, Action> Scenes = new Dictionary<string, Action>();
+		/// <summary>What native code sent to the game (UnitySendMessage): Unity delivers it on the main thread at the next frame, before Update.</summary>
+		internal static readonly Queue<Action> NativeMessages = new Queue<Action>();
 		public static readonly List<string> SceneOrder = new List<string>();
 		public static string LoadedLevelName { get; private set; } = "";
 		public static int LoadedLevel { get; private set; }
@@ -40,6 +42,7 @@ namespace UnityEngine.StandIn
 			_objects.Clear();
 			_toDestroy.Clear();
 			_pendingLevel = null;
+			NativeMessages.Clear();
 			Time.Restart();
 			LoadedLevelName = "";
 		}
@@ -88,6 +91,7 @@ namespace UnityEngine.StandIn
 		{
 			Time.Advance();
 			RunStarts();
+			for (var n = NativeMessages.Count; n > 0; n--) NativeMessages.Dequeue()();
 			foreach (var b in LiveBehaviours().ToList())
 				if (b.IsLive) Call(b, "Update", null, out _);
 			RunStarts();

@@ -9,6 +9,7 @@ using Evolution.Protocols;
 using Evolution.GameModel.Technologies;
 using Evolution.Util;
 using ServerData;
+using Assets.Scripts.GUI;
 
 
 public class ShopEntry : MonoBehaviour

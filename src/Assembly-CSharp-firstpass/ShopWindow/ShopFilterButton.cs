@@ -1,5 +1,6 @@
 using UnityEngine;
 using Yarx;
+using Assets.Scripts.GUI;
 
 
 public class ShopFilterButton : MonoBehaviour

@@ -8,7 +8,6 @@ using Assets.Plugins;
 using Assets.Plugins.Common;
 using Assets.Plugins.Evolution.Protocols;
 using Evolution.Protocols.External;
-using Evolution.Sys;
 using HutongGames.PlayMaker;
 using Yarx;
 using UnityEngine;

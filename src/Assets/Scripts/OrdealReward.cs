@@ -3,7 +3,6 @@ using UnityEngine;
 using Evolution.GameModel.Technologies;
 
 using Evolution.Util;
-using Evolution.GameModel.News;
 
 public class OrdealReward : MonoBehaviour
 {

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
-using Assets.Plugins.Evolution.Domain.Messaging.Local;
 using Evolution.Client;
 using Evolution.GameModel.Ordeals;
 
 using Evolution.GameModel.Technologies;
 
-using Evolution.Bridge;
 using Evolution.Util;
 
 public class OrdealWindow : MonoBehaviour

@@ -4,7 +4,6 @@ using Assets.Plugins.Common;
 using Assets.Plugins.Evolution.Protocols.GUICommands;
 using Assets.Plugins.GameModel.PVP;
 using Evolution.Client;
-using Evolution.Protocols.GUICommands;
 using Evolution.Protocols.PVP;
 using Yarx;
 using System;

@@ -4,7 +4,6 @@ using Assets.Plugins.Evolution.Protocols.GUICommands;
 using Assets.Plugins.GameModel;
 using Evolution;
 using Evolution.Client;
-using Evolution.Protocols.GUICommands;
 using Evolution.Protocols.PVP;
 using ServerData;
 using UnityEngine;

@@ -1,7 +1,6 @@
 using Assets.Plugins.Common;
 using Evolution.Util;
 using UnityEngine;
-using ServerData = Assets.Plugins.GameModel.ServerData;
 using Constants = Assets.Plugins.GameModel.Constants;
 
 public class BankEntryController : MonoBehaviour

@@ -6,7 +6,6 @@ using System.Text;
 using MiniJSON;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.Common;
-using Assets.Plugins.CalvoNia;
 using Assets.Plugins.SocialAspect;
 
 internal class FriendsWinsServer : LogBase

@@ -1,7 +1,6 @@
 using System.Linq;
 using Assets.Plugins.Evolution.Util;
 using Evolution;
-using Evolution.View.Communication;
 using JetBrains.Annotations;
 using UnityEngine;
 using Yarx;

@@ -7,7 +7,6 @@ using Evolution.Battle;
 using Evolution.Protocols.BattleOut;
 using Yarx;
 
-using Evolution.Protocols.ServerOut;
 
 public class SoundController : MonoBehaviour
 {

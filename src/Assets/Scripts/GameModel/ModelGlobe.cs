@@ -5,10 +5,8 @@ using Assets.Plugins.GameModel;
 using Assets.Plugins.TimeEvents;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.Game;
-using Evolution.Protocols.Game.Notification;
 using Evolution.GameModel.Offers;
 using Evolution.GameModel.Ordeals;
-using Evolution.GameModel.Scenes.Transaction;
 using Yarx;
 using Yarx.Collections;
 

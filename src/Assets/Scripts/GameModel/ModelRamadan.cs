@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Evolution.Protocols;
-using Evolution.Protocols.Staff;
 using Yarx;
 using Yarx.Collections;
 

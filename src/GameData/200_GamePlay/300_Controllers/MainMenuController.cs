@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Assets.Plugins.Evolution.Protocols;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.Tutorial.Protocols;
 using Evolution.Protocols.External;
 using UnityEngine;
 using Yarx;

@@ -8,13 +8,13 @@ using Assets.Plugins.Common;
 using Assets.Plugins.Evolution.Protocols.GUICommands;
 using Assets.Plugins.TimeEvents;
 using Evolution;
-using Evolution.ItemStats;
 using Evolution.Protocols;
 using Evolution.Protocols.Game;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
 using Yarx.Subjects;
+using JetBrains.Annotations;
 using Object = UnityEngine.Object;
 
 namespace Assets.Plugins.GameModel

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Evolution.GameModel.Inventory;
 using Evolution.GameModel.Locations;
-using Evolution.GameModel.Player;
 using Evolution.Protocols.Locations;
 using ServerData;
 using UnityEngine;

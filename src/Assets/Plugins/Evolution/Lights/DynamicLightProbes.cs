@@ -1,5 +1,4 @@
 using Assets.Plugins.Evolution.Protocols.GUICommands;
-using Evolution.Protocols.GUICommands;
 using UnityEngine;
 
 public sealed class DynamicLightProbesChanged : Evolution.Protocols.Command {

@@ -10,14 +10,11 @@ using Evolution.Protocols.Locations;
 using Evolution.Protocols.PVP;
 using UnityEngine;
 using Assets.Plugins.GameModel;
-using Evolution.GameModel.Battles.Hacking;
 using Evolution.GameModel.LocationExplorer;
 using Evolution.GameModel.Offers;
-using Evolution.Protocols.SocialNetwork;
 using Yarx;
 using Yarx.Collections;
 using Yarx.Subjects;
-using Resource = Evolution.GameModel.ModelResource.Resource;
 using ServerData;
 using Assets.Plugins.Evolution.Protocols;
 

@@ -10,6 +10,7 @@ using UnityEngine;
 using Yarx;
 using Yarx.Collections;
 using Yarx.Subjects;
+using Assets.Scripts.GUI;
 
 public class FlagShopController : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using Assets.Plugins.Evolution.Util;
 using Assets.Plugins.GameModel;
 using static Assets.Plugins.GameModel.ModelWarehouse;
-using Evolution.Net;
 using Evolution.Protocols.Game;
 using Evolution.Util;
 using ServerData;

@@ -3,7 +3,6 @@ using Assets.Plugins.Common;
 using Assets.Plugins.GameModel;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.Game;
-using Evolution.Protocols.Game.Notification;
 using UnityEngine;
 using Yarx;
 using System;

@@ -5,7 +5,6 @@ using UnityEngine;
 using ServerData;
 using Evolution;
 using Evolution.GameModel;
-using Evolution.GameModel.Events;
 using Evolution.Protocols.Game;
 using Yarx;
 using Evolution.Protocols.Locations;

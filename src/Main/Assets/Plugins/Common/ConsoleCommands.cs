@@ -1,5 +1,3 @@
-using Evolution.Protocols.GUICommands;
-using Evolution.Protocols.Internal;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

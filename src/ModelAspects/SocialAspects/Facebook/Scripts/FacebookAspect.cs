@@ -2,10 +2,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using Assets.Plugins.Common;
-using Evolution.AuthServer;
-using Evolution.AuthServerImpl;
-using Evolution.Common.External;
-using Evolution.ConfigModel;
 using Evolution.GameModel;
 using static Evolution.GameModel.ModelLocation;
 using Evolution.Protocols;
@@ -17,7 +13,6 @@ using Yarx.Collections;
 using Yarx.Subjects;
 using ServerData;
 using Assets.Plugins.GameModel;
-using Assets.Plugins.GameModel.ServerData;
 using Assets.Plugins.SocialAspect;
 
 internal class FacebookAspect : LogBase

@@ -6,7 +6,6 @@ using static Assets.Plugins.Common.UnityApi;
 using Assets.Plugins.Evolution.Logging;
 using Assets.Plugins.GameModel;
 using Assets.Plugins.SocialAspect;
-using Assets.Scripts.Layout;
 using Evolution.Protocols.External;
 using Evolution.Protocols.Locations;
 using ServerData;
@@ -17,10 +16,6 @@ using Yarx.Subjects;
 
 namespace Evolution.GameModel
 {
-    using Assets.Plugins.Common.Encoder;
-    using Assets.Scripts.Layout.NGUI;
-    using Assets.Plugins.SocialAspect.FacebookAspect;
-    using Assets.Scripts.Layout.NGUISupport;
 
     /// <summary>
     /// The embassy.

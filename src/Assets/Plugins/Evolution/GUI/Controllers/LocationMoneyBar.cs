@@ -1,7 +1,6 @@
 using Assets.Plugins.Evolution.Util;
 using Evolution.Protocols;
 using System;
-using Assets.Plugins.GameModel.Tasks;
 using Yarx;
 using UnityEngine;
 using Assets.Plugins.Evolution.GUI.Location;

@@ -1,10 +1,7 @@
 using System;
 using Assets.Plugins.Common;
-using Assets.Plugins.Evolution.Common;
-using Assets.Plugins.Evolution.Locations;
 using Evolution.GameModel;
 using Evolution.Util;
-using Evolution.Util.Events;
 using UnityEngine;
 using ServerData;
 using Yarx;

@@ -1,4 +1,3 @@
-using Assets.Plugins.GameModel.Common;
 using static Assets.Plugins.GameModel.Constants;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Assets.Plugins.GameModel.Common;
 using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using Constants = Assets.Plugins.GameModel.Constants;
 using System.Collections;
-using Evolution.Commands;
 using UnityEngine;
 using System;
 using Yarx;

@@ -1,10 +1,7 @@
 using System;
 using UnityEngine;
-using Evolution.GameModel.Battles;
 using Evolution.GameModel.Offers;
-using Evolution.Gui;
 using static Assets.Plugins.GameModel.Constants;
-using Evolution.Gui.Battles;
 using Evolution.GameModel;
 using Yarx;
 

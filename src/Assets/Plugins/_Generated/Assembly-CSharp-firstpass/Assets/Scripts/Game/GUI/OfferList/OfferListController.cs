@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using Evolution.GameModel;
 using Evolution.GameModel.Offers;
-using Evolution.Gui;
 using Yarx;
 
 public class OfferListController : MonoBehaviour

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Evolution.Gui.PVP;
 using Yarx;
 using UnityEngine;
 

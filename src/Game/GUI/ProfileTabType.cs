@@ -1,0 +1,7 @@
+// The tab panels of the profile screen (ProfileTabPanel's buttons).
+public enum ProfileTabType
+{
+	Summary,
+	Inventory,
+	Squad
+}
