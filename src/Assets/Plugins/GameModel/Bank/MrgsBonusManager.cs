@@ -53,7 +53,7 @@ namespace Assets.Plugins.GameModel.Bank
 			foreach (var bonus in _pending.ToArray())
 			{
 				_pending.Remove(bonus);
-				ServerData.Item item;
+				global::ServerData.Item item;
 				if (ModelGame.I.ServerData.Items.TryGetValue(bonus.Item2, out item) && bonus.Item3 > 0)
 				{
 					ModelGame.I.Warehouse.AddItem(item, bonus.Item3);

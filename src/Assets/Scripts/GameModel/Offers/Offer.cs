@@ -10,7 +10,7 @@ namespace Evolution.GameModel.Offers
 	// A match-3 offer is a game; one with PerActionCount above one is played that many sessions per purchase.
 	public class Offer
 	{
-		public Offer(OfferGroup owner, ServerData.SpecialOffers data)
+		public Offer(OfferGroup owner, global::ServerData.SpecialOffers data)
 		{
 			Owner = owner;
 			Data = data;
@@ -35,9 +35,9 @@ namespace Evolution.GameModel.Offers
 						var percent = (item.Count > 1 && good.Count > 1) ? 100.0f * item.Count / good.Count : 100.0f;
 						var count = Mathf.Max(Utils.GetPercent(price.Item2, percent), 1);
 						if (Price == null)
-							Price = new ServerData.PriceCount(item.Storage, price.Item1.Id, count);
+							Price = new global::ServerData.PriceCount(item.Storage, price.Item1.Id, count);
 						else
-							Price = new ServerData.PriceCount(Price.Storage, Price.Item.Id, Price.Count + count);
+							Price = new global::ServerData.PriceCount(Price.Storage, Price.Item.Id, Price.Count + count);
 						break;
 					}
 					break;
@@ -46,17 +46,17 @@ namespace Evolution.GameModel.Offers
 		}
 
 		public OfferGroup Owner { get; private set; }
-		public ServerData.SpecialOffers Data { get; private set; }
+		public global::ServerData.SpecialOffers Data { get; private set; }
 		public ITimeEvent Delay { get; private set; }
 		public ITimeEvent LifeTime { get; private set; }
-		public ServerData.PriceCount Price { get; private set; }
+		public global::ServerData.PriceCount Price { get; private set; }
 		public bool IsActivated { get; private set; }
 		public int UseCount { get; private set; }
 		public int SessionsPlayed { get; private set; }
 
 		public bool IsMatch3
 		{
-			get { return Data.Meta is ServerData.SpecialOffers.Match3Mine || Data.Meta is ServerData.SpecialOffers.Match3Mine2; }
+			get { return Data.Meta is global::ServerData.SpecialOffers.Match3Mine || Data.Meta is global::ServerData.SpecialOffers.Match3Mine2; }
 		}
 
 		public int SessionsCount
@@ -69,14 +69,14 @@ namespace Evolution.GameModel.Offers
 			get { return SessionsCount > 1; }
 		}
 
-		public ServerData.PriceCount NewPrice
+		public global::ServerData.PriceCount NewPrice
 		{
 			get
 			{
 				if (Data.NewPrice.Length == 0)
 					return null;
 				var last = Data.NewPrice[Data.NewPrice.Length - 1];
-				return new ServerData.PriceCount(last.Storage, last.Item != null ? last.Item.Id : -1, last.Count);
+				return new global::ServerData.PriceCount(last.Storage, last.Item != null ? last.Item.Id : -1, last.Count);
 			}
 		}
 

@@ -35,6 +35,16 @@ namespace Assets.Plugins.Common
 			onError(NotSignedIn("Write " + key + suffix));
 		}
 
+		/// <summary>Takes the plugin's answers (UnitySendMessage to the callback object given to Init) and hands
+		/// each to the request that waits for it; every request here was answered at once, so none waits.</summary>
+		public static class Proxy
+		{
+			public static void ReceiveResponse(string serializedResponseData)
+			{
+				Debug.Log("GoogleDrive answer with no request waiting (" + _callbackObjectName + "." + _callbackMethodName + ")");
+			}
+		}
+
 		private static Exception NotSignedIn(string request)
 		{
 			Debug.Log("GoogleDrive " + request + ": not signed in to Google");

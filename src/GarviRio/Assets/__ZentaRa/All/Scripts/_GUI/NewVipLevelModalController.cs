@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// The "new VIP level" message box: the VIP levels reached wait in VipLevelChangedQueue; each box shows the
+// next one; closing it runs the action given to Init (GUIController then shows the next box).
+public class NewVipLevelModalController : ModalControllerBase
+{
+	public static readonly Queue<int> VipLevelChangedQueue = new Queue<int>();
+
+	public UILabel LevelLabel;
+
+	private ActionD _onClosed;
+
+	public void Init(ActionD onClosed)
+	{
+		_onClosed = onClosed;
+		if (VipLevelChangedQueue.Count > 0 && LevelLabel != null)
+			LevelLabel.text = VipLevelChangedQueue.Dequeue().ToString();
+		else if (VipLevelChangedQueue.Count > 0)
+			VipLevelChangedQueue.Dequeue();
+	}
+
+	private void OnOkClick(GameObject sender)
+	{
+		close();
+	}
+
+	public void close()
+	{
+		GUIController.I.HideModal();
+		var onClosed = _onClosed;
+		_onClosed = null;
+		if (onClosed != null)
+			onClosed();
+	}
+}

@@ -1,0 +1,32 @@
+using Evolution.GameModel.Quests;
+using UnityEngine;
+
+// The "quest complete" message box of an assault quest: the quest's title; the reward is taken from the
+// location. Closing it runs the action given to Init.
+public class QuestCompletelScreenModalController : ModalControllerBase
+{
+	public UILabel TitleLabel;
+
+	private ActionD _onClosed;
+
+	public void Init(AssaultQuest quest, ActionD onClosed)
+	{
+		_onClosed = onClosed;
+		if (TitleLabel != null)
+			TitleLabel.text = quest.Quest.Title;
+	}
+
+	private void OnOkClick(GameObject sender)
+	{
+		close();
+	}
+
+	public void close()
+	{
+		GUIController.I.HideModal();
+		var onClosed = _onClosed;
+		_onClosed = null;
+		if (onClosed != null)
+			onClosed();
+	}
+}
