@@ -12,7 +12,6 @@ using Yarx.Collections;
 using Yarx.Subjects;
 using Action = System.Action;
 using Type = Assets.Plugins.Evolution.GUI.Inventory.InventoryControllerMessage.TagE;
-using Utils = Assets.Scripts.Utils.NonPlugin.Utils;
 using Object = UnityEngine.Object;
 
 public partial class InventoryController2 : MonoBehaviour

@@ -1,4 +1,5 @@
 using ServerData;
+using static Assets.Plugins.GameModel.ModelWarehouse;
 
 namespace Assets.Plugins.Evolution.GUI.Inventory
 {

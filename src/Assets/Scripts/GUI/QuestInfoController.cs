@@ -137,7 +137,7 @@ public class QuestInfoController : MonoBehaviour
             {
                 RewardTotal.transform.localPosition = _rewardTotalPos;
                 RewardBonus.gameObject.SetActive(true);
-                if (Quest.BonusDepends == VipLevelController.BuyParam.None)
+                if (Quest.BonusDepends == ModelQuest.BonusDependsE.Valour)
                 {
                     ValourLabel.text = Quest.BonusDependsNextValue.ToString();
                 }

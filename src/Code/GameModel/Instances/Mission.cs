@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Assets.Plugins.Common;
-using Assets.Plugins.Loaders;
 using Evolution.Protocols.Battle;
 using UnityEngine;
 using Yarx;

@@ -22,13 +22,13 @@ public class RankItemController : MonoBehaviour
 
     public GameObject LootRoot;
 
-    public Evolution.GameModel.ServerData.PlayerRank Rank
+    public ServerData.PlayerRank Rank
     {
         get;
         private set;
     }
 
-    public void Init(Evolution.GameModel.ServerData.PlayerRank rank)
+    public void Init(ServerData.PlayerRank rank)
     {
         this.Rank = rank;
 
@@ -46,7 +46,7 @@ public class RankItemController : MonoBehaviour
         this.UpdateCurrent();
     }
 
-    public static void UpdateRankProgress(Evolution.GameModel.ModelUnit unit, Evolution.GameModel.ServerData.PlayerRank nextRank, UIWidget ProgressBg, UIWidget ProgressFg, UIWidget ProgressFrameBg, UILabel RankTitle, bool showRankName = true)
+    public static void UpdateRankProgress(Evolution.GameModel.ModelUnit unit, ServerData.PlayerRank nextRank, UIWidget ProgressBg, UIWidget ProgressFg, UIWidget ProgressFrameBg, UILabel RankTitle, bool showRankName = true)
     {
         ProgressBg.enabled = true;
         ProgressFg.enabled = true;

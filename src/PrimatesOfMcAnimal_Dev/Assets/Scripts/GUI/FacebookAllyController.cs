@@ -1,6 +1,7 @@
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
+using static Assets.Plugins.GameModel.Constants;
 
 public class FacebookAllyController : ModalControllerBase
 {
