@@ -49,7 +49,12 @@ namespace UnityEngine.StandIn.Device
 		public void onPresentationInitialized() { }
 
 		#region this machine
-		public string getLanguage() { return CultureInfo.CurrentUICulture.TwoLetterISOLanguageName; }
+		// The machine's language; a machine set to no culture reads as English, as a device does.
+		public string getLanguage()
+		{
+			var culture = CultureInfo.CurrentUICulture;
+			return culture.Equals(CultureInfo.InvariantCulture) ? "en" : culture.TwoLetterISOLanguageName;
+		}
 
 		public string getCountry()
 		{
