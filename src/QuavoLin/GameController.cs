@@ -15,6 +15,7 @@ using UnityEngine;
 using Yarx;
 using System;
 using Yarx.Subjects;
+using Assets.Scripts.GUI;
 using Application = UnityEngine.Application;
 using AtlasManager = Assets.Plugins.UI.AtlasManager;
 using ExitFromRunner = Assets.Plugins.Evolution.Protocols.ExitFromRunner;
@@ -730,8 +731,8 @@ internal class GameController : MonoBehaviour
     public void GotoBattle(bool isTestBattle = false)
     {
         SceneLoaderTexturePack.TextureType textureType = isTestBattle
-                                                             ? SceneLoaderTexturePack.TextureType.Loading
-                                                             : SceneLoaderTexturePack.TextureType.Arena;
+                                                             ? SceneLoaderTexturePack.TextureType.TestBattle
+                                                             : SceneLoaderTexturePack.TextureType.Default;
         GUIController.I.SceneLoaderShow(textureType);
     }
 

@@ -158,7 +158,7 @@ internal class KillemAll : MonoBehaviour
 	private IEnumerator DestroyGUIRoot()
 	{
 		yield return null;
-		var guiRoot = Utils.FindChildByName("GUIRoot", this.transform);
+		var guiRoot = Utils.FindChildByName(this.transform, "GUIRoot");
 
 		if (guiRoot != null)
 		{

@@ -17,6 +17,13 @@ namespace Assets.Plugins.Common
 			_values[name] = value;
 		}
 
+		/// <summary>Takes all the values of other in place of these (a loaded save's values).</summary>
+		public void ReplaceFrom(NamedValues other)
+		{
+			_values.Clear();
+			foreach (var pair in other._values) _values[pair.Key] = pair.Value;
+		}
+
 		public void Set(string name, DateTime value)
 		{
 			_values[name] = value.ToBinary();

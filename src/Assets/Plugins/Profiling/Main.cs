@@ -11,5 +11,7 @@ namespace Assets.Plugins.Profiling
 		internal const string IdBattleFps = "BattleFps";
 
 		internal static readonly IProfiler DefaultProfiler = new ProfilerBase();
+
+		internal static readonly ProfilingSettings Settings = new ProfilingSettings();
 	}
 }

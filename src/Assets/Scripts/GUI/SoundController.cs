@@ -4,6 +4,7 @@ using System.Linq;
 
 using UnityEngine;
 using Evolution.Battle;
+using LocalServer = Evolution.Battle.LocalServer;
 using Evolution.Protocols.BattleOut;
 using Yarx;
 

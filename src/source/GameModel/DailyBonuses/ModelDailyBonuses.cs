@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Evolution.GameModel.Locations;
 using Evolution.Protocols.Locations;
 using ServerData;
 using UnityEngine;

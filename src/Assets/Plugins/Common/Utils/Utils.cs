@@ -969,5 +969,13 @@ namespace Assets.Plugins.Common
 		}
 
 		#endregion
+
+		/// <summary>Shows the named sprite of the widget's atlas (and sizes the widget to it when makePixelPerfect).</summary>
+		public static void SetSprite(UISprite sprite, string spriteName, bool makePixelPerfect = false)
+		{
+			if (sprite == null) return;
+			sprite.spriteName = spriteName;
+			if (makePixelPerfect) sprite.MakePixelPerfect();
+		}
 	}
 }

@@ -23,7 +23,7 @@ namespace Evolution.GameModel.Offers
 		{
 			Utils.DisposeAndSetNull(ref _subscriptions);
 			_subscriptions = new CompositeDisposable();
-			_subscriptions.Add(ModelGame.I.Player.Level.Subscribe(new Action<int>(OnPlayerLevelChanged)));
+			_subscriptions.Add(ModelGame.I.Player.Level.Subscribe(OnPlayerLevelChanged));
 		}
 
 		public void Dispose()
@@ -53,10 +53,10 @@ namespace Evolution.GameModel.Offers
 			Invalidate();
 		}
 
-		private void OnPlayerLevelChanged(int value)
+		private void OnPlayerLevelChanged(IntEx value)
 		{
 			foreach (var group in Groups)
-				group.Value.OnPlayerLevelChanged(value);
+				group.Value.OnPlayerLevelChanged((int)value);
 		}
 
 		public OfferGroup GetGroup(int index)

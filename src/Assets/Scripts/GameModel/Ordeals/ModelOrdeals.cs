@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Assets.Plugins.Common;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
-using Evolution.Protocols.Battle.View.SFX;
-using Evolution.Protocols.Battle.View.UI;
 using Evolution.Protocols.Game;
 using UnityEngine;
 using Yarx;

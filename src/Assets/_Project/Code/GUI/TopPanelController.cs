@@ -1,6 +1,5 @@
 using System;
 using Assets.Plugins.Common;
-using Assets.Plugins.GameModel.Locations;
 using Evolution;
 using Evolution.Protocols.Game;
 using Evolution.Protocols.Locations;

@@ -1,4 +1,3 @@
-using Evolution.Unity.Map.Client.Core;
 using UnityEngine;
 using Yarx;
 using System;

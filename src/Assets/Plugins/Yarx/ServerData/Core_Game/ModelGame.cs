@@ -28,21 +28,15 @@ using ServerData.Vk;
 using Assets.Plugins.GameModel.DailyBonuses;
 using Evolution.Protocols.External;
 using Assets.Plugins.Evolution.Protocols;
-using Evolution.Protocols.VK;
-using Evolution.Protocols.FaceBook;
 using System.Text;
-using Evolution.Protocols.Battle.Monster;
 using Assets.Plugins.TiledLocation;
 using Assets.Plugins.Evolution;
 using Assets.Plugins.Evolution.Logging;
 using System.Threading;
-using Evolution.Protocols.Battle.LocalServer;
-using Evolution.Protocols.Battle.AI;
 using ServerData.Battle;
 using Evolution.GameModel.Ordeals;
 using Evolution.GameModel.Instances;
 using Evolution.GameModel.Instances.Chapter;
-using Assets.Plugins.Evolution.Protocols.Questing;
 using Evolution.Battle.LocalServer;
 using Assets.Plugins.GameModel.Buildings;
 using Assets.Plugins.GameModel.Bank;
@@ -2111,7 +2105,7 @@ class ModelGame : MonoBehaviour, ISaveable
         for (var i = 0; i < goalCount; i++)
         {
             var gId = Values.Get<int>("Goal" + i, -1);
-            var gState = Values.Get<int>("GoalState" + gId, (int)GoalsController.GoalState.NotStarted);
+            var gState = Values.Get<int>("GoalState" + gId, (int)GoalsController.GoalState.NotStatred);
             var goal = Utils.FirstOrDefaultValue(ServerData.Goals, x => (x.Id == gId));
             if (goal != null)
                 Goals.SetState(gId, (GoalsController.GoalState)gState);
@@ -2233,7 +2227,7 @@ class ModelGame : MonoBehaviour, ISaveable
         Dialogs.DangledDialogs.Clear();
         foreach (var kvp in Goals.GetStates())
         {
-            if (kvp.Value == GoalsController.GoalState.NotStarted)
+            if (kvp.Value == GoalsController.GoalState.NotStatred)
             {
                 var goalId = kvp.Key;
                 var goal = I.ServerData.Goals[goalId];

@@ -599,7 +599,7 @@ namespace Assets.Plugins.Common {
                 _authStatuses[api] = status;
             }
             Utils.Log("SetSocialCurrentAuthorizationStatus, api: " + api + ", status: " + status);
-            CommandsStreams.External.OnNext(new Evolution.Protocols.External.AuthorizationStatusEvent(api, status));
+            CommandsStreams.External.OnNext(new global::Evolution.Protocols.External.AuthorizationStatusEvent(api, status));
         }
         #endregion GetSocialAuthorizationStatus
 
@@ -726,7 +726,7 @@ namespace Assets.Plugins.Common {
 
         #region SocialInvalidateFriends
         public static void SocialInvalidateFriends() {
-            CommandsStreams.External.OnNext(new Evolution.Protocols.External.UsersEvent(Evolution.Protocols.External.UsersEvent.EventTypeE.Invalidate, string.Empty));
+            CommandsStreams.External.OnNext(new global::Evolution.Protocols.External.UsersEvent(global::Evolution.Protocols.External.UsersEvent.EventTypeE.Invalidate, string.Empty));
         }
         #endregion SocialInvalidateFriends
 

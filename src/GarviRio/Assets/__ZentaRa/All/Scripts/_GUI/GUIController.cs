@@ -12,7 +12,7 @@ using HutongGames.PlayMaker;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
-using CommandsStreams = global::CommandsStreams;
+using Assets.Scripts.GUI;
 
 
 

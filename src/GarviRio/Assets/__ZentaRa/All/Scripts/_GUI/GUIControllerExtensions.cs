@@ -6,4 +6,20 @@ public static class GUIControllerExtensions
 	{
 		gui.ShowWaitScreen(text, false);
 	}
+
+	// A message box with one plain (green) button that only closes it.
+	public static void ShowMessageBoxText(this GUIController gui, string text, string buttonText)
+	{
+		gui.ShowMessageBoxText(text, buttonText, () => { }, false);
+	}
+
+	public static void ShowMessageBoxText(this GUIController gui, string text, string buttonText, ActionD buttonAction)
+	{
+		gui.ShowMessageBoxText(text, buttonText, buttonAction, false);
+	}
+
+	public static void ShowMessageBox(this GUIController gui, string textPhraseId, string buttonPhraseId, ActionD buttonAction)
+	{
+		gui.ShowMessageBox(textPhraseId, buttonPhraseId, buttonAction, false);
+	}
 }
