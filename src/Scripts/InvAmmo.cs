@@ -1,5 +1,6 @@
 using UnityEngine;
 using Evolution.GameModel.Instances;
+using Assets.Scripts.GUI;
 
 public class InvAmmo : MonoBehaviour
 {

@@ -17,7 +17,6 @@ public class PlayMakerFSM : MonoBehaviour
 	}
 
 	public Fsm Fsm { get { return fsm; } }
-	public string ActiveStateName { get { return fsm.ActiveStateName; } }
 	public string FsmName { get { return fsm.Name; } set { fsm.Name = value; } }
 	public FsmVariables FsmVariables { get { return fsm.Variables; } }
 

@@ -4,6 +4,7 @@ using static Assets.Plugins.GameModel.ModelWarehouse;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
+using Assets.Scripts.GUI;
 
 public class InvBullet : MonoBehaviour
 {

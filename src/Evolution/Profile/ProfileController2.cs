@@ -6,13 +6,14 @@ using Item = ServerData.Item;
 public class ProfileController2 : MonoBehaviour
 {
 	public UIDraggablePanel HorizontalScrollPanel;
+	public ProfilePanelsController Panels;
 
 	private static readonly UnityBehavior<ProfileTab> _currentTab = new UnityBehavior<ProfileTab>(ProfileTab.Summary);
 
 	public static ProfileController2 I { get; private set; }
 
-	// The page shown; set it through UnityBehavior<ProfileTab>.OnNext.
-	public static IUnityReadonlyBehavior<ProfileTab> CurrentTab { get { return _currentTab; } }
+	// The page shown.
+	public static UnityBehavior<ProfileTab> CurrentTab { get { return _currentTab; } }
 
 	private void Awake()
 	{

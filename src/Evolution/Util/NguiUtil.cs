@@ -8,7 +8,7 @@ namespace Evolution.Util
 	// button's named colour, or grey, and its collider on or off).
 	public static class NguiUtil
 	{
-		public static void ShowWidgetsRecursively(GameObject root, bool show)
+		public static void ShowWidgetsRecursively(this GameObject root, bool show = true)
 		{
 			if (root == null)
 				return;

@@ -9,6 +9,7 @@ using Yarx;
 using Yarx.Subjects;
 using Evolution.Util;
 using Assets.Plugins.TimeEvents;
+using Assets.Scripts.GUI;
 
 public class SummaryController : MonoBehaviour
 {

@@ -5,6 +5,7 @@ using HutongGames.PlayMaker;
 using UnityEngine;
 
 using Random = UnityEngine.Random;
+using Assets.Scripts.GUI;
 
 public class PairGameWindowExit : MonoBehaviour
 {

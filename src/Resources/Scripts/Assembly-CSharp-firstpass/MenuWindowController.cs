@@ -1,3 +1,4 @@
+using Assets.Scripts.GUI;
 public class MenuWindowController : UnityEngine.MonoBehaviour {
     private enum BaseAction {
         None, BuildBase, BuildChoise, BuildingBase

@@ -8,6 +8,7 @@ using ServerData;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
+using Assets.Scripts.GUI;
 
 public class WorkshopItemController : MonoBehaviour {
 	public GameObject CraftBlock;

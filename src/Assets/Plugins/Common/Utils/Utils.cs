@@ -971,7 +971,7 @@ namespace Assets.Plugins.Common
 		#endregion
 
 		/// <summary>Shows the named sprite of the widget's atlas (and sizes the widget to it when makePixelPerfect).</summary>
-		public static void SetSprite(UISprite sprite, string spriteName, bool makePixelPerfect = false)
+		public static void SetSprite(this UISprite sprite, string spriteName, bool makePixelPerfect = false)
 		{
 			if (sprite == null) return;
 			sprite.spriteName = spriteName;

@@ -11,4 +11,5 @@ internal interface ICloudManager
 	void DataInCloudUpdated(string keyName);
 	void DataInCloudDirectoryUpdated(string keyName);
 	void Update();
+	void CheckWithNewestOtherDevice(bool forceOldMode);
 }

@@ -74,6 +74,15 @@ internal class RealCloudManager : ICloudManager
 		}
 	}
 
+	// The player asks for the cloud's saves now (in the old drive layout when forceOldMode).
+	public void CheckWithNewestOtherDevice(bool forceOldMode)
+	{
+		if (_checking)
+			return;
+		_checking = true;
+		UnityApi.GetCloudKeysWithPrefix(KeyPrefix, OnKeys, forceOldMode);
+	}
+
 	// The newest key (they sort by the time written into them) not yet offered.
 	private void OnKeys(string[] keys)
 	{

@@ -164,7 +164,8 @@ internal class FacebookAspect : LogBase
     {
         LoginAndGetReward,
         LoginNoReward,
-        Logged
+        Logged,
+        Unknown
     }
 
     internal RewardStateE RewardState

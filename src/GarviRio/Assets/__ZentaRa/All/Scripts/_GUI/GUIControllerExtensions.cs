@@ -18,6 +18,17 @@ public static class GUIControllerExtensions
 		gui.ShowMessageBoxText(text, buttonText, buttonAction, false);
 	}
 
+	public static void ShowMessageBox(this GUIController gui, string textPhraseId, string buttonPhraseId)
+	{
+		gui.ShowMessageBox(textPhraseId, buttonPhraseId, () => { }, false);
+	}
+
+	// Two plain (green) buttons.
+	public static void ShowMessageBoxText(this GUIController gui, string text, string button1Text, string button2Text, ActionD button1Action, ActionD button2Action)
+	{
+		gui.ShowMessageBoxText(text, button1Text, button2Text, button1Action, button2Action, false, false);
+	}
+
 	public static void ShowMessageBox(this GUIController gui, string textPhraseId, string buttonPhraseId, ActionD buttonAction)
 	{
 		gui.ShowMessageBox(textPhraseId, buttonPhraseId, buttonAction, false);
