@@ -87,7 +87,7 @@ namespace Evolution.GameModel
             var priceCount = price.Item2 - Utils.GetPercent(price.Item2, discount);
             var newPrice = Tuple.Create(price.Item1, priceCount);
             var resParams = new ShopBuy(good, 0, 0, sender == null ? null : sender.gameObject, newPrice, good.TraderGood);
-            var res = ModelGame.I.Warehouse.Buy(resParams, count, trader != null ? Assets.Plugins.GameModel.ModelWarehouse.BuyContextE.Trader : Assets.Plugins.GameModel.ModelWarehouse.BuyContextE.Undefined);
+            var res = ModelGame.I.Warehouse.Buy(resParams, count, trader != null ? Assets.Plugins.GameModel.ModelWarehouse.BuyContextE.Trader : Assets.Plugins.GameModel.ModelWarehouse.BuyContextE.Common);
 
             if (res)
             {

@@ -348,7 +348,7 @@ namespace Assets.Scripts.GUI
             }
             itemConditionList = ModelGame.I.TechTree.GetItemConditionList(item.StoreGood.Item, Evolution.GameModel.Technologies.SelectionType.All, false);
             Evolution.GameModel.Technologies.ConditionItem conditionItem2 = (itemConditionList.Count <= 0) ? null : itemConditionList[0];
-            if (conditionItem2 != null && ModelGame.I.TechTree.AreTechsFamily(conditionItem.Owner, conditionItem2.Owner))
+            if (conditionItem2 != null && ModelGame.I.TechTree.AreTechsFamily(conditionItem.Owner, conditionItem2.Owner) != 0)
             {
               item.InitAdd(this, storeGood, section);
               return;

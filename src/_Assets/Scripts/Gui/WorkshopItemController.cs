@@ -120,7 +120,7 @@ public class WorkshopItemController : MonoBehaviour {
 			ReqLabel.text = _mbwItem.BuildingRequrement.Title;
 			ProduceButton.enabled = false;
 			Utils.SetSprite(ProduceButtonSprite, "button_gray");
-			ProduceButtonLabel.color = ColorsNames.GrayTextColorRGBA;
+			ProduceButtonLabel.color = GrayTextColorRGBA;
 			Utils.SetSprite(ItemSprite, item.WorkshopItem.Item.Picture.GetIconNameFromGarbage() + "_sepia");
 			ProduceTimer.enabled = false;
 		} else {
@@ -139,7 +139,7 @@ public class WorkshopItemController : MonoBehaviour {
 			}
 			ProduceButton.enabled = true;
 			Utils.SetSprite(ProduceButtonSprite, "button_green");
-			ProduceButtonLabel.color = ColorsNames.GreenTextColorRGBA;
+			ProduceButtonLabel.color = GreenTextColorRGBA;
 			int current = 0;
 			if (ModelGame.I.CraftList.ContainsKey(_mbwItem.WorkshopItem.Item)) {
 				current = ModelGame.I.CraftList[_mbwItem.WorkshopItem.Item];
@@ -165,7 +165,7 @@ public class WorkshopItemController : MonoBehaviour {
 				}
 				ProduceButton.enabled = true;
 				Utils.SetSprite(ProduceButtonSprite, "button_green");
-				ProduceButtonLabel.color = ColorsNames.GreenTextColorRGBA;
+				ProduceButtonLabel.color = GreenTextColorRGBA;
 				Utils.SetSprite(ItemSprite, item.WorkshopItem.Item.Picture.GetIconNameFromGarbage());
 			}
 		}

@@ -22,12 +22,12 @@ public class ItemPopupController : BasePopupController
         {
             if (isBuff)
             {
-                TotalCount.text = Evolution.GameModel.ModelGame.I.ServerData.GetPhrase("ItemPopupBuffDays");
+                TotalCount.text = ModelGame.I.ServerData.GetPhrase("ItemPopupBuffDays");
                 Count.text = Utils.F("+ {0}", count);
             }
             else
             {
-                var format = Evolution.GameModel.ModelGame.I.ServerData.GetPhrase("ItemPopupTotalCount");
+                var format = ModelGame.I.ServerData.GetPhrase("ItemPopupTotalCount");
                 TotalCount.text = Utils.F(format, totalCount);
                 Count.text = Utils.F("+ {0}", count);
             }

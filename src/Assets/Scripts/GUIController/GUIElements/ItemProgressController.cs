@@ -36,7 +36,7 @@ public class ItemProgressController : MonoBehaviour
 
         if (show)
         {
-            Col1Phrase.text = Evolution.GameModel.ModelGame.I.ServerData.GetPhrase("BagBuyRestParts");
+            Col1Phrase.text = ModelGame.I.ServerData.GetPhrase("BagBuyRestParts");
         }
     }
 

@@ -73,7 +73,7 @@ public class SquadItemController : MonoBehaviour
         if (msg.Unit.Id == Unit.Id)
         {
             Unit.Rank = msg.Unit.Rank;
-            Unit.Valour.OnNext(0);
+            ((Yarx.Subjects.UnityBehavior<int>)Unit.Valour).OnNext(0);
 
             UnitRank.spriteName = Unit.Rank.Icon;
             UnitRank.MakePixelPerfect();

@@ -3083,7 +3083,8 @@ class ModelGame : MonoBehaviour, ISaveable
         StartMenu,
         Normal,
         InBattle,
-        InRestart
+        InRestart,
+        None
     }
 
     #region DeviceGraphicQuality

@@ -13,6 +13,6 @@ public class UpgradePopupController : BasePopupController
 
         var bonus = item.GetCurrentValue() - item.GetValue(item.Level - 1);
         Utils.SetSprite(UnitIco, item.Item.Picture.GetIconNameFromGarbage(),true);
-        Desc.text = Evolution.GameModel.ModelGame.I.ServerData.GetPhrase("ItemPopupUpgrade") + "\n" + Constants.MakeSymbol(item.Skill.GetArtikul().Title + " + " + bonus, Constants.ColorsNames.ButtonGreenText);
+        Desc.text = ModelGame.I.ServerData.GetPhrase("ItemPopupUpgrade") + "\n" + Constants.MakeSymbol(item.Skill.GetArtikul().Title + " + " + bonus, Constants.ColorsNames.ButtonGreenText);
 	}
 }

@@ -1698,7 +1698,7 @@ public class GUIController : MonoBehaviour
         go.SetActive(false);
     }
 
-    public static Tuple<Vector3, Vector3> GetRayForTransitionGUI(UIAnchor anchor, bool isOut)
+    public static Tuple<Vector3, Vector3> GetRayForTransitionGUI(UIAnchor anchor, bool isOut = true)
     {
         const int direction = 1;
 

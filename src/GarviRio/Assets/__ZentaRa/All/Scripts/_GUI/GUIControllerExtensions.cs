@@ -7,6 +7,17 @@ public static class GUIControllerExtensions
 		gui.ShowWaitScreen(text, false);
 	}
 
+	// A message box with an OK button that only closes it.
+	public static void ShowMessageBox(this GUIController gui, string textPhraseId)
+	{
+		gui.ShowSimpleMessage(textPhraseId);
+	}
+
+	public static void ShowMessageBoxText(this GUIController gui, string text)
+	{
+		gui.ShowMessageBoxText(text, ModelGame.I.ServerData.GetPhrase("OK"), () => { }, false);
+	}
+
 	// A message box with one plain (green) button that only closes it.
 	public static void ShowMessageBoxText(this GUIController gui, string text, string buttonText)
 	{
