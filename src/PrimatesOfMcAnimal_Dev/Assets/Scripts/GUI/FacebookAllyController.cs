@@ -2,6 +2,7 @@ using UnityEngine;
 using Yarx;
 using Yarx.Collections;
 using static Assets.Plugins.GameModel.Constants;
+using Assets.Plugins.GameModel;
 
 public class FacebookAllyController : ModalControllerBase
 {

@@ -4,6 +4,7 @@ using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using UnityEngine;
 using Yarx.Collections;
+using Assets.Plugins.GameModel.PVP;
 
 public class PVPRaitingEntry : MonoBehaviour
 {
