@@ -14,6 +14,8 @@ namespace Assets.Plugins.TimeEvents
 		TimeSpan TimeLeft { get; }
 		TimeSpan TimeElapsed { get; }
 		TimeSpan Period { get; }
+		/// <summary>When the countdown ends (or ended), on the real clock (UTC).</summary>
+		DateTime EndTime { get; }
 		/// <summary>The time since the countdown ended.</summary>
 		TimeSpan TimeGoneFromLastDone { get; }
 		/// <summary>The part of the period gone, 1 when done.</summary>
@@ -27,6 +29,8 @@ namespace Assets.Plugins.TimeEvents
 		/// <summary>Starts and schedules a local push with message for its end.</summary>
 		void Start(TimeSpan period, string notificationId, string message);
 		void ForceDone();
+		/// <summary>Cancels the local push scheduled for the end.</summary>
+		void RemoveNotificationData();
 		/// <summary>True once, on the call that finds the countdown ended.</summary>
 		bool Update();
 		/// <summary>

@@ -28,6 +28,12 @@ namespace Assets.Plugins.TimeEvents
 
 		public bool Done { get { return !_running; } }
 		public TimeSpan Period { get { return _end - _start; } }
+		public DateTime EndTime { get { return _end; } }
+
+		public void RemoveNotificationData()
+		{
+			CancelNotification();
+		}
 		public TimeSpan TimeGoneFromLastDone { get { return _running ? TimeSpan.Zero : Now - _doneAt; } }
 		public IUnityReadonlyBehavior<TimeSpan> TimeLeftChan { get { return _timeLeftChan; } }
 
