@@ -44,7 +44,9 @@ namespace Assets.Scripts.GUI
       ShopFilterCombat,
       ShopFilterNoncombat,
       ShopFilterSpecial,
-      End
+      End,
+      Gold,
+      Diamonds
     }
 
     private static List<Context> _contextStack = new List<Context>();
