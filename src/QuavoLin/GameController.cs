@@ -15,10 +15,9 @@ using UnityEngine;
 using Yarx;
 using System;
 using Yarx.Subjects;
+using Assets.Scripts.GUI;
 using Application = UnityEngine.Application;
 using AtlasManager = Assets.Plugins.UI.AtlasManager;
-using BankSlotReadyInfo = Assets.Plugins.Common.BankSlotReadyInfo;
-using ButtonSplashAnimator = Assets.Plugins.UI.ButtonSplashAnimator;
 using ExitFromRunner = Assets.Plugins.Evolution.Protocols.ExitFromRunner;
 using GameSaveContextE = Assets.Plugins.GameModel.GameSaveContextE;
 using GUIExitFromBattle = Assets.Plugins.Evolution.Protocols.GUICommands.GUIExitFromBattle;
@@ -27,8 +26,6 @@ using MaskData = Assets.Plugins.TiledLocation.MaskData;
 using Mine = Assets.Plugins.GameModel.Mine;
 using Path = System.IO.Path;
 using Random = UnityEngine.Random;
-using SceneLoaderTexturePack = Assets.Plugins.Common.SceneLoaderTexturePack;
-using StoreGood = Assets.Plugins.GameModel.StoreGood;
 using UnityApi = Assets.Plugins.Common.UnityApi;
 
 
@@ -734,8 +731,8 @@ internal class GameController : MonoBehaviour
     public void GotoBattle(bool isTestBattle = false)
     {
         SceneLoaderTexturePack.TextureType textureType = isTestBattle
-                                                             ? SceneLoaderTexturePack.TextureType.Loading
-                                                             : SceneLoaderTexturePack.TextureType.Arena;
+                                                             ? SceneLoaderTexturePack.TextureType.TestBattle
+                                                             : SceneLoaderTexturePack.TextureType.Default;
         GUIController.I.SceneLoaderShow(textureType);
     }
 

@@ -8,7 +8,6 @@ using Assets.Plugins;
 using Assets.Plugins.Common;
 using Assets.Plugins.Evolution.Protocols;
 using Evolution.Protocols.External;
-using Evolution.Sys;
 using HutongGames.PlayMaker;
 using Yarx;
 using UnityEngine;
@@ -159,7 +158,7 @@ internal class KillemAll : MonoBehaviour
 	private IEnumerator DestroyGUIRoot()
 	{
 		yield return null;
-		var guiRoot = Utils.FindChildByName("GUIRoot", this.transform);
+		var guiRoot = Utils.FindChildByName(this.transform, "GUIRoot");
 
 		if (guiRoot != null)
 		{

@@ -44,7 +44,9 @@ namespace Assets.Scripts.GUI
       ShopFilterCombat,
       ShopFilterNoncombat,
       ShopFilterSpecial,
-      End
+      End,
+      Gold,
+      Diamonds
     }
 
     private static List<Context> _contextStack = new List<Context>();
@@ -348,7 +350,7 @@ namespace Assets.Scripts.GUI
             }
             itemConditionList = ModelGame.I.TechTree.GetItemConditionList(item.StoreGood.Item, Evolution.GameModel.Technologies.SelectionType.All, false);
             Evolution.GameModel.Technologies.ConditionItem conditionItem2 = (itemConditionList.Count <= 0) ? null : itemConditionList[0];
-            if (conditionItem2 != null && ModelGame.I.TechTree.AreTechsFamily(conditionItem.Owner, conditionItem2.Owner))
+            if (conditionItem2 != null && ModelGame.I.TechTree.AreTechsFamily(conditionItem.Owner, conditionItem2.Owner) != 0)
             {
               item.InitAdd(this, storeGood, section);
               return;

@@ -4,10 +4,10 @@ using System.Linq;
 
 using UnityEngine;
 using Evolution.Battle;
+using LocalServer = Evolution.Battle.LocalServer;
 using Evolution.Protocols.BattleOut;
 using Yarx;
 
-using Evolution.Protocols.ServerOut;
 
 public class SoundController : MonoBehaviour
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using Assets.Plugins.GameModel;
-using Evolution.DataContainers;
 using Evolution.GameModel;
 using Evolution.GameModel.Assaults;
-using Evolution.GameModel.Components;
 using Evolution.GameModel.LocationExplorer;
 using Evolution.GameModel.Quests;
 using Evolution.Protocols.External;

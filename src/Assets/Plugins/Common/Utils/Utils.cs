@@ -1120,5 +1120,6 @@ namespace Assets.Plugins.Common
 		}
 
 		#endregion
+
 	}
 }

@@ -14,6 +14,8 @@ namespace Assets.Plugins.TimeEvents
 		TimeSpan TimeLeft { get; }
 		TimeSpan TimeElapsed { get; }
 		TimeSpan Period { get; }
+		/// <summary>When the countdown ends (or ended), on the real clock (UTC).</summary>
+		DateTime EndTime { get; }
 		/// <summary>The time since the countdown ended.</summary>
 		TimeSpan TimeGoneFromLastDone { get; }
 		/// <summary>The part of the period gone, 1 when done.</summary>

@@ -28,6 +28,8 @@ namespace Assets.Plugins.TimeEvents
 
 		public bool Done { get { return !_running; } }
 		public TimeSpan Period { get { return _end - _start; } }
+		public DateTime EndTime { get { return _end; } }
+
 		public TimeSpan TimeGoneFromLastDone { get { return _running ? TimeSpan.Zero : Now - _doneAt; } }
 		public IUnityReadonlyBehavior<TimeSpan> TimeLeftChan { get { return _timeLeftChan; } }
 

@@ -1,6 +1,8 @@
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
+using static Assets.Plugins.GameModel.Constants;
+using Assets.Plugins.GameModel;
 
 public class FacebookAllyController : ModalControllerBase
 {

@@ -25,8 +25,6 @@ using Evolution.Protocols.Locations;
 using Assets.Plugins.GameModel.DailyBonuses;
 using Evolution.Protocols.External;
 using Assets.Plugins.Evolution.Protocols;
-using Evolution.Protocols.VK;
-using Evolution.Protocols.FaceBook;
 using System.Text;
 using Assets.Plugins.TiledLocation;
 using Assets.Plugins.Evolution;
@@ -34,13 +32,10 @@ using Assets.Plugins.Evolution.Logging;
 using System.Threading;
 using Evolution.GameModel.Ordeals;
 using Evolution.GameModel.Instances;
-using Assets.Plugins.Evolution.Protocols.Questing;
-using GameStory = global::GameStory;
 using Evolution.Battle.LocalServer;
 using Assets.Plugins.GameModel.Buildings;
 using Assets.Plugins.GameModel.Bank;
 using Assets.Plugins.TimeEvents;
-using Assets.Plugins.GameModel.Promo;
 using Assets.Plugins.SocialAspect;
 
 /// <summary>
@@ -2105,7 +2100,7 @@ class ModelGame : MonoBehaviour, ISaveable
         for (var i = 0; i < goalCount; i++)
         {
             var gId = Values.Get<int>("Goal" + i, -1);
-            var gState = Values.Get<int>("GoalState" + gId, (int)GoalsController.GoalState.NotStarted);
+            var gState = Values.Get<int>("GoalState" + gId, (int)GoalsController.GoalState.NotStatred);
             var goal = Utils.FirstOrDefaultValue(ServerData.Goals, x => (x.Id == gId));
             if (goal != null)
                 Goals.SetState(gId, (GoalsController.GoalState)gState);
@@ -2227,7 +2222,7 @@ class ModelGame : MonoBehaviour, ISaveable
         Dialogs.DangledDialogs.Clear();
         foreach (var kvp in Goals.GetStates())
         {
-            if (kvp.Value == GoalsController.GoalState.NotStarted)
+            if (kvp.Value == GoalsController.GoalState.NotStatred)
             {
                 var goalId = kvp.Key;
                 var goal = I.ServerData.Goals[goalId];
@@ -3083,7 +3078,8 @@ class ModelGame : MonoBehaviour, ISaveable
         StartMenu,
         Normal,
         InBattle,
-        InRestart
+        InRestart,
+        None
     }
 
     #region DeviceGraphicQuality

@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
-using Assets.Plugins.GameModel.Common;
 using static Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using UnityEngine;
 using Yarx.Collections;
+using Assets.Plugins.GameModel.PVP;
 
 public class PVPRaitingEntry : MonoBehaviour
 {

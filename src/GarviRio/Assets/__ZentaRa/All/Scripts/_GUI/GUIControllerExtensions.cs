@@ -1,0 +1,47 @@
+// GUIController's calls the screens make in a shorter form.
+public static class GUIControllerExtensions
+{
+	// The wait screen, hidden by whoever showed it (not by the next screen's loading).
+	public static void ShowWaitScreen(this GUIController gui, string text)
+	{
+		gui.ShowWaitScreen(text, false);
+	}
+
+	// A message box with an OK button that only closes it.
+	public static void ShowMessageBox(this GUIController gui, string textPhraseId)
+	{
+		gui.ShowSimpleMessage(textPhraseId);
+	}
+
+	public static void ShowMessageBoxText(this GUIController gui, string text)
+	{
+		gui.ShowMessageBoxText(text, ModelGame.I.ServerData.GetPhrase("OK"), () => { }, false);
+	}
+
+	// A message box with one plain (green) button that only closes it.
+	public static void ShowMessageBoxText(this GUIController gui, string text, string buttonText)
+	{
+		gui.ShowMessageBoxText(text, buttonText, () => { }, false);
+	}
+
+	public static void ShowMessageBoxText(this GUIController gui, string text, string buttonText, ActionD buttonAction)
+	{
+		gui.ShowMessageBoxText(text, buttonText, buttonAction, false);
+	}
+
+	public static void ShowMessageBox(this GUIController gui, string textPhraseId, string buttonPhraseId)
+	{
+		gui.ShowMessageBox(textPhraseId, buttonPhraseId, () => { }, false);
+	}
+
+	// Two plain (green) buttons.
+	public static void ShowMessageBoxText(this GUIController gui, string text, string button1Text, string button2Text, ActionD button1Action, ActionD button2Action)
+	{
+		gui.ShowMessageBoxText(text, button1Text, button2Text, button1Action, button2Action, false, false);
+	}
+
+	public static void ShowMessageBox(this GUIController gui, string textPhraseId, string buttonPhraseId, ActionD buttonAction)
+	{
+		gui.ShowMessageBox(textPhraseId, buttonPhraseId, buttonAction, false);
+	}
+}
