@@ -156,7 +156,7 @@ internal class GameController : MonoBehaviour
     private void OnUniqueItemEvent(UniqueItemEvent msg)
     {
         bool notFirst = !ModelGame.I.IsInLoadGame;
-        if (msg.EventType == UniqueItemEvent.EventE.TakePlayer && notFirst && msg.Item.Item.Type == ServerData.Item.TypeE.Technology)
+        if (msg.EventType == UniqueItemEvent.EventTypeE.Added && notFirst && msg.Item.Item.Type == ServerData.Item.TypeE.Technology)
         {
             Utils.StartDelayedCoroutine(GUIController.I, 1, () =>
                                                                 {

@@ -267,7 +267,7 @@ namespace Evolution.Client
         {
             CommandQueue.RemoveAll(cmd =>
             {
-                if (Client.State == GameClient.StateE.Ready && CommandExecutionCurrent < CommandExecutionMax && cmd.State == ServerCommand.StateE.Queued && cmd.CheckAttempt())
+                if (Client.State == GameClient.StateE.Connected && CommandExecutionCurrent < CommandExecutionMax && cmd.State == ServerCommand.StateE.Queued && cmd.CheckAttempt())
                 {
                     Execute(cmd);
                 }

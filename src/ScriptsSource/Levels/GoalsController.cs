@@ -38,7 +38,7 @@ public class GoalsController : IDisposable
 
 	private void OnUniqueItemEvent(UniqueItemEvent msg)
 	{
-		if (msg.EventType == UniqueItemEvent.EventTypeE.ItemAdded)
+		if (msg.EventType == UniqueItemEvent.EventTypeE.Added)
 		{
 			List<Goal> goalByConditionType = this.GetGoalByConditionType(typeof(Goal.DropTake));
 			for (int i = 0; i < goalByConditionType.Count; i++)
@@ -60,7 +60,7 @@ public class GoalsController : IDisposable
 
 	private void OnModelTechTreeEvent(ModelTechTreeEvent msg)
 	{
-		if (msg.EventType == ModelTechTreeEvent.EventTypeE.TechAvailable)
+		if (msg.EventType == ModelTechTreeEvent.EventTypeE.ConditionsCompleted)
 		{
 			List<Goal> goalByConditionType = this.GetGoalByConditionType(typeof(Goal.TechAvaliable));
 			for (int i = 0; i < goalByConditionType.Count; i++)

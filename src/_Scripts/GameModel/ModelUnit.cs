@@ -1242,7 +1242,7 @@ namespace Evolution.GameModel
                 if (role == RoleE.Ally)
                     return UnitLevel.TypeE.Player;
                 if (role == RoleE.Bot)
-                    return InGroupType == UnitInGroup.TypeE.Boss ? UnitLevel.TypeE.Monster : UnitLevel.TypeE.Bot;
+                    return InGroupType == UnitInGroup.TypeE.Boss ? UnitLevel.TypeE.Boss : UnitLevel.TypeE.Bot;
                 Invs.Inv(false, "ModelUnit.LevelType failed", role);
                 return UnitLevel.TypeE.None;
             }
@@ -1945,7 +1945,7 @@ namespace Evolution.GameModel
             get
             {
                 var skills = _player == null ? _unit.Bot.Skills : _player.Skills;
-                if (skills != null && _unitBattleData != null && _unitBattleData.Summoned != UnitTypes.TypeE.Player)
+                if (skills != null && _unitBattleData != null && _unitBattleData.Summoned != UnitBattleData.SummonedE.None)
                 {
                     var skillInt = Utils.Find(skills, x => x.SkillCode == "SummonedIntroTime") as SkillInt;
                     if (skillInt != null)

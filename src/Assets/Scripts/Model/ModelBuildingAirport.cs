@@ -31,6 +31,7 @@ namespace Evolution.GameModel
         {
             Buyed,
             Select,
+            PlanAppear,
         }
 	}
 

@@ -869,7 +869,12 @@ namespace Evolution.Protocols.Locations
             /// <summary>
             ///  Юнит выбросил дроп
             /// </summary>
-            DropTaken
+            DropTaken,
+
+            /// <summary>
+            /// Квесты перезапущены
+            /// </summary>
+            Reset
         }
 
         public QuestManagerEvent(AssaultQuest assaultQuest, EventTypeE eventType, QuestAssaultUnit unit = null, bool completed = false, AssaultLocation location = null, Item drop = null, int dropCount = 0) 

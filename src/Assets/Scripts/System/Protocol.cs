@@ -140,6 +140,8 @@ namespace Evolution.Protocols.PVP
             /// Ответ на запрос друзей
             /// </summary>
             FriendDataResponse,
+
+            ReplaceValidated,
         }
 
         /// <summary>

@@ -110,6 +110,7 @@ namespace Evolution.GameModel.Quests
         public void Restart()
         {
             Invalidate();
+            CommandsStreams.Main.OnNext(new QuestManagerEvent(null, QuestManagerEvent.EventTypeE.Reset));
         }
 
         public void Update(float deltaTime)

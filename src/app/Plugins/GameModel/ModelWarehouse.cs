@@ -1323,6 +1323,7 @@ namespace Assets.Plugins.GameModel
 			{
 				New,
 				Puton,
+				PutonWings,
 				Count
 			}
 

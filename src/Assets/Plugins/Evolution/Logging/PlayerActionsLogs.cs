@@ -540,7 +540,7 @@ namespace Assets.Plugins.Evolution.Logging
 
         void OnLocationZrkEvent(LocationZrkEvent msg)
         {
-            if (msg.EventType == LocationZrkEvent.EventTypeE.BuildComplete)
+            if (msg.EventType == LocationZrkEvent.EventTypeE.BombCreated)
             {
                 if (msg.Price != null && msg.Price.Length > 0)
                     AddMetricBuyTime(BuyTimeContextE.BombCreation, msg.Price, 225);
@@ -714,7 +714,7 @@ namespace Assets.Plugins.Evolution.Logging
 
         void OnLocationSabotageEvent(LocationSabotageEvent msg)
         {
-            if (msg.EventType == LocationSabotageEvent.EventE.Released && msg.ReleaseReason == LocationSabotageEvent.ReleaseReasonE.ByBomb)
+            if (msg.EventType == LocationSabotageEvent.EventE.Released && msg.ReleaseReason == ModelSabotage.ReleaseReasonE.Bomb)
             {
                 AddMetricOid(350, 2);
             }

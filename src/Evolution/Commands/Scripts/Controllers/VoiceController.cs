@@ -500,37 +500,37 @@ public class VoiceController : MonoBehaviour
 
     void OnLocationZrkEvent(Evolution.Protocols.Locations.LocationZrkEvent msg)
     {
-        if (msg.EventType == Evolution.Protocols.Locations.LocationZrkEvent.EventTypeE.RocketCreated)
+        if (msg.EventType == Evolution.Protocols.Locations.LocationZrkEvent.EventTypeE.BombCreated)
             ProcessComputerEvent(ServerData.SoundProfileEntry.EventE.RocketCreated);
     }
 
     void OnLocationSabotageEvent(Evolution.Protocols.Locations.LocationSabotageEvent msg)
     {
-        if (msg.EventType == Evolution.Protocols.Locations.LocationSabotageEvent.EventTypeE.MineCaptured)
+        if (msg.EventType == Evolution.Protocols.Locations.LocationSabotageEvent.EventE.Captured)
             ProcessComputerEvent(ServerData.SoundProfileEntry.EventE.MineCaptured);
     }
 
     void OnDominionEvent(Evolution.Protocols.Locations.DominionEvent msg)
     {
-        if (msg.EventType == Evolution.Protocols.Locations.DominionEvent.EventTypeE.Start)
+        if (msg.EventType == Evolution.Protocols.Locations.DominionEvent.EventTypeE.Captured)
             ProcessComputerEvent(ServerData.SoundProfileEntry.EventE.DominatorStart);
     }
 
     void OnTraderEvent(Evolution.Protocols.Locations.TraderEvent msg)
     {
-        if (msg.EventType == Evolution.Protocols.Locations.TraderEvent.EventTypeE.Start)
+        if (msg.EventType == Evolution.Protocols.Locations.TraderEvent.EventTypeE.StartMission)
             ProcessComputerEvent(ServerData.SoundProfileEntry.EventE.TraderStart);
     }
 
     void OnLocationAnomalyEvent(Evolution.Protocols.Locations.LocationAnomalyEvent msg)
     {
-        if (msg.EventType == Evolution.Protocols.Locations.LocationAnomalyEvent.EventTypeE.Start)
+        if (msg.EventType == Evolution.Protocols.Locations.LocationAnomalyEvent.EventTypeE.Added)
             ProcessComputerEvent(ServerData.SoundProfileEntry.EventE.AnomalyStart);
     }
 
     void OnQuestManagerEvent(Evolution.Protocols.Locations.QuestManagerEvent msg)
     {
-        if (msg.EventType == Evolution.Protocols.Locations.QuestManagerEvent.EventTypeE.NewQuest)
+        if (msg.EventType == Evolution.Protocols.Locations.QuestManagerEvent.EventTypeE.StartAssaultQuest)
             ProcessComputerEvent(ServerData.SoundProfileEntry.EventE.NewAssaultQuest);
     }
 
@@ -632,7 +632,7 @@ public class VoiceController : MonoBehaviour
 
     void OnOverlordEvent(Evolution.Protocols.Locations.OverlordEvent msg)
     {
-        if (msg.EventType == Evolution.Protocols.Locations.OverlordEvent.EventTypeE.Start)
+        if (msg.EventType == Evolution.Protocols.Locations.OverlordEvent.EventTypeE.StartMission)
             ProcessComputerEvent(ServerData.SoundProfileEntry.EventE.OverlordStart);
     }
 

@@ -6,7 +6,7 @@ namespace Evolution.Protocols.Game
     {
         public enum EventTypeE
         {
-            TechExplored, TechAccepted, TechCompleted, CondIterCompleted, CondCompleted, ConditionsCompleted, Invalidate
+            TechExplored, TechAccepted, TechCompleted, CondIterCompleted, CondCompleted, ConditionsCompleted, Invalidate, CreditUsed
         }
 
         internal ModelTechTreeEvent(ModelTechTree model, EventTypeE eventType)

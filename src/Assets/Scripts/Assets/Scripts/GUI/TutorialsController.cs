@@ -277,7 +277,7 @@ public class TutorialsController : LogBaseMonoBehaviour
 
             if (I.IsTutorialFinished(TutorialSit) && _hasRed)
             {
-                if (ModelGame.I.BattleData.PlayerUnit.Model.Pose == Evolution.Protocols.Battle.ChangePose.PoseE.Stand)
+                if (ModelGame.I.BattleData.PlayerUnit.Model.Pose == Evolution.Protocols.Battle.ChangePose.PoseE.StandUp)
                 {
                     if (!_isSitLearn)
                     {
@@ -335,7 +335,7 @@ public class TutorialsController : LogBaseMonoBehaviour
     private void OnSwitchPoseButtonClicked(SwitchPoseButtonClicked msg)
     {
         _isSitButton = true;
-        this.OnGUIGesture(ModelGame.I.Player.Pose != Evolution.Protocols.Battle.ChangePose.PoseE.Stand ? new GUIGesture(GestureManager.GestureType.SwipeUp) : new GUIGesture(GestureManager.GestureType.SwipeDown));
+        this.OnGUIGesture(ModelGame.I.Player.Pose != Evolution.Protocols.Battle.ChangePose.PoseE.StandUp ? new GUIGesture(GestureManager.GestureType.SwipeUp) : new GUIGesture(GestureManager.GestureType.SwipeDown));
         _isSitButton = false;
     }
 
@@ -1097,7 +1097,7 @@ public class TutorialsController : LogBaseMonoBehaviour
         {
             this._learnTimerIsStart = false;
 
-            if (this._isSitLearn && battleData != null && battleData.PlayerUnit.Model.Pose == Evolution.Protocols.Battle.ChangePose.PoseE.Stand && this._hasRed)
+            if (this._isSitLearn && battleData != null && battleData.PlayerUnit.Model.Pose == Evolution.Protocols.Battle.ChangePose.PoseE.StandUp && this._hasRed)
             {
                 this.TutorialWindow.SetTutorialElement(null, false, true);
             }

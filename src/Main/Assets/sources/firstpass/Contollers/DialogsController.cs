@@ -119,7 +119,7 @@ internal class DialogsController : MonoBehaviour
 
     private void OnQuestManagerEvent(QuestManagerEvent msg)
     {
-        if (msg.EventType == QuestManagerEvent.EventTypeE.NewQuest)
+        if (msg.EventType == QuestManagerEvent.EventTypeE.StartAssaultQuest)
         {
             if (GUIController.I.CurrentGUI == GUIType.Invalid)
                 return;
@@ -312,7 +312,7 @@ internal class DialogsController : MonoBehaviour
         if (battleData != null &&
             battleData.PlayerUnit != null &&
             obj.UnitId == battleData.PlayerUnit.Id &&
-            obj.Pose == ChangePose.PoseE.Stay &&
+            obj.Pose == ChangePose.PoseE.StandUp &&
             _sniperShootReady)
         {
             OnGUISniperShotReady(null);
@@ -559,7 +559,7 @@ internal class DialogsController : MonoBehaviour
             {
                 if (!TutorialsController.I.IsTutorialFinished("TutorialSit"))
                 {
-                    if (ModelGame.I.BattleData.PlayerUnit.Model.Pose == ChangePose.PoseE.Stay)
+                    if (ModelGame.I.BattleData.PlayerUnit.Model.Pose == ChangePose.PoseE.StandUp)
                     {
                         var dlg =
                             ModelGame.I.ServerData.Dialogs.Values.FirstOrDefault(

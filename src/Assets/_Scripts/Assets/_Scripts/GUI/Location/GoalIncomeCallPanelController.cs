@@ -33,7 +33,7 @@ public class GoalIncomeCallPanelController : MonoBehaviour {
     #region Events
     private void OnGoalsChange(GoalsChange msg) {
         _isGoalInit = false;
-        if (msg.Type == GoalsChange.TypeE.Finish) {
+        if (msg.Type == GoalsChange.TypeE.Completed) {
             _isGoalShown = true;
             UpdateGoalsPanel();
         }
