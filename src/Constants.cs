@@ -113,6 +113,21 @@ namespace Assets.Plugins.GameModel
             DarkGoldenrod1, //FF
             Red,            //DD
             BlackAsVip,     //64
+            ButtonBlue,     //21
+            ButtonBlueOuterLabel, //9C
+            TextRed,        //ED
+            TextBlue,       //3A
+            TextGrayLight,  //C6
+            MenuItemActiveNameColor, //FF
+            HeaderGold,     //FF
+            HeaderDark,     //8A
+            Silver,         //C0
+            Violet,         //C8
+            Background,     //40
+            RedNormal,      //DD
+            GreenNormal,    //4C
+            Green,          //3C
+            Gold,           //FF
         }
         public static readonly Dictionary<ColorsNames, Color32> ColorsValues = new Dictionary<ColorsNames, Color32>()
         {
@@ -134,6 +149,21 @@ namespace Assets.Plugins.GameModel
             {ColorsNames.DarkGoldenrod1, new Color32(0xFF, 0x90, 0x24, 0xFF)},
             {ColorsNames.Red, new Color32(0xDD, 0x08, 0x00, 0xFF)},
             {ColorsNames.BlackAsVip, new Color32(0x40, 0x24, 0x08, 0xFF)},
+            {ColorsNames.ButtonBlue, new Color32(0x21, 0x8C, 0xFE, 0xFF)},
+            {ColorsNames.ButtonBlueOuterLabel, new Color32(0x9C, 0xD8, 0xFF, 0xFF)},
+            {ColorsNames.TextRed, new Color32(0xED, 0x2F, 0x08, 0xFF)},
+            {ColorsNames.TextBlue, new Color32(0x3A, 0xB4, 0xFF, 0xFF)},
+            {ColorsNames.TextGrayLight, new Color32(0xC6, 0xC5, 0xC0, 0xFF)},
+            {ColorsNames.MenuItemActiveNameColor, new Color32(0xFF, 0xF4, 0xC8, 0xFF)},
+            {ColorsNames.HeaderGold, new Color32(0xFF, 0xD2, 0x00, 0xFF)},
+            {ColorsNames.HeaderDark, new Color32(0x8A, 0x7A, 0x5A, 0xFF)},
+            {ColorsNames.Silver, new Color32(0xC0, 0xC0, 0xC0, 0xFF)},
+            {ColorsNames.Violet, new Color32(0xC8, 0x7D, 0xFF, 0xFF)},
+            {ColorsNames.Background, new Color32(0x40, 0x3A, 0x2E, 0xFF)},
+            {ColorsNames.RedNormal, new Color32(0xDD, 0x08, 0x00, 0xFF)},
+            {ColorsNames.GreenNormal, new Color32(0x4C, 0xD6, 0x2E, 0xFF)},
+            {ColorsNames.Green, new Color32(0x3C, 0xC8, 0x1E, 0xFF)},
+            {ColorsNames.Gold, new Color32(0xFF, 0xD2, 0x00, 0xFF)},
         };
       
 

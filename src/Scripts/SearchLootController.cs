@@ -1,5 +1,6 @@
 using System;
 using Assets.Plugins.GameModel;
+using Assets.Plugins.Evolution.GUI.Inventory;
 using static Assets.Plugins.GameModel.ModelWarehouse;
 using UnityEngine;
 using Yarx;

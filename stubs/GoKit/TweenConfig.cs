@@ -36,6 +36,11 @@ public class TweenConfig
 		return addTweenProperty(new ScaleTweenProperty(new Vector3(endValue, endValue, endValue), isRelative));
 	}
 
+	public TweenConfig scale(Vector3 endValue, bool isRelative = false)
+	{
+		return addTweenProperty(new ScaleTweenProperty(endValue, isRelative));
+	}
+
 	public TweenConfig scalePath(GoSpline path, bool isRelative = false)
 	{
 		return addTweenProperty(new ScalePathTweenProperty(path, isRelative));

@@ -54,6 +54,8 @@ namespace UnityEngine
 		public byte[] EncodeToPNG() { return new byte[0]; }
 		public void ReadPixels(Rect source, int destX, int destY) { }
 		public void Compress(bool highQuality) { }
+		/// <summary>No graphics device here: a texture has no native counterpart.</summary>
+		public IntPtr GetNativeTexturePtr() { return IntPtr.Zero; }
 	}
 
 	public class RenderTexture : Texture
@@ -61,6 +63,8 @@ namespace UnityEngine
 		public RenderTextureFormat format { get; set; }
 		public int depth { get; set; }
 		public static RenderTexture active { get; set; }
+		public bool useMipMap { get; set; }
+		public bool isPowerOfTwo { get; set; }
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { this.format = format; }
 		internal RenderTexture() : this(2, 2, 0) { }
@@ -188,6 +192,7 @@ namespace UnityEngine
 		public Transform[] bones { get; set; } = new Transform[0];
 		public bool updateWhenOffscreen { get; set; }
 		public Bounds localBounds { get; set; }
+		public Transform rootBone { get; set; }
 	}
 	public class LineRenderer : Renderer
 	{
@@ -276,6 +281,36 @@ namespace UnityEngine
 		public int cullingMask { get; set; } = -1;
 	}
 
+	/// <summary>Baked light probes: their positions and 27 spherical-harmonics coefficients (9 per colour) each.</summary>
+	public class LightProbes : Object
+	{
+		public Vector3[] positions { get; set; } = new Vector3[0];
+		public float[] coefficients { get; set; } = new float[0];
+		public int count { get { return positions.Length; } }
+
+		/// <summary>Gives the coefficients of the probe nearest to the position (no tetrahedral blending here).</summary>
+		public void GetInterpolatedLightProbe(Vector3 position, Renderer renderer, float[] coefficients)
+		{
+			if (count == 0)
+				return;
+			var nearest = 0;
+			for (int i = 1; i < count; i++)
+				if ((positions[i] - position).sqrMagnitude < (positions[nearest] - position).sqrMagnitude)
+					nearest = i;
+			Array.Copy(this.coefficients, nearest * 27, coefficients, 0, Math.Min(27, coefficients.Length));
+		}
+	}
+
+	public static class LightmapSettings
+	{
+		public static LightProbes lightProbes { get; set; }
+	}
+
+	public static class RenderSettings
+	{
+		public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+	}
+
 	public static class Graphics
 	{
 		public static void Blit(Texture source, RenderTexture dest) { }
@@ -337,6 +372,8 @@ namespace UnityEngine
 		public bool playOnAwake { get; set; } = true;
 		public bool ignoreListenerVolume { get; set; }
 		public float time { get; set; }
+		public int timeSamples { get; set; }
+		public float pan { get; set; }
 		public float minDistance { get; set; } = 1f;
 		public float maxDistance { get; set; } = 500f;
 		public float panLevel { get; set; } = 1f;
@@ -532,6 +569,11 @@ namespace UnityEngine
 		public void Simulate(float t) { }
 		public bool IsAlive() { return isPlaying; }
 		public bool IsAlive(bool withChildren) { return isPlaying; }
+	}
+
+	public class ParticleAnimator : Component
+	{
+		public bool autodestruct { get; set; }
 	}
 
 	public class ParticleEmitter : Component

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using static Assets.Plugins.GameModel.Constants;
+using Constants = Assets.Plugins.GameModel.Constants;
 using Evolution.GameModel;
 using Evolution.GameModel.LocationExplorer;
 using Evolution.Util;

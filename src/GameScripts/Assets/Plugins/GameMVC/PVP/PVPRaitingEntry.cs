@@ -77,7 +77,7 @@ public class PVPRaitingEntry : MonoBehaviour
 		PlaceDiff.text = ((raiting.PlaceDiff <= 0) ? string.Empty : "+") + raiting.PlaceDiff;
 		PlaceDiffIcon.enabled = raiting.PlaceDiff != 0;
 		PlaceDiffIcon.spriteName = ((raiting.PlaceDiff >= 0) ? "placeUp" : "placeDown");
-		PlaceDiff.NamedColor = ((raiting.PlaceDiff >= 0) ? ColorsNames.Green : ColorsNames.Red);
+		PlaceDiff.NamedColor = (int)((raiting.PlaceDiff >= 0) ? ColorsNames.Green : ColorsNames.Red);
 		bool flag = false;
 		if (isForceOutUserEntry2)
 		{
