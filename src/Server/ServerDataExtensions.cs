@@ -306,7 +306,7 @@ internal static class ServerDataExtensions
     }
 
     // Int skill by Code from skill array
-    internal static int GetSkillInt(this ServerData.Skill[] skills, string skillCode, int defaultValue)
+    internal static int GetSkillInt(this ServerData.Skill[] skills, string skillCode, int defaultValue = 0)
     {
         if (skills != null)
         {

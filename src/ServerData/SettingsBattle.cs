@@ -42,6 +42,7 @@ namespace ServerData
         private readonly IntEx DelayBetweenShootAndDamage_countable_helper__ = IntEx.Create();
         private readonly IntEx PsyShotDamageDelay_countable_helper__ = IntEx.Create();
         private readonly IntEx PsyShotSpendResourceCount_countable_helper__ = IntEx.Create();
+        private readonly IntEx PsyShotHealthK_countable_helper__ = IntEx.Create();
         private readonly IntEx SecondAbilityGrenadeBullets_countable_helper__ = IntEx.Create();
         private readonly IntEx SecondAbilityStatisShotBullets_countable_helper__ = IntEx.Create();
         internal readonly TimeSpan WingsCooldown;
@@ -103,6 +104,7 @@ namespace ServerData
             DelayBetweenShootAndDamage_countable_helper__.Val = other.DelayBetweenShootAndDamage_countable_helper__.Val;
             PsyShotDamageDelay_countable_helper__.Val = other.PsyShotDamageDelay_countable_helper__.Val;
             PsyShotSpendResourceCount_countable_helper__.Val = other.PsyShotSpendResourceCount_countable_helper__.Val;
+            PsyShotHealthK_countable_helper__.Val = other.PsyShotHealthK_countable_helper__.Val;
             SecondAbilityGrenadeBullets_countable_helper__.Val = other.SecondAbilityGrenadeBullets_countable_helper__.Val;
             SecondAbilityStatisShotBullets_countable_helper__.Val = other.SecondAbilityStatisShotBullets_countable_helper__.Val;
             WingsCooldown = other.WingsCooldown;
@@ -166,6 +168,7 @@ namespace ServerData
             DelayBetweenShootAndDamage_countable_helper__.Val = JsonUtils.JsonGetInt("delayBetweenShootAndDamage", hash, 0);
             PsyShotDamageDelay_countable_helper__.Val = JsonUtils.JsonGetInt("psyShotDamageDelay", hash, 0);
             PsyShotSpendResourceCount_countable_helper__.Val = JsonUtils.JsonGetInt("psyShotSpendResourceCount", hash, 0);
+            PsyShotHealthK_countable_helper__.Val = JsonUtils.JsonGetInt("psyShotHealthK", hash, 0);
             SecondAbilityGrenadeBullets_countable_helper__.Val = JsonUtils.JsonGetInt("secondAbilityGrenadeBullets", hash, 0);
             SecondAbilityStatisShotBullets_countable_helper__.Val = JsonUtils.JsonGetInt("secondAbilityStatisShotBullets", hash, 0);
             getValues.Get(out WingsCooldown, "wingsCooldown");
@@ -227,6 +230,7 @@ namespace ServerData
             int DelayBetweenShootAndDamage_,
             int PsyShotDamageDelay_,
             int PsyShotSpendResourceCount_,
+            int PsyShotHealthK_,
             int SecondAbilityGrenadeBullets_,
             int SecondAbilityStatisShotBullets_,
             TimeSpan WingsCooldown_,
@@ -286,6 +290,7 @@ namespace ServerData
             DelayBetweenShootAndDamage = DelayBetweenShootAndDamage_;
             PsyShotDamageDelay = PsyShotDamageDelay_;
             PsyShotSpendResourceCount = PsyShotSpendResourceCount_;
+            PsyShotHealthK = PsyShotHealthK_;
             SecondAbilityGrenadeBullets = SecondAbilityGrenadeBullets_;
             SecondAbilityStatisShotBullets = SecondAbilityStatisShotBullets_;
             WingsCooldown = WingsCooldown_;
@@ -489,6 +494,12 @@ namespace ServerData
         {
             get { return PsyShotSpendResourceCount_countable_helper__.Val; }
             private set { PsyShotSpendResourceCount_countable_helper__.Val = value; }
+        }
+
+        internal int PsyShotHealthK
+        {
+            get { return PsyShotHealthK_countable_helper__.Val; }
+            private set { PsyShotHealthK_countable_helper__.Val = value; }
         }
 
         internal int SecondAbilityGrenadeBullets

@@ -9,6 +9,7 @@ using Evolution.Util;
 using UnityEngine;
 using Yarx;
 using Yarx.Collections;
+using Assets.Scripts.GUI;
 
 public class CaptureWindow : MonoBehaviour
 {

@@ -190,7 +190,7 @@ public class OrdealWindow : MonoBehaviour
         {
             reward.Count.enabled = priceCount.Item.Type.IsCountable();
             reward.Count.text = ModelGame.I.Warehouse.GetTotalCount(priceCount.Item, priceCount.Count).ToString();
-            int limit;
+            int limit = 0;
             reward.Limit.enabled = reward.Count.enabled && ModelGame.I.Warehouse.GetMaxCapacityForResource(priceCount.Item.Type, out limit);
             reward.Limit.text = limit.ToString();
             if (reward.Limit.enabled)

@@ -20,6 +20,7 @@ using UnityEngine;
 using Yarx;
 using Constants = Assets.Plugins.GameModel.Constants;
 using Random = UnityEngine.Random;
+using Assets.Scripts.GUI;
 
 public class GlobeUIController : MonoBehaviour
 {

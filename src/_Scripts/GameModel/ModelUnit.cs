@@ -719,6 +719,20 @@ namespace Evolution.GameModel
             return Tuple.Create("Damage", 0);
         }
 
+        // All the unit's damage, main and bonus, of every type.
+        internal int GetDamageInt()
+        {
+            return DamageNormal + DamageFire + DamageChemical + DamageEnergy + DamageCombastion;
+        }
+
+        // The damage as the unit's cards write it: the symbol of its main damage type, then the damage.
+        internal string GetDamage()
+        {
+            var code = FirstNonZeroMainDamage().Item1;
+            var artikul = Utils.FirstOrDefaultValue(ModelGame.I.ServerData.SkillsArtikuls, x => x.Code == code);
+            return Utils.F("[FFFFFF]{0}[-]{1}", artikul == null ? string.Empty : artikul.GetSymbol(), GetDamageInt());
+        }
+
         internal int DamageBonusNormal { get; private set; }
         internal int DamageBonusFire { get; private set; }
         internal int DamageBonusChemical { get; private set; }
@@ -1169,7 +1183,7 @@ namespace Evolution.GameModel
                     _squadStatus = value;
                     if (needRecalc)
                     {
-                        ModelGame.I.RecalculateMaxHealth(forBattle:true);
+                        ModelGame.I.RecalculateMaxHealth(true);
                     }
                     if (_player != null)
                         CommandsStreams.Main.OnNext(new UnitInSquadStatusChanged(this));
@@ -1658,12 +1672,12 @@ namespace Evolution.GameModel
             Armor = AccumIntSkillFromPutOn("Armor");
             RecalculateImmunty();
             if ((Role == RoleE.Ally && SquadStatus == SquadMemberStatus.InSquad) || Role == RoleE.Player)
-                ModelGame.I.RecalculateMaxHealth(forBattle:true);
+                ModelGame.I.RecalculateMaxHealth(true);
             else
                 SetHealth(MaxHealth.CurrentValue);
         }
 
-        internal T GetSkill<T>(string name, bool throwException) where T : Skill
+        internal T GetSkill<T>(string name, bool throwException = false) where T : Skill
         {
             T result = null;
             if (_player != null)
@@ -1809,7 +1823,7 @@ namespace Evolution.GameModel
             if (!_inPvpEnemy)
                 RecalculateMaxHealth();
             if ((Role == RoleE.Ally && SquadStatus == SquadMemberStatus.InSquad) || Role == RoleE.Player)
-                ModelGame.I.RecalculateMaxHealth(forBattle:true);
+                ModelGame.I.RecalculateMaxHealth(true);
         }
 
         private void IteratePutOnSkills(string skillName, Item includeAlways, FuncD<Item, int, bool> action)

@@ -6,6 +6,7 @@ using Evolution.Protocols.Game;
 using Yarx;
 using System.Collections.Generic;
 using UnityEngine;
+using Assets.Scripts.GUI;
 
 public class BuildingLaboratoryController : MonoBehaviour
 {

@@ -256,7 +256,7 @@ public class SoundController : MonoBehaviour
 		}
 	}
 
-	public AudioClip PlayGUISound( AudioSource source, string soundName, bool stopAll = true)
+	public AudioClip PlayGUISound( AudioSource source, string soundName, bool stopAll = true, bool loop = false)
 	{
 		if (DisableSound)
 			return null;
@@ -269,12 +269,14 @@ public class SoundController : MonoBehaviour
 					_guiSoundSource.Stop();
 				source.volume = Volume;
 				source.clip = clip;
+				source.loop = loop;
 				source.Play();
 			}
 			else if (stopAll)
 			{
 				_guiSoundSource.volume = Volume;
 				_guiSoundSource.clip = clip;
+				_guiSoundSource.loop = loop;
 				_guiSoundSource.Play();
 			}
 			else
@@ -285,9 +287,9 @@ public class SoundController : MonoBehaviour
 	}
 
 
-	public AudioClip PlayGUISound(string soundName, bool stopAll = true)
+	public AudioClip PlayGUISound(string soundName, bool stopAll = true, bool loop = false)
 	{
-		return PlayGUISound(null, soundName, stopAll);
+		return PlayGUISound(null, soundName, stopAll, loop);
 	}
 
 	public void PlayButtonSound(ButtonSound sound)

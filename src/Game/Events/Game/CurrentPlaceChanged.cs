@@ -25,7 +25,7 @@ namespace Evolution.Protocols.Game
             NewBuilding = building;
         }
 
-        public CurrentPlaceChanged(ModelMap map, ModelLocation location, Mine mine, ModelBuilding building, System.Tuple<int, int> coord, string zoneName, bool switchOnLocation)
+        public CurrentPlaceChanged(ModelMap map, ModelLocation location, Mine mine, ModelBuilding building, System.Tuple<int, int> coord, string zoneName, bool switchOnLocation = false)
         {
             NewMap = map;
             NewLocation = location;

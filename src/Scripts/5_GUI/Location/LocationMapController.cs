@@ -3432,7 +3432,7 @@ public class LocationMapController : MonoBehaviour
 		return ZoomClient.GetCamPos();
     }
     
-    public void MoveCamera(Vector2 pos, bool instant)
+    public void MoveCamera(Vector2 pos, bool instant = false)
     {
         if (instant)
         {

@@ -16,7 +16,7 @@ namespace Assets.Plugins.Common
 	/// files and the admin data loaders that ConfigFile plugs in. Several are also called as
 	/// extension methods (transform.FindChildByName(...), dict.GetValueAlways(...)).
 	/// </summary>
-	public static class Utils
+	public static partial class Utils
 	{
 		public const string StringEmpty = "";
 
@@ -382,6 +382,40 @@ namespace Assets.Plugins.Common
 			return default(T);
 		}
 
+		/// <summary>The first item from index start on that matches, default when none.</summary>
+		public static T Find<T>(this T[] items, int start, FuncD<T, bool> match)
+		{
+			for (int i = Math.Max(start, 0); items != null && i < items.Length; i++)
+				if (match(items[i])) return items[i];
+			return default(T);
+		}
+
+		/// <summary>The last item at index start or before that matches, default when none.</summary>
+		public static T FindReverse<T>(this T[] items, int start, FuncD<T, bool> match)
+		{
+			for (int i = items == null ? -1 : Math.Min(start, items.Length - 1); i >= 0; i--)
+				if (match(items[i])) return items[i];
+			return default(T);
+		}
+
+		/// <summary>The item whose key is nearest: distance gives a key's distance, negative for keys that do not count; default when none counts.</summary>
+		public static T GetNearest<T>(this IEnumerable<T> items, FuncD<T, int> key, FuncD<int, int> distance)
+		{
+			var result = default(T);
+			var best = -1;
+			if (items != null)
+				foreach (var item in items)
+				{
+					var d = distance(key(item));
+					if (d >= 0 && (best < 0 || d < best))
+					{
+						best = d;
+						result = item;
+					}
+				}
+			return result;
+		}
+
 		public static int IndexOf<T>(this IEnumerable<T> items, FuncD<T, bool> match)
 		{
 			var i = 0;
@@ -403,9 +437,12 @@ namespace Assets.Plugins.Common
 			return IndexOf(items, value) >= 0;
 		}
 
-		public static void AddUnique<T>(this List<T> list, T value)
+		/// <summary>Adds value when the list does not hold it yet; true when added.</summary>
+		public static bool AddUnique<T>(this List<T> list, T value)
 		{
-			if (!list.Contains(value)) list.Add(value);
+			if (list.Contains(value)) return false;
+			list.Add(value);
+			return true;
 		}
 
 		public static TResult[] ConvertAll<T, TResult>(this IEnumerable<T> items, FuncD<T, TResult> convert)
@@ -540,6 +577,14 @@ namespace Assets.Plugins.Common
 		public static TKey FindKey<TKey, TValue>(this Dictionary<TKey, TValue> dict, TValue value)
 		{
 			return FindKey(dict, x => EqualityComparer<TValue>.Default.Equals(x, value));
+		}
+
+		/// <summary>The pair at position index in the dictionary's order, default when out of range.</summary>
+		public static KeyValuePair<TKey, TValue> GetElement<TKey, TValue>(this Dictionary<TKey, TValue> dict, int index)
+		{
+			foreach (var kvp in dict)
+				if (index-- == 0) return kvp;
+			return default(KeyValuePair<TKey, TValue>);
 		}
 
 		public static List<T> Clone<T>(List<T> list)

@@ -273,7 +273,7 @@ namespace Evolution.Client
 
         private static Tuple<Player, PlayerRank> CreateOpponentAlly(int id, int rank)
         {
-            var unitData = ModelGame.I.ServerData.Players.GetValue(id, "CreateOpponentAlly");
+            var unitData = ModelGame.I.ServerData.Players.GetFrom(id, "CreateOpponentAlly");
             var skills = unitData.Skills;
             var bag = unitData.BagInPvP ?? new BagElement[0];
             var result = new Player(ModelGame.I.ServerData, id, unitData.Title, unitData.Picture,

@@ -85,7 +85,7 @@ public class FacebookFightController : ModalControllerBase
 			gObj.transform.localScale = new Vector3(1, 0, 1);
 			var counter = gObj.GetComponent<SwfResourceCounter>();
 			counter.IsPlaySound = Utils.AlwaysFalse;
-			counter.SetItemCount(item.Item, item.Count, 0, startDeltaAnimation: false, viewInOptions: false);
+			counter.SetItemCount(item.Item, item.Count, 0);
 			pos += counter.Width;
 			counter.Delay = currentDelay;
 			counter.AnimationDuration = LootAnimationPeriod;

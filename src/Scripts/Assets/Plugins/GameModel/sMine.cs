@@ -106,9 +106,9 @@ namespace Assets.Plugins.GameModel
 		{
 			get
 			{
-				BonusElement[] bonusElements = Utils.ConvertAll(Point.Price, x => new BonusElement(x.Storage, 100, x.Item.Id, x.Count, isOne: true, isSearch: false));
+				BonusElement[] bonusElements = Utils.ConvertAll(Point.Price, x => new BonusElement(x.Storage, 100, x.Item.Id, x.Count, GiveAlways: true, DropFromBaseAttackers: false));
 				var bonus = new Bonus(Point.Storage, 0, bonusElements,
-					isOne: true, count: 1);
+					DropAll: true, GiveCount: 1);
 				return bonus;
 			}
 		}

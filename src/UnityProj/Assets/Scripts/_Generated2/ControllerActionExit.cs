@@ -3,6 +3,7 @@ using static Assets.Plugins.GameModel.ModelWarehouse;
 using HutongGames.PlayMaker;
 using UnityEngine;
 using Yarx.Subjects;
+using Assets.Scripts.GUI;
 
 public class ControllerActionExit : FsmStateAction
 {

@@ -429,7 +429,7 @@ class ModelGame : MonoBehaviour, ISaveable
             ));
     }
 
-    internal bool StartBattle(ModelLocation location, List<ServerData.Unit> enemies, ServerData.Bonus drop, int level, ModelQuest quest, WaveRestrictions[] waveRestrictions)
+    internal bool StartBattle(ModelLocation location, List<ServerData.Unit> enemies, ServerData.Bonus drop, int level, ModelQuest quest, WaveRestrictions[] waveRestrictions = null)
     {
         if (IsBattleLoadStarted)
             return false;

@@ -379,7 +379,7 @@ internal class DialogsController : MonoBehaviour
                 ModelGame.I.BattleData.OpponentUnits.FirstOrDefault(
                     u =>
                         u.Id == ModelGame.I.BattleData.PlayerUnit._currentTargetId &&
-                        u.Distance == BattleHex.RegionE.Close && !u.IsDead);
+                        u.Distance == MoveToDistance.DistanceE.Near && !u.IsDead);
             if (seenTarget == null)
                 return;
 
@@ -1311,7 +1311,7 @@ internal class DialogsController : MonoBehaviour
     {
         if (obj.Questions != null)
         {
-            ControllerActionGUIDialogTransitionFinished.questionsData = obj.Questions;
+            HutongGames.PlayMaker.Actions.ControllerActionGUIDialogTransitionFinished.questionsData = obj.Questions;
             var q = obj.Questions.questions[obj.Questions.questionIndex];
             GUIController.I.HideDialog(q.Dialog == null);
         }

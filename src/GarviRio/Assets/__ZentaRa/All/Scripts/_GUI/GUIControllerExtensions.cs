@@ -44,4 +44,16 @@ public static class GUIControllerExtensions
 	{
 		gui.ShowMessageBox(textPhraseId, buttonPhraseId, buttonAction, false);
 	}
+
+	// Two buttons, both plain (green).
+	public static void ShowMessageBox(this GUIController gui, string textPhraseId, string button1PhraseId, string button2PhraseId, ActionD button1Action, ActionD button2Action)
+	{
+		gui.ShowMessageBox(textPhraseId, button1PhraseId, button2PhraseId, button1Action, button2Action, false, false);
+	}
+
+	// Every message box is modal; one without a cancel (close) button closes only through its button.
+	public static void ShowMessageBox(this GUIController gui, string textPhraseId, string buttonPhraseId, ActionD buttonAction, bool modal, bool cancelBtn)
+	{
+		gui.ShowMessageBox(textPhraseId, buttonPhraseId, buttonAction, false, false, !cancelBtn);
+	}
 }
