@@ -22,22 +22,68 @@ namespace Host
 
 		public static void RegisterScenes()
 		{
-			Engine.RegisterScene(FirstScene, () => Root("GameStart", "GameStart"));
+			Engine.RegisterScene(FirstScene, BuildKillemAll);
 			Engine.RegisterScene("game_startup", BuildStartup);
-			Engine.RegisterScene("killemall", BuildStartup);
+			Engine.RegisterScene("killemall", BuildKillemAll);
 		}
 
-		/// <summary>What "game_startup" holds: the model's root with KillemAll and its Digits label.</summary>
-		static void BuildStartup()
+		/// <summary>
+		/// The first scene, and "killemall" (ModelGame.GotoStartMenu's restart): the model's root with KillemAll and
+		/// its loading screen, the GUIRoot child (that KillemAll drops at the main menu) with the Digits label.
+		/// KillemAll destroys every other root, adds ModelGame, which loads "game_startup".
+		/// </summary>
+		static void BuildKillemAll()
 		{
 			var killemAll = Engine.FindType("KillemAll");
 			var rootName = killemAll?.GetField("ObjectName", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as string ?? "__gameModelDontAddAnything";
 			var root = Root(rootName, "KillemAll");
+			var guiRoot = new GameObject("GUIRoot");
+			guiRoot.transform.parent = root.transform;
+			guiRoot.AddComponent<UIRoot>();
 			var digits = new GameObject("Digits");
-			digits.transform.parent = root.transform;
+			digits.transform.parent = guiRoot.transform;
 			var label = Add(digits, "UILabel");
 			var k = root.GetComponent("KillemAll");
 			if (k != null && label != null) k.GetType().GetField("Digits").SetValue(k, label);
+		}
+
+		/// <summary>
+		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera, and
+		/// GameController (its state machine) on GUIController's object, which GUIController keeps over the loads
+		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
+		/// the sound, music and voice singletons that ModelGame.ResetSettings sets.
+		/// </summary>
+		static void BuildStartup()
+		{
+			Root("Sound", "SoundController", "MusicController", "VoiceController");
+			var uiRoot = Root("UI Root", "UIRoot");
+			var camera = new GameObject("Camera");
+			camera.transform.parent = uiRoot.transform;
+			var cam = camera.AddComponent<Camera>();
+			cam.orthographic = true;
+			cam.orthographicSize = 1f;
+			cam.nearClipPlane = -10f;
+			cam.farClipPlane = 10f;
+			camera.AddComponent<UICamera>();
+			camera.AddComponent<AudioListener>();
+			var gui = Root("GUIController", "GUIController", "GameController");
+			var c = gui.GetComponent("GUIController");
+			if (c == null) return;
+			var t = c.GetType();
+			t.GetField("_uiRoot").SetValue(c, uiRoot.GetComponent<UIRoot>());
+			t.GetField("SceneLoaderRoot").SetValue(c, Child(camera, "SceneLoader", false));
+			t.GetField("StartupRoot").SetValue(c, Child(camera, "Startup", true).transform);
+			var wait = Child(camera, "WaitScreen", false);
+			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));
+			t.GetField("FSMPrefab").SetValue(c, Resources.Load("GUI/GUIControllerFSM"));
+		}
+
+		static GameObject Child(GameObject parent, string name, bool active)
+		{
+			var go = new GameObject(name);
+			go.transform.parent = parent.transform;
+			go.SetActive(active);
+			return go;
 		}
 
 		static GameObject Root(string name, params string[] components)
@@ -107,6 +153,8 @@ namespace Host
 					break;
 				case "quit":
 				case "q":
+					// The player leaves the game: the device pauses it (it goes to the background), then it quits.
+					Engine.Broadcast("OnApplicationPause", true);
 					Engine.Broadcast("OnApplicationQuit");
 					Quit = true;
 					break;

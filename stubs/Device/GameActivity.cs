@@ -46,7 +46,10 @@ namespace UnityEngine.StandIn.Device
 		}
 
 		public void setUnityCallbackClassName(string name) { _callbackObject = name; }
-		public void onPresentationInitialized() { }
+
+		// Once the game shows itself the activity signs in to Play Games as it starts, and reports the
+		// outcome: no account, not connected.
+		public void onPresentationInitialized() { getGplusAuthorization(); }
 
 		#region this machine
 		// The machine's language; a machine set to no culture reads as English, as a device does.

@@ -191,6 +191,18 @@ namespace UnityEngine.StandIn
 		}
 
 		// ---- life cycle ----
+		/// <summary>As Unity's serializer leaves a new component of a game class: its serialized arrays and lists empty, not null.</summary>
+		internal static void InitSerialized(Component c)
+		{
+			for (var t = c.GetType(); t != null && t.Assembly != StubAssembly; t = t.BaseType)
+				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!IsSerialized(f) || f.GetValue(c) != null) continue;
+					if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+					else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+				}
+		}
+
 		internal static void Added(Component c)
 		{
 			var b = c as Behaviour;

@@ -75,6 +75,7 @@ namespace UnityEngine
 		{
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.GameObjectRef = this;
+			Engine.InitSerialized(c);
 			Components.Add(c);
 			Engine.Added(c);
 			return c;

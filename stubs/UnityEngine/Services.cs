@@ -47,7 +47,10 @@ namespace UnityEngine
 		{
 			var text = message == null ? "Null" : message.ToString();
 			Console.WriteLine((type == LogType.Log ? "" : "[" + type + "] ") + text);
-			Logged?.Invoke(text, stack, type);
+			if (type == LogType.Exception && !string.IsNullOrEmpty(stack)) Console.WriteLine(stack);
+			// Unity reports a log handler's own exception on the console and goes on.
+			try { Logged?.Invoke(text, stack, type); }
+			catch (Exception e) { Console.WriteLine("[Exception] in a log callback: " + e.GetType().Name + ": " + e.Message + Environment.NewLine + e.StackTrace); }
 		}
 		public static void Log(object message) { Write(LogType.Log, message); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message); }
