@@ -136,11 +136,11 @@ namespace UnityEngine.StandIn
 		internal static void Register(GameObject go) { _objects.Add(go); }
 		public static IEnumerable<GameObject> LiveObjects() { return _objects.Where(g => !g.Destroyed).ToList(); }
 		public static IEnumerable<GameObject> Roots() { return LiveObjects().Where(g => g.transform.parent == null); }
+		/// <summary>As Unity's FindObjectsOfType: what is on active objects, a disabled component too.</summary>
 		internal static IEnumerable<Object> FindLive(Type type)
 		{
 			if (typeof(GameObject).IsAssignableFrom(type)) return LiveObjects().Where(g => g.activeInHierarchy);
-			return LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents(type))
-				.Where(c => !(c is Behaviour) || ((Behaviour)c).enabled);
+			return LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.GetComponents(type));
 		}
 		static IEnumerable<Behaviour> LiveBehaviours()
 		{

@@ -28,10 +28,10 @@ namespace Assets.Plugins.Common
 				child.gameObject.SetLayerRecursively(layer);
 		}
 
-		/// <summary>Adds an object element to a list of the save.</summary>
-		public static JsonSaver AddDictElement(this JsonSaver list)
+		/// <summary>Adds an object element to an object of the save, keyed by its index (readers take the object's values).</summary>
+		public static JsonSaver AddDictElement(this JsonSaver dict)
 		{
-			return list.AddListElement();
+			return dict.AddDict(((Dictionary<string, object>)dict.Root).Count.ToString());
 		}
 
 		public static string GetStr(this Dictionary<string, object> json, string key)
