@@ -38,7 +38,7 @@ namespace UnityEngine.StandIn
 		/// <summary>Empties the scene and the clock; the registered scenes stay.</summary>
 		public static void Reset()
 		{
-			foreach (var go in _objects.ToList()) Kill(go, false);
+			foreach (var go in _objects.ToList()) Kill(go, true);
 			_objects.Clear();
 			_toDestroy.Clear();
 			_pendingLevel = null;

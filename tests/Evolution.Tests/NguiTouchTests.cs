@@ -11,7 +11,7 @@ namespace Evolution.Tests
 	{
 		readonly GameHost _host = new GameHost { Out = new StringWriter() };
 
-		public NguiTouchTests() { Engine.Reset(); }
+		public NguiTouchTests() { Engine.Reset(); UICamera.ResetInputLock(); UICamera.disableInput = false; }
 
 		/// <summary>An options-menu switch as NGUI builds one (UI camera: orthographic, size 1, clipping -10..10): a scroll bar with a 200 x 40 track and a half-width thumb.</summary>
 		static UIScrollBar Switch(float value)
