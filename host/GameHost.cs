@@ -28,15 +28,16 @@ namespace Host
 		}
 
 		/// <summary>
-		/// The first scene, and "killemall" (ModelGame.GotoStartMenu's restart): the model's root with KillemAll and
-		/// its loading screen, the GUIRoot child (that KillemAll drops at the main menu) with the Digits label.
+		/// The first scene, and "killemall" (ModelGame.GotoStartMenu's restart): the model's root with KillemAll,
+		/// the DialogsController that ModelGame finds, and the loading screen, the GUIRoot child (that KillemAll drops
+		/// at the main menu) with the Digits label.
 		/// KillemAll destroys every other root, adds ModelGame, which loads "game_startup".
 		/// </summary>
 		static void BuildKillemAll()
 		{
 			var killemAll = Engine.FindType("KillemAll");
 			var rootName = killemAll?.GetField("ObjectName", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as string ?? "__gameModelDontAddAnything";
-			var root = Root(rootName, "KillemAll");
+			var root = Root(rootName, "KillemAll", "DialogsController");
 			var guiRoot = new GameObject("GUIRoot");
 			guiRoot.transform.parent = root.transform;
 			guiRoot.AddComponent<UIRoot>();
@@ -51,11 +52,13 @@ namespace Host
 		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera, and
 		/// GameController (its state machine) on GUIController's object, which GUIController keeps over the loads
 		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
-		/// the sound, music and voice singletons that ModelGame.ResetSettings sets.
+		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the tutorials, whose states
+		/// the save holds; GameController's atlases.
 		/// </summary>
 		static void BuildStartup()
 		{
 			Root("Sound", "SoundController", "MusicController", "VoiceController");
+			Root("Tutorials", "TutorialsController");
 			var uiRoot = Root("UI Root", "UIRoot");
 			var camera = new GameObject("Camera");
 			camera.transform.parent = uiRoot.transform;
@@ -76,6 +79,11 @@ namespace Host
 			var wait = Child(camera, "WaitScreen", false);
 			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));
 			t.GetField("FSMPrefab").SetValue(c, Resources.Load("GUI/GUIControllerFSM"));
+			// GameController's item, building and bot atlases: art not shipped, so blank placeholders.
+			var game = gui.GetComponent("GameController");
+			if (game == null) return;
+			foreach (var name in new[] { "ItemsAtlas", "BuildingAtlas", "BotsAtlas" })
+				game.GetType().GetField(name).SetValue(game, Add(Child(gui, name, true), "UIAtlas"));
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)
