@@ -51,7 +51,7 @@ namespace Host
 		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera, and
 		/// GameController (its state machine) on GUIController's object, which GUIController keeps over the loads
 		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
-		/// the sound, music and voice singletons that ModelGame.ResetSettings sets.
+		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; GameController's atlases.
 		/// </summary>
 		static void BuildStartup()
 		{
@@ -76,6 +76,11 @@ namespace Host
 			var wait = Child(camera, "WaitScreen", false);
 			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));
 			t.GetField("FSMPrefab").SetValue(c, Resources.Load("GUI/GUIControllerFSM"));
+			// GameController's item, building and bot atlases: art not shipped, so blank placeholders.
+			var game = gui.GetComponent("GameController");
+			if (game == null) return;
+			foreach (var name in new[] { "ItemsAtlas", "BuildingAtlas", "BotsAtlas" })
+				game.GetType().GetField(name).SetValue(game, Add(Child(gui, name, true), "UIAtlas"));
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)

@@ -2,7 +2,8 @@
 // PlayMakerFSM holds, read from the prefab file's "fsm" field: {"name", "startState", "globalTransitions":
 // [{"event", "to"}], "states": [{"name", "actions": [{"type", "fields": {name: value}}], "transitions": [...]}]}.
 // An action field of an Fsm* type takes a value, or "@Name" for the FSM's variable of that name (one
-// instance shared by the actions that name it); a field left unset holds an unbound variable, as in PlayMaker.
+// instance shared by the actions that name it, and the FSM's own variable that code finds by name); a field
+// left unset holds an unbound variable, as in PlayMaker.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +37,16 @@ namespace HutongGames.PlayMaker
 					states.Add(state);
 				}
 			fsm.States = states.ToArray();
+			fsm.Variables = new FsmVariables
+			{
+				FloatVariables = shared.Values.OfType<FsmFloat>().ToArray(),
+				IntVariables = shared.Values.OfType<FsmInt>().ToArray(),
+				BoolVariables = shared.Values.OfType<FsmBool>().ToArray(),
+				StringVariables = shared.Values.OfType<FsmString>().ToArray(),
+				GameObjectVariables = shared.Values.OfType<FsmGameObject>().ToArray(),
+				Vector3Variables = shared.Values.OfType<FsmVector3>().ToArray(),
+				RectVariables = shared.Values.OfType<FsmRect>().ToArray(),
+			};
 			if (fsm.StartState == null && states.Count > 0) fsm.StartState = states[0].Name;
 			return fsm;
 		}

@@ -34,7 +34,7 @@ namespace Evolution.Tests
 		/// As KillemAll leaves the model's root (its Start done): the content database and Storage built from the
 		/// shipped data, then ModelGame added, which loads "game_startup"; GameController comes with that scene.
 		/// </summary>
-		static ModelGame StartModelGame()
+		internal static ModelGame StartModelGame()
 		{
 			Engine.Reset();
 			Engine.RegisterScene("game_startup", BuildStartupScene);
@@ -49,7 +49,10 @@ namespace Evolution.Tests
 			root.AddComponent<DialogsController>();
 			var game = root.AddComponent<ModelGame>();
 			Engine.Step();
-			GameObject.Find("GUIController").AddComponent<GameController>();
+			var gameController = GameObject.Find("GUIController").AddComponent<GameController>();
+			gameController.ItemsAtlas = new GameObject("ItemsAtlas").AddComponent<UIAtlas>();
+			gameController.BuildingAtlas = new GameObject("BuildingAtlas").AddComponent<UIAtlas>();
+			gameController.BotsAtlas = new GameObject("BotsAtlas").AddComponent<UIAtlas>();
 			Engine.Step();
 			return game;
 		}

@@ -46,7 +46,8 @@ namespace Assets.Plugins.TimeEvents
 			}
 		}
 
-		public TimeSpan TimeElapsed { get { return _running ? Period - TimeLeft : Period; } }
+		/// <summary>The time since the start; once done, up to when it was found done (a mine gets the hours the game was closed).</summary>
+		public TimeSpan TimeElapsed { get { return _running ? Period - TimeLeft : _doneAt - _start; } }
 
 		public float Progress01
 		{

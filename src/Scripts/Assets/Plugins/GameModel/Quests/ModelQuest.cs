@@ -219,7 +219,7 @@ namespace Evolution.GameModel.Quests
 			else
 			{
 				_conditionsValue = false;
-				_subscriptions.Add(CommandsStreams.Main.Subscribe((PlayerLevelChanged x) => RecalculateConditionsValue()));
+				_subscriptions.Add(CommandsStreams.Main.Subscribe((PlayerEvent x) => RecalculateConditionsValue()));
 				_subscriptions.Add(CommandsStreams.Main.Subscribe((LocationModelChanged x) => RecalculateConditionsValue()));
 				_subscriptions.Add(CommandsStreams.Main.Subscribe((QuestDoneOnce x) => RecalculateConditionsValue()));
 				RecalculateConditionsValue();
