@@ -143,6 +143,36 @@ namespace Evolution.Tests
 		}
 
 		[Fact]
+		public void ABrokenBuildingIsRepairedForItsPriceByAFreeSquadWhenItsRepairTimeIsUp()
+		{
+			InNewGame((game, builder) =>
+			{
+				var gold = game.ServerData.Items[1];
+				var mine = builder.GetBuilding(BuildingType.Mine);
+				mine.Damage();
+				Assert.False(mine.IsBroken);
+
+				mine.SetCurrentLevel(1);
+				mine.Damage();
+				Assert.True(mine.IsBroken);
+				Assert.False(mine.StartRepair(null));
+
+				game.Warehouse.AddItem(gold, 100);
+				Assert.True(mine.StartRepair(null));
+				Assert.Equal(50, game.Warehouse.GetTotalCount(gold));
+				Assert.Equal(1, game.BuildSquadInWork);
+
+				// The repair ends on the location's next update of its buildings after its time.
+				Pass(TimeSpan.FromMinutes(10));
+				Assert.True(mine.IsBroken);
+				builder.Update(0.1f);
+				Assert.False(mine.IsBroken);
+				Assert.Equal(0, game.BuildSquadInWork);
+				Assert.False(mine.StartRepair(null));
+			});
+		}
+
+		[Fact]
 		public void ATechIsResearchedInABuiltLaboratoryAndOpensTheTechsThatNeedIt()
 		{
 			InNewGame((game, builder) =>
