@@ -3,6 +3,7 @@
 // [{"event", "to"}], "states": [{"name", "actions": [{"type", "fields": {name: value}}], "transitions": [...]}]}.
 // An action field of an Fsm* type takes a value, or "@Name" for the FSM's variable of that name (one
 // instance shared by the actions that name it); a field left unset holds an unbound variable, as in PlayMaker.
+// The FSM's variables are those its actions name and those of its "variables": [{"type", "name", "value"}].
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +25,15 @@ namespace HutongGames.PlayMaker
 			if (e.TryGetProperty("startState", out v)) fsm.StartState = v.GetString();
 			if (e.TryGetProperty("globalTransitions", out v)) fsm.GlobalTransitions = Transitions(v);
 			var shared = new Dictionary<string, NamedVariable>();
+			if (e.TryGetProperty("variables", out v))
+				foreach (var ve in v.EnumerateArray())
+				{
+					var type = typeof(NamedVariable).Assembly.GetType("HutongGames.PlayMaker." + ve.GetProperty("type").GetString());
+					var named = (NamedVariable)Value(JsonDocument.Parse("\"@" + ve.GetProperty("name").GetString() + "\"").RootElement, type, shared, convert);
+					JsonElement value;
+					if (ve.TryGetProperty("value", out value))
+						type.GetProperty("Value").SetValue(named, convert(value, type.GetProperty("Value").PropertyType));
+				}
 			var states = new List<FsmState>();
 			if (e.TryGetProperty("states", out v))
 				foreach (var se in v.EnumerateArray())
@@ -36,6 +46,13 @@ namespace HutongGames.PlayMaker
 					states.Add(state);
 				}
 			fsm.States = states.ToArray();
+			fsm.Variables.FloatVariables = shared.Values.OfType<FsmFloat>().ToArray();
+			fsm.Variables.IntVariables = shared.Values.OfType<FsmInt>().ToArray();
+			fsm.Variables.BoolVariables = shared.Values.OfType<FsmBool>().ToArray();
+			fsm.Variables.StringVariables = shared.Values.OfType<FsmString>().ToArray();
+			fsm.Variables.GameObjectVariables = shared.Values.OfType<FsmGameObject>().ToArray();
+			fsm.Variables.Vector3Variables = shared.Values.OfType<FsmVector3>().ToArray();
+			fsm.Variables.RectVariables = shared.Values.OfType<FsmRect>().ToArray();
 			if (fsm.StartState == null && states.Count > 0) fsm.StartState = states[0].Name;
 			return fsm;
 		}

@@ -34,7 +34,7 @@ namespace Evolution.Tests
 		/// As KillemAll leaves the model's root (its Start done): the content database and Storage built from the
 		/// shipped data, then ModelGame added, which loads "game_startup"; GameController comes with that scene.
 		/// </summary>
-		static ModelGame StartModelGame()
+		internal static ModelGame StartModelGame()
 		{
 			Engine.Reset();
 			Engine.RegisterScene("game_startup", BuildStartupScene);

@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using Evolution.Battle.LocalServer;
+using Evolution.Protocols;
+using Evolution.Protocols.Battle;
+using Evolution.Protocols.BattleOut;
+using HutongGames.PlayMaker;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>
+	/// The local battle model (J26, J29) on the shipped data: ModelGame starts a battle with a shipped bot, the
+	/// battle scene loads, the view's part (content loaded) is answered, and the battle runs its process.
+	/// </summary>
+	public class BattleRulesTests : IDisposable
+	{
+		readonly string _data = Environment.GetEnvironmentVariable("EVOLUTION_DATA");
+		readonly List<Command> _sent = new List<Command>();
+		readonly ModelGame _game;
+		readonly BattleData _battle;
+		readonly UnitBattleData _player;
+		readonly UnitBattleData _bot;
+
+		public BattleRulesTests()
+		{
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", GameDataTests.TempDir("battle"));
+			CommandsStreams.ResetChans(); // as KillemAll starts the game: no battle of another test hears these streams
+			_game = CoreTests.StartModelGame();
+			_game.NewGameStarted("Ann");
+			// The startup scene's tutorials hold their window's prefab (its frame sprites), shown over the battle.
+			var window = new GameObject("TutorialWindow").AddComponent<TutorialWindowController>();
+			window.LeftSprite = new GameObject("Left").transform;
+			window.RightSprite = new GameObject("Right").transform;
+			window.TopSprite = new GameObject("Top").transform;
+			window.BottomSprite = new GameObject("Bottom").transform;
+			UnityEngine.Object.DontDestroyOnLoad(window.gameObject);
+			TutorialsController.I.TutorialWindowPrefab = window.gameObject;
+			_game.RecalculateMaxHealth();
+			_game.ResetHealthTimer();
+			Assert.True(_game.StartBattle(null, new List<ServerData.Unit> { _game.ServerData.Units[1] }, null, 1, null));
+
+			// The battle view loads the content that LoadContent names, and says so a frame later.
+			var loading = false;
+			CommandsStreams.Main.Subscribe<LoadContent>(x => loading = true);
+			for (int i = 0; i < 300 && (_game.BattleData == null || _game.BattleData._battleStateMachineData._currentState != BattleData.BattleFsmStateE.BattleProcess); i++)
+			{
+				Engine.Step();
+				if (loading)
+				{
+					loading = false;
+					CommandsStreams.Main.OnNext(new ContentLoaded(new Dictionary<int, float>(), new Dictionary<int, float>(), new Dictionary<int, float>(), new Dictionary<string, float>()));
+				}
+			}
+			_battle = _game.BattleData;
+			Assert.Equal(BattleData.BattleFsmStateE.BattleProcess, _battle._battleStateMachineData._currentState);
+			_player = _battle.PlayerUnit;
+			_bot = _battle.OpponentUnits[0];
+			CommandsStreams.Main.Subscribe<Command>(x => _sent.Add(x));
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
+			CommandsStreams.ResetChans();
+		}
+
+		ExecuteShot Shot(UnitBattleData attacker, UnitBattleData target, ShotDamageCalculation.ShotParams shot)
+		{
+			_sent.Clear();
+			ShotDamageCalculation.ExecuteShot(_battle, attacker, target, shot);
+			Engine.Steps(2);
+			return (ExecuteShot)_sent.Find(x => x is ExecuteShot);
+		}
+
+		[Fact]
+		public void AShotSpendsARoundAndTakesItsDamageCritsAddHalfADodgeTakesNone()
+		{
+			var weapon = _player.Model.CurrentInBattleWeaponParams;
+			Assert.Equal(12, weapon.AmmoCount);
+
+			var hit = Shot(_player, _bot, new ShotDamageCalculation.ShotParams(weapon) { NeverDodge = true, NeverCrit = true });
+			Assert.Equal(11, weapon.AmmoCount);
+			Assert.Equal(11, hit.Ammo);
+			Assert.InRange(hit.Damage, 9, 11); // the pistol's 10, give or take the 10% dispersion
+			Assert.Equal(60 - hit.Damage, _bot.CurrentHealth);
+
+			var crit = Shot(_player, _bot, new ShotDamageCalculation.ShotParams(weapon) { NeverDodge = true, AlwaysCrit = true });
+			Assert.True(crit.IsCrit);
+			Assert.InRange(crit.Damage, 13, 17); // 150% of 10, give or take 10%
+			Assert.Equal(60 - hit.Damage - crit.Damage, _bot.CurrentHealth);
+
+			var dodged = Shot(_player, _bot, new ShotDamageCalculation.ShotParams(weapon) { AlwaysDodge = true });
+			Assert.True(dodged.IsMiss);
+			Assert.Equal(0, dodged.Damage);
+			Assert.Equal(60 - hit.Damage - crit.Damage, _bot.CurrentHealth);
+			Assert.Equal(9, weapon.AmmoCount);
+		}
+
+		[Fact]
+		public void KillingTheLastBotWinsTheBattleWithItsLevelsGoldAndExperience()
+		{
+			var weapon = _player.Model.CurrentInBattleWeaponParams;
+			_player.Model.SetHealth(70);
+			while (!_bot.IsDead)
+			{
+				Shot(_player, _bot, new ShotDamageCalculation.ShotParams(weapon) { NeverDodge = true });
+			}
+			Assert.Contains(_sent, x => x is KillEnemy);
+			for (int i = 0; i < 300 && !_sent.Exists(x => x is FinishBattle); i++)
+			{
+				Engine.Step();
+			}
+
+			var finish = (FinishBattle)_sent.Find(x => x is FinishBattle);
+			Assert.True(finish.IsWin);
+			Assert.Contains(finish.Drop, x => x.Item1.Type == ServerData.Item.TypeE.Gold && x.Item2 == 20);
+			Assert.Contains(finish.Drop, x => x.Item1.Type == ServerData.Item.TypeE.Exp && x.Item2 == 10);
+			Assert.Equal(70, (int)_game.Health.CurrentValue); // the squad leaves the battle with the health it kept
+		}
+
+		/// <summary>The unit's own FSM runs one action in a state entered by an event; FINISHED moves it on to "Done".</summary>
+		void RunInUnitFsm(UnitBattleData unit, FsmStateAction action)
+		{
+			var fsm = unit.Fsm.Fsm;
+			fsm.States = new[]
+			{
+				new FsmState(fsm) { Name = "Idle" },
+				new FsmState(fsm)
+				{
+					Name = "Act",
+					Actions = new[] { action },
+					Transitions = new[] { new FsmTransition { FsmEvent = FsmEvent.Finished, ToState = "Done" } },
+				},
+				new FsmState(fsm) { Name = "Done" },
+			};
+			fsm.GlobalTransitions = new[] { new FsmTransition { FsmEvent = new FsmEvent("Act"), ToState = "Act" } };
+			fsm.StartState = "Idle";
+			fsm.Start();
+			_sent.Clear();
+			fsm.Event("Act");
+			Assert.Equal("Done", fsm.ActiveStateName);
+		}
+
+		[Fact]
+		public void ReloadActionAddsItsRoundsUpToAFullClipAndTellsTheHud()
+		{
+			var weapon = _player.Model.CurrentInBattleWeaponParams;
+			for (int i = 0; i < 5; i++)
+			{
+				Shot(_player, _bot, new ShotDamageCalculation.ShotParams(weapon) { AlwaysDodge = true });
+			}
+			Assert.Equal(7, weapon.AmmoCount);
+			var id = _player.Fsm.FsmVariables.GetFsmInt("Id");
+
+			RunInUnitFsm(_player, new ModelActionReload { _id = id, _reloadAmount = new FsmInt { Value = 3 } });
+			Assert.Equal(10, weapon.AmmoCount);
+			Assert.Equal(10, ((SetAmmo)_sent.Find(x => x is SetAmmo)).Ammo);
+			Assert.Contains(_sent, x => x is Assets.Plugins.Evolution.Protocols.Battle.StopReloadAmmo);
+
+			RunInUnitFsm(_player, new ModelActionReload { _id = id, _reloadAmount = new FsmInt { Value = 30 } });
+			Assert.Equal(12, weapon.AmmoCount);
+			Assert.Equal(12, ((SetAmmo)_sent.Find(x => x is SetAmmo)).Ammo);
+		}
+
+		[Fact]
+		public void PsyShotTakesTheUnitsWholeDamageAndItsKillCountsAsAPsyShot()
+		{
+			var psy = new ModelActionPsyShot { _id = _player.Fsm.FsmVariables.GetFsmInt("Id"), _waitTimeAfterShot = new FsmFloat(), _doFullReload = new FsmBool { Value = true } };
+			Assert.Equal(_bot.Id, _player._currentTargetId);
+			Assert.True(_player.PsyShotDamage > 0);
+
+			RunInUnitFsm(_player, psy);
+			Assert.False(psy._doFullReload.Value);
+			Assert.Contains(_sent, x => x is ExecutePsyShot);
+			Engine.Steps(2);
+			Assert.Equal(60 - _player.PsyShotDamage, _bot.CurrentHealth);
+			Assert.Equal(1, _battle.PsyShotUsedCount);
+
+			_bot.Model.SetHealth(1);
+			RunInUnitFsm(_player, psy);
+			Engine.Steps(2);
+			Assert.True(_bot.IsDead);
+			Assert.Equal(UnitDeathReasonE.PsyShot, _bot.DeathReason);
+			Assert.Equal(UnitDeathReasonE.PsyShot, ((UnitDie)_sent.Find(x => x is UnitDie)).DeathReason);
+		}
+
+		[Fact]
+		public void PlayersDeathOffersRessurectionAndCancellingLosesTheBattle()
+		{
+			var weapon = _bot.Model.CurrentInBattleWeaponParams;
+			_player.Model.SetHealth(15);
+			for (int i = 0; i < 10 && !_player.IsNoHealth; i++)
+			{
+				Shot(_bot, _player, new ShotDamageCalculation.ShotParams(weapon) { NeverDodge = true, SpendAmmo = false });
+			}
+			Assert.True(_player.IsNoHealth);
+			for (int i = 0; i < 100 && _battle._battleStateMachineData._currentState != BattleData.BattleFsmStateE.RessurectWindow; i++)
+			{
+				Engine.Step();
+			}
+			Assert.Equal(BattleData.BattleFsmStateE.RessurectWindow, _battle._battleStateMachineData._currentState);
+
+			CommandsStreams.Main.OnNext(new GUIShowRessurectionWindowResult(GUIShowRessurectionWindowResult.ResultE.Cancel));
+			for (int i = 0; i < 300 && !_sent.Exists(x => x is FinishBattle); i++)
+			{
+				Engine.Step();
+			}
+			var finish = (FinishBattle)_sent.Find(x => x is FinishBattle);
+			Assert.False(finish.IsWin);
+			Assert.Empty(finish.Drop);
+		}
+	}
+}
