@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Evolution.Battle.LocalServer;
+using Evolution.GameModel;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.BattleOut;
@@ -19,17 +20,23 @@ namespace Evolution.Tests
 	{
 		readonly string _data = Environment.GetEnvironmentVariable("EVOLUTION_DATA");
 		readonly List<Command> _sent = new List<Command>();
-		readonly ModelGame _game;
-		readonly BattleData _battle;
-		readonly UnitBattleData _player;
-		readonly UnitBattleData _bot;
+		ModelGame _game;
+		BattleData _battle;
+		UnitBattleData _player;
+		UnitBattleData _bot;
 
-		public BattleRulesTests()
+		/// <summary>A new game's commander (with the sergeant hired into the squad, if asked) against the first shipped bot.</summary>
+		void Begin(bool withAlly = false)
 		{
 			Environment.SetEnvironmentVariable("EVOLUTION_DATA", GameDataTests.TempDir("battle"));
 			CommandsStreams.ResetChans(); // as KillemAll starts the game: no battle of another test hears these streams
 			_game = CoreTests.StartModelGame();
 			_game.NewGameStarted("Ann");
+			// The game reads its save back and shows the main menu over the farm.
+			for (int i = 0; i < 20 && Application.loadedLevelName != "farm"; i++)
+			{
+				Engine.Step();
+			}
 			// The startup scene's tutorials hold their window's prefab (its frame sprites), shown over the battle.
 			var window = new GameObject("TutorialWindow").AddComponent<TutorialWindowController>();
 			window.LeftSprite = new GameObject("Left").transform;
@@ -38,6 +45,10 @@ namespace Evolution.Tests
 			window.BottomSprite = new GameObject("Bottom").transform;
 			UnityEngine.Object.DontDestroyOnLoad(window.gameObject);
 			TutorialsController.I.TutorialWindowPrefab = window.gameObject;
+			if (withAlly)
+			{
+				_game.Allies.AddUnitToMyUnits(_game.ServerData.Players[2]).SquadStatus = SquadMemberStatus.InSquad;
+			}
 			_game.RecalculateMaxHealth();
 			_game.ResetHealthTimer();
 			Assert.True(_game.StartBattle(null, new List<ServerData.Unit> { _game.ServerData.Units[1] }, null, 1, null));
@@ -78,6 +89,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void AShotSpendsARoundAndTakesItsDamageCritsAddHalfADodgeTakesNone()
 		{
+			Begin();
 			var weapon = _player.Model.CurrentInBattleWeaponParams;
 			Assert.Equal(12, weapon.AmmoCount);
 
@@ -102,6 +114,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void KillingTheLastBotWinsTheBattleWithItsLevelsGoldAndExperience()
 		{
+			Begin();
 			var weapon = _player.Model.CurrentInBattleWeaponParams;
 			_player.Model.SetHealth(70);
 			while (!_bot.IsDead)
@@ -147,6 +160,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void ReloadActionAddsItsRoundsUpToAFullClipAndTellsTheHud()
 		{
+			Begin();
 			var weapon = _player.Model.CurrentInBattleWeaponParams;
 			for (int i = 0; i < 5; i++)
 			{
@@ -168,6 +182,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void PsyShotTakesTheUnitsWholeDamageAndItsKillCountsAsAPsyShot()
 		{
+			Begin();
 			var psy = new ModelActionPsyShot { _id = _player.Fsm.FsmVariables.GetFsmInt("Id"), _waitTimeAfterShot = new FsmFloat(), _doFullReload = new FsmBool { Value = true } };
 			Assert.Equal(_bot.Id, _player._currentTargetId);
 			Assert.True(_player.PsyShotDamage > 0);
@@ -190,6 +205,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void PlayersDeathOffersRessurectionAndCancellingLosesTheBattle()
 		{
+			Begin();
 			var weapon = _bot.Model.CurrentInBattleWeaponParams;
 			_player.Model.SetHealth(15);
 			for (int i = 0; i < 10 && !_player.IsNoHealth; i++)
@@ -211,6 +227,22 @@ namespace Evolution.Tests
 			var finish = (FinishBattle)_sent.Find(x => x is FinishBattle);
 			Assert.False(finish.IsWin);
 			Assert.Empty(finish.Drop);
+		}
+
+		[Fact]
+		public void TheSquadSharesOneHealthSoAShotAtTheAllyHurtsThePlayer()
+		{
+			Begin(true);
+			var ally = _battle.PlayerUnits.Find(x => x.Model.Role == ModelUnit.RoleE.Ally);
+			Assert.Equal(180, _player.Model.MaxHealth.CurrentValue); // the commander's 100 and the sergeant's 80
+			Assert.Equal(180, _player.CurrentHealth);
+			var allyHealth = ally.CurrentHealth;
+			var playerHealth = _player.CurrentHealth;
+
+			var shot = Shot(_bot, ally, new ShotDamageCalculation.ShotParams(_bot.Model.CurrentInBattleWeaponParams) { NeverDodge = true, SpendAmmo = false });
+			Assert.True(shot.Damage > 0);
+			Assert.Equal(allyHealth, ally.CurrentHealth);
+			Assert.Equal(playerHealth - shot.Damage, _player.CurrentHealth);
 		}
 	}
 }

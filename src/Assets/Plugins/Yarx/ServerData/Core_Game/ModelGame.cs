@@ -1312,7 +1312,7 @@ class ModelGame : MonoBehaviour, ISaveable
     internal void PrepareHealthForBattle()
     {
         RecalculateMaxHealth();
-        Player.RecalculateMaxHealth();
+        Player.RecalculateMaxHealth(true);
         Player.SetHealth((int)Health.CurrentValue);
     }
 
