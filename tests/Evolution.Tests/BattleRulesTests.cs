@@ -244,5 +244,15 @@ namespace Evolution.Tests
 			Assert.Equal(allyHealth, ally.CurrentHealth);
 			Assert.Equal(playerHealth - shot.Damage, _player.CurrentHealth);
 		}
+
+		[Fact]
+		public void TheCommandersArmourTakesItsPointsOffEachHit()
+		{
+			Begin();
+			Assert.Equal(5, _player.Model.Armor); // the field armour he wears
+			var shot = Shot(_bot, _player, new ShotDamageCalculation.ShotParams(_bot.Model.CurrentInBattleWeaponParams) { NeverDodge = true, NeverCrit = true, SpendAmmo = false });
+			Assert.InRange(shot.Damage, 4, 6); // the pistol's 10 (give or take 10%) less 5
+			Assert.Equal(100 - shot.Damage, _player.CurrentHealth);
+		}
 	}
 }
