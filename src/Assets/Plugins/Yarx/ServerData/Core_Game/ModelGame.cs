@@ -3874,6 +3874,15 @@ class ModelGame : MonoBehaviour, ISaveable
     #region Barracks
     internal void BuyUnit(ModelBuildingBarracks.BarracksUnit barrackUnit, object extData = null)
     {
+        var button = extData as GameObject;
+        var transaction = Warehouse.QueryTakeResources(barrackUnit.Unit.Unit.Price, "BuyUnit", button == null ? null : button.transform);
+        if (!transaction.IsCanBeDone)
+            return;
+        var unit = Allies.AddUnitToMyUnits(barrackUnit.Unit.Unit);
+        if (unit == null)
+            return;
+        transaction.Take();
+        CommandsStreams.Main.OnNext(new AllyListChangeCommand(unit, AllyListChangeCommand.ChangeReasonE.Buyed, extData));
     }
     #endregion
 
