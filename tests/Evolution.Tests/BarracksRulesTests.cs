@@ -39,5 +39,30 @@ namespace Evolution.Tests
 				Assert.Single(game.Allies.Units);
 			});
 		}
+
+		[Fact]
+		public void AnAllysRankIsRaisedForItsPriceOnlyWhenTheWarehouseHoldsIt()
+		{
+			BuildingRulesTests.InNewGame((game, builder) =>
+			{
+				var gold = game.ServerData.Items[1];
+				var barracks = (ModelBuildingBarracks)builder.GetBuilding(BuildingType.Barraks);
+				game.Warehouse.AddItem(gold, 300);
+				game.BuyUnit(barracks.Units.Single(x => x.Unit.Unit.Title == "Sergeant"));
+				var ally = Assert.Single(game.Allies.Units);
+				var corporal = game.ServerData.PlayerRanks[2];
+				var price = ally.GetUpgradeRankPrice(corporal).Single().Item2;
+				var rank = ally.Rank;
+
+				ally.UpgradeRank(corporal);
+				Assert.Same(rank, ally.Rank);
+				Assert.Equal(0, game.Warehouse.GetTotalCount(gold));
+
+				game.Warehouse.AddItem(gold, price);
+				ally.UpgradeRank(corporal);
+				Assert.Same(corporal, ally.Rank);
+				Assert.Equal(0, game.Warehouse.GetTotalCount(gold));
+			});
+		}
 	}
 }

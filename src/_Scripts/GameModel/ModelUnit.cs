@@ -862,7 +862,7 @@ namespace Evolution.GameModel
             {
                 var transaction = ModelGame.I.Warehouse.QueryTakeResources(GetUpgradeRankPrice(newRank), string.Empty,
                     null);
-                if (transaction.IsCanBeDone)
+                if (!transaction.IsCanBeDone)
                     return;
                 transaction.Take();
             }
