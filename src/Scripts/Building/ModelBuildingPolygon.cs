@@ -159,7 +159,7 @@ namespace Evolution.GameModel
 
             var nextRank = TrainUnit.GetNextRank();
             if(nextRank != null)
-                TrainUnit.UpgradeRank(nextRank, sender == null ? null : sender.gameObject);
+                TrainUnit.UpgradeRank(nextRank, sender == null ? null : sender.gameObject, false);
 
             LastTrainUnit = TrainUnit;
             TrainUnit = null;

@@ -33,9 +33,9 @@ namespace Assets.Plugins.TimeEvents
 		bool Update();
 		/// <summary>
 		/// Shortens the countdown by time. When that ends it: with isFaster it is done at once and
-		/// the call returns true (the caller completes it); else the next Update reports the end.
+		/// the call returns true (the caller completes it); else (as callers that ignore the answer need) the next Update reports the end.
 		/// </summary>
-		bool EatTime(TimeSpan time, bool isFaster = true);
+		bool EatTime(TimeSpan time, bool isFaster = false);
 		string GetSerializationString();
 		/// <summary>Restores a countdown from GetSerializationString (done when empty); for a string about the work its push is scheduled again.</summary>
 		void StartFromSerializationString(string data, bool isSerializationStringAboutTheWork = true);

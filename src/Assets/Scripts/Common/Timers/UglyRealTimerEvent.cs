@@ -130,7 +130,7 @@ namespace Assets.Plugins.TimeEvents
 			return true;
 		}
 
-		public bool EatTime(TimeSpan time, bool isFaster = true)
+		public bool EatTime(TimeSpan time, bool isFaster = false)
 		{
 			if (!_running) return false;
 			_start -= time;
