@@ -330,7 +330,8 @@ namespace Evolution.StandIn
 				var other = _players[attacker ? fight.Defender : fight.Attacker];
 				log[fight.Id.ToString()] = new Dictionary<string, object>
 				{
-					{ "id", fight.Id }, { "attacker", attacker }, { "is_victory", fight.Victory == attacker ? 1 : 0 },
+					// the common log tells the player's own victory; the rating PvP log the attacker's (PVPLogRecord reads them so)
+					{ "id", fight.Id }, { "attacker", attacker }, { "is_victory", (ratingPvp ? fight.Victory : fight.Victory == attacker) ? 1 : 0 },
 					{ "opponentUid", other.Uid }, { "opponentName", other.Name }, { "opponentLevel", other.Level },
 					{ "opponentCountry", other.Country }, { "flag", other.Flag }, { "rating", Rating(other) }, { "revenge", 0 },
 					{ "stime", UnixTime(fight.Time) }, { "turretId", fight.TurretId }, { "dmg", fight.Damage }

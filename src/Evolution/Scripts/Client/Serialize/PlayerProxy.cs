@@ -398,13 +398,13 @@ namespace Evolution.Client
                 }
                 if (!allAlliesAdded)
                 {
-                    var firstAllyId = JsonUtils.JsonGetInt("firstAllyId", inner);
+                    var firstAllyId = JsonUtils.JsonGetInt("firstAllyId", inner, -1);
                     if (firstAllyId != -1)
                     {
                         var ally = CreateOpponentAlly(firstAllyId, JsonUtils.JsonGetInt("firstAllyRank", inner));
                         userData.AllyList.Add(ally);
                     }
-                    var secondAllyId = JsonUtils.JsonGetInt("secondAllyId", inner);
+                    var secondAllyId = JsonUtils.JsonGetInt("secondAllyId", inner, -1);
                     if (secondAllyId != -1)
                     {
                         var ally = CreateOpponentAlly(secondAllyId, JsonUtils.JsonGetInt("secondAllyRank", inner));
