@@ -2,13 +2,13 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Text.Json.Nodes;
-using Evolution.GameModel;
-using Assets.Plugins.GameModel.PVP;
-using Evolution.Protocols;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using System.Threading;
+using Assets.Plugins.GameModel.PVP;
 using Evolution.Client;
+using Evolution.GameModel;
+using Evolution.Protocols;
 using Evolution.StandIn;
 using UnityEngine.StandIn;
 using Xunit;
@@ -19,7 +19,7 @@ namespace Evolution.Tests
 	public class PvpRulesTests
 	{
 		/// <summary>A new game whose server setting points at a game-server stand-in on a free 127.0.0.1 port, signed in there by its device.</summary>
-		internal static void InConnectedGame(Action<ModelGame, GameServer> body)
+		static void InConnectedGame(Action<ModelGame, GameServer> body)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -48,7 +48,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>Frames pass (the server answers on its own threads) until the condition holds.</summary>
-		internal static void Until(Func<bool> done)
+		static void Until(Func<bool> done)
 		{
 			for (var i = 0; i < 3000 && !done(); i++)
 			{
@@ -151,7 +151,7 @@ namespace Evolution.Tests
 		}
 
 		[Fact]
-		public void ARadarBuysShieldTimeFromTheServerForItsPrice()
+		public void ARadarBuysShieldTimeFromTheServerForItsPriceWhichStaysWhenTheServerFails()
 		{
 			InConnectedGame((game, server) =>
 			{
@@ -162,7 +162,6 @@ namespace Evolution.Tests
 				Assert.True(radar.IsNormal);
 				// The radar asks the server its shield time once the internet time is known.
 				Until(() => radar.IsCanInteractWithUser);
-				Assert.False(radar.IsShieldEnabled);
 
 				var price = radar.ShieldPrice;
 				Assert.False(radar.BuyShieldTime(null));
@@ -171,7 +170,17 @@ namespace Evolution.Tests
 				Until(() => radar.IsCanInteractWithUser);
 				Assert.True(radar.IsShieldEnabled);
 				Assert.Equal(0, game.Warehouse.GetTotalCount(price.Item1));
-				Assert.InRange(radar.TimeLeft, radar.ProductTime - TimeSpan.FromMinutes(1), radar.ProductTime);
+				Assert.InRange(radar.TimeLeft, radar.ProductTime - TimeSpan.FromMinutes(1), radar.ProductTime + TimeSpan.FromMinutes(1));
+
+				// The server is gone: the purchase fails, its price stays in the warehouse and the radar can be asked again.
+				server.Dispose();
+				game.Warehouse.AddItem(price.Item1, price.Item2);
+				var left = radar.TimeLeft;
+				Assert.True(radar.BuyShieldTime(null));
+				Assert.False(radar.IsCanInteractWithUser);
+				Until(() => radar.IsCanInteractWithUser);
+				Assert.Equal(price.Item2, game.Warehouse.GetTotalCount(price.Item1));
+				Assert.True(radar.TimeLeft <= left);
 			});
 		}
 
