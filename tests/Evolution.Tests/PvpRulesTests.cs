@@ -126,7 +126,7 @@ namespace Evolution.Tests
 			});
 		}
 
-		[Fact(Skip = "Passes alone and with any one other class, but not after all of EconomyTests in the full run: the scan's answer lists no one; state shared between test games, still to be found")]
+		[Fact(Skip = "Fails about one full run in three (passes alone): the stand-in answers with Bob, yet the game's list is empty after the scan; to find")]
 		public void AScanListsTheOtherPlayersAndAnEarlierScanIsPaidForOnlyWhenItsAccelerationPriceIsHeld()
 		{
 			InConnectedGame((game, server) =>
