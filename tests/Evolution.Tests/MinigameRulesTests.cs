@@ -208,6 +208,7 @@ namespace Evolution.Tests
 			{
 				var limit = PairGameController.GameTimeLimit;
 				var show = PairGameController.ShowTime;
+				var difficulty = PairGameController.ContextDifficulty;
 				try
 				{
 					PairGameController.ContextDifficulty = ServerData.MiniGame.PairGameDifficultyE.Easy;
@@ -256,6 +257,112 @@ namespace Evolution.Tests
 				{
 					PairGameController.GameTimeLimit = limit;
 					PairGameController.ShowTime = show;
+					PairGameController.ContextDifficulty = difficulty;
+				}
+			});
+		}
+
+		/// <summary>
+		/// The laboratory hack screen: a 7x7 grid of cell backs and one of line pieces (100 apart), the head and the light of a line,
+		/// a touch area that tells the screen of the finger going down and up, the start button, the message line.
+		/// </summary>
+		static MiniGameController HackBoard()
+		{
+			Func<string, string> grid = name => "{ \"name\": \"" + name + "\", \"components\": [ { \"type\": \"UIGrid\", \"fields\": { \"cellWidth\": 100, \"cellHeight\": 100 } } ], \"children\": ["
+				+ string.Join(",", Enumerable.Range(0, 49).Select(n => "{ \"name\": \"Cell" + n / 7 + "x" + n % 7 + "\", \"components\": [ { \"type\": \"UISprite\" } ] }")) + "] }";
+			Func<string, string, string, string> message = (trigger, function, name) => "{ \"type\": \"UIButtonMessage\", \"fields\": { \"target\": \"\", \"trigger\": \"" + trigger
+				+ "\", \"functionName\": \"" + function + "\" } }";
+			var colours = string.Join(",", Enumerable.Range(0, 8).Select(i => "[" + i / 8f + ", 0, 0]"));
+			var json = "{ \"name\": \"MiniGame\", \"components\": [ { \"type\": \"MiniGameController\", \"fields\": { "
+				+ "\"LinesBackGridObject\": \"Backs\", \"LinesBackGrid\": \"Backs\", \"LinesGridObject\": \"Lines\", \"LinesGrid\": \"Lines\", "
+				+ "\"Heads\": \"Heads\", \"HeadPrefab\": \"Head\", \"LightPrefab\": \"Light\", \"StartButton\": \"StartButton\", \"Colors\": [" + colours + "] } } ], "
+				+ "\"children\": [" + grid("Backs") + ", " + grid("Lines") + ", { \"name\": \"Heads\" }, "
+				+ "{ \"name\": \"Head\", \"components\": [ { \"type\": \"UISprite\" }, { \"type\": \"UISpriteAnimation\" } ] }, "
+				+ "{ \"name\": \"Light\", \"components\": [ { \"type\": \"UISprite\" }, { \"type\": \"UISpriteAnimation\" } ] }, "
+				+ "{ \"name\": \"Touch\", \"components\": [ { \"type\": \"BoxCollider\" }, " + message("OnPress", "OnPointerDown", "") + ", " + message("OnRelease", "OnPointerUp", "") + " ] }, "
+				+ "{ \"name\": \"StartButton\", \"components\": [ { \"type\": \"BoxCollider\" }, { \"type\": \"UIButton\" }, " + message("OnClick", "HackMiniGame", "") + " ] }, " + Messages + "] }";
+			var board = Part(json).GetComponent<MiniGameController>();
+			UnityEngine.Object.FindObjectOfType<BattleMessageController>().LabelRoot.animation.clip = new AnimationClip();
+			return board;
+		}
+
+		/// <summary>The finger on a cell of the hack board.</summary>
+		static void Point(int x, int y)
+		{
+			UICamera.lastHit = new RaycastHit { point = new Vector3(x * 100, -y * 100, 0f) };
+		}
+
+		/// <summary>The cells of a colour's line from one head to the other, as the board was generated (its solution).</summary>
+		static List<MiniGameGenerator.Point> Solution(MiniGameGenerator.GeneratedTable board, int colour)
+		{
+			var cells = new List<MiniGameGenerator.Point>();
+			for (var y = 0; y < 7; y++)
+				for (var x = 0; x < 7; x++)
+					if (board.OnlyHeads[y][x] == colour) cells.Add(new MiniGameGenerator.Point(x, y));
+			var from = new Dictionary<string, MiniGameGenerator.Point> { { cells[0].ToString(), null } };
+			var queue = new Queue<MiniGameGenerator.Point>(new[] { cells[0] });
+			while (queue.Count > 0)
+			{
+				var p = queue.Dequeue();
+				foreach (var d in new[] { new[] { 1, 0 }, new[] { -1, 0 }, new[] { 0, 1 }, new[] { 0, -1 } })
+				{
+					var n = new MiniGameGenerator.Point(p.x + d[0], p.y + d[1]);
+					if (n.x < 0 || n.y < 0 || n.x > 6 || n.y > 6 || board.WithLines[n.y][n.x] != colour || from.ContainsKey(n.ToString())) continue;
+					from[n.ToString()] = p;
+					queue.Enqueue(n);
+				}
+			}
+			var path = new List<MiniGameGenerator.Point>();
+			for (var p = cells[1]; p != null; p = from[p.ToString()]) path.Insert(0, p);
+			return path;
+		}
+
+		/// <summary>A finger drawn over the cells, a frame at each.</summary>
+		static void Draw(GameObject touch, IEnumerable<MiniGameGenerator.Point> cells)
+		{
+			var first = true;
+			foreach (var cell in cells)
+			{
+				Point(cell.x, cell.y);
+				if (first) touch.SendMessage("OnPress", true);
+				first = false;
+				Engine.Step();
+			}
+			touch.SendMessage("OnPress", false);
+		}
+
+		[Fact]
+		public void TheLaboratoryHackIsWonWhenEveryPairOfHeadsIsJoinedByItsLine()
+		{
+			InGame(game =>
+			{
+				var context = MiniGameController.ExpContext;
+				try
+				{
+					MiniGameController.ExpContext = new Evolution.GameModel.LocationExplorer.MinigameContext((Evolution.GameModel.LocationExplorer.GamePoint)null);
+					var wins = new List<MiniGameWin>();
+					CommandsStreams.Main.Subscribe<MiniGameWin>(wins.Add);
+					var price = game.ServerData.Settings.MiniGameStartPrice[0];
+					game.Warehouse.AddItem(price.Item, 5);
+					var count = game.Warehouse.GetTotalCount(price.Item);
+					var screen = HackBoard();
+					var touch = screen.transform.Find("Touch").gameObject;
+					screen.StartButton.SendMessage("OnClick");
+					Assert.Equal(count - price.Count, game.Warehouse.GetTotalCount(price.Item));
+					Engine.Steps(20);
+
+					var board = (MiniGameGenerator.GeneratedTable)typeof(MiniGameController)
+						.GetField("_board", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screen);
+					// a line that stops short of its other head joins nothing: the game goes on
+					Draw(touch, Solution(board, 0).Take(Solution(board, 0).Count - 1));
+					Assert.Empty(wins);
+					for (var colour = 0; colour < MiniGameController.ColorsCount; colour++)
+						Draw(touch, Solution(board, colour));
+					Assert.Single(wins);
+				}
+				finally
+				{
+					MiniGameController.ExpContext = context;
 				}
 			});
 		}
