@@ -581,7 +581,7 @@ internal class GameController : MonoBehaviour
         if (msg.Search.State == Mine.StateE.Done)
         {
             GUIController.I.Enqueue(
-                GUIType.MiniGame, 
+                GUIType.SearchWindow, 
                 () =>
                     {
                         Utils.Log("OOO", GUIController.I.NextGUI);

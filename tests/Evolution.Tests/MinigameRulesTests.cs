@@ -366,5 +366,44 @@ namespace Evolution.Tests
 				}
 			});
 		}
+
+		[Fact]
+		public void ASearchIsPaidForWhenItStartsBusiesASquadAndIsHurriedForCrystals()
+		{
+			InGame(game =>
+			{
+				// a search point of the location, as the location makes its mines of its data
+				var point = game.ServerData.SearchPoints[1];
+				var mine = new Assets.Plugins.GameModel.Mine(game.CurrentLocation, new ServerData.SearchPointOnLocation(game.ServerData, point.Id, "start"));
+				var price = point.Price[0];
+				game.Warehouse.AddItem(price.Item, 3);
+				var count = game.Warehouse.GetTotalCount(price.Item);
+				var squads = game.SearchQuads.InWorkCount;
+
+				Assert.True(mine.StartSearch());
+				Assert.Equal(Assets.Plugins.GameModel.Mine.StateE.InProgress, mine.State);
+				Assert.Equal(count - price.Count, game.Warehouse.GetTotalCount(price.Item));
+				Assert.Equal(squads + 1, game.SearchQuads.InWorkCount);
+				// a search under way is not started again
+				Assert.False(mine.StartSearch());
+				Assert.Equal(count - price.Count, game.Warehouse.GetTotalCount(price.Item));
+
+				// hurried only when the crystals are there
+				var crystals = game.ServerData.Items.Values.First(i => i.Type == mine.BuyTimeMoneyType);
+				while (game.Warehouse.GetTotalCount(crystals) > 0) game.Warehouse.QueryTakeResources(crystals.Type, game.Warehouse.GetTotalCount(crystals), "test").Take();
+				Assert.False(mine.BuySearchTime());
+				Assert.Equal(Assets.Plugins.GameModel.Mine.StateE.InProgress, mine.State);
+				var cost = mine.BuyTimePrice;
+				game.Warehouse.AddItem(crystals, cost);
+				Assert.True(mine.BuySearchTime());
+				Assert.Equal(Assets.Plugins.GameModel.Mine.StateE.Done, mine.State);
+				Assert.Equal(0, game.Warehouse.GetTotalCount(crystals));
+				Assert.Equal(squads, game.SearchQuads.InWorkCount);
+
+				// the loot taken, the point waits for the next search
+				mine.GiveLoot();
+				Assert.Equal(Assets.Plugins.GameModel.Mine.StateE.Wait, mine.State);
+			});
+		}
 	}
 }
