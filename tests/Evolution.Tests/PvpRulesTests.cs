@@ -126,7 +126,7 @@ namespace Evolution.Tests
 			});
 		}
 
-		[Fact(Skip = "Fails about one full run in three (passes alone): the stand-in answers with Bob, yet the game's list is empty after the scan; to find")]
+		[Fact]
 		public void AScanListsTheOtherPlayersAndAnEarlierScanIsPaidForOnlyWhenItsAccelerationPriceIsHeld()
 		{
 			InConnectedGame((game, server) =>
@@ -184,7 +184,7 @@ namespace Evolution.Tests
 			});
 		}
 
-		[Fact(Skip = "Fails now and then after other test games in one run (passes alone), as the scan test does; to find")]
+		[Fact]
 		public void ALostDefenceComesInTheFightLogAndIsRevengedOnlyForTheRevengePrice()
 		{
 			InConnectedGame((game, server) =>
