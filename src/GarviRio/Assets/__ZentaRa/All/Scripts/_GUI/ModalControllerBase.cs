@@ -5,4 +5,22 @@ using UnityEngine;
 public class ModalControllerBase : MonoBehaviour
 {
 	public Vector3? StartPoint;
+
+	/// <summary>What closing the box runs (the message boxes' Init takes it): GUIController's next box.</summary>
+	protected ActionD _onClosed;
+
+	private void OnOkClick(GameObject sender)
+	{
+		close();
+	}
+
+	/// <summary>Hides the box, then runs the action its Init was given, once.</summary>
+	public void close()
+	{
+		GUIController.I.HideModal();
+		var onClosed = _onClosed;
+		_onClosed = null;
+		if (onClosed != null)
+			onClosed();
+	}
 }

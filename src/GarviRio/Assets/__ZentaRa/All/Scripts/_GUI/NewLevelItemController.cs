@@ -13,8 +13,6 @@ public class NewLevelItemController : ModalControllerBase
 	public UILabel TitleLabel;
 	public UISprite Icon;
 
-	private ActionD _onClosed;
-
 	public void Init(ActionD onClosed)
 	{
 		_onClosed = onClosed;
@@ -40,19 +38,5 @@ public class NewLevelItemController : ModalControllerBase
 			if (Icon.enabled)
 				Icon.spriteName = picture.GetIconNameFromGarbage(string.Empty);
 		}
-	}
-
-	private void OnOkClick(GameObject sender)
-	{
-		close();
-	}
-
-	public void close()
-	{
-		GUIController.I.HideModal();
-		var onClosed = _onClosed;
-		_onClosed = null;
-		if (onClosed != null)
-			onClosed();
 	}
 }

@@ -11,8 +11,6 @@ public class NewLevelModalController : ModalControllerBase
 
 	public UILabel LevelLabel;
 
-	private ActionD _onClosed;
-
 	public void Init(ActionD onClosed)
 	{
 		_onClosed = onClosed;
@@ -22,19 +20,5 @@ public class NewLevelModalController : ModalControllerBase
 		var level = PlayerLevelChangedQueue.Dequeue();
 		if (LevelLabel != null)
 			LevelLabel.text = level.NewLevel.ToString();
-	}
-
-	private void OnOkClick(GameObject sender)
-	{
-		close();
-	}
-
-	public void close()
-	{
-		GUIController.I.HideModal();
-		var onClosed = _onClosed;
-		_onClosed = null;
-		if (onClosed != null)
-			onClosed();
 	}
 }

@@ -9,8 +9,6 @@ public class NewVipLevelModalController : ModalControllerBase
 
 	public UILabel LevelLabel;
 
-	private ActionD _onClosed;
-
 	public void Init(ActionD onClosed)
 	{
 		_onClosed = onClosed;
@@ -18,19 +16,5 @@ public class NewVipLevelModalController : ModalControllerBase
 			LevelLabel.text = VipLevelChangedQueue.Dequeue().ToString();
 		else if (VipLevelChangedQueue.Count > 0)
 			VipLevelChangedQueue.Dequeue();
-	}
-
-	private void OnOkClick(GameObject sender)
-	{
-		close();
-	}
-
-	public void close()
-	{
-		GUIController.I.HideModal();
-		var onClosed = _onClosed;
-		_onClosed = null;
-		if (onClosed != null)
-			onClosed();
 	}
 }

@@ -7,26 +7,10 @@ public class QuestCompletelScreenModalController : ModalControllerBase
 {
 	public UILabel TitleLabel;
 
-	private ActionD _onClosed;
-
 	public void Init(AssaultQuest quest, ActionD onClosed)
 	{
 		_onClosed = onClosed;
 		if (TitleLabel != null)
 			TitleLabel.text = quest.Quest.Title;
-	}
-
-	private void OnOkClick(GameObject sender)
-	{
-		close();
-	}
-
-	public void close()
-	{
-		GUIController.I.HideModal();
-		var onClosed = _onClosed;
-		_onClosed = null;
-		if (onClosed != null)
-			onClosed();
 	}
 }
