@@ -2,8 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
-using System.Text;
 using System.Text.Json;
 
 /// <summary>
@@ -323,40 +321,7 @@ public static class JsonUtils
 	/// <summary>JSON text of a tree of dictionaries, lists and plain values (any other value as its text).</summary>
 	public static string Serialize(object value)
 	{
-		using (var ms = new MemoryStream())
-		{
-			using (var w = new Utf8JsonWriter(ms))
-				Write(w, value);
-			return Encoding.UTF8.GetString(ms.ToArray());
-		}
-	}
-
-	static void Write(Utf8JsonWriter w, object v)
-	{
-		if (v == null) w.WriteNullValue();
-		else if (v is string) w.WriteStringValue((string)v);
-		else if (v is bool) w.WriteBooleanValue((bool)v);
-		else if (v is Enum) w.WriteNumberValue(Convert.ToInt64(v));
-		else if (v is int || v is long || v is short || v is byte || v is uint || v is sbyte || v is ushort) w.WriteNumberValue(Convert.ToInt64(v));
-		else if (v is ulong) w.WriteNumberValue((ulong)v);
-		else if (v is float || v is double || v is decimal) w.WriteNumberValue(Convert.ToDouble(v));
-		else if (v is IDictionary)
-		{
-			w.WriteStartObject();
-			foreach (DictionaryEntry e in (IDictionary)v)
-			{
-				w.WritePropertyName(Convert.ToString(e.Key, CultureInfo.InvariantCulture));
-				Write(w, e.Value);
-			}
-			w.WriteEndObject();
-		}
-		else if (v is IEnumerable)
-		{
-			w.WriteStartArray();
-			foreach (var item in (IEnumerable)v) Write(w, item);
-			w.WriteEndArray();
-		}
-		else w.WriteStringValue(Convert.ToString(v, CultureInfo.InvariantCulture));
+		return MiniJSON.Json.Serialize(value);
 	}
 
 	#endregion
