@@ -25,6 +25,7 @@ namespace Host
 			Engine.RegisterScene(FirstScene, BuildKillemAll);
 			Engine.RegisterScene("game_startup", BuildStartup);
 			Engine.RegisterScene("killemall", BuildKillemAll);
+			Engine.RegisterScene("farm", BuildFarm);
 		}
 
 		/// <summary>
@@ -84,6 +85,21 @@ namespace Host
 			if (game == null) return;
 			foreach (var name in new[] { "ItemsAtlas", "BuildingAtlas", "BotsAtlas" })
 				game.GetType().GetField(name).SetValue(game, Add(Child(gui, name, true), "UIAtlas"));
+		}
+
+		/// <summary>
+		/// "farm", the level of the location, map and globe screens: WorldController (its static I, set in Awake, and
+		/// UICamera's generic handler) with the 3D world and the globe it makes from its prefabs, and its SWF root.
+		/// </summary>
+		static void BuildFarm()
+		{
+			var world = Root("World", "WorldController");
+			var c = world.GetComponent("WorldController");
+			if (c == null) return;
+			var t = c.GetType();
+			t.GetField("World3d").SetValue(c, Resources.Load("World/World3d"));
+			t.GetField("GlobePrefab").SetValue(c, Resources.Load("World/Globe"));
+			t.GetField("SwfRoot").SetValue(c, Child(world, "SwfRoot", true).transform);
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)
