@@ -73,6 +73,7 @@ namespace UnityEngine.StandIn
 			Action build;
 			if (Scenes.TryGetValue(name, out build)) Build(build);
 			else Console.WriteLine("[scene] '" + name + "' is not written: it loads empty");
+			if (additive) return; // an additive load keeps the loaded level, and sends no OnLevelWasLoaded
 			LoadedLevelName = name;
 			LoadedLevel = Math.Max(0, SceneOrder.IndexOf(name));
 			foreach (var b in LiveBehaviours()) Call(b, "OnLevelWasLoaded", LoadedLevel, out _);
@@ -93,7 +94,7 @@ namespace UnityEngine.StandIn
 			RunStarts();
 			for (var n = NativeMessages.Count; n > 0; n--) NativeMessages.Dequeue()();
 			foreach (var b in LiveBehaviours().ToList())
-				if (b.IsLive) Call(b, "Update", null, out _);
+				if (b.IsLive && b.Started) Call(b, "Update", null, out _); // no Update before Start
 			RunStarts();
 			foreach (var b in LiveBehaviours().OfType<MonoBehaviour>().ToList())
 			{
@@ -103,7 +104,7 @@ namespace UnityEngine.StandIn
 				RunInvokes(b);
 			}
 			foreach (var b in LiveBehaviours().ToList())
-				if (b.IsLive) Call(b, "LateUpdate", null, out _);
+				if (b.IsLive && b.Started) Call(b, "LateUpdate", null, out _);
 			foreach (var b in LiveBehaviours().OfType<MonoBehaviour>().ToList())
 				foreach (var c in b.Coroutines.ToList())
 					if (!c.Done && c.Waiting is WaitForEndOfFrame) Advance(c);

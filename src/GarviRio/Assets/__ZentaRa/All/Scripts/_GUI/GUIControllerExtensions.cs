@@ -1,10 +1,11 @@
 // GUIController's calls the screens make in a shorter form.
 public static class GUIControllerExtensions
 {
-	// The wait screen, hidden by whoever showed it (not by the next screen's loading).
+	// The wait screen, hidden when the next screen has come in (MainMenuController and PairGameWindowExit switch
+	// screens after it and hide nothing), or earlier by whoever showed it.
 	public static void ShowWaitScreen(this GUIController gui, string text)
 	{
-		gui.ShowWaitScreen(text, false);
+		gui.ShowWaitScreen(text, true);
 	}
 
 	// A message box with an OK button that only closes it.
