@@ -8,36 +8,14 @@ namespace Evolution.Tests
 	/// <summary>The game's core: ModelGame as KillemAll leaves it, with the controllers of the startup scene.</summary>
 	public class CoreTests
 	{
-		/// <summary>What "game_startup" holds that ModelGame's save reads: the GUI and game controllers, sound, music, voice, tutorials.</summary>
-		static void BuildStartupScene()
-		{
-			var fsms = new GameObject("GUIControllerFSM");
-			fsms.AddComponent<PlayMakerFSM>().FsmName = "FSMStates";
-			fsms.AddComponent<PlayMakerFSM>().FsmName = "FSMModalStates";
-			var gui = new GameObject("GUIController").AddComponent<GUIController>();
-			gui.FSMPrefab = fsms;
-			gui._uiRoot = new GameObject("UI Root").AddComponent<UIRoot>();
-			var camera = new GameObject("Camera");
-			camera.transform.parent = gui._uiRoot.transform;
-			camera.AddComponent<Camera>();
-			camera.AddComponent<UICamera>();
-			camera.AddComponent<AudioListener>();
-			gui.SceneLoaderRoot = new GameObject("SceneLoader");
-			gui.WaitScreenRoot = new GameObject("WaitScreen").AddComponent<WaitScreen>();
-			new GameObject("Sound").AddComponent<SoundController>();
-			new GameObject("Music").AddComponent<MusicController>();
-			new GameObject("Voice").AddComponent<VoiceController>();
-			new GameObject("Tutorials").AddComponent<TutorialsController>();
-		}
-
 		/// <summary>
 		/// As KillemAll leaves the model's root (its Start done): the content database and Storage built from the
-		/// shipped data, then ModelGame added, which loads "game_startup"; GameController comes with that scene.
+		/// shipped data, then ModelGame added, which loads the host's "game_startup"; GameController comes with that scene.
 		/// </summary>
 		internal static ModelGame StartModelGame()
 		{
 			Engine.Reset();
-			Engine.RegisterScene("game_startup", BuildStartupScene);
+			Host.GameHost.RegisterScenes();
 			var pathes = ModelGame.Pathes;
 			var root = new GameObject(KillemAll.ObjectName + "OLD");
 			var killemAll = root.AddComponent<KillemAll>();
@@ -49,10 +27,6 @@ namespace Evolution.Tests
 			root.AddComponent<DialogsController>();
 			var game = root.AddComponent<ModelGame>();
 			Engine.Step();
-			var gameController = GameObject.Find("GUIController").AddComponent<GameController>();
-			gameController.ItemsAtlas = new GameObject("ItemsAtlas").AddComponent<UIAtlas>();
-			gameController.BuildingAtlas = new GameObject("BuildingAtlas").AddComponent<UIAtlas>();
-			gameController.BotsAtlas = new GameObject("BotsAtlas").AddComponent<UIAtlas>();
 			Engine.Step();
 			return game;
 		}
