@@ -192,7 +192,7 @@ namespace UnityEngine.StandIn
 		}
 
 		// ---- life cycle ----
-		/// <summary>As Unity's serializer leaves a new component of a game class: its serialized arrays and lists empty, not null.</summary>
+		/// <summary>As Unity's serializer leaves a new component of a game class: its serialized arrays, lists and curves empty, not null.</summary>
 		internal static void InitSerialized(Component c)
 		{
 			for (var t = c.GetType(); t != null && t.Assembly != StubAssembly; t = t.BaseType)
@@ -201,6 +201,7 @@ namespace UnityEngine.StandIn
 					if (!IsSerialized(f) || f.GetValue(c) != null) continue;
 					if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
 					else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
+					else if (f.FieldType == typeof(AnimationCurve)) f.SetValue(c, new AnimationCurve());
 				}
 		}
 
