@@ -26,6 +26,8 @@ namespace Host
 			Engine.RegisterScene("game_startup", BuildStartup);
 			Engine.RegisterScene("killemall", BuildKillemAll);
 			Engine.RegisterScene("farm", BuildFarm);
+			// "shaders", loaded additively by the main menu's start: ShaderCache warms the shaders and hides the wait screen.
+			Engine.RegisterScene("shaders", () => Root("ShaderCache", "ShaderCache"));
 		}
 
 		/// <summary>
