@@ -2,7 +2,7 @@ using HutongGames.PlayMaker;
 
 /// <summary>
 /// GUI switch transition-in step (after ControllerActionGUITransitionOutNoAnim): gives the UI camera back the
-/// input mask the transition-out took, and lets GUIController show the next screen's parts.
+/// input mask the transition-out took, activates the next screen's parts and lets GUIController show them.
 /// </summary>
 [ActionCategory("EvoGUIController")]
 public class ControllerActionGUITransitionInNoAnim : FsmStateAction
@@ -17,6 +17,10 @@ public class ControllerActionGUITransitionInNoAnim : FsmStateAction
 		var evtController = GUIController.I.UICamera.GetComponent<UICamera>();
 		evtController.eventReceiverMask.value = InputMask.Value;
 
-		GUIController.I.EndFrameTransitionIn(this, (TransitionData)TransitionData.Value);
+		// The next screen's parts come in active (a part shown before was deactivated when its screen went out).
+		var data = (TransitionData)TransitionData.Value;
+		foreach (var next in data.NextInstances)
+			GUIController.I.ShowRoot(next.Key.gameObject);
+		GUIController.I.EndFrameTransitionIn(this, data);
 	}
 }
