@@ -66,8 +66,7 @@ namespace HutongGames.PlayMaker
 		static FsmStateAction Action(JsonElement ae, Dictionary<string, NamedVariable> shared, Func<JsonElement, Type, object> convert)
 		{
 			var typeName = ae.GetProperty("type").GetString();
-			// PlayMaker's actions stand in its HutongGames.PlayMaker.Actions namespace or in the global one.
-			var type = Engine.FindType(typeName) ?? Engine.FindType("HutongGames.PlayMaker.Actions." + typeName);
+			var type = Engine.FindType(typeName);
 			if (type == null || !typeof(FsmStateAction).IsAssignableFrom(type))
 			{
 				Debug.LogWarning("Fsm prefab: no action " + typeName);
