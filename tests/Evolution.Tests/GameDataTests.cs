@@ -104,7 +104,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>A copy of the shipped data for the server, its pistol renamed and its config naming the new items table.</summary>
-		static string ServerCopyWithNewerItems()
+		internal static string ServerCopyWithNewerItems()
 		{
 			var source = Path.Combine(UnityEngine.Resources.Root, "ServerData");
 			var copy = TempDir("server");

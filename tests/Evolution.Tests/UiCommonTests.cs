@@ -1,0 +1,113 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Evolution.StandIn;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>
+	/// The common screens (UI-COMMON: J9, J11, J13, J14 and J7's credits) and the start's data and server link (BOOT: J5,
+	/// J6) as the player has them: the host in a process of its own (as StartTests runs it), a new game, typed taps.
+	/// </summary>
+	public class UiCommonTests : IDisposable
+	{
+		readonly string _data = GameDataTests.TempDir("ui");
+		const string Menu = "UI Root/Camera/GameMenu(Clone)/Scroll/Grid/";
+		const string Options = "UI Root/Camera/OptionsMenu(Clone)/Entries/Grid/";
+		const string NewGame = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\n"
+			+ "type UI Root/Camera/UsernameScreen(Clone)/Input Ann\ntap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 30\n"
+			+ "tap UI Root/Camera/MenuButton(Clone)/Menu\nframes 10\n";
+
+		public void Dispose()
+		{
+			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		/// <summary>Runs the game on the lines (with a stand-in of its own unless one listens at the port); returns its output split at each "screens".</summary>
+		string[] Play(string lines, int port = 0)
+		{
+			if (port == 0) port = FreePort();
+			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			start.Environment["EVOLUTION_DATA"] = _data;
+			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
+			using (var game = Process.Start(start))
+			{
+				game.StandardInput.Write(lines + "quit\n");
+				game.StandardInput.Close();
+				var output = game.StandardOutput.ReadToEnd();
+				Assert.True(game.WaitForExit(120000));
+				return output.Split("> screens");
+			}
+		}
+
+		static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>
+		/// J5, J6: at the start the content database takes the newer items table that the server serves; the new game
+		/// registers and logs in at the friends server and posts the player to the PvP server, whose answer comes back.
+		/// </summary>
+		[Fact]
+		public void TheStartTakesTheServersNewerDataAndANewGameSignsInThere()
+		{
+			var port = FreePort();
+			var copy = GameDataTests.ServerCopyWithNewerItems();
+			File.Copy(Path.Combine(copy, "config_ru.json.txt"), Path.Combine(copy, "config_en.json.txt"));
+			Directory.CreateSymbolicLink(Path.Combine(copy, "en"), Path.Combine(copy, "ru"));
+			using (var server = new GameServer("http://127.0.0.1:" + port + "/", copy) { Log = x => { } })
+			{
+				server.Start();
+				var output = Play(NewGame + "frames 60\n", port)[0];
+				Assert.Contains("NeedDownload shr/je/items.json", output);
+				Assert.Contains("CreateContentFromInternet success", output);
+				Assert.Contains("\"action\" : \"login\",  \"uid\" : \"1\"", output);
+				Assert.Contains("requestType=set_user_data response={\"status\":1", output);
+			}
+		}
+
+		/// <summary>
+		/// J9, J11: the location's menu, then its settings: the sound volume dragged down is kept for the next start; a
+		/// promo code goes to the server, whose "not found" comes back as the code's message box, which its button closes.
+		/// </summary>
+		[Fact]
+		public void OptionsKeepTheVolumeAndAPromoCodeGetsTheServersAnswer()
+		{
+			var screens = Play(NewGame + "tap " + Menu + "Settings\nframes 10\ndrag " + Options + "Sound/Bar/Thumb -20 0\n"
+				+ "tap " + Options + "PromoCode\nframes 5\ntype UI Root/Camera/PromoCodePopup(Clone)/Code WELCOME\n"
+				+ "tap UI Root/Camera/PromoCodePopup(Clone)/Send\nframes 90\nscreens\ntap UI Root/Camera/Modal(Clone)/Button1\nframes 5\nscreens\n");
+			Assert.Contains("Modal(Clone)/Text  \"Promo code error invalid promo code\"", screens[1]);
+			Assert.DoesNotContain("Modal(Clone)", screens[2]);
+			Assert.Contains("Sound/Bar  scroll 0.59", screens[2]);
+
+			var again = Play("frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntap UI Root/Camera/MenuButton(Clone)/Menu\nframes 10\n"
+				+ "tap " + Menu + "Settings\nframes 10\nscreens\n");
+			Assert.Contains("Sound/Bar  scroll 0.59", again[1]);
+		}
+
+		/// <summary>
+		/// J14, J7, J13: the game menu's FAQ shows the questions of the data and closes back to the menu; the options'
+		/// developers show the credits; the top panel's energy opens the restore window (health full: its buttons are off).
+		/// </summary>
+		[Fact]
+		public void TheMenuShowsTheFaqAndTheCreditsAndTheEnergyItsRestoreWindow()
+		{
+			var screens = Play(NewGame + "tap " + Menu + "FAQ\nframes 10\nscreens\ntap UI Root/Camera/FAQ(Clone)/Close\nframes 10\n"
+				+ "tap " + Menu + "Settings\nframes 10\ntap " + Options + "Developers\nframes 10\nscreens\n"
+				+ "tap UI Root/Camera/TopPanel(Clone)/Energy\nframes 10\nscreens\n");
+			Assert.Contains("FAQ(Clone)/Root/Panel/Text  \"How do I get gold?", screens[1]);
+			Assert.Contains("Developers(Clone)/Root/Panel/Text  \"Game design\\nThe Evolution team", screens[2]);
+			Assert.Contains("EnergyRestore(Clone)/Count  \"100/100\"", screens[3]);
+			Assert.Contains("EnergyRestore(Clone)/FullRestore  [button, disabled]", screens[3]);
+		}
+	}
+}
