@@ -26,6 +26,7 @@ namespace Host
 			Engine.RegisterScene("game_startup", BuildStartup);
 			Engine.RegisterScene("killemall", BuildKillemAll);
 			Engine.RegisterScene("farm", BuildFarm);
+			Engine.RegisterScene("shaders", BuildShaders);
 		}
 
 		/// <summary>
@@ -100,6 +101,15 @@ namespace Host
 			t.GetField("World3d").SetValue(c, Resources.Load("World/World3d"));
 			t.GetField("GlobePrefab").SetValue(c, Resources.Load("World/Globe"));
 			t.GetField("SwfRoot").SetValue(c, Child(world, "SwfRoot", true).transform);
+		}
+
+		/// <summary>
+		/// "shaders", which the main menu's start loads over the level while the wait screen shows: ShaderCache (it keeps
+		/// itself over the loads, warms the shaders up and hides the wait screen).
+		/// </summary>
+		static void BuildShaders()
+		{
+			Root("ShaderCache", "ShaderCache");
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)
