@@ -77,7 +77,8 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J9, J11: the location's menu, then its settings: the sound volume dragged down is kept for the next start; a
-		/// promo code goes to the server, whose "not found" comes back as the code's message box, which its button closes.
+		/// promo code goes to the server, whose "not found" comes back as the code's message box, which its button closes;
+		/// restart, confirmed in its message box, starts the game over at the main menu with a new game.
 		/// </summary>
 		[Fact]
 		public void OptionsKeepTheVolumeAndAPromoCodeGetsTheServersAnswer()
@@ -90,8 +91,12 @@ namespace Evolution.Tests
 			Assert.Contains("Sound/Bar  scroll 0.59", screens[2]);
 
 			var again = Play("frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntap UI Root/Camera/MenuButton(Clone)/Menu\nframes 10\n"
-				+ "tap " + Menu + "Settings\nframes 10\nscreens\n");
+				+ "tap " + Menu + "Settings\nframes 10\nscreens\ntap " + Options + "Restart\nframes 5\nscreens\n"
+				+ "tap UI Root/Camera/Modal(Clone)/Button2\nframes 120\nscreens\n");
 			Assert.Contains("Sound/Bar  scroll 0.59", again[1]);
+			Assert.Contains("Modal(Clone)/Text  \"Restart game confirm\"", again[2]);
+			Assert.Contains("[scene] loaded killemall", again[2]);
+			Assert.Contains("MainMenu(Clone)/StartGame/Label  \"New game\"", again[3]);
 		}
 
 		/// <summary>
