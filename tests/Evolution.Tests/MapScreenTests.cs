@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Host;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>The globe, the map panel and the location explorer, reached from the game's start with typed lines.</summary>
+	public class MapScreenTests : IDisposable
+	{
+		const string Explorer = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Explorer/";
+		const string Globe = "UI Root/Camera/GlobeUI(Clone)/";
+		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-map-" + Guid.NewGuid().ToString("N"));
+		readonly StringWriter _out = new StringWriter();
+		readonly GameHost _host;
+
+		public MapScreenTests()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
+			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", "http://127.0.0.1:" + port + "/");
+			_host = new GameHost { Out = _out };
+			_host.Start();
+			// A new game starts with no input lock (the stand-in keeps the count over the games of one test run).
+			UICamera.ResetInputLock();
+			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
+				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60");
+		}
+
+		public void Dispose()
+		{
+			// The next test's game, too, starts with no input lock.
+			UnityEngine.StandIn.Engine.Reset();
+			UICamera.ResetInputLock();
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
+			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", null);
+			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		string Run(params string[] lines)
+		{
+			_out.GetStringBuilder().Clear();
+			foreach (var line in lines) _host.Execute(line);
+			return _out.ToString();
+		}
+
+		/// <summary>
+		/// J51/J52: the map button (shown once its tutorial starts, at the end of the first dialog) turns to the globe,
+		/// which shows the location the player is on; a tap on the target enters it. On the globe again, a drag brings
+		/// the next location into the target: the Ruined town, closed by level, says so when tapped; the map button
+		/// returns to the location.
+		/// </summary>
+		[Fact]
+		public void TheGlobeShowsTheLocationsAndEntersAnOpenOne()
+		{
+			const string map = "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map";
+			Assert.DoesNotContain("MapLeftBottomPanel(Clone)/Buttons/Map ", Run("screens"));
+			TutorialsController.I.StartTutorial("TutorialMapButton");
+			MapLeftBottomPanelController.I.Invalidate();
+			var screen = Run("frames 2", map, "frames 30", "screens");
+			Assert.Contains(Globe + "Title  \"Outpost\"", screen);
+			Assert.Contains("Buttons/Map/Label  \"Label map return\"", screen);
+			screen = Run("tap " + Globe + "Target/Tap", "frames 30", "screens");
+			Assert.DoesNotContain(Globe + "Title", screen);
+			Assert.Equal(GameController.StateMachineStateE.Location, GameController.I._stateMachineData.CurrentState);
+
+			screen = Run(map, "frames 30", "drag " + Globe + "Target/Tap -20 5", "frames 90", "screens");
+			Assert.Contains(Globe + "Title  \"Geo location not available title\"", screen);
+			screen = Run("tap " + Globe + "Target/Tap", "frames 10", "screens");
+			Assert.Contains("Modal(Clone)/Text  \"This sector is closed: reach the level it asks for\"", screen);
+
+			screen = Run("tap UI Root/Camera/Modal(Clone)/Button1", "frames 30", map, "frames 30", "screens");
+			Assert.DoesNotContain(Globe + "Title", screen);
+			Assert.Contains("LocationMap(Clone)/Panel/Map/Location  sprite loc1", screen);
+			Assert.Equal(GameController.StateMachineStateE.Location, GameController.I._stateMachineData.CurrentState);
+		}
+
+		/// <summary>
+		/// J53: the Outpost's explorer points are on the map; the exploration point opens its fogged zone (and goes),
+		/// the scrap heap is selected, then collected, and its loot (30 gold, 10 experience) is in the top panel.
+		/// </summary>
+		[Fact]
+		public void TheExplorerPointsOpenTheFogAndGiveTheirLoot()
+		{
+			var screen = Run("screens");
+			Assert.Contains(Explorer + "LocationExpPoint(Clone)/Frame  [button]", screen);
+			Assert.Contains(Explorer + "LocationGamePoint(Clone)/Frame/Icon  sprite break_game_icon", screen);
+
+			screen = Run("tap " + Explorer + "LocationExpPoint(Clone)/Frame", "frames 30", "screens");
+			Assert.DoesNotContain("LocationExpPoint(Clone)/Arrow", screen);
+			Assert.True(ModelGame.I.CurrentLocation.Explorer.ExpPoints[0].IsOpen);
+
+			screen = Run("tap " + Explorer + "LocationTrashGamePoint(Clone)/Image", "frames 30", "screens");
+			Assert.Contains("LocationTrashGamePoint(Clone)/FrameRoot/Frame/Label  \"'Collect'\"", screen);
+			screen = Run("tap " + Explorer + "LocationTrashGamePoint(Clone)/FrameRoot/Frame", "frames 60", "screens");
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"30\"", screen);
+			Assert.Contains("TopPanel(Clone)/Exp/Label  \"Exp progress: 10\"", screen);
+		}
+	}
+}
