@@ -66,7 +66,7 @@ namespace HutongGames.PlayMaker
 		static FsmStateAction Action(JsonElement ae, Dictionary<string, NamedVariable> shared, Func<JsonElement, Type, object> convert)
 		{
 			var typeName = ae.GetProperty("type").GetString();
-			var type = Engine.FindType(typeName) ?? Engine.FindType("HutongGames.PlayMaker.Actions." + typeName);
+			var type = Engine.FindType(typeName);
 			if (type == null || !typeof(FsmStateAction).IsAssignableFrom(type))
 			{
 				Debug.LogWarning("Fsm prefab: no action " + typeName);
