@@ -29,8 +29,8 @@ namespace Host
 		}
 
 		/// <summary>
-		/// The first scene, and "killemall" (ModelGame.GotoStartMenu's restart): the model's root with KillemAll,
-		/// the DialogsController that ModelGame finds, and the loading screen, the GUIRoot child (that KillemAll drops
+		/// The first scene, and "killemall" (ModelGame.GotoStartMenu's restart): the model's root with KillemAll
+		/// and the loading screen, the GUIRoot child (that KillemAll drops
 		/// at the main menu) with the Digits label.
 		/// KillemAll destroys every other root, adds ModelGame, which loads "game_startup".
 		/// </summary>
@@ -38,7 +38,7 @@ namespace Host
 		{
 			var killemAll = Engine.FindType("KillemAll");
 			var rootName = killemAll?.GetField("ObjectName", BindingFlags.Public | BindingFlags.Static)?.GetValue(null) as string ?? "__gameModelDontAddAnything";
-			var root = Root(rootName, "KillemAll", "DialogsController");
+			var root = Root(rootName, "KillemAll");
 			var guiRoot = new GameObject("GUIRoot");
 			guiRoot.transform.parent = root.transform;
 			guiRoot.AddComponent<UIRoot>();
@@ -54,12 +54,13 @@ namespace Host
 		/// GameController (its state machine) on GUIController's object, which GUIController keeps over the loads
 		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
 		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the tutorials, whose states
-		/// the save holds; GameController's atlases.
+		/// the save holds, with their hint window's prefab; GameController's atlases.
 		/// </summary>
 		static void BuildStartup()
 		{
 			Root("Sound", "SoundController", "MusicController", "VoiceController");
-			Root("Tutorials", "TutorialsController");
+			var tutorials = Root("Tutorials", "TutorialsController").GetComponent("TutorialsController");
+			tutorials?.GetType().GetField("TutorialWindowPrefab").SetValue(tutorials, Resources.Load("GUI/Tutorial/TutorialWindow"));
 			var uiRoot = Root("UI Root", "UIRoot");
 			var camera = new GameObject("Camera");
 			camera.transform.parent = uiRoot.transform;

@@ -66,7 +66,7 @@ namespace UnityEngine
 
 		public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static Object[] FindObjectsOfType(Type type) { return Engine.FindLive(type).ToArray(); }
+		public static Object[] FindObjectsOfType(Type type) { var live = Engine.FindLive(type).ToArray(); var a = (Object[])Array.CreateInstance(type, live.Length); Array.Copy(live, a, live.Length); return a; }
 		public static T[] FindObjectsOfType<T>() where T : Object { return Engine.FindLive(typeof(T)).Cast<T>().ToArray(); }
 		public static Object[] FindSceneObjectsOfType(Type type) { return FindObjectsOfType(type); }
 	}

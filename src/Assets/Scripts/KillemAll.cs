@@ -227,6 +227,7 @@ internal class KillemAll : MonoBehaviour
 		IncProgress();
 		yield return null;
 
+		gameObject.AddComponent<DialogsController>();
 		gameObject.AddComponent<ModelGame>();
 
 		IncProgress();

@@ -1884,6 +1884,7 @@ public class GUIController : MonoBehaviour
 
         Utils.Log("GUI After Switch ", cur, " >> ", I.NextGUI);
         CommandsStreams.Main.OnNext(new GUIAfterSwitch(cur, I.NextGUI));
+        CommandsStreams.Main.OnNext(new GUIFinishSwitch());
     }
 
     internal void EndFrameTransitionIn(FsmStateAction act, TransitionData data)
