@@ -126,17 +126,10 @@ namespace Host
 			return null;
 		}
 
-		/// <summary>Starts the game as Unity does: the first scene, then one frame. As in a new process, no log
-		/// callback of an earlier game is registered, input is not locked, and DoOnMainThread makes its object anew.</summary>
+		/// <summary>Starts the game as Unity does: the first scene, then one frame.</summary>
 		public void Start()
 		{
 			Engine.Reset();
-			Application.RegisterLogCallback(null);
-			UICamera.ResetInputLock();
-			UICamera.disableInput = false;
-			var mainThread = Engine.FindType("Assets.Plugins.Common.DoOnMainThread");
-			mainThread?.GetField("_applicationIsQuitting", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, false);
-			mainThread?.GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, null);
 			RegisterScenes();
 			Engine.LoadScene(FirstScene);
 			Step(1);

@@ -1,63 +1,50 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using Host;
 using Xunit;
 
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// A new game under the host, as a player types it (main menu, name, location), then the dialogs, tutorial hint,
+	/// A new game under the host (the built Host.dll in a process of its own, a fresh save folder, the game-server
+	/// stand-in on a free port), as a player types it: main menu, name, location; then the dialogs, tutorial hint,
 	/// goals and quests that the shipped data starts there.
 	/// </summary>
 	public class QuestsTests : IDisposable
 	{
 		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-quests-" + Guid.NewGuid().ToString("N"));
-		readonly StringWriter _out = new StringWriter();
-		readonly GameHost _host;
 
-		public QuestsTests()
+		const string Camera = "UI Root/Camera/";
+		const string NewGame = "frames 60\ntap " + Camera + "MainMenu(Clone)/StartGame\nframes 30\ntype " + Camera + "UsernameScreen(Clone)/Input Rex\n"
+			+ "tap " + Camera + "UsernameScreen(Clone)/Continue\nframes 60\nscreens\n";
+		const string FirstDialog = "tap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\nscreens\ntap " + Camera + "DialogBubbleRight(Clone)/BgRoot\nframes 30\nscreens\n";
+
+		public void Dispose()
+		{
+			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		/// <summary>Runs the game on the lines; returns what each "screens" line printed, in turn (after the part before the first).</summary>
+		string[] Play(string lines)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
-			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", "http://127.0.0.1:" + port + "/");
-			_host = new GameHost { Out = _out };
-		}
-
-		public void Dispose()
-		{
-			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
-			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", null);
-			try { Directory.Delete(_data, true); } catch (IOException) { }
-		}
-
-		const string Camera = "UI Root/Camera/";
-
-		/// <summary>Runs the typed lines and returns what the last of them printed.</summary>
-		string Run(params string[] lines)
-		{
-			var start = _out.GetStringBuilder().Length;
-			foreach (var line in lines) _host.Execute(line);
-			return _out.ToString().Substring(start);
-		}
-
-		/// <summary>From the start to the location of a new game; returns what the last screens printed.</summary>
-		string NewGame()
-		{
-			_host.Start();
-			return Run("frames 60", "tap " + Camera + "MainMenu(Clone)/StartGame", "frames 30",
-				"type " + Camera + "UsernameScreen(Clone)/Input Rex", "tap " + Camera + "UsernameScreen(Clone)/Continue", "frames 60", "screens");
-		}
-
-		/// <summary>The first dialog's two lines, each passed by a tap.</summary>
-		string PassFirstDialog()
-		{
-			return Run("tap " + Camera + "DialogBubbleLeft(Clone)/BgRoot", "frames 30", "screens",
-				"tap " + Camera + "DialogBubbleRight(Clone)/BgRoot", "frames 30", "screens");
+			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			start.Environment["EVOLUTION_DATA"] = _data;
+			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
+			using (var game = Process.Start(start))
+			{
+				game.StandardInput.Write(lines + "quit\n");
+				game.StandardInput.Close();
+				var output = game.StandardOutput.ReadToEnd();
+				Assert.True(game.WaitForExit(120000));
+				return output.Split("> screens");
+			}
 		}
 
 		/// <summary>J33, J34: the new game's first dialog shows at the location, taps go through its lines, and its
@@ -65,19 +52,16 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheFirstDialogIsTappedThroughAndItsTutorialHintIsPassedByTheQuestButton()
 		{
-			var shown = NewGame();
-			Assert.Contains(Camera + "NpcLeft(Clone)/Root/Name  \"Colonel\"", shown);
-			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Commander, the outpost is yours. Build a mine first.\"", shown);
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Task\nframes 30\nscreens\n");
 
-			var passed = PassFirstDialog();
-			Assert.Contains("DialogBubbleRight(Clone)/BgRoot/Bubble/Frame/Text  \"Then clear the mutants to the north.\"", passed);
-			Assert.Contains(Camera + "TutorialWindow(Clone)/Window/Arrow/Hand  sprite tutorial_hand\n", passed);
-			Assert.Contains(Camera + "RightMenu(Clone)/Grid/Task  [button]", passed);
-
-			var list = Run("tap " + Camera + "RightMenu(Clone)/Grid/Task", "frames 30", "screens");
-			Assert.Contains("Window/Arrow/Hand  sprite tutorial_hand (hidden)", list);
-			Assert.Contains(Camera + "QuestList(Clone)", list);
-			Assert.True(TutorialsController.I.IsTutorialFinished("Tutorial4Level"));
+			Assert.Contains(Camera + "NpcLeft(Clone)/Root/Name  \"Colonel\"", screens[1]);
+			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Commander, the outpost is yours. Build a mine first.\"", screens[1]);
+			Assert.Contains("DialogBubbleRight(Clone)/BgRoot/Bubble/Frame/Text  \"Then clear the mutants to the north.\"", screens[2]);
+			Assert.Contains(Camera + "TutorialWindow(Clone)/Window/Arrow/Hand  sprite tutorial_hand\n", screens[3]);
+			Assert.Contains(Camera + "RightMenu(Clone)/Grid/Task  [button]", screens[3]);
+			Assert.Contains("FinishTutorial -> Tutorial4Level", screens[3]);
+			Assert.Contains("Window/Arrow/Hand  sprite tutorial_hand (hidden)", screens[4]);
+			Assert.Contains(Camera + "QuestList(Clone)", screens[4]);
 		}
 
 		/// <summary>J30: the quest list shows the quest open at level 1; it opens in its info screen with its progress
@@ -85,19 +69,15 @@ namespace Evolution.Tests
 		[Fact]
 		public void AQuestOpensInItsInfoAndItsStartStartsItsBattle()
 		{
-			NewGame();
-			PassFirstDialog();
-			var list = Run("tap " + Camera + "RightMenu(Clone)/Grid/Task", "frames 30", "screens");
-			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999999/Title  \"Patrol the outpost\"", list);
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Task\nframes 30\nscreens\n"
+				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999999\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
 
-			var info = Run("tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999999", "frames 30", "screens");
-			Assert.Contains("QuestInfo(Clone)/Description  \"Kill three mutants near the base.\"", info);
-			Assert.Contains("QuestInfo(Clone)/Progress/Count  \"0/3\"", info);
-			Assert.Contains("QuestInfo(Clone)/Reward/Grid/resItem_999999/Label  \"100\"", info);
-
-			Run("tap " + Camera + "QuestInfo(Clone)/Start", "frames 30");
-			Assert.Equal(GUIType.Battle, GUIController.I.CurrentGUI);
-			Assert.Equal(3, ModelGame.I.StartBattleData.Quest.PersistId);
+			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999999/Title  \"Patrol the outpost\"", screens[4]);
+			Assert.Contains("QuestInfo(Clone)/Description  \"Kill three mutants near the base.\"", screens[5]);
+			Assert.Contains("QuestInfo(Clone)/Progress/Count  \"0/3\"", screens[5]);
+			Assert.Contains("QuestInfo(Clone)/Reward/Grid/resItem_999999/Label  \"100\"", screens[5]);
+			Assert.Contains("Quest.Start 3", screens[5]);
+			Assert.Contains("PUSH >> Battle", screens[5]);
 		}
 
 		/// <summary>J31: the radio panel shows the incoming call; tapping it opens the radio dialog, and once that is
@@ -105,15 +85,12 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheIncomingCallOpensTheRadioDialogAndThenTheGoalShows()
 		{
-			NewGame();
-			var call = PassFirstDialog();
-			Assert.Contains(Camera + "GoalPanel(Clone)/Income/Label  \"Incoming call\"", call);
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "GoalPanel(Clone)/Income\nframes 30\nscreens\n"
+				+ "tap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\nscreens\n");
 
-			var radio = Run("tap " + Camera + "GoalPanel(Clone)/Income", "frames 30", "screens");
-			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Radio post here, Commander: mutants were seen near the mine.\"", radio);
-
-			var goal = Run("tap " + Camera + "DialogBubbleLeft(Clone)/BgRoot", "frames 30", "screens");
-			Assert.Contains(Camera + "GoalPanel(Clone)/Goal/Text  \"- Build a metal mine\"", goal);
+			Assert.Contains(Camera + "GoalPanel(Clone)/Income/Label  \"Incoming call\"", screens[3]);
+			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Radio post here, Commander: mutants were seen near the mine.\"", screens[4]);
+			Assert.Contains(Camera + "GoalPanel(Clone)/Goal/Text  \"- Build a metal mine\"", screens[5]);
 		}
 	}
 }
