@@ -51,7 +51,7 @@ namespace Host
 
 		/// <summary>
 		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera, and
-		/// GameController (its state machine) on GUIController's object, which GUIController keeps over the loads
+		/// GameController (its state machine) and the launch bonus's day count (LaunchBonusUpdater) on GUIController's object, which GUIController keeps over the loads
 		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
 		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the tutorials, whose states
 		/// the save holds, with their hint window's prefab; GameController's atlases.
@@ -71,7 +71,7 @@ namespace Host
 			cam.farClipPlane = 10f;
 			camera.AddComponent<UICamera>();
 			camera.AddComponent<AudioListener>();
-			var gui = Root("GUIController", "GUIController", "GameController");
+			var gui = Root("GUIController", "GUIController", "GameController", "LaunchBonusUpdater");
 			var c = gui.GetComponent("GUIController");
 			if (c == null) return;
 			var t = c.GetType();
