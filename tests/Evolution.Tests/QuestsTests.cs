@@ -92,5 +92,20 @@ namespace Evolution.Tests
 			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Radio post here, Commander: mutants were seen near the mine.\"", screens[4]);
 			Assert.Contains(Camera + "GoalPanel(Clone)/Goal/Text  \"- Build a metal mine\"", screens[5]);
 		}
+
+		/// <summary>J36: the game menu's bonus button shows the day bonuses of a first start, the first day's to take;
+		/// taken, it reaches the warehouse (the item popup) and shows as taken.</summary>
+		[Fact]
+		public void TheDaysLaunchBonusIsShownAndTaken()
+		{
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "LeftBottomPanel(Clone)/Buttons/Menu\nframes 30\n"
+				+ "tap " + Camera + "GameMenu(Clone)/Panel/Grid/LaunchBonus\nframes 30\nscreens\ntap " + Camera + "LaunchBonus(Clone)/Items/Day1\nframes 30\nscreens\n");
+
+			Assert.Contains("LaunchBonus(Clone)/Items/Day1/Info  \"Launch bonus item take\"", screens[4]);
+			Assert.Contains("LaunchBonus(Clone)/Items/Day1/Reward/Label  \"100\"", screens[4]);
+			Assert.Contains("LaunchBonus(Clone)/Items/Day2/Info  \"Launch bonus item2 days\"", screens[4]);
+			Assert.Contains("LaunchBonus(Clone)/Items/Day1/Info  \"Launch bonus item taken\"", screens[5]);
+			Assert.Contains(Camera + "ItemPopup(Clone)/Count  \"+ 100\"", screens[5]);
+		}
 	}
 }
