@@ -52,13 +52,13 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheFirstDialogIsTappedThroughAndItsTutorialHintIsPassedByTheQuestButton()
 		{
-			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Task\nframes 30\nscreens\n");
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n");
 
 			Assert.Contains(Camera + "NpcLeft(Clone)/Root/Name  \"Colonel\"", screens[1]);
 			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Commander, the outpost is yours. Build a mine first.\"", screens[1]);
 			Assert.Contains("DialogBubbleRight(Clone)/BgRoot/Bubble/Frame/Text  \"Then clear the mutants to the north.\"", screens[2]);
 			Assert.Contains(Camera + "TutorialWindow(Clone)/Window/Arrow/Hand  sprite tutorial_hand\n", screens[3]);
-			Assert.Contains(Camera + "RightMenu(Clone)/Grid/Task  [button]", screens[3]);
+			Assert.Contains(Camera + "RightMenu(Clone)/Grid/Tasks  [button]", screens[3]);
 			Assert.Contains("FinishTutorial -> Tutorial4Level", screens[3]);
 			Assert.Contains("Window/Arrow/Hand  sprite tutorial_hand (hidden)", screens[4]);
 			Assert.Contains(Camera + "QuestList(Clone)", screens[4]);
@@ -69,7 +69,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void AQuestOpensInItsInfoAndItsStartStartsItsBattle()
 		{
-			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Task\nframes 30\nscreens\n"
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n"
 				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999999\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
 
 			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999999/Title  \"Patrol the outpost\"", screens[4]);
@@ -98,7 +98,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheDaysLaunchBonusIsShownAndTaken()
 		{
-			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "LeftBottomPanel(Clone)/Buttons/Menu\nframes 30\n"
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Menu\nframes 30\n"
 				+ "tap " + Camera + "GameMenu(Clone)/Panel/Grid/LaunchBonus\nframes 30\nscreens\ntap " + Camera + "LaunchBonus(Clone)/Items/Day1\nframes 30\nscreens\n");
 
 			Assert.Contains("LaunchBonus(Clone)/Items/Day1/Info  \"Launch bonus item take\"", screens[4]);
