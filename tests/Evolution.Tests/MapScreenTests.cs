@@ -29,7 +29,8 @@ namespace Evolution.Tests
 			// A new game starts with no input lock (the stand-in keeps the count over the games of one test run).
 			UICamera.ResetInputLock();
 			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
-				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60");
+				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60",
+				"tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30", "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot", "frames 30");
 		}
 
 		public void Dispose()
@@ -50,7 +51,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J51/J52: the map button (shown once its tutorial starts, at the end of the first dialog) turns to the globe,
+		/// J51/J52: the map button (shown once its tutorial starts, at the end of the radio call's dialog) turns to the globe,
 		/// which shows the location the player is on; a tap on the target enters it. On the globe again, a drag brings
 		/// the next location into the target: the Ruined town, closed by level, says so when tapped; the map button
 		/// returns to the location.
@@ -60,9 +61,10 @@ namespace Evolution.Tests
 		{
 			const string map = "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map";
 			Assert.DoesNotContain("MapLeftBottomPanel(Clone)/Buttons/Map ", Run("screens"));
-			TutorialsController.I.StartTutorial("TutorialMapButton");
-			MapLeftBottomPanelController.I.Invalidate();
-			var screen = Run("frames 2", map, "frames 30", "screens");
+			// The first dialog's hint is passed at the quest button; the radio call's dialog then starts the map button's tutorial.
+			Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Tasks", "frames 30", "tap UI Root/Camera/QuestList(Clone)/Back", "frames 30",
+				"tap UI Root/Camera/GoalPanel(Clone)/Income", "frames 30", "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30");
+			var screen = Run(map, "frames 30", "screens");
 			Assert.Contains(Globe + "Title  \"Outpost\"", screen);
 			Assert.Contains("Buttons/Map/Label  \"Label map return\"", screen);
 			screen = Run("tap " + Globe + "Target/Tap", "frames 30", "screens");
