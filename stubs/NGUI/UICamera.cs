@@ -159,12 +159,15 @@ public class UICamera : MonoBehaviour
 		{
 			var box = col as BoxCollider;
 			var point = box != null ? target.transform.TransformPoint(box.center) : target.transform.position;
+			var screen = currentCamera != null ? (Vector2)currentCamera.WorldToScreenPoint(point) : Vector2.zero;
+			var pos = screen + HostOffset;
+			// the raycast hits where the pointer is: the moved pointer's point in the world
+			if (currentCamera != null && HostOffset != Vector2.zero)
+				point += currentCamera.ScreenToWorldPoint(new Vector3(pos.x, pos.y, 0f)) - currentCamera.ScreenToWorldPoint(new Vector3(screen.x, screen.y, 0f));
 			var hit = new RaycastHit();
 			hit.point = point;
 			hit.collider = col;
 			lastHit = hit;
-			var screen = currentCamera != null ? (Vector2)currentCamera.WorldToScreenPoint(point) : Vector2.zero;
-			var pos = screen + HostOffset;
 			mMouse.delta = pressed ? Vector2.zero : pos - mMouse.pos;
 			mMouse.pos = pos;
 		}
