@@ -1,83 +1,154 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using Host;
+using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>The minigames (J45-J50) from the game's start under the host: the player's typed lines on the location's points.</summary>
+	/// <summary>
+	/// The minigames (J45-J50) as the player reaches them: the host (the built Host.dll) in a process of its own, a new game
+	/// (main menu, a name, the location) with a fresh save folder and the server stand-in on a free port, then typed lines
+	/// on the location's minigame and search points, each answered before the next is typed.
+	/// </summary>
 	public class MinigameScreenTests : IDisposable
 	{
 		const string Map = "UI Root/Camera/LocationMap(Clone)/Panel/Map/";
 		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-minigames-" + Guid.NewGuid().ToString("N"));
-		readonly StringWriter _out = new StringWriter();
-		readonly GameHost _host;
+		readonly Process _game;
+		int _marks;
 
-		/// <summary>A new game (main menu, a name, the location), its server setting on a free port where nothing answers.</summary>
 		public MinigameScreenTests()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			listener.Stop();
-			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
-			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", "http://127.0.0.1:" + port + "/");
-			_host = new GameHost { Out = _out };
-			_host.Start();
-			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 10", "type UI Root/Camera/UsernameScreen(Clone)/Input Ann",
+			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			start.Environment["EVOLUTION_DATA"] = _data;
+			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
+			_game = Process.Start(start);
+			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30", "type UI Root/Camera/UsernameScreen(Clone)/Input Ann",
 				"tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 30");
 		}
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
-			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", null);
+			_game.StandardInput.Write("quit\n");
+			_game.StandardInput.Close();
+			_game.StandardOutput.ReadToEnd();
+			_game.WaitForExit(60000);
+			_game.Dispose();
 			try { Directory.Delete(_data, true); } catch (IOException) { }
 		}
 
+		/// <summary>Types the lines; what the game printed for them (up to a tap on a path that is not there, its end mark).</summary>
+		string Run(params string[] lines)
+		{
+			var mark = "end-of-lines-" + ++_marks;
+			_game.StandardInput.Write(string.Join("\n", lines) + "\ntap " + mark + "\n");
+			_game.StandardInput.Flush();
+			var text = new StringBuilder();
+			for (var line = _game.StandardOutput.ReadLine(); line != null && !line.StartsWith("no active object at '" + mark); line = _game.StandardOutput.ReadLine())
+				text.Append(line).Append('\n');
+			return text.ToString();
+		}
+
 		/// <summary>
-		/// J50: the laboratory hack on the location's first minigame point. Its start takes the start price; the player draws each
-		/// colour's line from head to head (drags of at most four cells; a cell is 96 screen pixels; a line goes on from its last
-		/// cell); once every pair is joined the game is won, its screen closes and the point's reward is paid.
+		/// J50: the laboratory hack on the location's first minigame point. Its start takes the start price (an energy); the player
+		/// joins each colour's heads (a head's colour is in its name, Head0_C, the heads made row by row over the cells shown as
+		/// HeadTailBack) by drags from cell to cell (at most four cells a drag, a cell is 96 screen pixels; a line goes on from its
+		/// last cell); once every pair is joined the game is won, its screen closes, the point is gone and its drop is collected.
 		/// </summary>
 		[Fact]
 		public void TheHackOnTheLocationsMinigamePointIsWonByJoiningEveryPairOfHeads()
 		{
+			const string Board = "UI Root/Camera/MiniGame(Clone)/Board/";
 			var game = Run("tap " + Map + "Explorer/LocationGamePoint(Clone)/Frame", "frames 20", "screens");
 			Assert.Contains("MiniGame(Clone)/StartButton/Label  \"Breaking game start text1\"", game);
-			var gold = ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[1]);
-			Run("tap UI Root/Camera/MiniGame(Clone)/StartButton", "frames 20");
+			var board = Run("tap UI Root/Camera/MiniGame(Clone)/StartButton", "frames 20", "screens");
+			Assert.Contains("MiniGame(Clone)/Messages/Label  \"Mini game start alert\"", board);
 
-			// the board as the player sees it: where each colour's heads are and the way between them
-			var screen = UnityEngine.Object.FindObjectOfType<MiniGameController>();
-			var board = (MiniGameGenerator.GeneratedTable)typeof(MiniGameController)
-				.GetField("_board", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(screen);
-			for (var colour = 0; colour < MiniGameController.ColorsCount; colour++)
-			{
-				var path = Solution(board, colour);
+			// the heads: the cells shown as a head's back, row by row, and the heads' colours in the order they were made
+			var cells = Regex.Matches(board, Regex.Escape(Board) + @"Backs/Cell(\d)x(\d)  sprite HeadTailBack").Cast<Match>()
+				.Select(m => new[] { int.Parse(m.Groups[2].Value), int.Parse(m.Groups[1].Value) }).ToList();
+			var colours = Regex.Matches(board, Regex.Escape(Board) + @"Heads/Head\d_(\d)").Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToList();
+			Assert.Equal(cells.Count, colours.Count);
+			var heads = colours.Distinct().ToDictionary(c => c, c => cells.Where((p, i) => colours[i] == c).ToList());
+
+			foreach (var path in Paths(heads))
 				for (var from = 0; from < path.Count - 1;)
 				{
 					var to = from + 1;
-					while (to + 1 < path.Count && to - from < 4 && path[to + 1].x - path[to].x == path[from + 1].x - path[from].x
-						&& path[to + 1].y - path[to].y == path[from + 1].y - path[from].y) to++;
-					Run("drag UI Root/Camera/MiniGame(Clone)/Board/Backs/Cell" + path[from].y + "x" + path[from].x + " "
-						+ 96 * (path[to].x - path[from].x) + " " + -96 * (path[to].y - path[from].y));
+					while (to + 1 < path.Count && to - from < 4 && path[to + 1][0] - path[to][0] == path[from + 1][0] - path[from][0]
+						&& path[to + 1][1] - path[to][1] == path[from + 1][1] - path[from][1]) to++;
+					Run("drag " + Board + "Backs/Cell" + path[from][1] + "x" + path[from][0] + " " + 96 * (path[to][0] - path[from][0]) + " " + -96 * (path[to][1] - path[from][1]));
 					from = to;
 				}
-			}
 			var won = Run("frames 300", "screens");
 			Assert.DoesNotContain("MiniGame(Clone)", won);
 			Assert.DoesNotContain("Explorer/LocationGamePoint(Clone)#3", won);
-			Assert.True(ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[1]) > gold);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"30\"", won);
+		}
+
+		/// <summary>
+		/// Lines that join each colour's two heads without crossing: the shortest way round the other heads and the lines already
+		/// drawn, the colours taken in the first order where every line finds its way.
+		/// </summary>
+		static List<List<int[]>> Paths(Dictionary<int, List<int[]>> heads)
+		{
+			foreach (var order in Orders(heads.Keys.ToList()))
+			{
+				var taken = new HashSet<int>(heads.Values.SelectMany(h => h).Select(p => p[1] * 7 + p[0]));
+				var paths = new List<List<int[]>>();
+				foreach (var colour in order)
+				{
+					var a = heads[colour][0];
+					var b = heads[colour][1];
+					var back = new Dictionary<int, int> { { a[1] * 7 + a[0], -1 } };
+					var queue = new Queue<int>(new[] { a[1] * 7 + a[0] });
+					while (queue.Count > 0 && !back.ContainsKey(b[1] * 7 + b[0]))
+					{
+						var p = queue.Dequeue();
+						foreach (var d in new[] { new[] { 1, 0 }, new[] { -1, 0 }, new[] { 0, 1 }, new[] { 0, -1 } })
+						{
+							int x = p % 7 + d[0], y = p / 7 + d[1], n = y * 7 + x;
+							if (x < 0 || y < 0 || x > 6 || y > 6 || back.ContainsKey(n) || (taken.Contains(n) && n != b[1] * 7 + b[0])) continue;
+							back[n] = p;
+							queue.Enqueue(n);
+						}
+					}
+					if (!back.ContainsKey(b[1] * 7 + b[0])) break;
+					var path = new List<int[]>();
+					for (var p = b[1] * 7 + b[0]; p != -1; p = back[p])
+					{
+						path.Insert(0, new[] { p % 7, p / 7 });
+						taken.Add(p);
+					}
+					paths.Add(path);
+				}
+				if (paths.Count == order.Count) return paths;
+			}
+			throw new InvalidOperationException("no way to join the heads");
+		}
+
+		static IEnumerable<List<int>> Orders(List<int> items)
+		{
+			if (items.Count <= 1) { yield return items; yield break; }
+			foreach (var first in items)
+				foreach (var rest in Orders(items.Where(i => i != first).ToList()))
+					yield return new[] { first }.Concat(rest).ToList();
 		}
 
 		/// <summary>
 		/// J46: pairs on the location's second minigame point. The start takes a disk (the start price), the cards show and hide;
-		/// a wrong pair costs one more, a right pair stays open, and once every pair is open the game is won and closes.
+		/// a wrong pair costs one more, a right pair stays open, and once every pair is open the game is won, closes and the point is gone.
 		/// </summary>
 		[Fact]
 		public void PairsOnTheLocationsMinigamePointCostADiskForAWrongPairAndAreWonWhenAllAreOpen()
@@ -91,7 +162,7 @@ namespace Evolution.Tests
 
 			var wrong = Run("tap " + Grid + "P" + pairs[0] + "/A", "tap " + Grid + "P" + pairs[1] + "/A", "frames 10", "screens");
 			Assert.Contains("PairGame(Clone)/Disks/Label  \"3\"", wrong);
-			foreach (var i in pairs) Run("tap " + Grid + "P" + i + "/A", "tap " + Grid + "P" + i + "/B", "frames 10");
+			Run(pairs.SelectMany(i => new[] { "tap " + Grid + "P" + i + "/A", "tap " + Grid + "P" + i + "/B", "frames 10" }).ToArray());
 			var won = Run("frames 100", "screens");
 			Assert.DoesNotContain("PairGame(Clone)", won);
 			Assert.DoesNotContain("Explorer/LocationGamePoint(Clone)#3", won);
@@ -105,52 +176,20 @@ namespace Evolution.Tests
 		public void ASearchIsPaidAndRunsAndAnUnopenedPointOpensForItsPrice()
 		{
 			const string Search = "UI Root/Camera/SearchWindow(Clone)/CanFind/";
+			const string Energy = "TopPanel(Clone)/Resources/List/Grid/ordeal_00999996/Count  \"";
+			Assert.Contains(Energy + "5\"", Run("screens"));
 			var window = Run("tap " + Map + "Mobs/search_point_button(Clone)#2", "frames 20", "screens");
 			Assert.Contains(Search + "SearchButton/Label  \"Start search\"", window);
-			var energy = ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[3]);
 			var running = Run("tap " + Search + "SearchButton", "frames 10", "screens");
 			Assert.Contains(Search + "Timer/Label  \"00:00:0", running);
 			Assert.Contains(Search + "SearchButton/Label  \"Search dont wait", running);
-			Assert.Equal(energy - 1, ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[3]));
 
-			var extra = Run("tap UI Root/Camera/WindowExit(Clone)", "frames 10", "tap " + Map + "Mobs/search_point_button(Clone)#2", "frames 20", "screens");
+			var extra = Run("tap UI Root/Camera/WindowExit(Clone)", "frames 10", "screens", "tap " + Map + "Mobs/search_point_button(Clone)#2", "frames 20", "screens");
+			Assert.Contains(Energy + "4\"", extra);
 			Assert.Contains("ExtraSearch(Clone)/Info/Text  \"Extra search condition text: 5", extra);
-			var opened = Run("tap UI Root/Camera/ExtraSearch(Clone)/ButtonOpen", "frames 20", "screens");
+			var opened = Run("tap UI Root/Camera/ExtraSearch(Clone)/ButtonOpen", "frames 20", "screens", "tap UI Root/Camera/WindowExit(Clone)", "frames 10", "screens");
 			Assert.Contains("ExtraSearch(Clone)/Opened/Congrats  sprite (none)\n", opened);
-			Assert.Equal(energy - 2, ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[3]));
-		}
-
-		/// <summary>The cells of a colour's line from one head to the other, as the board was drawn.</summary>
-		static List<MiniGameGenerator.Point> Solution(MiniGameGenerator.GeneratedTable board, int colour)
-		{
-			var ends = new List<MiniGameGenerator.Point>();
-			for (var y = 0; y < 7; y++)
-				for (var x = 0; x < 7; x++)
-					if (board.OnlyHeads[y][x] == colour) ends.Add(new MiniGameGenerator.Point(x, y));
-			var back = new Dictionary<string, MiniGameGenerator.Point> { { ends[0].ToString(), null } };
-			var queue = new Queue<MiniGameGenerator.Point>(new[] { ends[0] });
-			while (queue.Count > 0)
-			{
-				var p = queue.Dequeue();
-				foreach (var d in new[] { new[] { 1, 0 }, new[] { -1, 0 }, new[] { 0, 1 }, new[] { 0, -1 } })
-				{
-					var n = new MiniGameGenerator.Point(p.x + d[0], p.y + d[1]);
-					if (n.x < 0 || n.y < 0 || n.x > 6 || n.y > 6 || board.WithLines[n.y][n.x] != colour || back.ContainsKey(n.ToString())) continue;
-					back[n.ToString()] = p;
-					queue.Enqueue(n);
-				}
-			}
-			var path = new List<MiniGameGenerator.Point>();
-			for (var p = ends[1]; p != null; p = back[p.ToString()]) path.Insert(0, p);
-			return path;
-		}
-
-		/// <summary>Runs the lines; what they printed.</summary>
-		string Run(params string[] lines)
-		{
-			var from = _out.GetStringBuilder().Length;
-			foreach (var line in lines) _host.Execute(line);
-			return _out.ToString().Substring(from);
+			Assert.Contains(Energy + "3\"", opened);
 		}
 	}
 }

@@ -1882,7 +1882,6 @@ public class GUIController : MonoBehaviour
         if (_waitPush)
             HideWaitScreen();
 
-        CommandsStreams.Main.OnNext(new GUISwitch(cur, I.NextGUI));
         Utils.Log("GUI After Switch ", cur, " >> ", I.NextGUI);
         CommandsStreams.Main.OnNext(new GUIAfterSwitch(cur, I.NextGUI));
     }
