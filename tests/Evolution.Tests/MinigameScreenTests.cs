@@ -61,7 +61,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J50: the laboratory hack on the location's first minigame point. Its start takes the start price (an energy); the player
+		/// J50: the laboratory hack on the location's first minigame point. Its start takes the start price (a disc); the player
 		/// joins each colour's heads (a head's colour is in its name, Head0_C, the heads made row by row over the cells shown as
 		/// HeadTailBack) by drags from cell to cell (at most four cells a drag, a cell is 96 screen pixels; a line goes on from its
 		/// last cell); once every pair is joined the game is won, its screen closes, the point is gone and its drop is collected.
@@ -169,15 +169,15 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J49: the location's second search point, not opened yet: its search is paid (an energy) and runs with a squad (its timer and
+		/// J49: the location's second search point, not opened yet: its search is paid (a disc) and runs with a squad (its timer and
 		/// the hurry button show); the point tapped again shows the extra search progress (fights still to win) and opens for its price.
 		/// </summary>
 		[Fact]
 		public void ASearchIsPaidAndRunsAndAnUnopenedPointOpensForItsPrice()
 		{
 			const string Search = "UI Root/Camera/SearchWindow(Clone)/CanFind/";
-			const string Energy = "TopPanel(Clone)/Resources/List/Grid/ordeal_00999996/Count  \"";
-			Assert.Contains(Energy + "5\"", Run("screens"));
+			const string Discs = "TopPanel(Clone)/Resources/List/Grid/ordeal_00999999#9/Count  \"";
+			Assert.Contains(Discs + "5\"", Run("screens"));
 			var window = Run("tap " + Map + "Mobs/search_point_button(Clone)#2", "frames 20", "screens");
 			Assert.Contains(Search + "SearchButton/Label  \"Start search\"", window);
 			var running = Run("tap " + Search + "SearchButton", "frames 10", "screens");
@@ -185,11 +185,11 @@ namespace Evolution.Tests
 			Assert.Contains(Search + "SearchButton/Label  \"Search dont wait", running);
 
 			var extra = Run("tap UI Root/Camera/WindowExit(Clone)", "frames 10", "screens", "tap " + Map + "Mobs/search_point_button(Clone)#2", "frames 20", "screens");
-			Assert.Contains(Energy + "4\"", extra);
+			Assert.Contains(Discs + "4\"", extra);
 			Assert.Contains("ExtraSearch(Clone)/Info/Text  \"Extra search condition text: 5", extra);
 			var opened = Run("tap UI Root/Camera/ExtraSearch(Clone)/ButtonOpen", "frames 20", "screens", "tap UI Root/Camera/WindowExit(Clone)", "frames 10", "screens");
 			Assert.Contains("ExtraSearch(Clone)/Opened/Congrats  sprite (none)\n", opened);
-			Assert.Contains(Energy + "3\"", opened);
+			Assert.Contains(Discs + "3\"", opened);
 		}
 	}
 }
