@@ -101,5 +101,22 @@ namespace Evolution.Tests
 			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"30\"", screen);
 			Assert.Contains("TopPanel(Clone)/Exp/Label  \"Exp progress: 10\"", screen);
 		}
+
+		/// <summary>J55: the Outpost's enemy bots walk their zone's tiles (the shipped tile map, by the pathfinder) as the frames pass.</summary>
+		[Fact]
+		public void TheBotsWalkTheirZone()
+		{
+			var zone = ModelGame.I.CurrentLocation.GetZoneMaskByName("enemies1");
+			var bots = UnityEngine.Object.FindObjectsOfType<SwfBot>();
+			Assert.Equal(2, bots.Length);
+			var before = Array.ConvertAll(bots, b => b.transform.localPosition);
+			Run("frames 150");
+			for (var i = 0; i < bots.Length; i++)
+			{
+				var pos = bots[i].transform.localPosition;
+				Assert.NotEqual(before[i], pos);
+				Assert.True(zone.GetTile(Assets.Plugins.TiledLocation.MaskSpaceModel.Location.ViewportToTile(pos)));
+			}
+		}
 	}
 }

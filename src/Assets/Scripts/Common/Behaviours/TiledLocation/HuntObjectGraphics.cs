@@ -149,7 +149,7 @@ namespace Assets.Plugins.TiledLocation
 				return true;
 			}
 			var clip = new MovieClip(SwfPath + ":" + symbol);
-			return clip.getTotalFrames() <= 1;
+			return clip.getTotalFrames() < 1;
 		}
 
 		private MovieClip Show(string symbol)
