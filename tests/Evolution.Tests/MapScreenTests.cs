@@ -82,7 +82,8 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J53: the Outpost's explorer points are on the map; the exploration point opens its fogged zone (and goes),
-		/// the scrap heap is selected, then collected, and its loot (30 gold, 10 experience) is in the top panel.
+		/// the scrap heap is selected, then collected, and its loot (30 gold, 10 experience) is in the top panel. The map
+		/// panel's location info opens the zone's progress.
 		/// </summary>
 		[Fact]
 		public void TheExplorerPointsOpenTheFogAndGiveTheirLoot()
@@ -90,6 +91,12 @@ namespace Evolution.Tests
 			var screen = Run("screens");
 			Assert.Contains(Explorer + "LocationExpPoint(Clone)/Frame  [button]", screen);
 			Assert.Contains(Explorer + "LocationGamePoint(Clone)/Frame/Icon  sprite break_game_icon", screen);
+
+			// The zone's progress: the reward for its beaten enemies, none of them beaten yet.
+			screen = Run("tap UI Root/Camera/MapLeftBottomPanel(Clone)/Info", "frames 30", "screens");
+			Assert.Contains("LocationProgress(Clone)/Rewards/Reward/Info  \"Location progress wins: 0 1\"", screen);
+			Assert.Contains("LocationProgress(Clone)/Rewards/Reward/Cell/Label  \"50\"", screen);
+			Run("tap UI Root/Camera/LocationProgress(Clone)/Close", "frames 30");
 
 			screen = Run("tap " + Explorer + "LocationExpPoint(Clone)/Frame", "frames 30", "screens");
 			Assert.DoesNotContain("LocationExpPoint(Clone)/Arrow", screen);
