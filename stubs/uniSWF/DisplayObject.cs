@@ -58,13 +58,23 @@ namespace pumpkin.display
 			return getChildByName<DisplayObject>(name);
 		}
 
-		/// <summary>The first child of that name that is a T; null if there is none.</summary>
+		/// <summary>
+		/// The first child of that name that is a T. A clip of a swf symbol holds the named children that the code looks
+		/// up (no swf is read here, so one not there yet is made blank, a text field or a clip, and kept); elsewhere null.
+		/// </summary>
 		public T getChildByName<T>(string name) where T : DisplayObject
 		{
 			foreach (var child in _children)
 				if (child.name == name && child is T)
 					return (T)child;
-			return null;
+			var clip = this as MovieClip;
+			if (clip == null)
+				return null;
+			var made = typeof(T) == typeof(pumpkin.text.TextField) ? new pumpkin.text.TextField { name = name } : (DisplayObject)new MovieClip(clip.swfUri + ":" + name);
+			if (!(made is T))
+				return null;
+			addChild(made);
+			return (T)made;
 		}
 	}
 }

@@ -114,7 +114,7 @@ namespace Evolution.Tests
 		public void TheBotsWalkTheirZone()
 		{
 			var zone = ModelGame.I.CurrentLocation.GetZoneMaskByName("enemies1");
-			var bots = UnityEngine.Object.FindObjectsOfType<SwfBot>();
+			var bots = Array.FindAll(UnityEngine.Object.FindObjectsOfType<SwfBot>(), b => b.Data.Data is Evolution.GameModel.ModelLocation.UnitGroupData);
 			Assert.Equal(2, bots.Length);
 			var before = Array.ConvertAll(bots, b => b.transform.localPosition);
 			Run("frames 150");
@@ -124,6 +124,21 @@ namespace Evolution.Tests
 				Assert.NotEqual(before[i], pos);
 				Assert.True(zone.GetTile(Assets.Plugins.TiledLocation.MaskSpaceModel.Location.ViewportToTile(pos)));
 			}
+		}
+
+		/// <summary>J56: the Outpost's anomaly comes with the clock in its zone; selected and collected, its drop (100 gold, 20 experience) is taken.</summary>
+		[Fact]
+		public void AnAnomalyComesAndIsCollected()
+		{
+			const string anomaly = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/anomaly_1_-1/";
+			var screen = Run("frames 60", "screens");
+			Assert.Contains(anomaly + "CrossHairRoot/CrossHairIco  sprite collect_ico", screen);
+			screen = Run("tap " + anomaly + "CrossHairRoot/CrossHair", "frames 30", "screens");
+			Assert.Contains(anomaly + "CrossHairFrameRoot/FrameLabel  \"'Collect'\"", screen);
+			screen = Run("tap " + anomaly + "CrossHairFrameRoot/CrossHairFrame", "frames 60", "screens");
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"100\"", screen);
+			Assert.Contains("TopPanel(Clone)/Exp/Label  \"Exp progress: 20\"", screen);
+			Assert.DoesNotContain("Exception", screen);
 		}
 	}
 }
