@@ -51,7 +51,8 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J51/J52: the map button (shown once its tutorial starts, at the end of the first dialog) turns to the globe,
-		/// which shows the location the player is on; a tap on the target enters it. On the globe again, a drag brings
+		/// which shows the location the player is on, and the map's terraforming (none yet, as the sector's screen
+		/// says from the strongbox); a tap on the target enters the location. On the globe again, a drag brings
 		/// the next location into the target: the Ruined town, closed by level, says so when tapped; the map button
 		/// returns to the location.
 		/// </summary>
@@ -65,6 +66,12 @@ namespace Evolution.Tests
 			var screen = Run("frames 2", map, "frames 30", "screens");
 			Assert.Contains(Globe + "Title  \"Outpost\"", screen);
 			Assert.Contains("Buttons/Map/Label  \"Label map return\"", screen);
+			Assert.Contains("MapRightPanel(Clone)/Name  \"Wasteland\"", screen);
+			Assert.Contains("MapRightPanel(Clone)/Indicator/Value  \"0%\"", screen);
+			screen = Run("tap UI Root/Camera/MapRightPanel(Clone)/Strongbox", "frames 30", "screens");
+			Assert.Contains("WholeSectorTerraformed(Clone)/SubTitle  \"Whole sector not terraformed\"", screen);
+			screen = Run("tap UI Root/Camera/WholeSectorTerraformed(Clone)/Close", "frames 30", "screens");
+			Assert.Contains(Globe + "Title  \"Outpost\"", screen);
 			screen = Run("tap " + Globe + "Target/Tap", "frames 30", "screens");
 			Assert.DoesNotContain(Globe + "Title", screen);
 			Assert.Equal(GameController.StateMachineStateE.Location, GameController.I._stateMachineData.CurrentState);
