@@ -19,7 +19,7 @@ namespace Evolution.Tests
 		const string Options = "UI Root/Camera/OptionsMenu(Clone)/Entries/Grid/";
 		const string NewGame = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\n"
 			+ "type UI Root/Camera/UsernameScreen(Clone)/Input Ann\ntap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 30\n"
-			+ "tap UI Root/Camera/MenuButton(Clone)/Menu\nframes 10\n";
+			+ "tap UI Root/Camera/RightMenu(Clone)/Grid/Menu\nframes 10\n";
 
 		public void Dispose()
 		{
@@ -90,7 +90,7 @@ namespace Evolution.Tests
 			Assert.DoesNotContain("Modal(Clone)", screens[2]);
 			Assert.Contains("Sound/Bar  scroll 0.59", screens[2]);
 
-			var again = Play("frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntap UI Root/Camera/MenuButton(Clone)/Menu\nframes 10\n"
+			var again = Play("frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Menu\nframes 10\n"
 				+ "tap " + Menu + "Settings\nframes 10\nscreens\ntap " + Options + "Restart\nframes 5\nscreens\n"
 				+ "tap UI Root/Camera/Modal(Clone)/Button2\nframes 120\nscreens\n");
 			Assert.Contains("Sound/Bar  scroll 0.59", again[1]);
