@@ -100,19 +100,24 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J14, J7, J13: the game menu's FAQ shows the questions of the data and closes back to the menu; the options'
-		/// developers show the credits; the top panel's energy opens the restore window (health full: its buttons are off).
+		/// J14, J7, J4, J13: the game menu's FAQ shows the questions of the data and closes back to the menu; the options'
+		/// developers show the credits; not signed in, the options have no cloud button and their old-save restore gets the
+		/// device's "not signed in" (no window); the top panel's energy opens the restore window (health full: its buttons are off).
 		/// </summary>
 		[Fact]
 		public void TheMenuShowsTheFaqAndTheCreditsAndTheEnergyItsRestoreWindow()
 		{
 			var screens = Play(NewGame + "tap " + Menu + "FAQ\nframes 10\nscreens\ntap UI Root/Camera/FAQ(Clone)/Close\nframes 10\n"
 				+ "tap " + Menu + "Settings\nframes 10\ntap " + Options + "Developers\nframes 10\nscreens\n"
+				+ "tap UI Root/Camera/Developers(Clone)/Close\nframes 10\ntap " + Options + "Drive\nframes 30\nscreens\n"
 				+ "tap UI Root/Camera/TopPanel(Clone)/Energy\nframes 10\nscreens\n");
 			Assert.Contains("FAQ(Clone)/Root/Panel/Text  \"How do I get gold?", screens[1]);
 			Assert.Contains("Developers(Clone)/Root/Panel/Text  \"Game design\\nThe Evolution team", screens[2]);
-			Assert.Contains("EnergyRestore(Clone)/Count  \"100/100\"", screens[3]);
-			Assert.Contains("EnergyRestore(Clone)/FullRestore  [button, disabled]", screens[3]);
+			Assert.Contains("GoogleDrive Query save: not signed in to Google", screens[2]);
+			Assert.Contains("UI Root/Camera/OptionsMenu(Clone)", screens[3]);
+			Assert.DoesNotContain("Entries/Grid/Cloud", screens[3]);
+			Assert.Contains("EnergyRestore(Clone)/Count  \"100/100\"", screens[4]);
+			Assert.Contains("EnergyRestore(Clone)/FullRestore  [button, disabled]", screens[4]);
 		}
 	}
 }
