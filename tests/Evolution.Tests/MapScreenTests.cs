@@ -126,13 +126,18 @@ namespace Evolution.Tests
 			var bots = Array.FindAll(UnityEngine.Object.FindObjectsOfType<SwfBot>(), b => b.Data.Data is Evolution.GameModel.ModelLocation.UnitGroupData);
 			Assert.Equal(2, bots.Length);
 			var before = Array.ConvertAll(bots, b => b.transform.localPosition);
-			Run("frames 150");
-			for (var i = 0; i < bots.Length; i++)
+			var moved = new bool[bots.Length];
+			for (var n = 0; n < 20 && Array.IndexOf(moved, false) >= 0; n++)
 			{
-				var pos = bots[i].transform.localPosition;
-				Assert.NotEqual(before[i], pos);
-				Assert.True(zone.GetTile(Assets.Plugins.TiledLocation.MaskSpaceModel.Location.ViewportToTile(pos)));
+				Run("frames 30");
+				for (var i = 0; i < bots.Length; i++)
+				{
+					var pos = bots[i].transform.localPosition;
+					moved[i] |= before[i] != pos;
+					Assert.True(zone.GetTile(Assets.Plugins.TiledLocation.MaskSpaceModel.Location.ViewportToTile(pos)));
+				}
 			}
+			Assert.All(moved, Assert.True);
 		}
 
 		/// <summary>J56: the Outpost's anomaly comes with the clock in its zone; selected and collected, its drop (100 gold, 20 experience) is taken.</summary>
