@@ -127,7 +127,7 @@ public class SquadController : MonoBehaviour
         {
             OnGUISummarySquadItemClicked(new GUISummarySquadItemClicked(ScrollTarget));
         }
-        else
+        else if (_items.Count > 0)
         {
             _items[0].Select();
         }
