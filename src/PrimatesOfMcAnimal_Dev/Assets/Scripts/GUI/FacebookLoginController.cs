@@ -31,7 +31,7 @@ public class FacebookLoginController : ModalControllerBase
 	{
 		var rewardState = ModelGame.I.Facebook.RewardState;
 		Utils.LogWarning("OnContinueClick", rewardState, ModelGame.I.Facebook.IsRewardTaken);
-		if (rewardState == FacebookAspect.RewardStateE.Unknown || rewardState == FacebookAspect.RewardStateE.LoginNoReward)
+		if (rewardState == FacebookAspect.RewardStateE.LoginAndGetReward || rewardState == FacebookAspect.RewardStateE.LoginNoReward)
 		{
 			ModelGame.I.Facebook.Login();
 			return;
@@ -74,7 +74,7 @@ public class FacebookLoginController : ModalControllerBase
 		var fb = ModelGame.I.Facebook;
 		var rewardState = fb.RewardState;
 		Utils.LogWarning("UpdateFacebookButtonView", rewardState, ModelGame.I.AuthServer.FacebookNetActor.State, fb.IsRewardTaken, fb.Logged.CurrentValue);
-		if (rewardState == FacebookAspect.RewardStateE.Unknown)
+		if (rewardState == FacebookAspect.RewardStateE.LoginAndGetReward)
 		{
 			var reward = ModelGame.I.Facebook.Reward;
 			var rewardString = ResourceCounterController.GetItemIcon(reward.Item1) + reward.Item2;
