@@ -1,0 +1,136 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Evolution.GameModel;
+using Evolution.Protocols.Game;
+using Evolution.StandIn;
+using Host;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>The profile, its rank list, the level-up boxes (J57) and the Facebook login box (J58), from the game's start under the host.</summary>
+	public class ProfileTests : IDisposable
+	{
+		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-profile-" + Guid.NewGuid().ToString("N"));
+		readonly StringWriter _out = new StringWriter();
+		readonly GameHost _host;
+		readonly GameServer _server;
+		readonly Assets.Plugins.Pathes _pathes = ModelGame.Pathes;
+
+		public ProfileTests()
+		{
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
+			_host = new GameHost { Out = _out };
+			_server = StartServer(_data);
+		}
+
+		public void Dispose()
+		{
+			ModelGame.Pathes = _pathes;
+			_server.Dispose();
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
+			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		/// <summary>The game-server stand-in on a free 127.0.0.1 port, the game's server setting pointing at it.</summary>
+		internal static GameServer StartServer(string data)
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+			listener.Stop();
+			var server = new GameServer(url, Path.Combine(data, "server")) { Log = x => { } };
+			server.Start();
+			ModelGame.Pathes = new Assets.Plugins.Pathes(url);
+			return server;
+		}
+
+		/// <summary>The main menu's new game, a name, and the location.</summary>
+		internal static void ToLocation(GameHost host)
+		{
+			// A new process on a device: the main-thread singleton of an earlier game in this process is gone.
+			UnityEngine.StandIn.Engine.Reset();
+			var statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
+			typeof(Assets.Plugins.Common.DoOnMainThread).GetField("_applicationIsQuitting", statics).SetValue(null, false);
+			typeof(Assets.Plugins.Common.DoOnMainThread).GetField("_instance", statics).SetValue(null, null);
+			host.Start();
+			foreach (var line in new[] { "frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
+				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60" })
+				host.Execute(line);
+		}
+
+		string Screens()
+		{
+			_out.GetStringBuilder().Clear();
+			_host.Execute("screens");
+			return _out.ToString();
+		}
+
+		/// <summary>
+		/// Experience (as a won fight brings it) raises the level: the new level's box, then the box of the item it opens; the
+		/// location's profile button then shows, opens the profile with the player's rank and stats, whose rank opens the
+		/// rank list; back returns to the profile and to the location.
+		/// </summary>
+		[Fact]
+		public void ALevelUpShowsItsBoxesAndTheProfileButtonOpensTheProfileAndItsRankList()
+		{
+			ToLocation(_host);
+			Assert.DoesNotContain("Buttons/Profile", Screens());
+
+			ModelGame.I.Player.AddDrop(ModelGame.I.ServerData.Items[5], 150, UnitExpChanged.ReasonE.ExpAddedFromFight);
+			_host.Execute("frames 30");
+			Assert.Contains("NewLevelScreenModal(Clone)/Level  \"2\"", Screens());
+			_host.Execute("tap UI Root/Camera/NewLevelScreenModal(Clone)/Ok");
+			_host.Execute("frames 30");
+			Assert.Contains("NewLevelItemModal(Clone)/Title  \"Assault rifle\"", Screens());
+			_host.Execute("tap UI Root/Camera/NewLevelItemModal(Clone)/Ok");
+			_host.Execute("frames 30");
+
+			_host.Execute("tap UI Root/Camera/LeftBottomPanel(Clone)/Buttons/Profile");
+			_host.Execute("frames 30");
+			var profile = Screens();
+			Assert.Contains("Summary/Rank/Title  \"Private\"", profile);
+			Assert.Contains("Stats/Health/Counter  \"100\"", profile);
+			Assert.Contains("Stats/Damage/Counter  \"10\"", profile);
+
+			_host.Execute("tap UI Root/Camera/Profile(Clone)/Scroll/Screens/Summary/Rank");
+			_host.Execute("frames 30");
+			var ranks = Screens();
+			Assert.Contains("Grid/RankItem(Clone)#2/Title  \"Corporal\"", ranks);
+			Assert.Contains("RankValour(Clone)/Label  \"50\"", ranks);
+
+			_host.Execute("tap UI Root/Camera/RankList(Clone)/Back");
+			_host.Execute("frames 30");
+			_host.Execute("tap UI Root/Camera/Profile(Clone)/Back");
+			_host.Execute("frames 30");
+			var back = Screens();
+			Assert.DoesNotContain("Profile(Clone)/", back);
+			Assert.Contains("LeftBottomPanel(Clone)/Buttons/Profile", back);
+		}
+
+		/// <summary>
+		/// Entering the embassy (as its tap on the location does) asks for the Facebook login first: the box offers the
+		/// login reward; a tap asks the device's sign-in, which is not signed in, so the box stays and the player closes it.
+		/// </summary>
+		[Fact]
+		public void TheEmbassyAsksForTheFacebookLoginAndTheBoxStaysWhenNotSignedIn()
+		{
+			ToLocation(_host);
+			var embassy = (ModelBuildingEmbassy)ModelGame.I.CurrentLocation.Builder.GetBuilding(BuildingType.Embassy, false);
+			Assert.False(embassy.TryEnterInBuilding());
+			_host.Execute("frames 30");
+			Assert.Contains("FacebookLogin(Clone)/Continue/Label  \"Embassy login: 10\"", Screens());
+
+			_host.Execute("tap UI Root/Camera/FacebookLogin(Clone)/Continue");
+			_host.Execute("frames 30");
+			Assert.Contains("FacebookLogin(Clone)/Continue/Label", Screens());
+			Assert.False(ModelGame.I.Facebook.Logged.CurrentValue);
+
+			_host.Execute("tap UI Root/Camera/FacebookLogin(Clone)/Close");
+			_host.Execute("frames 30");
+			Assert.DoesNotContain("FacebookLogin(Clone)/", Screens());
+		}
+	}
+}
