@@ -88,5 +88,38 @@ namespace Evolution.Tests
 			for (var i = 0; i < 600 && !Screens().Contains("No connection to the PvP server"); i++) _host.Execute("frames 1");
 			Assert.Contains("Modal(Clone)/TextRed  \"No connection to the PvP server\"", Screens());
 		}
+
+		/// <summary>
+		/// The rating PvP window (as the globe's rating button opens it): Bob, who beat Ann in a rating fight, holds the
+		/// first place with its bonus, Ann the next; the rules tab and the fight log with the lost fight.
+		/// </summary>
+		[Fact]
+		public void TheRatingPvpWindowShowsThePlacesTheRulesAndTheFightLog()
+		{
+			ProfileTests.ToLocation(_host);
+			var game = ModelGame.I;
+			for (var i = 0; i < 300 && game.Client.State != Evolution.Client.GameClient.StateE.Connected; i++) _host.Execute("frames 1");
+			Post("friends/", "Bob", "");
+			var bob = (string)Post("friends/", "Bob", ", \"action\": \"register\", \"country\": \"DE\"")["users"]["guid"]["uid"];
+			var squad = JsonNode.Parse(game.Client.Player.WriteToText());
+			squad["name"] = "Bob";
+			Post("pvp/&act=set_user_data", "Bob", ", \"uid\": \"" + bob + "\", \"user_data\": " + squad.ToJsonString());
+			var fight = (int)Post("pvp/&act=start_fight&pvp_rating=1&opponentId=" + game.AuthServer.UserId, "Bob", ", \"uid\": \"" + bob + "\"")["fight_id"];
+			Post("pvp/&act=fight_result&winner=1&pvp_rating=1&fight_id=" + fight, "Bob", ", \"uid\": \"" + bob + "\"");
+
+			WindowForceOutPVPRating.Show();
+			for (var i = 0; i < 300 && !Screens().Contains("Rating/List/Grid/entry0/Nickname"); i++) _host.Execute("frames 1");
+			var window = Screens();
+			Assert.Contains("Rating/List/Grid/entry0/Nickname  \"Nickname pvp: Bob 1\"", window);
+			Assert.Contains("Rating/List/Grid/entry0/Bonus/Label  \"100\"", window);
+			Assert.Contains("Rating/List/Grid/entry1/Nickname  \"Nickname pvp: Ann 1\"", window);
+			Assert.Contains("Rating/List/Grid/entry1/Place  \"2-10\"", window);
+			Assert.Contains("Info/Root/Panel/Text  \"Win a fight", window);
+			Assert.Contains("FightLog/List/Entries/entry0/Nickname  \"Nickname pvp: Bob 1\"", window);
+
+			_host.Execute("tap UI Root/Camera/WindowForceOutPVP(Clone)/Close");
+			_host.Execute("frames 30");
+			Assert.DoesNotContain("WindowForceOutPVP(Clone)/", Screens());
+		}
 	}
 }
