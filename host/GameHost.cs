@@ -26,6 +26,7 @@ namespace Host
 			Engine.RegisterScene("game_startup", BuildStartup);
 			Engine.RegisterScene("killemall", BuildKillemAll);
 			Engine.RegisterScene("farm", BuildFarm);
+			Engine.RegisterScene("player_info", BuildPlayerInfo);
 		}
 
 		/// <summary>
@@ -100,6 +101,22 @@ namespace Host
 			t.GetField("World3d").SetValue(c, Resources.Load("World/World3d"));
 			t.GetField("GlobePrefab").SetValue(c, Resources.Load("World/Globe"));
 			t.GetField("SwfRoot").SetValue(c, Child(world, "SwfRoot", true).transform);
+		}
+
+		/// <summary>
+		/// "player_info", the viewer of a player's squad (GameController's PlayerInfoViewer state): PlayerInfoViewerController,
+		/// which takes the viewer's data and shows the units; CameraOrbitController (its static I, set in Start) with the
+		/// Target it moves; CameraController (its static I, set in Start) with the SingleCamera that the info windows follow.
+		/// </summary>
+		static void BuildPlayerInfo()
+		{
+			Root("PlayerInfoViewer", "PlayerInfoViewerController");
+			var orbit = Root("CameraOrbit", "CameraOrbitController");
+			var c = orbit.GetComponent("CameraOrbitController");
+			if (c != null) c.GetType().GetField("Target").SetValue(c, Child(orbit, "Target", true).transform);
+			var camera = Root("Camera", "CameraController");
+			c = camera.GetComponent("CameraController");
+			if (c != null) c.GetType().GetField("SingleCamera").SetValue(c, camera.AddComponent<Camera>());
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)
