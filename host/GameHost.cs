@@ -27,6 +27,7 @@ namespace Host
 			Engine.RegisterScene("killemall", BuildKillemAll);
 			Engine.RegisterScene("farm", BuildFarm);
 			Engine.RegisterScene("player_info", BuildPlayerInfo);
+			Engine.RegisterScene("shaders", BuildShaders);
 		}
 
 		/// <summary>
@@ -117,6 +118,15 @@ namespace Host
 			var camera = Root("Camera", "CameraController");
 			c = camera.GetComponent("CameraController");
 			if (c != null) c.GetType().GetField("SingleCamera").SetValue(c, camera.AddComponent<Camera>());
+		}
+
+		/// <summary>
+		/// "shaders", which the main menu's start loads over the level while the wait screen shows: ShaderCache (it keeps
+		/// itself over the loads, warms the shaders up and hides the wait screen).
+		/// </summary>
+		static void BuildShaders()
+		{
+			Root("ShaderCache", "ShaderCache");
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)

@@ -88,7 +88,7 @@ namespace Evolution.Tests
 			_host.Execute("tap UI Root/Camera/NewLevelItemModal(Clone)/Ok");
 			_host.Execute("frames 30");
 
-			_host.Execute("tap UI Root/Camera/LeftBottomPanel(Clone)/Buttons/Profile");
+			_host.Execute("tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Profile");
 			_host.Execute("frames 30");
 			var profile = Screens();
 			Assert.Contains("Summary/Rank/Title  \"Private\"", profile);
@@ -107,7 +107,7 @@ namespace Evolution.Tests
 			_host.Execute("frames 30");
 			var back = Screens();
 			Assert.DoesNotContain("Profile(Clone)/", back);
-			Assert.Contains("LeftBottomPanel(Clone)/Buttons/Profile", back);
+			Assert.Contains("MapLeftBottomPanel(Clone)/Buttons/Profile", back);
 		}
 
 		/// <summary>

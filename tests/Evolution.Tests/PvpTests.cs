@@ -71,7 +71,7 @@ namespace Evolution.Tests
 			Assert.True(game.CurrentLocation.Builder.GetBuilding(BuildingType.Airport, false).SetCurrentLevel(1));
 			MapLeftBottomPanelController.I.Invalidate();
 
-			_host.Execute("tap UI Root/Camera/LeftBottomPanel(Clone)/Buttons/Raiting");
+			_host.Execute("tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Rating");
 			for (var i = 0; i < 300 && !Screens().Contains("World/List/Grid/entry0/Nickname  \"Nickname pvp: Bob 1\""); i++) _host.Execute("frames 1");
 			var window = Screens();
 			Assert.Contains("World/List/Grid/entry0/Nickname  \"Nickname pvp: Bob 1\"", window);
@@ -84,7 +84,7 @@ namespace Evolution.Tests
 			Assert.DoesNotContain("WindowPVP(Clone)/", Screens());
 
 			_server.Dispose();
-			_host.Execute("tap UI Root/Camera/LeftBottomPanel(Clone)/Buttons/Raiting");
+			_host.Execute("tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Rating");
 			for (var i = 0; i < 600 && !Screens().Contains("No connection to the PvP server"); i++) _host.Execute("frames 1");
 			Assert.Contains("Modal(Clone)/TextRed  \"No connection to the PvP server\"", Screens());
 		}
