@@ -56,6 +56,7 @@ namespace Evolution.Tests
 			typeof(Assets.Plugins.Common.DoOnMainThread).GetField("_applicationIsQuitting", statics).SetValue(null, false);
 			typeof(Assets.Plugins.Common.DoOnMainThread).GetField("_instance", statics).SetValue(null, null);
 			host.Start();
+			UICamera.ResetInputLock();
 			foreach (var line in new[] { "frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
 				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60" })
 				host.Execute(line);
