@@ -47,18 +47,16 @@ namespace Evolution.Tests
 			return server;
 		}
 
-		/// <summary>The main menu's new game, a name, and the location.</summary>
+		/// <summary>The main menu's new game, a name, and the location with its first dialog and tutorial hint done.</summary>
 		internal static void ToLocation(GameHost host)
 		{
-			// A new process on a device: the main-thread singleton of an earlier game in this process is gone.
-			UnityEngine.StandIn.Engine.Reset();
-			var statics = System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic;
-			typeof(Assets.Plugins.Common.DoOnMainThread).GetField("_applicationIsQuitting", statics).SetValue(null, false);
-			typeof(Assets.Plugins.Common.DoOnMainThread).GetField("_instance", statics).SetValue(null, null);
 			host.Start();
 			UICamera.ResetInputLock();
 			foreach (var line in new[] { "frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
-				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60" })
+				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60",
+				// The first dialog, and its tutorial hint passed by the quest button.
+				"tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30", "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot", "frames 30",
+				"tap UI Root/Camera/RightMenu(Clone)/Grid/Tasks", "frames 30", "tap UI Root/Camera/QuestList(Clone)/Back", "frames 30" })
 				host.Execute(line);
 		}
 
