@@ -1,0 +1,158 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Assets.Scripts.GUI;
+using Host;
+using ServerData;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>
+	/// The shop's screens (J40-J44) under the host: a new game from the main menu to the location, then typed taps.
+	/// Where the location has no button yet to a screen, the test calls what that button calls.
+	/// </summary>
+	public class ShopScreensTests : IDisposable
+	{
+		readonly string _data = GameDataTests.TempDir("shop-screens");
+		readonly StringWriter _out = new StringWriter();
+		readonly GameHost _host;
+
+		public ShopScreensTests()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+			listener.Stop();
+			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", url);
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
+			AsInANewProcess();
+			_host = new GameHost { Out = _out };
+			_host.Start();
+			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
+				"type UI Root/Camera/UsernameScreen(Clone)/Input Rex", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60");
+		}
+
+		/// <summary>
+		/// What an earlier game of this test process left behind, and a new process starts without: the input locks, and
+		/// DoOnMainThread's singleton, which holds itself quit once its object is destroyed.
+		/// </summary>
+		static void AsInANewProcess()
+		{
+			UnityEngine.StandIn.Engine.Reset();
+			UICamera.ResetInputLock();
+			UICamera.disableInput = false;
+			var type = typeof(Assets.Plugins.Common.DoOnMainThread);
+			type.GetField("_applicationIsQuitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
+			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", null);
+		}
+
+		/// <summary>Runs the lines, then returns what "screens" prints.</summary>
+		string Run(params string[] lines)
+		{
+			foreach (var line in lines) _host.Execute(line);
+			_out.GetStringBuilder().Clear();
+			_host.Execute("screens");
+			return _out.ToString();
+		}
+
+		static int Count(Item.TypeE type)
+		{
+			return ModelGame.I.Warehouse.GetCountableCountByType(type);
+		}
+
+		/// <summary>J41: the money bar opens the bank; a pack goes to the store, which answers unpaid: no crystals, the bank's message.</summary>
+		[Fact]
+		public void TheBankListsItsPacksAndAnUnpaidPurchaseGivesNothing()
+		{
+			var screen = Run("tap UI Root/Camera/TopPanel(Clone)/Money", "frames 30");
+			Assert.Contains("Bank(Clone)/Grid/bank_01/Normal/Amount  \"100\"", screen);
+			Assert.Contains("Bank(Clone)/Vip/Level  \"VIP 0\"", screen);
+
+			screen = Run("tap UI Root/Camera/Bank(Clone)/Grid/bank_01/Normal/Buy", "frames 10");
+			Assert.Contains("Modal(Clone)/Text  \"The purchase was not paid\"", screen);
+			Assert.Equal(0, Count(Item.TypeE.Diamond));
+		}
+
+		/// <summary>J40: the shop lists its goods by tab; a good that can't be paid sends to the bank; one paid for is given.</summary>
+		[Fact]
+		public void TheShopSellsAGoodOnlyForItsPrice()
+		{
+			ShopController.Show(false); // the game menu's shop button (MenuWindowController.GoToShop)
+			var screen = Run("frames 30");
+			Assert.Contains("Shop(Clone)/Filter1/Label  \"Supplies\"", screen);
+			Assert.Contains("Shop(Clone)/Panel/Grid/dgood_99999997/Title  \"Assault rifle\"", screen);
+
+			screen = Run("tap UI Root/Camera/Shop(Clone)/Panel/Grid/dgood_99999997/_button_gold", "frames 10");
+			Assert.Contains("UI Root/Camera/Bank(Clone)", screen);
+			Assert.Null(ModelGame.I.Warehouse.GetUniqueItem(ModelGame.I.ServerData.Items[11]));
+
+			ModelGame.I.Warehouse.AddResources(Item.TypeE.Gold, 600);
+			screen = Run("tap UI Root/Camera/Bank(Clone)/Close", "frames 30", "tap UI Root/Camera/Shop(Clone)/Panel/Grid/dgood_99999997/_button_gold", "frames 10");
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 1\"", screen);
+			Assert.Equal(100, Count(Item.TypeE.Gold));
+			Assert.Equal(1, ModelGame.I.Warehouse.GetUniqueItem(ModelGame.I.ServerData.Items[11]).Count);
+		}
+
+		/// <summary>J42: the offer list shows the data's offer with its timer; taken, it is paid and gives its loot once; closing hides it.</summary>
+		[Fact]
+		public void AnOfferIsTakenForItsPriceOnce()
+		{
+			GUIController.I.Push(GUIType.OfferList, false); // the right menu's offer button (LocationRigthMenuController.OnOffersClick)
+			var screen = Run("frames 30", "tap UI Root/Camera/OfferList(Clone)/Content/Panel/Grid/entry_00999998", "frames 30");
+			Assert.Contains("OfferWindow(Clone)/Time  \"Offer time left 1439:59:5", screen);
+			Assert.Contains("OfferWindow(Clone)/Loot/Grid/ordeal_00999998/Label  \"Assault rifle\"", screen);
+			Assert.Contains("OfferWindow(Clone)/NewPrice/Label  \"10\"", screen);
+
+			ModelGame.I.Warehouse.AddResources(Item.TypeE.Diamond, 10);
+			screen = Run("tap UI Root/Camera/OfferWindow(Clone)/BuyButton1", "frames 30");
+			Assert.DoesNotContain("UI Root/Camera/OfferWindow(Clone)", screen);
+			Assert.DoesNotContain("entry_00999998", screen);
+			Assert.Equal(0, Count(Item.TypeE.Diamond));
+			Assert.Equal(1, ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[11]));
+			Assert.Empty(ModelGame.I.Offers.GetActiveOffers());
+		}
+
+		/// <summary>J43: a flag is bought once for its price and worn; the save keeps it worn.</summary>
+		[Fact]
+		public void AFlagIsBoughtOnceAndWorn()
+		{
+			ModelGame.I.Warehouse.AddResources(Item.TypeE.Gold, 300);
+			GUIController.I.Push(GUIType.FlagShop, false); // no code opens it: a SwitchGUIButton's screen
+			var entry = "UI Root/Camera/FlagShop(Clone)/Panel/Grid/lgood_99900294/";
+			var screen = Run("frames 30", "tap " + entry + "_button_gold", "frames 10", "tap " + entry + "_button_puton", "frames 10");
+			Assert.Contains(entry + "_button_gold  sprite (none) (hidden)", screen);
+			Assert.Contains(entry + "_button_puton/Label  \"Flag put off\"", screen);
+			Assert.Contains(entry + "Using  \"Flag active\"", screen);
+			Assert.Equal(0, Count(Item.TypeE.Gold));
+			Assert.Equal(60, ModelGame.I.GetActiveFlagItem().Id);
+		}
+
+		/// <summary>J44: the inventory lists the bag by kind; wearing a revolver takes off the pistol; bullets show count and limit.</summary>
+		[Fact]
+		public void WearingAnItemTakesOffTheWornOneOfItsKind()
+		{
+			ModelGame.I.Warehouse.AddItem(ModelGame.I.ServerData.Items[26], 1);
+			ProfileController2.Show(); // the left panel's profile button (MapLeftBottomPanelController.OnProfileClick)
+			var pistols = "UI Root/Camera/Inventory(Clone)/Pages/Pistols/Grid/";
+			var screen = Run("frames 30");
+			Assert.Contains(pistols + "inv_00999999/Wear/WearButton/Label  \"Wearing\"", screen);
+			Assert.Contains("Pages/Armor/Grid/inv_00999999/Title  \"Field armour\"", screen);
+			Assert.Contains("Pages/PlayerTab/Bullets/InvBullet(Clone)/Capacity  \"200\"", screen);
+
+			screen = Run("tap " + pistols + "inv_00999999#2/_IconCollider", "frames 5", "tap " + pistols + "inv_00999999#2/Wear/WearButton", "frames 5");
+			Assert.Contains(pistols + "inv_00999999#2/Title  \"Revolver\"", screen);
+			Assert.Contains(pistols + "inv_00999999#2/Wear/WearButton/Label  \"Wearing\"", screen);
+			Assert.Contains(pistols + "inv_00999999/Frame/Title  \"Worn\" (hidden)", screen);
+			Assert.Equal(26, ModelGame.I.Player.Weapon.Id);
+		}
+	}
+}
