@@ -97,7 +97,7 @@ namespace Evolution.Tests
 
 			ModelGame.I.Warehouse.AddResources(Item.TypeE.Gold, 600);
 			screen = Run("tap UI Root/Camera/Bank(Clone)/Close", "frames 30", "tap UI Root/Camera/Shop(Clone)/Panel/Grid/dgood_99999997/_button_gold", "frames 10");
-			Assert.Contains("ItemPopup(Clone)/Count  \"+ 1\"", screen);
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 1\"\n", screen);
 			Assert.Equal(100, Count(Item.TypeE.Gold));
 			Assert.Equal(1, ModelGame.I.Warehouse.GetUniqueItem(ModelGame.I.ServerData.Items[11]).Count);
 		}
