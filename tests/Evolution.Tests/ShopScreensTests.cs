@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using Assets.Scripts.GUI;
 using Host;
 using ServerData;
 using Xunit;
@@ -12,7 +11,7 @@ namespace Evolution.Tests
 {
 	/// <summary>
 	/// The shop's screens (J40-J44) under the host: a new game from the main menu to the location, then typed taps.
-	/// Where the location has no button yet to a screen, the test calls what that button calls.
+	/// The flag shop has no button in the game: the test opens it as a SwitchGUIButton to it would.
 	/// </summary>
 	public class ShopScreensTests : IDisposable
 	{
@@ -86,8 +85,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheShopSellsAGoodOnlyForItsPrice()
 		{
-			ShopController.Show(false); // the game menu's shop button (MenuWindowController.GoToShop)
-			var screen = Run("frames 30");
+			var screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Shop", "frames 30");
 			Assert.Contains("Shop(Clone)/Filter1/Label  \"Supplies\"", screen);
 			Assert.Contains("Shop(Clone)/Panel/Grid/dgood_99999997/Title  \"Assault rifle\"", screen);
 
@@ -102,22 +100,23 @@ namespace Evolution.Tests
 			Assert.Equal(1, ModelGame.I.Warehouse.GetUniqueItem(ModelGame.I.ServerData.Items[11]).Count);
 		}
 
-		/// <summary>J42: the offer list shows the data's offer with its timer; taken, it is paid and gives its loot once; closing hides it.</summary>
+		/// <summary>J42: the offer button shows the data's offer with its timer; closed, it hides; taken, it is paid and gives its loot once.</summary>
 		[Fact]
 		public void AnOfferIsTakenForItsPriceOnce()
 		{
-			GUIController.I.Push(GUIType.OfferList, false); // the right menu's offer button (LocationRigthMenuController.OnOffersClick)
-			var screen = Run("frames 30", "tap UI Root/Camera/OfferList(Clone)/Content/Panel/Grid/entry_00999998", "frames 30");
-			Assert.Contains("OfferWindow(Clone)/Time  \"Offer time left 1439:59:5", screen);
+			var screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Offer", "frames 30");
+			Assert.Contains("OfferWindow(Clone)/Time  \"Offer time left 1439:59:", screen);
 			Assert.Contains("OfferWindow(Clone)/Loot/Grid/ordeal_00999998/Label  \"Assault rifle\"", screen);
 			Assert.Contains("OfferWindow(Clone)/NewPrice/Label  \"10\"", screen);
+			screen = Run("tap UI Root/Camera/OfferWindow(Clone)/Close", "frames 30");
+			Assert.DoesNotContain("UI Root/Camera/OfferWindow(Clone)", screen);
 
 			ModelGame.I.Warehouse.AddResources(Item.TypeE.Diamond, 10);
-			screen = Run("tap UI Root/Camera/OfferWindow(Clone)/BuyButton1", "frames 30");
+			screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Offer", "frames 30", "tap UI Root/Camera/OfferWindow(Clone)/BuyButton1", "frames 30");
 			Assert.DoesNotContain("UI Root/Camera/OfferWindow(Clone)", screen);
-			Assert.DoesNotContain("entry_00999998", screen);
 			Assert.Equal(0, Count(Item.TypeE.Diamond));
 			Assert.Equal(1, ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[11]));
+			Assert.Equal(5, ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[31]));
 			Assert.Empty(ModelGame.I.Offers.GetActiveOffers());
 		}
 
@@ -141,9 +140,8 @@ namespace Evolution.Tests
 		public void WearingAnItemTakesOffTheWornOneOfItsKind()
 		{
 			ModelGame.I.Warehouse.AddItem(ModelGame.I.ServerData.Items[26], 1);
-			ProfileController2.Show(); // the left panel's profile button (MapLeftBottomPanelController.OnProfileClick)
 			var pistols = "UI Root/Camera/Inventory(Clone)/Pages/Pistols/Grid/";
-			var screen = Run("frames 30");
+			var screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Profile", "frames 30");
 			Assert.Contains(pistols + "inv_00999999/Wear/WearButton/Label  \"Wearing\"", screen);
 			Assert.Contains("Pages/Armor/Grid/inv_00999999/Title  \"Field armour\"", screen);
 			Assert.Contains("Pages/PlayerTab/Bullets/InvBullet(Clone)/Capacity  \"200\"", screen);
