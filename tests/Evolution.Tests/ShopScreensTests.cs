@@ -11,7 +11,6 @@ namespace Evolution.Tests
 {
 	/// <summary>
 	/// The shop's screens (J40-J44) under the host: a new game from the main menu to the location, then typed taps.
-	/// The flag shop has no button in the game: the test opens it as a SwitchGUIButton to it would.
 	/// </summary>
 	public class ShopScreensTests : IDisposable
 	{
@@ -120,14 +119,14 @@ namespace Evolution.Tests
 			Assert.Empty(ModelGame.I.Offers.GetActiveOffers());
 		}
 
-		/// <summary>J43: a flag is bought once for its price and worn; the save keeps it worn.</summary>
+		/// <summary>J43: the profile's flag button opens the flag shop; a flag is bought once for its price and worn.</summary>
 		[Fact]
 		public void AFlagIsBoughtOnceAndWorn()
 		{
 			ModelGame.I.Warehouse.AddResources(Item.TypeE.Gold, 300);
-			GUIController.I.Push(GUIType.FlagShop, false); // no code opens it: a SwitchGUIButton's screen
 			var entry = "UI Root/Camera/FlagShop(Clone)/Panel/Grid/lgood_99900294/";
-			var screen = Run("frames 30", "tap " + entry + "_button_gold", "frames 10", "tap " + entry + "_button_puton", "frames 10");
+			var screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Profile", "frames 30", "tap UI Root/Camera/Profile(Clone)/Flags", "frames 30",
+				"tap " + entry + "_button_gold", "frames 10", "tap " + entry + "_button_puton", "frames 10");
 			Assert.Contains(entry + "_button_gold  sprite (none) (hidden)", screen);
 			Assert.Contains(entry + "_button_puton/Label  \"Flag put off\"", screen);
 			Assert.Contains(entry + "Using  \"Flag active\"", screen);
