@@ -17,6 +17,7 @@ namespace Evolution.Tests
 		readonly string _data = GameDataTests.TempDir("shop-screens");
 		readonly StringWriter _out = new StringWriter();
 		readonly GameHost _host;
+		const string ProfileButton = "UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Profile";
 
 		public ShopScreensTests()
 		{
@@ -125,7 +126,8 @@ namespace Evolution.Tests
 		{
 			ModelGame.I.Warehouse.AddResources(Item.TypeE.Gold, 300);
 			var entry = "UI Root/Camera/FlagShop(Clone)/Panel/Grid/lgood_99900294/";
-			var screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Profile", "frames 30", "tap UI Root/Camera/Profile(Clone)/Flags", "frames 30",
+			ModelGame.I.SetProfileNews(); // the profile button shows once a level-up or a crafted item brings news (GameController, ModelBuilding.Workshop)
+			var screen = Run("tap " + ProfileButton, "frames 30", "tap UI Root/Camera/Profile(Clone)/Flags", "frames 30",
 				"tap " + entry + "_button_gold", "frames 10", "tap " + entry + "_button_puton", "frames 10");
 			Assert.Contains(entry + "_button_gold  sprite (none) (hidden)", screen);
 			Assert.Contains(entry + "_button_puton/Label  \"Flag put off\"", screen);
@@ -140,7 +142,8 @@ namespace Evolution.Tests
 		{
 			ModelGame.I.Warehouse.AddItem(ModelGame.I.ServerData.Items[26], 1);
 			var pistols = "UI Root/Camera/Inventory(Clone)/Pages/Pistols/Grid/";
-			var screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Profile", "frames 30");
+			ModelGame.I.SetProfileNews(ModelGame.I.Warehouse.GetUniqueItem(ModelGame.I.ServerData.Items[26])); // as a level-up or a crafted item does
+			var screen = Run("tap " + ProfileButton, "frames 30");
 			Assert.Contains(pistols + "inv_00999999/Wear/WearButton/Label  \"Wearing\"", screen);
 			Assert.Contains("Pages/Armor/Grid/inv_00999999/Title  \"Field armour\"", screen);
 			Assert.Contains("Pages/PlayerTab/Bullets/InvBullet(Clone)/Capacity  \"200\"", screen);
