@@ -10,7 +10,8 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The shop's screens (J40-J44) under the host: a new game from the main menu to the location, then typed taps.
+	/// The shop's screens (J40-J44) under the host: a new game from the main menu to the location and through its first
+	/// dialog, then typed taps.
 	/// </summary>
 	public class ShopScreensTests : IDisposable
 	{
@@ -31,7 +32,10 @@ namespace Evolution.Tests
 			_host = new GameHost { Out = _out };
 			_host.Start();
 			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
-				"type UI Root/Camera/UsernameScreen(Clone)/Input Rex", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60");
+				"type UI Root/Camera/UsernameScreen(Clone)/Input Rex", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60",
+				// the first dialog's lines, then its tutorial hint passed at the quest button
+				"tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30", "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot", "frames 30",
+				"tap UI Root/Camera/RightMenu(Clone)/Grid/Tasks", "frames 30", "tap UI Root/Camera/QuestList(Clone)/Back", "frames 30");
 		}
 
 		/// <summary>
@@ -142,7 +146,7 @@ namespace Evolution.Tests
 		{
 			ModelGame.I.Warehouse.AddItem(ModelGame.I.ServerData.Items[26], 1);
 			var pistols = "UI Root/Camera/Inventory(Clone)/Pages/Pistols/Grid/";
-			ModelGame.I.SetProfileNews(ModelGame.I.Warehouse.GetUniqueItem(ModelGame.I.ServerData.Items[26])); // as a level-up or a crafted item does
+			ModelGame.I.SetProfileNews(); // as a level-up or a crafted item does
 			var screen = Run("tap " + ProfileButton, "frames 30");
 			Assert.Contains(pistols + "inv_00999999/Wear/WearButton/Label  \"Wearing\"", screen);
 			Assert.Contains("Pages/Armor/Grid/inv_00999999/Title  \"Field armour\"", screen);
