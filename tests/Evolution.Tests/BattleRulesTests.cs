@@ -5,7 +5,6 @@ using Evolution.GameModel;
 using Evolution.Protocols;
 using Evolution.Protocols.Battle;
 using Evolution.Protocols.BattleOut;
-using HutongGames.PlayMaker;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -134,31 +133,19 @@ namespace Evolution.Tests
 			Assert.Equal(70, (int)_game.Health.CurrentValue); // the squad leaves the battle with the health it kept
 		}
 
-		/// <summary>The unit's own FSM runs one action in a state entered by an event; FINISHED moves it on to "Done".</summary>
-		void RunInUnitFsm(UnitBattleData unit, FsmStateAction action)
+		/// <summary>Frames pass until the battle sends a command of the kind.</summary>
+		T StepUntil<T>(Predicate<T> match = null) where T : Command
 		{
-			var fsm = unit.Fsm.Fsm;
-			fsm.States = new[]
+			Predicate<Command> found = x => x is T && (match == null || match((T)x));
+			for (int i = 0; i < 300 && !_sent.Exists(found); i++)
 			{
-				new FsmState(fsm) { Name = "Idle" },
-				new FsmState(fsm)
-				{
-					Name = "Act",
-					Actions = new[] { action },
-					Transitions = new[] { new FsmTransition { FsmEvent = FsmEvent.Finished, ToState = "Done" } },
-				},
-				new FsmState(fsm) { Name = "Done" },
-			};
-			fsm.GlobalTransitions = new[] { new FsmTransition { FsmEvent = new FsmEvent("Act"), ToState = "Act" } };
-			fsm.StartState = "Idle";
-			fsm.Start();
-			_sent.Clear();
-			fsm.Event("Act");
-			Assert.Equal("Done", fsm.ActiveStateName);
+				Engine.Step();
+			}
+			return (T)_sent.Find(found);
 		}
 
 		[Fact]
-		public void ReloadActionAddsItsRoundsUpToAFullClipAndTellsTheHud()
+		public void FullReloadFillsTheClipAfterItsTimeAndTellsTheHud()
 		{
 			Begin();
 			var weapon = _player.Model.CurrentInBattleWeaponParams;
@@ -167,36 +154,37 @@ namespace Evolution.Tests
 				Shot(_player, _bot, new ShotDamageCalculation.ShotParams(weapon) { AlwaysDodge = true });
 			}
 			Assert.Equal(7, weapon.AmmoCount);
-			var id = _player.Fsm.FsmVariables.GetFsmInt("Id");
 
-			RunInUnitFsm(_player, new ModelActionReload { _id = id, _reloadAmount = new FsmInt { Value = 3 } });
-			Assert.Equal(10, weapon.AmmoCount);
-			Assert.Equal(10, ((SetAmmo)_sent.Find(x => x is SetAmmo)).Ammo);
-			Assert.Contains(_sent, x => x is Assets.Plugins.Evolution.Protocols.Battle.StopReloadAmmo);
-
-			RunInUnitFsm(_player, new ModelActionReload { _id = id, _reloadAmount = new FsmInt { Value = 30 } });
+			_sent.Clear();
+			CommandsStreams.Main.OnNext(new FullReloadClicked(false));
+			var reload = StepUntil<ReloadAmmo>(x => x.UnitId == _player.Id);
+			Assert.Equal(1500, reload.Timeout); // the unit FSM's reload time
+			Assert.True(_player.IsInReload);
+			Assert.Equal(12, StepUntil<SetAmmo>(x => x.UnitId == _player.Id).Ammo);
 			Assert.Equal(12, weapon.AmmoCount);
-			Assert.Equal(12, ((SetAmmo)_sent.Find(x => x is SetAmmo)).Ammo);
+			Assert.False(_player.IsInReload);
+			Assert.Contains(_sent, x => x is Assets.Plugins.Evolution.Protocols.Battle.StopReloadAmmo);
 		}
 
 		[Fact]
 		public void PsyShotTakesTheUnitsWholeDamageAndItsKillCountsAsAPsyShot()
 		{
 			Begin();
-			var psy = new ModelActionPsyShot { _id = _player.Fsm.FsmVariables.GetFsmInt("Id"), _waitTimeAfterShot = new FsmFloat(), _doFullReload = new FsmBool { Value = true } };
 			Assert.Equal(_bot.Id, _player._currentTargetId);
 			Assert.True(_player.PsyShotDamage > 0);
+			var health = _bot.CurrentHealth;
 
-			RunInUnitFsm(_player, psy);
-			Assert.False(psy._doFullReload.Value);
-			Assert.Contains(_sent, x => x is ExecutePsyShot);
+			_sent.Clear();
+			CommandsStreams.Main.OnNext(new GUIPsyShotClicked());
+			StepUntil<ExecutePsyShot>();
 			Engine.Steps(2);
-			Assert.Equal(60 - _player.PsyShotDamage, _bot.CurrentHealth);
+			Assert.Equal(health - _player.PsyShotDamage, _bot.CurrentHealth);
 			Assert.Equal(1, _battle.PsyShotUsedCount);
 
 			_bot.Model.SetHealth(1);
-			RunInUnitFsm(_player, psy);
-			Engine.Steps(2);
+			_sent.Clear();
+			CommandsStreams.Main.OnNext(new GUIPsyShotClicked());
+			StepUntil<UnitDie>();
 			Assert.True(_bot.IsDead);
 			Assert.Equal(UnitDeathReasonE.PsyShot, _bot.DeathReason);
 			Assert.Equal(UnitDeathReasonE.PsyShot, ((UnitDie)_sent.Find(x => x is UnitDie)).DeathReason);
