@@ -26,6 +26,8 @@ namespace Host
 			Engine.RegisterScene("game_startup", BuildStartup);
 			Engine.RegisterScene("killemall", BuildKillemAll);
 			Engine.RegisterScene("farm", BuildFarm);
+			Engine.RegisterScene("battle2", BuildBattle);
+			Engine.RegisterScene("arena_001", BuildArena);
 		}
 
 		/// <summary>
@@ -100,6 +102,43 @@ namespace Host
 			t.GetField("World3d").SetValue(c, Resources.Load("World/World3d"));
 			t.GetField("GlobePrefab").SetValue(c, Resources.Load("World/Globe"));
 			t.GetField("SwfRoot").SetValue(c, Child(world, "SwfRoot", true).transform);
+		}
+
+		/// <summary>
+		/// "battle2", loaded additively over the arena (GameController.LoadArena): the battle view's BattleController
+		/// (its static I, set in Awake; its sides it adds itself) and BattleSniperController, and the battle camera
+		/// (CameraController, static I set in Start, with its camera FSM from Resources/Battle/BattleCamera).
+		/// </summary>
+		static void BuildBattle()
+		{
+			Root("Battle", "BattleController", "BattleSniperController");
+			var camera = Object.Instantiate(Resources.Load("Battle/BattleCamera")) as GameObject;
+			if (camera != null) camera.name = "BattleCamera";
+		}
+
+		/// <summary>
+		/// "arena_001", the arena GameController.ChangeState loads for a battle (a location's arena names come from its
+		/// data, "arena_001" when it names none): ArenaPivots2, which BattleController finds, with the camera points and
+		/// the player's and enemies' slots.
+		/// </summary>
+		static void BuildArena()
+		{
+			var arena = Root("Arena", "ArenaPivots2");
+			var c = arena.GetComponent("ArenaPivots2");
+			if (c == null) return;
+			var t = c.GetType();
+			t.GetField("Camera").SetValue(c, Child(arena, "Camera", true).transform);
+			t.GetField("CameraUp").SetValue(c, Child(arena, "CameraUp", true).transform);
+			foreach (var side in new[] { "PlayerSlots", "EnemySlotsFar", "EnemySlotsMiddle", "EnemySlotsNear" })
+			{
+				var slots = new Transform[3];
+				for (var i = 0; i < 3; i++)
+				{
+					slots[i] = Child(arena, side + i, true).transform;
+					slots[i].position = new Vector3(i * 2f - 2f, 0f, side == "PlayerSlots" ? 0f : side == "EnemySlotsNear" ? 5f : side == "EnemySlotsMiddle" ? 10f : 15f);
+				}
+				t.GetField(side).SetValue(c, slots);
+			}
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)

@@ -1,0 +1,63 @@
+using System;
+using System.IO;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>A battle under the host: a new game at the location, a battle with one of its bot groups (as a tap on it starts one).</summary>
+	public class BattleModelTests : IDisposable
+	{
+		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-battle-" + Guid.NewGuid().ToString("N"));
+		readonly StringWriter _out = new StringWriter();
+		readonly GameHost _host;
+
+		public BattleModelTests()
+		{
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
+			_host = new GameHost { Out = _out };
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
+			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		string Screens()
+		{
+			_out.GetStringBuilder().Clear();
+			_host.Execute("screens");
+			return _out.ToString();
+		}
+
+		/// <summary>A new game at the location; a battle with its first bot group, until the battle runs.</summary>
+		void StartBattle()
+		{
+			_host.Start();
+			_host.Execute("frames 60");
+			_host.Execute("tap UI Root/Camera/MainMenu(Clone)/StartGame");
+			_host.Execute("frames 30");
+			_host.Execute("type UI Root/Camera/UsernameScreen(Clone)/Input Ann");
+			_host.Execute("tap UI Root/Camera/UsernameScreen(Clone)/Continue");
+			_host.Execute("frames 60");
+			var location = ModelGame.I.CurrentLocation;
+			Assert.True(ModelGame.I.StartBattle(location, location.UnitGroups[0]));
+			_host.Execute("frames 120");
+		}
+
+		[Fact]
+		public void ABattleRuns()
+		{
+			StartBattle();
+			var s = Screens();
+			File.WriteAllText("/tmp/i14-battle.txt", s + "\n-----\n");
+			_host.Execute("frames 600");
+			File.AppendAllText("/tmp/i14-battle.txt", Screens());
+			var b = ModelGame.I.BattleData;
+			File.AppendAllText("/tmp/i14-battle.txt", "state " + (b == null ? "none" : b._battleStateMachineData._currentState + "") + (b == null || b.PlayerUnit == null ? "" : " player " + b.PlayerUnit.CurrentHealth + " " + b.PlayerUnit.Fsm.ActiveStateName + " bots " + string.Join(",", b.OpponentUnits.ConvertAll(x => x.CurrentHealth + ":" + (x.Fsm == null ? "-" : x.Fsm.ActiveStateName)))) + " gui " + GUIController.I.CurrentGUI);
+			Assert.Equal("arena_001", Application.loadedLevelName);
+		}
+	}
+}
