@@ -112,6 +112,9 @@ namespace Host
 		static void BuildBattle()
 		{
 			Root("Battle", "BattleController", "BattleSniperController");
+			Root("UnitViewCache", "UnitViewCache");
+			var pool = Add(new GameObject("DamagePrefab"), "SpawnPool");
+			if (pool != null) pool.GetType().GetField("poolName").SetValue(pool, "DamagePrefab");
 			var camera = Object.Instantiate(Resources.Load("Battle/BattleCamera")) as GameObject;
 			if (camera != null) camera.name = "BattleCamera";
 		}

@@ -56,7 +56,9 @@ namespace Evolution.Tests
 			_host.Execute("frames 600");
 			File.AppendAllText("/tmp/i14-battle.txt", Screens());
 			var b = ModelGame.I.BattleData;
-			File.AppendAllText("/tmp/i14-battle.txt", "state " + (b == null ? "none" : b._battleStateMachineData._currentState + "") + (b == null || b.PlayerUnit == null ? "" : " player " + b.PlayerUnit.CurrentHealth + " " + b.PlayerUnit.Fsm.ActiveStateName + " bots " + string.Join(",", b.OpponentUnits.ConvertAll(x => x.CurrentHealth + ":" + (x.Fsm == null ? "-" : x.Fsm.ActiveStateName)))) + " gui " + GUIController.I.CurrentGUI);
+			File.AppendAllText("/tmp/i14-battle.txt", "\nstate " + (b == null ? "none" : b._battleStateMachineData._currentState.ToString()) + " gui " + GUIController.I.CurrentGUI);
+			if (b != null && b.PlayerUnit != null) File.AppendAllText("/tmp/i14-battle.txt", " player " + b.PlayerUnit.CurrentHealth + " " + (b.PlayerUnit.Fsm == null ? "-" : b.PlayerUnit.Fsm.ActiveStateName));
+			if (b != null) foreach (var x in b.OpponentUnits) File.AppendAllText("/tmp/i14-battle.txt", " bot " + x.CurrentHealth + " " + (x.Fsm == null ? "-" : x.Fsm.ActiveStateName));
 			Assert.Equal("arena_001", Application.loadedLevelName);
 		}
 	}
