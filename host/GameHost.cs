@@ -61,7 +61,9 @@ namespace Host
 		static void BuildStartup()
 		{
 			Root("Sound", "SoundController", "MusicController", "VoiceController");
-			Root("Tutorials", "TutorialsController");
+			var tutorials = Root("Tutorials", "TutorialsController").GetComponent("TutorialsController");
+			// The tutorials' window (its frame sprites), shown over a battle's end.
+			if (tutorials != null) tutorials.GetType().GetField("TutorialWindowPrefab").SetValue(tutorials, Resources.Load("GUI/Tutorial/TutorialWindow"));
 			var uiRoot = Root("UI Root", "UIRoot");
 			var camera = new GameObject("Camera");
 			camera.transform.parent = uiRoot.transform;
@@ -77,7 +79,17 @@ namespace Host
 			if (c == null) return;
 			var t = c.GetType();
 			t.GetField("_uiRoot").SetValue(c, uiRoot.GetComponent<UIRoot>());
-			t.GetField("SceneLoaderRoot").SetValue(c, Child(camera, "SceneLoader", false));
+			var loader = Child(camera, "SceneLoader", false);
+			t.GetField("SceneLoaderRoot").SetValue(c, loader);
+			// The battle's loading screen: its texture pack (the art, a blank texture on its material, and the hint).
+			var pack = Add(loader, "SceneLoaderTexturePack");
+			if (pack != null)
+			{
+				var art = Child(loader, "Art", true).AddComponent<UITexture>();
+				art.material = new Material((Shader)null);
+				pack.GetType().GetField("Art").SetValue(pack, art);
+				pack.GetType().GetField("HintLabel").SetValue(pack, Child(loader, "Hint", true).AddComponent<UILabel>());
+			}
 			t.GetField("StartupRoot").SetValue(c, Child(camera, "Startup", true).transform);
 			var wait = Child(camera, "WaitScreen", false);
 			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));

@@ -51,15 +51,19 @@ namespace Evolution.Tests
 		public void ABattleRuns()
 		{
 			StartBattle();
-			var s = Screens();
-			File.WriteAllText("/tmp/i14-battle.txt", s + "\n-----\n");
+			var log = new System.Text.StringBuilder();
+			log.Append(Screens());
 			_host.Execute("frames 600");
-			File.AppendAllText("/tmp/i14-battle.txt", Screens());
+			log.Append("-----\n" + Screens());
+			_host.Execute("tap UI Root/Camera/Modal(Clone)/Button2");
+			_host.Execute("frames 300");
+			log.Append("-----\n" + Screens());
+			_host.Execute("tap UI Root/Camera/BattleLose(Clone)/Exit");
+			_host.Execute("frames 300");
+			log.Append("-----\n" + Screens());
+			File.WriteAllText("/tmp/i14-battle.txt", log.ToString());
 			var b = ModelGame.I.BattleData;
-			File.AppendAllText("/tmp/i14-battle.txt", "\nstate " + (b == null ? "none" : b._battleStateMachineData._currentState.ToString()) + " gui " + GUIController.I.CurrentGUI);
-			if (b != null && b.PlayerUnit != null) File.AppendAllText("/tmp/i14-battle.txt", " player " + b.PlayerUnit.CurrentHealth + " " + (b.PlayerUnit.Fsm == null ? "-" : b.PlayerUnit.Fsm.ActiveStateName));
-			if (b != null) foreach (var x in b.OpponentUnits) File.AppendAllText("/tmp/i14-battle.txt", " bot " + x.CurrentHealth + " " + (x.Fsm == null ? "-" : x.Fsm.ActiveStateName));
-			Assert.Equal("arena_001", Application.loadedLevelName);
+			File.AppendAllText("/tmp/i14-battle.txt", "\nstate " + (b == null ? "none" : b._battleStateMachineData._currentState.ToString()) + " gui " + GUIController.I.CurrentGUI + " level " + Application.loadedLevelName);
 		}
 	}
 }

@@ -8,7 +8,8 @@ using Yarx;
 /// <summary>
 /// Вид боя на сцене боя: стороны (PlayerController слева и справа) с видами юнитов, точки арены,
 /// эффекты, последний подстреленный бот и итоги боя для экранов победы и поражения.
-/// Юниты появляются на арене по сообщению модели AddNewUnitToBattle.
+/// Юниты появляются на арене по сообщению модели AddNewUnitToBattle; с началом боя (StartBattle) уходит экран загрузки,
+/// гибель игрока открывает окно воскрешения, конец боя - экран победы или поражения.
 /// </summary>
 public class BattleController : MonoBehaviour
 {
@@ -100,10 +101,11 @@ public class BattleController : MonoBehaviour
 	{
 		_subscriptions = new CompositeDisposable();
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<AddNewUnitToBattle>(OnAddNewUnitToBattle));
-		_subscriptions.Add(CommandsStreams.Main.Subscribe<FinishBattle>(x => BattleStats = x));
+		_subscriptions.Add(CommandsStreams.Main.Subscribe<StartBattle>(x => GUIController.I.SceneLoaderHide()));
+		_subscriptions.Add(CommandsStreams.Main.Subscribe<FinishBattle>(OnFinishBattle));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<BossIncome>(x => IsBossIncome = true));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<BossIntroFinished>(x => IsBossIncome = false));
-		_subscriptions.Add(CommandsStreams.Main.Subscribe<ShowRessurectionWindow>(x => IsRessurectionMode = true));
+		_subscriptions.Add(CommandsStreams.Main.Subscribe<ShowRessurectionWindow>(OnShowRessurectionWindow));
 	}
 
 	private void OnDisable()
@@ -117,6 +119,49 @@ public class BattleController : MonoBehaviour
 		{
 			I = null;
 		}
+	}
+
+	/// <summary>
+	/// Бой окончен: экран победы (в инстансе - победы в инстансе, в PvP - PvP) или поражения поверх боя
+	/// </summary>
+	private void OnFinishBattle(FinishBattle msg)
+	{
+		BattleStats = msg;
+		GUIType gui;
+		if (msg.IsPVPBattle)
+		{
+			gui = msg.IsWin ? GUIType.BattleWinPVP : GUIType.BattleLosePVP;
+		}
+		else if (msg.IsWin)
+		{
+			gui = msg.AdvInstance != null ? GUIType.BattleWinInst : GUIType.BattleWin;
+		}
+		else
+		{
+			gui = GUIType.BattleLose;
+		}
+		GUIController.I.Switch(gui, false);
+	}
+
+	/// <summary>
+	/// Игрок погиб: окно воскрешения за цену (или бесплатно); ответ уходит модели
+	/// </summary>
+	private void OnShowRessurectionWindow(ShowRessurectionWindow msg)
+	{
+		IsRessurectionMode = true;
+		GUIController.I.ShowMessageBoxText(
+			ModelGame.I.ServerData.GetPhrase("RessurectionWindowText").F(msg.Price),
+			ModelGame.I.ServerData.GetPhrase("RessurectionWindowOk"),
+			ModelGame.I.ServerData.GetPhrase("RessurectionWindowCancel"),
+			() => Answer(GUIShowRessurectionWindowResult.ResultE.Ressurect),
+			() => Answer(GUIShowRessurectionWindowResult.ResultE.Cancel),
+			true, false);
+	}
+
+	private void Answer(GUIShowRessurectionWindowResult.ResultE result)
+	{
+		IsRessurectionMode = false;
+		CommandsStreams.Main.OnNext(new GUIShowRessurectionWindowResult(result));
 	}
 
 	internal PlayerController GetOpponent(PlayerController player)
