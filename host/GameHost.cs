@@ -99,6 +99,8 @@ namespace Host
 			if (game == null) return;
 			foreach (var name in new[] { "ItemsAtlas", "BuildingAtlas", "BotsAtlas" })
 				game.GetType().GetField(name).SetValue(game, Add(Child(gui, name, true), "UIAtlas"));
+			// The splash that a screen's button plays as it comes in (the battle's win screen).
+			game.GetType().GetField("ButtonSplashPrefab").SetValue(game, Resources.Load("GUI/Common/ButtonSplash", Engine.FindType("ButtonSplashAnimator")));
 		}
 
 		/// <summary>

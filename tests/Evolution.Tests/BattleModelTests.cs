@@ -53,17 +53,21 @@ namespace Evolution.Tests
 			StartBattle();
 			var log = new System.Text.StringBuilder();
 			log.Append(Screens());
-			_host.Execute("frames 600");
+			_host.Execute("frames 60");
 			log.Append("-----\n" + Screens());
-			_host.Execute("tap UI Root/Camera/Modal(Clone)/Button2");
+			_host.Execute("tap UI Root/Camera/BattleHUD(Clone)/Abilities/Panel/Buttons/Grid/AbilityButton(Clone)");
+			_host.Execute("frames 540");
+			log.Append("-----\n" + Screens());
+			_host.Execute("tap UI Root/Camera/Modal(Clone)/Button1");
 			_host.Execute("frames 300");
 			log.Append("-----\n" + Screens());
-			_host.Execute("tap UI Root/Camera/BattleLose(Clone)/Exit");
+			_host.Execute("tap UI Root/Camera/BattleWin(Clone)/Data/Continue");
 			_host.Execute("frames 300");
 			log.Append("-----\n" + Screens());
 			File.WriteAllText("/tmp/i14-battle.txt", log.ToString());
 			var b = ModelGame.I.BattleData;
 			File.AppendAllText("/tmp/i14-battle.txt", "\nstate " + (b == null ? "none" : b._battleStateMachineData._currentState.ToString()) + " gui " + GUIController.I.CurrentGUI + " level " + Application.loadedLevelName);
+			if (b != null) File.AppendAllText("/tmp/i14-battle.txt", " player " + b.PlayerUnit.CurrentHealth + " " + b.PlayerUnit.Fsm.ActiveStateName + " queue " + b.OpponentQueue.Count + " bots " + string.Join(",", b.OpponentUnits.ConvertAll(x => x.CurrentHealth + ":" + x.IsDead + ":" + (x.Fsm == null ? "-" : x.Fsm.ActiveStateName))));
 		}
 	}
 }

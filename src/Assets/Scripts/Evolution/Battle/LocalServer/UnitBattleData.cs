@@ -383,6 +383,11 @@ namespace Evolution.Battle.LocalServer
 			{
 				_battleData.UnitDie(this);
 			}
+			// FSM убитого уходит в смерть: место занимает следующий из очереди (следующая волна)
+			if (Model.Role != ModelUnit.RoleE.Player && Fsm != null)
+			{
+				Fsm.Fsm.Event("Die");
+			}
 		}
 
 		internal void Suicide()
