@@ -1,12 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Evolution.Battle.LocalServer;
+using Evolution.GameModel;
 using Host;
 using UnityEngine;
 using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>A battle under the host: a new game at the location, a battle with one of its bot groups (as a tap on it starts one).</summary>
+	/// <summary>
+	/// A battle under the host (J26-J29): a new game at the location, a battle with a bot group there (as tapping it does,
+	/// through ModelGame.StartBattle), fought by the shipped unit FSM with its views, HUD and end screens.
+	/// </summary>
 	public class BattleModelTests : IDisposable
 	{
 		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-battle-" + Guid.NewGuid().ToString("N"));
@@ -25,49 +31,80 @@ namespace Evolution.Tests
 			try { Directory.Delete(_data, true); } catch (IOException) { }
 		}
 
-		string Screens()
+		string Run(params string[] lines)
 		{
 			_out.GetStringBuilder().Clear();
-			_host.Execute("screens");
+			foreach (var line in lines) _host.Execute(line);
 			return _out.ToString();
 		}
 
-		/// <summary>A new game at the location; a battle with its first bot group, until the battle runs.</summary>
-		void StartBattle()
+		/// <summary>Frames pass until the battle that start begins is fought.</summary>
+		void Fight(Func<ModelLocation, bool> start)
 		{
-			_host.Start();
-			_host.Execute("frames 60");
-			_host.Execute("tap UI Root/Camera/MainMenu(Clone)/StartGame");
-			_host.Execute("frames 30");
-			_host.Execute("type UI Root/Camera/UsernameScreen(Clone)/Input Ann");
-			_host.Execute("tap UI Root/Camera/UsernameScreen(Clone)/Continue");
-			_host.Execute("frames 60");
-			var location = ModelGame.I.CurrentLocation;
-			Assert.True(ModelGame.I.StartBattle(location, location.UnitGroups[0]));
-			_host.Execute("frames 120");
+			Assert.True(start(ModelGame.I.CurrentLocation));
+			for (var i = 0; i < 30 && (ModelGame.I.BattleData == null || ModelGame.I.BattleData._battleStateMachineData._currentState != BattleData.BattleFsmStateE.BattleProcess); i++)
+				Run("frames 10");
+			Assert.Equal(BattleData.BattleFsmStateE.BattleProcess, ModelGame.I.BattleData._battleStateMachineData._currentState);
 		}
 
-		[Fact]
-		public void ABattleRuns()
+		string FramesUntil(GUIType gui)
 		{
-			StartBattle();
-			var log = new System.Text.StringBuilder();
-			log.Append(Screens());
-			_host.Execute("frames 60");
-			log.Append("-----\n" + Screens());
-			_host.Execute("tap UI Root/Camera/BattleHUD(Clone)/Abilities/Panel/Buttons/Grid/AbilityButton(Clone)");
-			_host.Execute("frames 540");
-			log.Append("-----\n" + Screens());
-			_host.Execute("tap UI Root/Camera/Modal(Clone)/Button1");
-			_host.Execute("frames 300");
-			log.Append("-----\n" + Screens());
-			_host.Execute("tap UI Root/Camera/BattleWin(Clone)/Data/Continue");
-			_host.Execute("frames 300");
-			log.Append("-----\n" + Screens());
-			File.WriteAllText("/tmp/i14-battle.txt", log.ToString());
-			var b = ModelGame.I.BattleData;
-			File.AppendAllText("/tmp/i14-battle.txt", "\nstate " + (b == null ? "none" : b._battleStateMachineData._currentState.ToString()) + " gui " + GUIController.I.CurrentGUI + " level " + Application.loadedLevelName);
-			if (b != null) File.AppendAllText("/tmp/i14-battle.txt", " player " + b.PlayerUnit.CurrentHealth + " " + b.PlayerUnit.Fsm.ActiveStateName + " queue " + b.OpponentQueue.Count + " bots " + string.Join(",", b.OpponentUnits.ConvertAll(x => x.CurrentHealth + ":" + x.IsDead + ":" + (x.Fsm == null ? "-" : x.Fsm.ActiveStateName))));
+			for (var i = 0; i < 100 && GUIController.I.CurrentGUI != gui; i++) Run("frames 10");
+			Assert.Equal(gui, GUIController.I.CurrentGUI);
+			return Run("frames 60", "screens");
+		}
+
+		/// <summary>
+		/// A new game at the location. The player fights a bot group there (as tapping it does): the unit FSMs fight on their
+		/// own, the player pauses and resumes, the second wave comes in, the win screen shows the loot and leads back to the
+		/// location without that group. Then a battle with two raiders: the fallen player is offered resurrection, gives up,
+		/// the lose screen shows and its exit leads back to the location.
+		/// </summary>
+		[Fact]
+		public void ABotGroupIsWonWaveByWaveThenALostBattleOffersResurrectionAndBothEndAtTheLocation()
+		{
+			_host.Start();
+			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
+				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60");
+
+			Fight(location => ModelGame.I.StartBattle(location, location.UnitGroups[0]));
+			var battle = ModelGame.I.BattleData;
+			Assert.Equal("arena_001", Application.loadedLevelName);
+			Assert.Single(battle.OpponentQueue); // the second mutant waits for wave 2
+
+			var screen = Run("frames 30", "tap UI Root/Camera/BattleHUD(Clone)/TopRight/PauseButton", "frames 30", "screens");
+			Assert.Contains("BattleHUD(Clone)/TopRight/PauseButton/Bg  sprite play_fg", screen);
+			Assert.Contains("Pause/ButtonResume/Label  \"Continue\"", screen);
+			Assert.True(battle.IsBattleInPause);
+			var time = battle.BattleTime;
+			Run("frames 30");
+			Assert.Equal(time, battle.BattleTime);
+			Run("tap UI Root/Camera/BattleHUD(Clone)/Pause/ButtonResume", "frames 10");
+			Assert.False(battle.IsBattleInPause);
+
+			screen = FramesUntil(GUIType.BattleWin);
+			Assert.Empty(battle.OpponentQueue); // the second wave came in and fell too
+			Assert.Contains("BattleWin(Clone)/Data/Reward/Loot/LootCounter(Clone)/Count  \"30\"", screen);
+			Assert.Contains("BattleWin(Clone)/Data/Stats/Duration/Text", screen);
+			screen = Run("frames 240", "tap UI Root/Camera/BattleWin(Clone)/Data/Continue", "frames 120", "screens");
+			Assert.Equal("farm", Application.loadedLevelName);
+			Assert.Equal(GUIType.Location, GUIController.I.CurrentGUI);
+			Assert.DoesNotContain("Mobs/_1_0", screen); // the beaten group is gone from the map
+			Assert.Contains("Mobs/_1_1", screen);
+
+			ModelGame.I.ResetHealthTimer(); // the squad's health comes back over time (5 a minute): the test does not wait the half hour
+			Fight(location => ModelGame.I.StartBattle(location, new List<ServerData.Unit> { ModelGame.I.ServerData.Units[2], ModelGame.I.ServerData.Units[2] }, null, 2, null));
+			screen = Run("screens");
+			for (var i = 0; i < 100 && !screen.Contains("Give up"); i++) screen = Run("frames 10", "screens");
+			Assert.Contains("Modal(Clone)/Text  \"You fell. Stand up again for 5 crystals?\"", screen);
+			Assert.Contains("Modal(Clone)/Button1/Label  \"Resurrect\"", screen);
+			Run("tap UI Root/Camera/Modal(Clone)/Button2");
+			screen = FramesUntil(GUIType.BattleLose);
+			Assert.Contains("BattleLose(Clone)/Exit  [button]", screen);
+			screen = Run("tap UI Root/Camera/BattleLose(Clone)/Exit", "frames 120", "screens");
+			Assert.Equal("farm", Application.loadedLevelName);
+			Assert.Equal(GUIType.Location, GUIController.I.CurrentGUI);
+			Assert.DoesNotContain("(input is locked)", screen);
 		}
 	}
 }
