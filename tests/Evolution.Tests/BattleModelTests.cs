@@ -71,8 +71,11 @@ namespace Evolution.Tests
 			var battle = ModelGame.I.BattleData;
 			Assert.Equal("arena_001", Application.loadedLevelName);
 			Assert.Single(battle.OpponentQueue); // the second mutant waits for wave 2
+			Assert.Equal(2, BattleController.I.Players[ArenaSideE.Left].Units.Count + BattleController.I.Players[ArenaSideE.Right].Units.Count); // the views of the player and the mutant
 
 			var screen = Run("frames 30", "tap UI Root/Camera/BattleHUD(Clone)/TopRight/PauseButton", "frames 30", "screens");
+			Assert.Matches("UnitHUD\\(Clone\\)/PlayerHp/Health  \"\\d+\"", screen); // the player's health bar follows the fight
+			Assert.Contains("UnitHUD(Clone)/New Game Object/BotHpBar(Clone)", screen); // the mutant's health bar
 			Assert.Contains("BattleHUD(Clone)/TopRight/PauseButton/Bg  sprite play_fg", screen);
 			Assert.Contains("Pause/ButtonResume/Label  \"Continue\"", screen);
 			Assert.True(battle.IsBattleInPause);

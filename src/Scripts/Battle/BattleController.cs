@@ -8,7 +8,7 @@ using Yarx;
 /// <summary>
 /// Вид боя на сцене боя: стороны (PlayerController слева и справа) с видами юнитов, точки арены,
 /// эффекты, последний подстреленный бот и итоги боя для экранов победы и поражения.
-/// Юниты появляются на арене по сообщению модели AddNewUnitToBattle; с началом боя (StartBattle) уходит экран загрузки,
+/// Юниты появляются на арене с началом интро (StartIntro) и по сообщению модели AddNewUnitToBattle; с началом боя (StartBattle) уходит экран загрузки,
 /// гибель игрока открывает окно воскрешения, конец боя - экран победы или поражения.
 /// </summary>
 public class BattleController : MonoBehaviour
@@ -101,6 +101,7 @@ public class BattleController : MonoBehaviour
 	{
 		_subscriptions = new CompositeDisposable();
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<AddNewUnitToBattle>(OnAddNewUnitToBattle));
+		_subscriptions.Add(CommandsStreams.Main.Subscribe<StartIntro>(OnStartIntro));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<StartBattle>(x => GUIController.I.SceneLoaderHide()));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<FinishBattle>(OnFinishBattle));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<BossIncome>(x => IsBossIncome = true));
@@ -172,6 +173,17 @@ public class BattleController : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Начало интро: на арену выходят первые юниты (игрок, союзники и первый бот); остальные придут с AddNewUnitToBattle
+	/// </summary>
+	private void OnStartIntro(StartIntro msg)
+	{
+		foreach (int id in msg.UnitIds)
+		{
+			OnAddNewUnitToBattle(new AddNewUnitToBattle(id, ModelGame.I.BattleData.GetSlot(id), 0));
+		}
+	}
+
+	/// <summary>
 	/// Модель ввела юнита в бой: его вид встаёт в слот своей стороны
 	/// </summary>
 	private void OnAddNewUnitToBattle(AddNewUnitToBattle msg)
@@ -193,8 +205,8 @@ public class BattleController : MonoBehaviour
 		go.transform.position = SlotPosition(owner, msg.Slot, model.Distance);
 		UnitController unit = go.GetComponent<UnitController>();
 		unit.SlotId = msg.Slot;
-		unit.InitModelOnly(model);
 		unit.Init(owner, msg.SummonedInfo ?? new BattleUnitInfo(model), model);
+		unit.PrepareForBattle();
 		owner.Units.Add(unit);
 	}
 
