@@ -30,6 +30,11 @@ namespace Evolution.Tests
 			Environment.SetEnvironmentVariable("EVOLUTION_DATA", GameDataTests.TempDir("battle"));
 			CommandsStreams.ResetChans(); // as KillemAll starts the game: no battle of another test hears these streams
 			_game = CoreTests.StartModelGame();
+			// The rules run without the battle's view: a host test before may have registered its scenes (a static).
+			foreach (var scene in new[] { "farm", "arena_001", "battle2" })
+			{
+				Engine.RegisterScene(scene, () => { });
+			}
 			_game.NewGameStarted("Ann");
 			// The game reads its save back and shows the main menu over the farm.
 			for (int i = 0; i < 20 && Application.loadedLevelName != "farm"; i++)
