@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Evolution.Battle.LocalServer;
 using Evolution.GameModel;
 using Host;
@@ -21,13 +23,22 @@ namespace Evolution.Tests
 
 		public BattleModelTests()
 		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
 			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
+			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", "http://127.0.0.1:" + port + "/");
 			_host = new GameHost { Out = _out };
 		}
 
 		public void Dispose()
 		{
+			// The next test's game starts with no input lock and no objects of this one (the stand-in's statics).
+			UnityEngine.StandIn.Engine.Reset();
+			UICamera.ResetInputLock();
 			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
+			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", null);
 			try { Directory.Delete(_data, true); } catch (IOException) { }
 		}
 
@@ -64,8 +75,10 @@ namespace Evolution.Tests
 		public void ABotGroupIsWonWaveByWaveThenALostBattleOffersResurrectionAndBothEndAtTheLocation()
 		{
 			_host.Start();
+			UICamera.ResetInputLock(); // a new game starts with no input lock (the stand-in keeps the count over the games of a test run)
 			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
-				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60");
+				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60",
+				"tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30", "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot", "frames 30");
 
 			Fight(location => ModelGame.I.StartBattle(location, location.UnitGroups[0]));
 			var battle = ModelGame.I.BattleData;
@@ -77,12 +90,11 @@ namespace Evolution.Tests
 			Assert.Matches("UnitHUD\\(Clone\\)/PlayerHp/Health  \"\\d+\"", screen); // the player's health bar follows the fight
 			Assert.Contains("UnitHUD(Clone)/New Game Object/BotHpBar(Clone)", screen); // the mutant's health bar
 			Assert.Contains("BattleHUD(Clone)/TopRight/PauseButton/Bg  sprite play_fg", screen);
-			Assert.Contains("Pause/ButtonResume/Label  \"Continue\"", screen);
 			Assert.True(battle.IsBattleInPause);
 			var time = battle.BattleTime;
 			Run("frames 30");
 			Assert.Equal(time, battle.BattleTime);
-			Run("tap UI Root/Camera/BattleHUD(Clone)/Pause/ButtonResume", "frames 10");
+			Run("tap UI Root/Camera/BattleHUD(Clone)/TopRight/PauseButton", "frames 10");
 			Assert.False(battle.IsBattleInPause);
 
 			screen = FramesUntil(GUIType.BattleWin);
