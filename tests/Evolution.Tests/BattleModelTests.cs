@@ -12,8 +12,8 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// A battle under the host (J26-J29): a new game at the location, a battle with a bot group there (as tapping it does,
-	/// through ModelGame.StartBattle), fought by the shipped unit FSM with its views, HUD and end screens.
+	/// A battle under the host (J26-J29): a new game at the location, a battle with a bot group there (tapped on the map),
+	/// fought by the shipped unit FSM with its views, HUD and end screens.
 	/// </summary>
 	public class BattleModelTests : IDisposable
 	{
@@ -49,7 +49,7 @@ namespace Evolution.Tests
 			return _out.ToString();
 		}
 
-		/// <summary>Frames pass until the battle that start begins is fought.</summary>
+		/// <summary>Frames pass until the battle that start begins (a tap, or the model's call) is fought.</summary>
 		void Fight(Func<ModelLocation, bool> start)
 		{
 			Assert.True(start(ModelGame.I.CurrentLocation));
@@ -65,22 +65,30 @@ namespace Evolution.Tests
 			return Run("frames 60", "screens");
 		}
 
-		/// <summary>
-		/// A new game at the location. The player fights a bot group there (as tapping it does): the unit FSMs fight on their
-		/// own, the player pauses and resumes, the second wave comes in, the win screen shows the loot and leads back to the
-		/// location without that group. Then a battle with two raiders: the fallen player is offered resurrection, gives up,
-		/// the lose screen shows and its exit leads back to the location.
-		/// </summary>
-		[Fact]
-		public void ABotGroupIsWonWaveByWaveThenALostBattleOffersResurrectionAndBothEndAtTheLocation()
+		void NewGame()
 		{
 			_host.Start();
 			UICamera.ResetInputLock(); // a new game starts with no input lock (the stand-in keeps the count over the games of a test run)
 			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
 				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60",
 				"tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30", "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot", "frames 30");
+		}
 
-			Fight(location => ModelGame.I.StartBattle(location, location.UnitGroups[0]));
+		/// <summary>
+		/// A new game at the location. The player taps a bot group there and attacks it: the unit FSMs fight on their
+		/// own, the player pauses and resumes, the second wave comes in, the win screen shows the loot and leads back to the
+		/// location without that group.
+		/// </summary>
+		[Fact]
+		public void ABotGroupTappedOnTheMapIsWonWaveByWaveAndTheWinShowsItsLootThenTheLocation()
+		{
+			NewGame();
+
+			// The player taps the mutant patrol on the map (its cross-hair), then its frame's Attack.
+			const string group = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
+			Run("tap " + group + "CrossHairRoot/CrossHair", "frames 30");
+			Assert.Contains(group + "CrossHairFrameRoot/FrameLabel  \"'Attack'\"", Run("screens"));
+			Fight(location => Run("tap " + group + "CrossHairFrameRoot/CrossHairFrame").Contains("[tap]"));
 			var battle = ModelGame.I.BattleData;
 			Assert.Equal("arena_001", Application.loadedLevelName);
 			Assert.Single(battle.OpponentQueue); // the second mutant waits for wave 2
@@ -106,14 +114,20 @@ namespace Evolution.Tests
 			Assert.Equal(GUIType.Location, GUIController.I.CurrentGUI);
 			Assert.DoesNotContain("Mobs/_1_0", screen); // the beaten group is gone from the map
 			Assert.Contains("Mobs/_1_1", screen);
+		}
 
-			ModelGame.I.ResetHealthTimer(); // the squad's health comes back over time (5 a minute): the test does not wait the half hour
+		/// <summary>A battle with two raiders: the fallen player is offered resurrection, gives up, the lose screen shows and its exit leads back to the location.</summary>
+		[Fact]
+		public void AFallenPlayerIsOfferedResurrectionAndGivingUpShowsTheLoseScreenThenTheLocation()
+		{
+			NewGame();
+			// (a location bot group that beats a new player is not in the shipped data: the battle is started as ModelGame.StartBattle is)
 			Fight(location => ModelGame.I.StartBattle(location, new List<ServerData.Unit> { ModelGame.I.ServerData.Units[2], ModelGame.I.ServerData.Units[2] }, null, 2, null));
-			screen = Run("screens");
+			var screen = Run("screens");
 			for (var i = 0; i < 100 && !screen.Contains("Give up"); i++) screen = Run("frames 10", "screens");
 			Assert.Contains("Modal(Clone)/Text  \"You fell. Stand up again for 5 crystals?\"", screen);
 			Assert.Contains("Modal(Clone)/Button1/Label  \"Resurrect\"", screen);
-			Run("tap UI Root/Camera/Modal(Clone)/Button2");
+			Run("frames 30", "tap UI Root/Camera/Modal(Clone)/Button2");
 			screen = FramesUntil(GUIType.BattleLose);
 			Assert.Contains("BattleLose(Clone)/Exit  [button]", screen);
 			screen = Run("tap UI Root/Camera/BattleLose(Clone)/Exit", "frames 120", "screens");
