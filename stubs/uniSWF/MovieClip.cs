@@ -2,6 +2,9 @@
 // renderer, not rebuilt): a clip of a symbol in a swf file ("path.swf:symbol"). It keeps the frame the
 // code goes to and whether it plays, and plays nothing: no swf is read, so a clip has one frame until
 // the code goes further, and a clip played once (looping off) is over at once, on its last frame.
+// The named children that the code looks up in a symbol come from the swf's description under
+// Resources/uniSWF/ (e.g. "uniSWF/_Z/_swf/fonts/drop_digits.swf.json": {"Symbol": {"clip": {"field": "TextField"}}}).
+using System.Text.Json;
 using pumpkin.display;
 
 namespace pumpkin.swf
@@ -95,6 +98,25 @@ namespace pumpkin.display
 			swfUri = colon < 0 ? uri : uri.Substring(0, colon);
 			symbolName = colon < 0 ? null : uri.Substring(colon + 1);
 			name = symbolName;
+			var desc = swfUri == null || symbolName == null ? null : UnityEngine.Resources.Load("uniSWF/" + swfUri, typeof(UnityEngine.TextAsset)) as UnityEngine.TextAsset;
+			JsonElement symbol;
+			if (desc != null && JsonDocument.Parse(desc.text).RootElement.TryGetProperty(symbolName, out symbol))
+				AddChildren(this, symbol);
+		}
+
+		static void AddChildren(DisplayObjectContainer parent, JsonElement children)
+		{
+			foreach (var c in children.EnumerateObject())
+			{
+				if (c.Value.ValueKind == JsonValueKind.Object)
+				{
+					var clip = new MovieClip(null) { name = c.Name };
+					AddChildren(clip, c.Value);
+					parent.addChild(clip);
+				}
+				else
+					parent.addChild(new pumpkin.text.TextField { name = c.Name });
+			}
 		}
 	}
 }

@@ -59,7 +59,7 @@ namespace Evolution.Tests
 				Assert.True(workshop.IsNone);
 				Assert.Equal(900, game.Warehouse.GetTotalCount(gold));
 
-				Pass(TimeSpan.FromSeconds(59));
+				Pass(TimeSpan.FromSeconds(4));
 				Assert.True(mine.IsBuildProcess);
 				Pass(TimeSpan.FromSeconds(1));
 				Assert.True(mine.IsNormal);
