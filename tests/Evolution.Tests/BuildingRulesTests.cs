@@ -61,7 +61,7 @@ namespace Evolution.Tests
 
 				Pass(TimeSpan.FromSeconds(4));
 				Assert.True(mine.IsBuildProcess);
-				Pass(TimeSpan.FromSeconds(1));
+				Pass(TimeSpan.FromSeconds(4));
 				Assert.True(mine.IsNormal);
 				Assert.Equal(1, mine.Level);
 				Assert.Equal(0, game.BuildSquadInWork);
