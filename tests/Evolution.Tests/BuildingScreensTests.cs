@@ -117,5 +117,31 @@ namespace Evolution.Tests
 			Assert.Contains(Mine + "incomePanel/capacity/value  \"800\"", screens[8]);
 			Assert.Contains(Mine + "maxLevelLabel  \"Max level\"", screens[8]);
 		}
+
+		/// <summary>
+		/// J20 and J22: the barracks, then the workshop, built from the base's window; the barracks' window hires the sergeant
+		/// for his price, the workshop's window puts a medkit to craft for its price.
+		/// </summary>
+		[Fact]
+		public void TheBarracksHiresTheSergeantAndTheWorkshopCraftsAMedkitEachForItsPrice()
+		{
+			var screens = Play(
+				"frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntype UI Root/Camera/UsernameScreen(Clone)/Input Rex\n"
+				+ "tap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 60\nwait 3\n" + Base + Base + "tap " + List + "BuildingItem(Clone)#2/build\nframes 30\nwait 9\n"
+				+ "frames 30\ntap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\n" + Base + "tap " + List + "BuildingItem(Clone)#2/build\nframes 30\nwait 9\n"
+				+ "frames 30\ntap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\ntap " + Map + "BuildingFx(Clone)#3\nframes 30\nscreens\n"
+				+ "tap UI Root/Camera/BuildingBarraks(Clone)/Training/List/Grid/UnitItem1_2/Train\nframes 30\nscreens\n"
+				+ "tap UI Root/Camera/BuildingBarraks(Clone)/Close\nframes 30\ntap " + Map + "BuildingFx(Clone)#4\nframes 30\nscreens\n"
+				+ "tap UI Root/Camera/BuildingWorkshop(Clone)/Items/List/Grid/quest_00999999/Craft/Produce\nframes 30\nscreens\n");
+
+			Assert.Contains("BuildingBarraks(Clone)/Training/List/Grid/UnitItem1_2/Name  \"Sergeant\"", screens[1]);
+			Assert.Contains("UnitItem1_2/Train/Label  \"Hire\"", screens[1]);
+			Assert.Contains("Money/Gold/Count  \"800\"", screens[1]);
+			Assert.Contains("Money/Gold/Count  \"500\"", screens[2]);
+			Assert.Contains("BuildingWorkshop(Clone)/Items/List/Grid/quest_00999999/Caption  \"Medkit\"", screens[3]);
+			Assert.Contains("quest_00999999/Craft/Price/Grid/resItem_999999/Label  \"40\"", screens[3]);
+			Assert.DoesNotContain("BuildingWorkshop(Clone)", screens[4]);
+			Assert.Contains("Money/Gold/Count  \"460\"", screens[4]);
+		}
 	}
 }
