@@ -15,10 +15,11 @@ namespace Evolution.Tests
 	public class UiCommonTests : IDisposable
 	{
 		readonly string _data = GameDataTests.TempDir("ui");
-		const string Menu = "UI Root/Camera/GameMenu(Clone)/Scroll/Grid/";
+		const string Menu = "UI Root/Camera/GameMenu(Clone)/Panel/Grid/";
 		const string Options = "UI Root/Camera/OptionsMenu(Clone)/Entries/Grid/";
 		const string NewGame = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\n"
 			+ "type UI Root/Camera/UsernameScreen(Clone)/Input Ann\ntap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 30\n"
+			+ "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\ntap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\n"
 			+ "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Menu\nframes 10\n";
 
 		public void Dispose()
