@@ -21,6 +21,14 @@ namespace Evolution.Tests
 		const string Base = "tap " + Map + "BuildingFx(Clone)\nframes 30\n";
 		const string List = "UI Root/Camera/BuildingBase(Clone)/items/list/grid/";
 		const string Mine = "UI Root/Camera/BuildingMine(Clone)/";
+		/// <summary>
+		/// A new game to the location, the clock let run for the server's answer, the first dialog tapped through and its
+		/// tutorial hint passed by the quest button (the quest list closed again).
+		/// </summary>
+		const string NewGame = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntype UI Root/Camera/UsernameScreen(Clone)/Input Rex\n"
+			+ "tap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 60\nwait 3\ntap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
+			+ "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Tasks\nframes 30\n"
+			+ "tap UI Root/Camera/QuestList(Clone)/Back\nframes 30\n";
 
 		public void Dispose()
 		{
@@ -89,8 +97,7 @@ namespace Evolution.Tests
 		public void MinesAreBuiltFromTheBaseWindowTheirOutputCollectedAndTheMineUpgradedAtOnceForACrystal()
 		{
 			var screens = Play(
-				"frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntype UI Root/Camera/UsernameScreen(Clone)/Input Rex\n"
-				+ "tap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 60\nwait 3\n" + Base + Base + "tap " + List + "BuildingItem(Clone)/build\nframes 30\nscreens\n"
+				NewGame + Base + Base + "tap " + List + "BuildingItem(Clone)/build\nframes 30\nscreens\n"
 				+ Base + "tap " + List + "BuildingItem(Clone)#2/build\nframes 30\nscreens\n"
 				+ "tap UI Root/Camera/Modal(Clone)/Button1\nframes 30\ntap UI Root/Camera/BuildingBase(Clone)/Close\nframes 30\nwait 9\n"
 				+ "frames 30\nscreens\ntap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\n" + Base + "tap " + List + "BuildingItem(Clone)#6/build\nframes 30\nwait 9\n"
@@ -126,8 +133,7 @@ namespace Evolution.Tests
 		public void TheBarracksHiresTheSergeantAndTheWorkshopCraftsAMedkitEachForItsPrice()
 		{
 			var screens = Play(
-				"frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntype UI Root/Camera/UsernameScreen(Clone)/Input Rex\n"
-				+ "tap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 60\nwait 3\n" + Base + Base + "tap " + List + "BuildingItem(Clone)#2/build\nframes 30\nwait 9\n"
+				NewGame + Base + Base + "tap " + List + "BuildingItem(Clone)#2/build\nframes 30\nwait 9\n"
 				+ "frames 30\ntap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\n" + Base + "tap " + List + "BuildingItem(Clone)#2/build\nframes 30\nwait 9\n"
 				+ "frames 30\ntap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\ntap " + Map + "BuildingFx(Clone)#3\nframes 30\nscreens\n"
 				+ "tap UI Root/Camera/BuildingBarraks(Clone)/Training/List/Grid/UnitItem1_2/Train\nframes 30\nscreens\n"
