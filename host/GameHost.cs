@@ -26,6 +26,7 @@ namespace Host
 			Engine.RegisterScene("game_startup", BuildStartup);
 			Engine.RegisterScene("killemall", BuildKillemAll);
 			Engine.RegisterScene("farm", BuildFarm);
+			Engine.RegisterScene("player_info", BuildPlayerInfo);
 			Engine.RegisterScene("shaders", BuildShaders);
 		}
 
@@ -51,7 +52,8 @@ namespace Host
 		}
 
 		/// <summary>
-		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera, and
+		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera (whose
+		/// background colour BackgroundController sets), and
 		/// GameController (its state machine) and the launch bonus's day count (LaunchBonusUpdater) on GUIController's object, which GUIController keeps over the loads
 		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
 		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the tutorials, whose states
@@ -72,6 +74,7 @@ namespace Host
 			cam.farClipPlane = 10f;
 			camera.AddComponent<UICamera>();
 			camera.AddComponent<AudioListener>();
+			Add(camera, "BackgroundController");
 			var gui = Root("GUIController", "GUIController", "GameController", "LaunchBonusUpdater");
 			var c = gui.GetComponent("GUIController");
 			if (c == null) return;
@@ -102,6 +105,22 @@ namespace Host
 			t.GetField("World3d").SetValue(c, Resources.Load("World/World3d"));
 			t.GetField("GlobePrefab").SetValue(c, Resources.Load("World/Globe"));
 			t.GetField("SwfRoot").SetValue(c, Child(world, "SwfRoot", true).transform);
+		}
+
+		/// <summary>
+		/// "player_info", the viewer of a player's squad (GameController's PlayerInfoViewer state): PlayerInfoViewerController,
+		/// which takes the viewer's data and shows the units; CameraOrbitController (its static I, set in Start) with the
+		/// Target it moves; CameraController (its static I, set in Start) with the SingleCamera that the info windows follow.
+		/// </summary>
+		static void BuildPlayerInfo()
+		{
+			Root("PlayerInfoViewer", "PlayerInfoViewerController");
+			var orbit = Root("CameraOrbit", "CameraOrbitController");
+			var c = orbit.GetComponent("CameraOrbitController");
+			if (c != null) c.GetType().GetField("Target").SetValue(c, Child(orbit, "Target", true).transform);
+			var camera = Root("Camera", "CameraController");
+			c = camera.GetComponent("CameraController");
+			if (c != null) c.GetType().GetField("SingleCamera").SetValue(c, camera.AddComponent<Camera>());
 		}
 
 		/// <summary>
