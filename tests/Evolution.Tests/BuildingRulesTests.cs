@@ -59,9 +59,9 @@ namespace Evolution.Tests
 				Assert.True(workshop.IsNone);
 				Assert.Equal(900, game.Warehouse.GetTotalCount(gold));
 
-				Pass(TimeSpan.FromSeconds(59));
+				Pass(TimeSpan.FromSeconds(4));
 				Assert.True(mine.IsBuildProcess);
-				Pass(TimeSpan.FromSeconds(1));
+				Pass(TimeSpan.FromSeconds(4));
 				Assert.True(mine.IsNormal);
 				Assert.Equal(1, mine.Level);
 				Assert.Equal(0, game.BuildSquadInWork);
