@@ -26,6 +26,9 @@ namespace Host
 			Engine.RegisterScene("game_startup", BuildStartup);
 			Engine.RegisterScene("killemall", BuildKillemAll);
 			Engine.RegisterScene("farm", BuildFarm);
+			Engine.RegisterScene("player_info", BuildPlayerInfo);
+			Engine.RegisterScene("battle2", BuildBattle);
+			Engine.RegisterScene("arena_001", BuildArena);
 			Engine.RegisterScene("shaders", BuildShaders);
 		}
 
@@ -79,7 +82,17 @@ namespace Host
 			if (c == null) return;
 			var t = c.GetType();
 			t.GetField("_uiRoot").SetValue(c, uiRoot.GetComponent<UIRoot>());
-			t.GetField("SceneLoaderRoot").SetValue(c, Child(camera, "SceneLoader", false));
+			var loader = Child(camera, "SceneLoader", false);
+			t.GetField("SceneLoaderRoot").SetValue(c, loader);
+			// The battle's loading screen: its texture pack (the art, a blank texture on its material, and the hint).
+			var pack = Add(loader, "SceneLoaderTexturePack");
+			if (pack != null)
+			{
+				var art = Child(loader, "Art", true).AddComponent<UITexture>();
+				art.material = new Material((Shader)null);
+				pack.GetType().GetField("Art").SetValue(pack, art);
+				pack.GetType().GetField("HintLabel").SetValue(pack, Child(loader, "Hint", true).AddComponent<UILabel>());
+			}
 			t.GetField("StartupRoot").SetValue(c, Child(camera, "Startup", true).transform);
 			var wait = Child(camera, "WaitScreen", false);
 			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));
@@ -89,6 +102,8 @@ namespace Host
 			if (game == null) return;
 			foreach (var name in new[] { "ItemsAtlas", "BuildingAtlas", "BotsAtlas" })
 				game.GetType().GetField(name).SetValue(game, Add(Child(gui, name, true), "UIAtlas"));
+			// The splash that a screen's button plays as it comes in (the battle's win screen).
+			game.GetType().GetField("ButtonSplashPrefab").SetValue(game, Resources.Load("GUI/Common/ButtonSplash", Engine.FindType("ButtonSplashAnimator")));
 		}
 
 		/// <summary>
@@ -104,6 +119,62 @@ namespace Host
 			t.GetField("World3d").SetValue(c, Resources.Load("World/World3d"));
 			t.GetField("GlobePrefab").SetValue(c, Resources.Load("World/Globe"));
 			t.GetField("SwfRoot").SetValue(c, Child(world, "SwfRoot", true).transform);
+		}
+
+		/// <summary>
+		/// "player_info", the viewer of a player's squad (GameController's PlayerInfoViewer state): PlayerInfoViewerController,
+		/// which takes the viewer's data and shows the units; CameraOrbitController (its static I, set in Start) with the
+		/// Target it moves; CameraController (its static I, set in Start) with the SingleCamera that the info windows follow.
+		/// </summary>
+		static void BuildPlayerInfo()
+		{
+			Root("PlayerInfoViewer", "PlayerInfoViewerController");
+			var orbit = Root("CameraOrbit", "CameraOrbitController");
+			var c = orbit.GetComponent("CameraOrbitController");
+			if (c != null) c.GetType().GetField("Target").SetValue(c, Child(orbit, "Target", true).transform);
+			var camera = Root("Camera", "CameraController");
+			c = camera.GetComponent("CameraController");
+			if (c != null) c.GetType().GetField("SingleCamera").SetValue(c, camera.AddComponent<Camera>());
+		}
+
+		/// <summary>
+		/// "battle2", loaded additively over the arena (GameController.LoadArena): the battle view's BattleController
+		/// (its static I, set in Awake; its sides it adds itself) and BattleSniperController, and the battle camera
+		/// (CameraController, static I set in Start, with its camera FSM from Resources/Battle/BattleCamera).
+		/// </summary>
+		static void BuildBattle()
+		{
+			Root("Battle", "BattleController", "BattleSniperController");
+			Root("UnitViewCache", "UnitViewCache");
+			var pool = Add(new GameObject("DamagePrefab"), "SpawnPool");
+			if (pool != null) pool.GetType().GetField("poolName").SetValue(pool, "DamagePrefab");
+			var camera = Object.Instantiate(Resources.Load("Battle/BattleCamera")) as GameObject;
+			if (camera != null) camera.name = "BattleCamera";
+		}
+
+		/// <summary>
+		/// "arena_001", the arena GameController.ChangeState loads for a battle (a location's arena names come from its
+		/// data, "arena_001" when it names none): ArenaPivots2, which BattleController finds, with the camera points and
+		/// the player's and enemies' slots.
+		/// </summary>
+		static void BuildArena()
+		{
+			var arena = Root("Arena", "ArenaPivots2");
+			var c = arena.GetComponent("ArenaPivots2");
+			if (c == null) return;
+			var t = c.GetType();
+			t.GetField("Camera").SetValue(c, Child(arena, "Camera", true).transform);
+			t.GetField("CameraUp").SetValue(c, Child(arena, "CameraUp", true).transform);
+			foreach (var side in new[] { "PlayerSlots", "EnemySlotsFar", "EnemySlotsMiddle", "EnemySlotsNear" })
+			{
+				var slots = new Transform[3];
+				for (var i = 0; i < 3; i++)
+				{
+					slots[i] = Child(arena, side + i, true).transform;
+					slots[i].position = new Vector3(i * 2f - 2f, 0f, side == "PlayerSlots" ? 0f : side == "EnemySlotsNear" ? 5f : side == "EnemySlotsMiddle" ? 10f : 15f);
+				}
+				t.GetField(side).SetValue(c, slots);
+			}
 		}
 
 		/// <summary>
