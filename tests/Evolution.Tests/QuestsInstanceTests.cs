@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using Evolution.GameModel;
+using Evolution.StandIn;
+using Host;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>
+	/// An instance of the globe (J35) from the game's start under the host, against the game-server stand-in on a free port.
+	/// The globe shows instances only to a player whose airport has its helicopter; no screen builds the airport on this
+	/// branch yet, so it stands built as a save restores it (as PvpTests has it).
+	/// </summary>
+	public class QuestsInstanceTests : IDisposable
+	{
+		const string Globe = "UI Root/Camera/GlobeUI(Clone)/";
+		const string Window = "UI Root/Camera/InstanceWindow(Clone)/";
+		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-instance-" + Guid.NewGuid().ToString("N"));
+		readonly StringWriter _out = new StringWriter();
+		readonly GameHost _host;
+		readonly GameServer _server;
+		readonly Assets.Plugins.Pathes _pathes = ModelGame.Pathes;
+
+		public QuestsInstanceTests()
+		{
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
+			_host = new GameHost { Out = _out };
+			_server = ProfileTests.StartServer(_data);
+		}
+
+		public void Dispose()
+		{
+			UnityEngine.StandIn.Engine.Reset();
+			UICamera.ResetInputLock();
+			ModelGame.Pathes = _pathes;
+			_server.Dispose();
+			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
+			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		string Run(params string[] lines)
+		{
+			_out.GetStringBuilder().Clear();
+			foreach (var line in lines) _host.Execute(line);
+			return _out.ToString();
+		}
+
+		/// <summary>
+		/// A drag brings the Supply run's point into the globe's target; a tap opens its window with its NPC, its info and
+		/// its mission with the mission's reward; Attack starts the instance's battle.
+		/// </summary>
+		[Fact]
+		public void AnInstanceOnTheGlobeShowsItsMissionAndStartsItsBattle()
+		{
+			ProfileTests.ToLocation(_host);
+			Assert.True(ModelGame.I.CurrentLocation.Builder.GetBuilding(BuildingType.Airport, false).SetCurrentLevel(1));
+			// The radio call's dialog starts the map button's tutorial; the globe asks the server for opponents (input waits).
+			Run("tap UI Root/Camera/GoalPanel(Clone)/Income", "frames 30", "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30",
+				"tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map", "frames 30");
+			for (var i = 0; i < 300 && UICamera.disableInput; i++) _host.Execute("frames 1");
+
+			var screen = Run("drag " + Globe + "Target/Tap -40 15", "frames 90", "screens");
+			Assert.Contains(Globe + "Title  \"Supply run\"", screen);
+			screen = Run("tap " + Globe + "Target/Tap", "frames 30", "screens");
+			Assert.Contains(Window + "Npc/Name  \"Colonel\"", screen);
+			Assert.Contains(Window + "Info  \"Escort the convoy.\"", screen);
+			Assert.Contains(Window + "Rewards/reward0/Info  \"Win 1 waves\"", screen);
+			Assert.Contains(Window + "Rewards/reward0/Stat/Label  \"0/1\"", screen);
+			Assert.Contains(Window + "Rewards/reward0/Cell/Label  \"5\"", screen);
+
+			screen = Run("tap " + Window + "Attack", "frames 120", "screens");
+			Assert.DoesNotContain(Window + "Info", screen);
+			Assert.Contains("UI Root/Camera/BattleHUD(Clone)/TopRight/PauseButton  [button]", screen);
+			Assert.False(ModelGame.I.Instances.GetInstance(1).Cooldown.Done);
+		}
+	}
+}
