@@ -62,5 +62,20 @@ namespace Evolution.Tests
 			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"30\"", screens[4]);
 			Assert.DoesNotContain("Exception", string.Join("", screens));
 		}
+
+		/// <summary>
+		/// J56 bonuses: the Outpost's resource generator (BonusGenerator) lays a bonus of 40 gold in its zone every 120 s; the map
+		/// shows it when the player comes back to it (here from the quest list), and a tap takes it.
+		/// </summary>
+		[Fact]
+		public void TheResourceGeneratorLaysABonusThatIsTaken()
+		{
+			var screens = Play(NewGame + "frames 3700\ntap UI Root/Camera/RightMenu(Clone)/Grid/Tasks\nframes 30\ntap UI Root/Camera/QuestList(Clone)/Back\nframes 30\nscreens\n"
+				+ "tap " + Map + "Bonuses/LocationDrop(Clone)\nframes 60\nscreens\n");
+
+			Assert.Contains(Map + "Bonuses/LocationDrop(Clone)  [button]", screens[1]);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"0\"", screens[1]);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"40\"", screens[2]);
+		}
 	}
 }
