@@ -27,6 +27,7 @@ namespace Host
 			Engine.RegisterScene("killemall", BuildKillemAll);
 			Engine.RegisterScene("farm", BuildFarm);
 			Engine.RegisterScene("shaders", BuildShaders);
+			Engine.RegisterScene("runner", BuildRunner);
 		}
 
 		/// <summary>
@@ -79,7 +80,17 @@ namespace Host
 			if (c == null) return;
 			var t = c.GetType();
 			t.GetField("_uiRoot").SetValue(c, uiRoot.GetComponent<UIRoot>());
-			t.GetField("SceneLoaderRoot").SetValue(c, Child(camera, "SceneLoader", false));
+			var loader = Child(camera, "SceneLoader", false);
+			t.GetField("SceneLoaderRoot").SetValue(c, loader);
+			// The battle's loading screen: its texture pack (the art, a blank texture on its material, and the hint).
+			var pack = Add(loader, "SceneLoaderTexturePack");
+			if (pack != null)
+			{
+				var art = Child(loader, "Art", true).AddComponent<UITexture>();
+				art.material = new Material((Shader)null);
+				pack.GetType().GetField("Art").SetValue(pack, art);
+				pack.GetType().GetField("HintLabel").SetValue(pack, Child(loader, "Hint", true).AddComponent<UILabel>());
+			}
 			t.GetField("StartupRoot").SetValue(c, Child(camera, "Startup", true).transform);
 			var wait = Child(camera, "WaitScreen", false);
 			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));
@@ -113,6 +124,20 @@ namespace Host
 		static void BuildShaders()
 		{
 			Root("ShaderCache", "ShaderCache");
+		}
+
+		/// <summary>
+		/// "runner", the runner minigame's level (GameController.LevelNameRunner): RunnerController (its static I, set in Start) with
+		/// the route's section, obstacle, bullet, missile and bonus prefabs, the robodog and the spider (their FSMs and effect
+		/// points), the camera (Camera.main) and the target mark on the spider, all in Resources/Runner/Runner; and FxManager
+		/// (its static I, set in Awake), which makes the shots' and hits' effects.
+		/// </summary>
+		static void BuildRunner()
+		{
+			Root("FxManager", "FxManager");
+			var runner = Object.Instantiate(Resources.Load("Runner/Runner")) as GameObject;
+			runner.name = "Runner";
+			runner.transform.Find("Camera").gameObject.tag = "MainCamera";
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)
