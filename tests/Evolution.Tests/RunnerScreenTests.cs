@@ -1,0 +1,69 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>
+	/// The runner minigame (J47) as the player reaches it: the host (the built Host.dll) in a process of its own, a new game with a
+	/// fresh save folder and the server stand-in on a free port, typed lines from the main menu to the runner and back.
+	/// </summary>
+	public class RunnerScreenTests : IDisposable
+	{
+		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-runner-" + Guid.NewGuid().ToString("N"));
+		const string Camera = "UI Root/Camera/";
+		const string Point = Camera + "LocationMap(Clone)/Panel/Map/Explorer/LocationTrashGamePoint(Clone)#2/";
+
+		public void Dispose()
+		{
+			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		/// <summary>
+		/// The quest list's don't-wait button (five crystals) starts the runner quest, whose point shows on the location; its tap
+		/// loads the "runner" scene, whose HUD shows the intro and the run; the spider, out of the robodog's lane, gets away
+		/// (RunnerLose with its fail text), and the close goes back to the location, where the point stays.
+		/// </summary>
+		[Fact]
+		public void TheRunnerQuestsPointRunsTheRunnerAndComesBackToTheLocation()
+		{
+			var screens = Play("frames 60\ntap " + Camera + "MainMenu(Clone)/StartGame\nframes 30\ntype " + Camera + "UsernameScreen(Clone)/Input Rex\n"
+				+ "tap " + Camera + "UsernameScreen(Clone)/Continue\nframes 30\ntap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
+				+ "tap " + Camera + "DialogBubbleRight(Clone)/BgRoot\nframes 30\ntap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\n"
+				+ "tap " + Camera + "QuestList(Clone)/DontWait\nframes 30\ntap " + Camera + "QuestList(Clone)/Back\nframes 30\nscreens\n"
+				+ "tap " + Point + "Image\nframes 30\ntap " + Point + "FrameRoot/Frame\nframes 200\nscreens\nframes 1000\nscreens\n"
+				+ "tap " + Camera + "WindowExit(Clone)\nframes 60\nscreens\n");
+
+			Assert.Contains(Point + "Image  sprite   [button]", screens[1]);
+			Assert.Contains("[scene] loaded runner", screens[1]);
+			Assert.Contains(Camera + "RunnerHud(Clone)/Messages/Label  \"Runner intro phrase", screens[2]);
+			Assert.Contains(Camera + "RunnerLose(Clone)/FailText  \"Runner lose text2\"", screens[3]);
+			Assert.Contains("GUI After Switch  RunnerLose  >>  Location", screens[3]);
+			Assert.Contains(Point + "Image  sprite   [button]", screens[4]);
+		}
+
+		/// <summary>Runs the game on the lines; returns what each "screens" line printed, in turn (after the part before the first).</summary>
+		string[] Play(string lines)
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			start.Environment["EVOLUTION_DATA"] = _data;
+			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
+			using (var game = Process.Start(start))
+			{
+				game.StandardInput.Write(lines + "quit\n");
+				game.StandardInput.Close();
+				var output = game.StandardOutput.ReadToEnd();
+				Assert.True(game.WaitForExit(120000));
+				return output.Split("> screens");
+			}
+		}
+	}
+}
