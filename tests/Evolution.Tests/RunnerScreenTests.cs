@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace Evolution.Tests
@@ -23,30 +25,30 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// The quest list's don't-wait button (five crystals) starts the runner quest, whose point shows on the location; its tap
-		/// loads the "runner" scene, whose HUD shows the intro and the run; the spider, out of the robodog's lane, gets away
-		/// (RunnerLose with its fail text), and the close goes back to the location, where the point stays.
+		/// A minute after the new game (the quest manager's assault period, on the device's clock) the runner quest starts and its
+		/// point shows on the location; its tap loads the "runner" scene, whose HUD shows the intro and the run; the spider, out
+		/// of the robodog's lane, gets away (RunnerLose with its fail text), and the close goes back to the location.
 		/// </summary>
 		[Fact]
 		public void TheRunnerQuestsPointRunsTheRunnerAndComesBackToTheLocation()
 		{
 			var screens = Play("frames 60\ntap " + Camera + "MainMenu(Clone)/StartGame\nframes 30\ntype " + Camera + "UsernameScreen(Clone)/Input Rex\n"
 				+ "tap " + Camera + "UsernameScreen(Clone)/Continue\nframes 30\ntap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
-				+ "tap " + Camera + "DialogBubbleRight(Clone)/BgRoot\nframes 30\ntap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\n"
-				+ "tap " + Camera + "QuestList(Clone)/DontWait\nframes 30\ntap " + Camera + "QuestList(Clone)/Back\nframes 30\nscreens\n"
-				+ "tap " + Point + "Image\nframes 30\ntap " + Point + "FrameRoot/Frame\nframes 200\nscreens\nframes 1000\nscreens\n"
+				+ "tap " + Camera + "DialogBubbleRight(Clone)/BgRoot\nframes 30\nscreens\n",
+				"frames 4\nscreens\ntap " + Point + "Image\nframes 30\ntap " + Point + "FrameRoot/Frame\nframes 200\nscreens\nframes 1000\nscreens\n"
 				+ "tap " + Camera + "WindowExit(Clone)\nframes 60\nscreens\n");
 
-			Assert.Contains(Point + "Image  sprite   [button]", screens[1]);
-			Assert.Contains("[scene] loaded runner", screens[1]);
-			Assert.Contains(Camera + "RunnerHud(Clone)/Messages/Label  \"Runner intro phrase", screens[2]);
-			Assert.Contains(Camera + "RunnerLose(Clone)/FailText  \"Runner lose text2\"", screens[3]);
-			Assert.Contains("GUI After Switch  RunnerLose  >>  Location", screens[3]);
-			Assert.Contains(Point + "Image  sprite   [button]", screens[4]);
+			Assert.DoesNotContain(Point, screens[1]);
+			Assert.Contains(Point + "Image  sprite   [button]", screens[2]);
+			Assert.Contains("[scene] loaded runner", screens[2]);
+			Assert.Contains(Camera + "RunnerHud(Clone)/Messages/Label  \"Runner intro phrase", screens[3]);
+			Assert.Contains(Camera + "RunnerLose(Clone)/FailText  \"Runner lose text2\"", screens[4]);
+			Assert.Contains("GUI After Switch  RunnerLose  >>  Location", screens[4]);
+			Assert.Contains(Point + "Image  sprite   [button]", screens[5]);
 		}
 
-		/// <summary>Runs the game on the lines; returns what each "screens" line printed, in turn (after the part before the first).</summary>
-		string[] Play(string lines)
+		/// <summary>Runs the game on the lines; after a minute the other lines; returns what each "screens" line printed, in turn (after the part before the first).</summary>
+		string[] Play(string lines, string aMinuteLater)
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
@@ -58,11 +60,17 @@ namespace Evolution.Tests
 			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
 			using (var game = Process.Start(start))
 			{
-				game.StandardInput.Write(lines + "quit\n");
+				game.StandardInput.Write(lines + "tap end-of-lines\n");
+				game.StandardInput.Flush();
+				var output = new StringBuilder();
+				for (var line = game.StandardOutput.ReadLine(); line != null && !line.StartsWith("no active object at 'end-of-lines"); line = game.StandardOutput.ReadLine())
+					output.Append(line).Append('\n');
+				Thread.Sleep(61000);
+				game.StandardInput.Write(aMinuteLater + "quit\n");
 				game.StandardInput.Close();
-				var output = game.StandardOutput.ReadToEnd();
+				output.Append(game.StandardOutput.ReadToEnd());
 				Assert.True(game.WaitForExit(120000));
-				return output.Split("> screens");
+				return output.ToString().Split("> screens");
 			}
 		}
 	}
