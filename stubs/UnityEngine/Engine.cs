@@ -192,17 +192,30 @@ namespace UnityEngine.StandIn
 		}
 
 		// ---- life cycle ----
-		/// <summary>As Unity's serializer leaves a new component of a game class: its serialized arrays, lists and curves empty, not null.</summary>
+		/// <summary>As Unity's serializer leaves a new component of a game class: its serialized arrays, lists, curves and classes empty, not null.</summary>
 		internal static void InitSerialized(Component c)
 		{
 			for (var t = c.GetType(); t != null && t.Assembly != StubAssembly; t = t.BaseType)
-				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				InitFields(c, t, 0);
+		}
+
+		/// <summary>Unity's serializer leaves no serialized array, list, curve or [Serializable] class of the game's null.</summary>
+		static void InitFields(object o, Type t, int depth)
+		{
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (!IsSerialized(f) || f.GetValue(o) != null) continue;
+				if (f.FieldType.IsArray) f.SetValue(o, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+				else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(o, Activator.CreateInstance(f.FieldType));
+				else if (f.FieldType == typeof(AnimationCurve)) f.SetValue(o, new AnimationCurve());
+				else if (depth < 7 && f.FieldType.IsClass && f.FieldType.IsDefined(typeof(SerializableAttribute), false) && f.FieldType.Assembly != StubAssembly
+					&& f.FieldType.Assembly != typeof(object).Assembly && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
 				{
-					if (!IsSerialized(f) || f.GetValue(c) != null) continue;
-					if (f.FieldType.IsArray) f.SetValue(c, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-					else if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(c, Activator.CreateInstance(f.FieldType));
-					else if (f.FieldType == typeof(AnimationCurve)) f.SetValue(c, new AnimationCurve());
+					var v = Activator.CreateInstance(f.FieldType);
+					InitFields(v, f.FieldType, depth + 1);
+					f.SetValue(o, v);
 				}
+			}
 		}
 
 		internal static void Added(Component c)
