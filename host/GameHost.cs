@@ -30,6 +30,7 @@ namespace Host
 			Engine.RegisterScene("battle2", BuildBattle);
 			Engine.RegisterScene("arena_001", BuildArena);
 			Engine.RegisterScene("shaders", BuildShaders);
+			Engine.RegisterScene("runner", BuildRunner);
 		}
 
 		/// <summary>
@@ -184,6 +185,20 @@ namespace Host
 		static void BuildShaders()
 		{
 			Root("ShaderCache", "ShaderCache");
+		}
+
+		/// <summary>
+		/// "runner", the runner minigame's level (GameController.LevelNameRunner): RunnerController (its static I, set in Start) with
+		/// the route's section, obstacle, bullet, missile and bonus prefabs, the robodog and the spider (their FSMs and effect
+		/// points), the camera (Camera.main) and the target mark on the spider, all in Resources/Runner/Runner; and FxManager
+		/// (its static I, set in Awake), which makes the shots' and hits' effects.
+		/// </summary>
+		static void BuildRunner()
+		{
+			Root("FxManager", "FxManager");
+			var runner = Object.Instantiate(Resources.Load("Runner/Runner")) as GameObject;
+			runner.name = "Runner";
+			runner.transform.Find("Camera").gameObject.tag = "MainCamera";
 		}
 
 		static GameObject Child(GameObject parent, string name, bool active)
