@@ -50,7 +50,8 @@ namespace Host
 		}
 
 		/// <summary>
-		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera, and
+		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera (whose
+		/// background colour BackgroundController sets), and
 		/// GameController (its state machine) and the launch bonus's day count (LaunchBonusUpdater) on GUIController's object, which GUIController keeps over the loads
 		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
 		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the tutorials, whose states
@@ -71,6 +72,7 @@ namespace Host
 			cam.farClipPlane = 10f;
 			camera.AddComponent<UICamera>();
 			camera.AddComponent<AudioListener>();
+			Add(camera, "BackgroundController");
 			var gui = Root("GUIController", "GUIController", "GameController", "LaunchBonusUpdater");
 			var c = gui.GetComponent("GUIController");
 			if (c == null) return;

@@ -107,5 +107,19 @@ namespace Evolution.Tests
 			Assert.Contains("LaunchBonus(Clone)/Items/Day1/Info  \"Launch bonus item taken\"", screens[5]);
 			Assert.Contains(Camera + "ItemPopup(Clone)/Count  \"+ 100\"", screens[5]);
 		}
+
+		/// <summary>J33: the game menu's story button opens the story window (the book of a new game: no page opened
+		/// yet), and its close goes back to the menu.</summary>
+		[Fact]
+		public void TheStoryWindowOpensFromTheGameMenu()
+		{
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Menu\nframes 30\n"
+				+ "tap " + Camera + "GameMenu(Clone)/Panel/Grid/Story\nframes 30\nscreens\ntap " + Camera + "StoryWindow(Clone)/Close\nframes 30\nscreens\n");
+
+			Assert.Contains(Camera + "StoryWindow(Clone)/Panel/Grid/page0/TextPanel/Contents/Text", screens[4]);
+			Assert.Contains(Camera + "StoryWindow(Clone)/Left", screens[4]);
+			Assert.DoesNotContain("StoryWindow(Clone)", screens[5]);
+			Assert.Contains(Camera + "GameMenu(Clone)/Panel/Grid/Story  [button]", screens[5]);
+		}
 	}
 }
