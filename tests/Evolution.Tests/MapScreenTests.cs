@@ -87,6 +87,9 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheExplorerPointsOpenTheFogAndGiveTheirLoot()
 		{
+			// The new game's first dialog, tapped through, and its map button tutorial (to the globe and back).
+			Run("tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30", "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot", "frames 30",
+				"tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map", "frames 60", "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map", "frames 60");
 			var screen = Run("screens");
 			Assert.Contains(Explorer + "LocationExpPoint(Clone)/Frame  [button]", screen);
 			Assert.Contains(Explorer + "LocationGamePoint(Clone)/Frame/Icon  sprite break_game_icon", screen);

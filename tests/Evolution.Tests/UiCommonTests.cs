@@ -19,6 +19,9 @@ namespace Evolution.Tests
 		const string Options = "UI Root/Camera/OptionsMenu(Clone)/Entries/Grid/";
 		const string NewGame = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\n"
 			+ "type UI Root/Camera/UsernameScreen(Clone)/Input Ann\ntap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 30\n"
+			// The new game's first dialog, tapped through, and its map button tutorial (to the globe and back).
+			+ "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\ntap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\n"
+			+ "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map\nframes 60\ntap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map\nframes 60\n"
 			+ "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Menu\nframes 10\n";
 
 		public void Dispose()
