@@ -20,10 +20,6 @@ namespace Evolution.Tests
 		const string NewGame = "frames 60\ntap " + Camera + "MainMenu(Clone)/StartGame\nframes 30\ntype " + Camera + "UsernameScreen(Clone)/Input Rex\n"
 			+ "tap " + Camera + "UsernameScreen(Clone)/Continue\nframes 60\nscreens\n";
 		const string FirstDialog = "tap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\nscreens\ntap " + Camera + "DialogBubbleRight(Clone)/BgRoot\nframes 30\nscreens\n";
-		// The first dialog's tutorial (the map button's): to the globe and back.
-		const string MapTutorial = "tap " + Camera + "MapLeftBottomPanel(Clone)/Buttons/Map\nframes 60\ntap " + Camera + "MapLeftBottomPanel(Clone)/Buttons/Map\nframes 60\nscreens\n";
-		// The radio call's dialog, whose tutorial is the quest button's.
-		const string RadioCall = "tap " + Camera + "GoalPanel(Clone)/Income\nframes 30\nscreens\ntap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\nscreens\n";
 
 		public void Dispose()
 		{
@@ -51,26 +47,21 @@ namespace Evolution.Tests
 			}
 		}
 
-		/// <summary>J33, J34: the new game's first dialog shows at the location and taps go through its lines; its
-		/// tutorial hint points at the map button, passed by it (to the globe and back); the radio call's dialog then
-		/// points the hint at the quest button, passed by tapping it.</summary>
+		/// <summary>J33, J34: the new game's first dialog shows at the location, taps go through its lines, and its
+		/// tutorial hint points at the quest button, passed by tapping that button.</summary>
 		[Fact]
 		public void TheFirstDialogIsTappedThroughAndItsTutorialHintIsPassedByTheQuestButton()
 		{
-			var screens = Play(NewGame + FirstDialog + MapTutorial + RadioCall + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n");
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n");
 
 			Assert.Contains(Camera + "NpcLeft(Clone)/Root/Name  \"Colonel\"", screens[1]);
 			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Commander, the outpost is yours. Build a mine first.\"", screens[1]);
 			Assert.Contains("DialogBubbleRight(Clone)/BgRoot/Bubble/Frame/Text  \"Then clear the mutants to the north.\"", screens[2]);
-			Assert.Contains("StartTutorial -> TutorialMapButton", screens[2]);
 			Assert.Contains(Camera + "TutorialWindow(Clone)/Window/Arrow/Hand  sprite tutorial_hand\n", screens[3]);
-			Assert.Contains("FinishTutorial -> TutorialMapButton", screens[3]);
-			Assert.Contains("StartTutorial -> Tutorial4Level", screens[5]);
-			Assert.Contains(Camera + "TutorialWindow(Clone)/Window/Arrow/Hand  sprite tutorial_hand\n", screens[6]);
-			Assert.Contains(Camera + "RightMenu(Clone)/Grid/Tasks  [button]", screens[6]);
-			Assert.Contains("FinishTutorial -> Tutorial4Level", screens[6]);
-			Assert.Contains("Window/Arrow/Hand  sprite tutorial_hand (hidden)", screens[7]);
-			Assert.Contains(Camera + "QuestList(Clone)", screens[7]);
+			Assert.Contains(Camera + "RightMenu(Clone)/Grid/Tasks  [button]", screens[3]);
+			Assert.Contains("FinishTutorial -> Tutorial4Level", screens[3]);
+			Assert.Contains("Window/Arrow/Hand  sprite tutorial_hand (hidden)", screens[4]);
+			Assert.Contains(Camera + "QuestList(Clone)", screens[4]);
 		}
 
 		/// <summary>J30: the quest list shows the quest open at level 1; it opens in its info screen with its progress
@@ -78,15 +69,15 @@ namespace Evolution.Tests
 		[Fact]
 		public void AQuestOpensInItsInfoAndItsStartStartsItsBattle()
 		{
-			var screens = Play(NewGame + FirstDialog + MapTutorial + RadioCall + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n"
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n"
 				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999999\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
 
-			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999999/Title  \"Patrol the outpost\"", screens[7]);
-			Assert.Contains("QuestInfo(Clone)/Description  \"Kill three mutants near the base.\"", screens[8]);
-			Assert.Contains("QuestInfo(Clone)/Progress/Count  \"0/3\"", screens[8]);
-			Assert.Contains("QuestInfo(Clone)/Reward/Grid/resItem_999999/Label  \"100\"", screens[8]);
-			Assert.Contains("Quest.Start 3", screens[8]);
-			Assert.Contains("PUSH >> Battle", screens[8]);
+			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999999/Title  \"Patrol the outpost\"", screens[4]);
+			Assert.Contains("QuestInfo(Clone)/Description  \"Kill three mutants near the base.\"", screens[5]);
+			Assert.Contains("QuestInfo(Clone)/Progress/Count  \"0/3\"", screens[5]);
+			Assert.Contains("QuestInfo(Clone)/Reward/Grid/resItem_999999/Label  \"100\"", screens[5]);
+			Assert.Contains("Quest.Start 3", screens[5]);
+			Assert.Contains("PUSH >> Battle", screens[5]);
 		}
 
 		/// <summary>J31: the radio panel shows the incoming call; tapping it opens the radio dialog, and once that is
@@ -94,11 +85,12 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheIncomingCallOpensTheRadioDialogAndThenTheGoalShows()
 		{
-			var screens = Play(NewGame + FirstDialog + MapTutorial + RadioCall);
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "GoalPanel(Clone)/Income\nframes 30\nscreens\n"
+				+ "tap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\nscreens\n");
 
-			Assert.Contains(Camera + "GoalPanel(Clone)/Income/Label  \"Incoming call\"", screens[4]);
-			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Radio post here, Commander: mutants were seen near the mine.\"", screens[5]);
-			Assert.Contains(Camera + "GoalPanel(Clone)/Goal/Text  \"- Build a metal mine\"", screens[6]);
+			Assert.Contains(Camera + "GoalPanel(Clone)/Income/Label  \"Incoming call\"", screens[3]);
+			Assert.Contains("DialogBubbleLeft(Clone)/BgRoot/Bubble/Frame/Text  \"Radio post here, Commander: mutants were seen near the mine.\"", screens[4]);
+			Assert.Contains(Camera + "GoalPanel(Clone)/Goal/Text  \"- Build a metal mine\"", screens[5]);
 		}
 
 		/// <summary>J36: the game menu's bonus button shows the day bonuses of a first start, the first day's to take;
@@ -107,7 +99,7 @@ namespace Evolution.Tests
 		public void TheDaysLaunchBonusIsShownAndTaken()
 		{
 			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "MapLeftBottomPanel(Clone)/Buttons/Menu\nframes 30\n"
-				+ "tap " + Camera + "GameMenu(Clone)/Scroll/Grid/LaunchBonus\nframes 30\nscreens\ntap " + Camera + "LaunchBonus(Clone)/Items/Day1\nframes 30\nscreens\n");
+				+ "tap " + Camera + "GameMenu(Clone)/Panel/Grid/LaunchBonus\nframes 30\nscreens\ntap " + Camera + "LaunchBonus(Clone)/Items/Day1\nframes 30\nscreens\n");
 
 			Assert.Contains("LaunchBonus(Clone)/Items/Day1/Info  \"Launch bonus item take\"", screens[4]);
 			Assert.Contains("LaunchBonus(Clone)/Items/Day1/Reward/Label  \"100\"", screens[4]);
@@ -122,12 +114,12 @@ namespace Evolution.Tests
 		public void TheStoryWindowOpensFromTheGameMenu()
 		{
 			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "MapLeftBottomPanel(Clone)/Buttons/Menu\nframes 30\n"
-				+ "tap " + Camera + "GameMenu(Clone)/Scroll/Grid/Story\nframes 30\nscreens\ntap " + Camera + "StoryWindow(Clone)/Close\nframes 30\nscreens\n");
+				+ "tap " + Camera + "GameMenu(Clone)/Panel/Grid/Story\nframes 30\nscreens\ntap " + Camera + "StoryWindow(Clone)/Close\nframes 30\nscreens\n");
 
 			Assert.Contains(Camera + "StoryWindow(Clone)/Panel/Grid/page0/TextPanel/Contents/Text", screens[4]);
 			Assert.Contains(Camera + "StoryWindow(Clone)/Left", screens[4]);
 			Assert.DoesNotContain("StoryWindow(Clone)", screens[5]);
-			Assert.Contains(Camera + "GameMenu(Clone)/Scroll/Grid/Story  [button]", screens[5]);
+			Assert.Contains(Camera + "GameMenu(Clone)/Panel/Grid/Story  [button]", screens[5]);
 		}
 	}
 }
