@@ -41,14 +41,8 @@ namespace Evolution.Tests
 		/// </summary>
 		string[] Play(string lines)
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
-				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			start.Environment["EVOLUTION_DATA"] = _data;
-			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
+			var port = HostProcess.FreePort();
+			var start = HostProcess.StartInfo(_data, port);
 			var output = new System.Text.StringBuilder();
 			var echoed = 0;
 			using (var game = Process.Start(start))

@@ -65,10 +65,7 @@ namespace Evolution.Tests
 		{
 			var data = Environment.GetEnvironmentVariable("EVOLUTION_DATA");
 			Environment.SetEnvironmentVariable("EVOLUTION_DATA", TempDir("device"));
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-			listener.Stop();
+			var url = "http://127.0.0.1:" + HostProcess.FreePort() + "/";
 			var server = new GameServer(url, ServerCopyWithNewerItems()) { Log = x => { } };
 			try
 			{

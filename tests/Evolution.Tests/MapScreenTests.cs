@@ -18,10 +18,7 @@ namespace Evolution.Tests
 
 		public MapScreenTests()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
+			var port = HostProcess.FreePort();
 			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
 			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", "http://127.0.0.1:" + port + "/");
 			_host = new GameHost { Out = _out };

@@ -25,14 +25,8 @@ namespace Evolution.Tests
 
 		public MinigameScreenTests()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
-				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			start.Environment["EVOLUTION_DATA"] = _data;
-			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
+			var port = HostProcess.FreePort();
+			var start = HostProcess.StartInfo(_data, port);
 			_game = Process.Start(start);
 			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30", "type UI Root/Camera/UsernameScreen(Clone)/Input Ann",
 				"tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 30",

@@ -37,10 +37,7 @@ namespace Evolution.Tests
 		/// <summary>The game-server stand-in on a free 127.0.0.1 port, the game's server setting pointing at it.</summary>
 		internal static GameServer StartServer(string data)
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-			listener.Stop();
+			var url = "http://127.0.0.1:" + HostProcess.FreePort() + "/";
 			var server = new GameServer(url, Path.Combine(data, "server")) { Log = x => { } };
 			server.Start();
 			ModelGame.Pathes = new Assets.Plugins.Pathes(url);

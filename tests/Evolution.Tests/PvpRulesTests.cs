@@ -21,10 +21,7 @@ namespace Evolution.Tests
 		/// <summary>A new game whose server setting points at a game-server stand-in on a free 127.0.0.1 port, signed in there by its device.</summary>
 		static void InConnectedGame(Action<ModelGame, GameServer> body)
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-			listener.Stop();
+			var url = "http://127.0.0.1:" + HostProcess.FreePort() + "/";
 			var server = new GameServer(url, GameDataTests.TempDir("pvp")) { Log = x => { } };
 			var pathes = ModelGame.Pathes;
 			ModelGame.Pathes = new Assets.Plugins.Pathes(url);

@@ -33,23 +33,9 @@ namespace Evolution.Tests
 		/// <summary>Runs the game on the lines; returns what each "screens" line printed, in turn (after the part before the first).</summary>
 		string[] Play(string lines)
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
-				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			start.Environment["EVOLUTION_DATA"] = _data;
-			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
-			using (var game = Process.Start(start))
-			{
-				game.StandardInput.Write(lines + "quit\n");
-				game.StandardInput.Close();
-				var output = game.StandardOutput.ReadToEnd();
-				Assert.True(game.WaitForExit(120000));
-				Assert.DoesNotContain("[Exception]", output);
-				return output.Split("> screens");
-			}
+			var output = HostProcess.Run(_data, lines);
+			Assert.DoesNotContain("[Exception]", output);
+			return output.Split("> screens");
 		}
 
 		/// <summary>

@@ -50,14 +50,8 @@ namespace Evolution.Tests
 		/// <summary>Runs the game on the lines; after a minute the other lines; returns what each "screens" line printed, in turn (after the part before the first).</summary>
 		string[] Play(string lines, string aMinuteLater)
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
-				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			start.Environment["EVOLUTION_DATA"] = _data;
-			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
+			var port = HostProcess.FreePort();
+			var start = HostProcess.StartInfo(_data, port);
 			using (var game = Process.Start(start))
 			{
 				game.StandardInput.Write(lines + "tap end-of-lines\n");

@@ -22,10 +22,7 @@ namespace Evolution.Tests
 
 		public ShopScreensTests()
 		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
-			listener.Stop();
+			var url = "http://127.0.0.1:" + HostProcess.FreePort() + "/";
 			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", url);
 			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
 			AsInANewProcess();

@@ -30,29 +30,9 @@ namespace Evolution.Tests
 		/// <summary>Runs the game on the lines (with a stand-in of its own unless one listens at the port); returns its output split at each "screens".</summary>
 		string[] Play(string lines, int port = 0)
 		{
-			if (port == 0) port = FreePort();
-			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
-				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
-			start.Environment["EVOLUTION_DATA"] = _data;
-			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
-			using (var game = Process.Start(start))
-			{
-				game.StandardInput.Write(lines + "quit\n");
-				game.StandardInput.Close();
-				var output = game.StandardOutput.ReadToEnd();
-				Assert.True(game.WaitForExit(120000));
-				return output.Split("> screens");
-			}
+			return HostProcess.Play(_data, lines, port);
 		}
 
-		static int FreePort()
-		{
-			var listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
 
 		/// <summary>
 		/// J5, J6: at the start the content database takes the newer items table that the server serves; the new game
@@ -61,7 +41,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheStartTakesTheServersNewerDataAndANewGameSignsInThere()
 		{
-			var port = FreePort();
+			var port = HostProcess.FreePort();
 			var copy = GameDataTests.ServerCopyWithNewerItems();
 			File.Copy(Path.Combine(copy, "config_ru.json.txt"), Path.Combine(copy, "config_en.json.txt"));
 			Directory.CreateSymbolicLink(Path.Combine(copy, "en"), Path.Combine(copy, "ru"));

@@ -1,0 +1,52 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Evolution.Tests
+{
+	/// <summary>The game as the player starts it: the built host (Host.dll) in a process of its own, fed typed lines.</summary>
+	static class HostProcess
+	{
+		/// <summary>A port on 127.0.0.1 that nothing listens on now.</summary>
+		internal static int FreePort()
+		{
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>The host with its save folder and the game-server stand-in's port.</summary>
+		internal static ProcessStartInfo StartInfo(string data, int port)
+		{
+			var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Host.dll"))
+				{ RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+			start.Environment["EVOLUTION_DATA"] = data;
+			start.Environment["EVOLUTION_SERVER"] = "http://127.0.0.1:" + port + "/";
+			return start;
+		}
+
+		/// <summary>Runs the game on the lines, then "quit" (on a free port unless one is given); returns all it printed.</summary>
+		internal static string Run(string data, string lines, int port = 0)
+		{
+			using (var game = Process.Start(StartInfo(data, port == 0 ? FreePort() : port)))
+			{
+				game.StandardInput.Write(lines + "quit\n");
+				game.StandardInput.Close();
+				var output = game.StandardOutput.ReadToEnd();
+				Assert.True(game.WaitForExit(120000));
+				return output;
+			}
+		}
+
+		/// <summary>As Run; returns what each "screens" line printed, in turn (after the part before the first).</summary>
+		internal static string[] Play(string data, string lines, int port = 0)
+		{
+			return Run(data, lines, port).Split("> screens");
+		}
+	}
+}
