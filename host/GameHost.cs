@@ -59,12 +59,14 @@ namespace Host
 		/// background colour BackgroundController sets), and
 		/// GameController (its state machine) and the launch bonus's day count (LaunchBonusUpdater) on GUIController's object, which GUIController keeps over the loads
 		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
-		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the tutorials, whose states
+		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the unit views' cache (UnitViewCache, kept over
+		/// the loads: the battle's and the turret's, polygon's and airport's windows take their units from it); the tutorials, whose states
 		/// the save holds, with their hint window's prefab; GameController's atlases.
 		/// </summary>
 		static void BuildStartup()
 		{
 			Root("Sound", "SoundController", "MusicController", "VoiceController");
+			Root("UnitViewCache", "UnitViewCache");
 			var tutorials = Root("Tutorials", "TutorialsController").GetComponent("TutorialsController");
 			tutorials?.GetType().GetField("TutorialWindowPrefab").SetValue(tutorials, Resources.Load("GUI/Tutorial/TutorialWindow"));
 			var uiRoot = Root("UI Root", "UIRoot");
@@ -146,7 +148,6 @@ namespace Host
 		static void BuildBattle()
 		{
 			Root("Battle", "BattleController", "BattleSniperController");
-			Root("UnitViewCache", "UnitViewCache");
 			var pool = Add(new GameObject("DamagePrefab"), "SpawnPool");
 			if (pool != null) pool.GetType().GetField("poolName").SetValue(pool, "DamagePrefab");
 			var camera = Object.Instantiate(Resources.Load("Battle/BattleCamera")) as GameObject;
