@@ -30,6 +30,12 @@ namespace Evolution.Tests
 			+ "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Tasks\nframes 30\n"
 			+ "tap UI Root/Camera/QuestList(Clone)/Back\nframes 30\n";
 
+		/// <summary>Builds the base window's list entry N (counted among the kinds not built yet) and closes its complete box.</summary>
+		static string Build(int n)
+		{
+			return Base + "tap " + List + "BuildingItem(Clone)#" + n + "/build\nframes 30\nwait 9\nframes 30\ntap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\n";
+		}
+
 		public void Dispose()
 		{
 			try { Directory.Delete(_data, true); } catch (IOException) { }
@@ -142,6 +148,58 @@ namespace Evolution.Tests
 			Assert.Contains("quest_00999999/Craft/Price/Grid/resItem_999999/Label  \"40\"", screens[3]);
 			Assert.DoesNotContain("BuildingWorkshop(Clone)", screens[4]);
 			Assert.Contains("Money/Gold/Count  \"460\"", screens[4]);
+		}
+
+		/// <summary>J18: the factory, built from the base's window, shows the pistol with its damage and the upgrade's gain, price and
+		/// time; the upgrade takes its price.</summary>
+		[Fact]
+		public void TheFactoryUpgradesThePistolsDamageForItsPrice()
+		{
+			var screens = Play(NewGame + Base + Build(8) + "tap " + Map + "BuildingFx(Clone)#9\nframes 30\nscreens\n"
+				+ "tap UI Root/Camera/BuildingFactory(Clone)/Panel/Right/Train\nframes 30\nscreens\n");
+
+			Assert.Contains("BuildingFactory(Clone)/Panel/Left/Name  \"Pistol Item equipment\"", screens[1]);
+			Assert.Contains("Stats/Stat1/Count  \"10+4\"", screens[1]);
+			Assert.Contains("Right/Price/resItem_999999/Label  \"100\"", screens[1]);
+			Assert.Contains("Right/Time  \"00:10:00\"", screens[1]);
+			Assert.DoesNotContain("BuildingFactory(Clone)", screens[2]);
+			Assert.Contains("Money/Gold/Count  \"800\"", screens[2]);
+		}
+
+		/// <summary>J21: the polygon, built after the barracks hired the sergeant, shows him as a private with the corporal's gain,
+		/// price and time; training takes the price and the building's popup then shows the time left and its speed-up.</summary>
+		[Fact]
+		public void ThePolygonTrainsTheHiredSergeantToCorporalForItsPrice()
+		{
+			var screens = Play(NewGame + Base + Build(2) + "tap " + Map + "BuildingFx(Clone)#3\nframes 30\n"
+				+ "tap UI Root/Camera/BuildingBarraks(Clone)/Training/List/Grid/UnitItem1_2/Train\nframes 30\ntap UI Root/Camera/BuildingBarraks(Clone)/Close\nframes 30\n"
+				+ Build(9) + "tap " + Map + "BuildingFx(Clone)#11\nframes 30\nscreens\ntap UI Root/Camera/BuildingPolygon(Clone)/Panel/Train\nframes 30\n"
+				+ "tap " + Map + "BuildingFx(Clone)#11\nframes 30\nscreens\n");
+
+			Assert.Contains("BuildingPolygon(Clone)/Panel/Name  \"Private\"", screens[1]);
+			Assert.Contains("BuildingPolygon(Clone)/Panel/Health  \"80+8\"", screens[1]);
+			Assert.Contains("Panel/Price/resItem_999999/Label  \"200\"", screens[1]);
+			Assert.Contains("BuildingPolygon(Clone)/Panel/Time  \"01:00:00\"", screens[1]);
+			Assert.Contains("Money/Gold/Count  \"300\"", screens[2]);
+			Assert.Contains("PolygonPopup(Clone)/Time  \"00:59:5", screens[2]);
+		}
+
+		/// <summary>J24: the airport's window shows the helicopter it offers. J23: the turret's window shows its power and its
+		/// upgrade's price; the upgrade takes it and its timer runs, with its speed-up for crystals.</summary>
+		[Fact]
+		public void TheAirportShowsItsHelicopterAndTheTurretIsUpgradedForItsPrice()
+		{
+			var screens = Play(NewGame + Base + Build(15) + "tap " + Map + "BuildingFx(Clone)#16\nframes 30\nscreens\n"
+				+ "tap UI Root/Camera/BuildingAirport(Clone)/Close\nframes 30\n" + Build(11) + "tap " + Map + "BuildingFx(Clone)#12\nframes 30\nscreens\n"
+				+ "tap UI Root/Camera/BuildingTurel(Clone)/Panel/Improve/Button\nframes 30\nscreens\n");
+
+			Assert.Contains("BuildingAirport(Clone)/Units/Scroll/Grid/unit1  [button]", screens[1]);
+			Assert.Contains("BuildingAirport(Clone)/Units/Models/FactoryItemPrefab(Clone)", screens[1]);
+			Assert.Contains("BuildingTurel(Clone)/Panel/Power  \"10\"", screens[2]);
+			Assert.Contains("Improve/Price/resItem_999999/Label  \"200\"", screens[2]);
+			Assert.Contains("Money/Gold/Count  \"600\"", screens[3]);
+			Assert.Contains("Improve/Timer/Label  \"00:01:5", screens[3]);
+			Assert.Contains("Improve/Button/Label  \"Search accelerate pvp: 1\"", screens[3]);
 		}
 	}
 }
