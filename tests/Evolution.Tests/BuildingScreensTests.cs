@@ -201,5 +201,27 @@ namespace Evolution.Tests
 			Assert.Contains("Improve/Timer/Label  \"00:01:5", screens[3]);
 			Assert.Contains("Improve/Button/Label  \"Search accelerate pvp: 1\"", screens[3]);
 		}
+
+		/// <summary>J19: the analytical centre, built from the base's window, offers the mutants' weak points once the player's battle
+		/// with the map's mutants has killed one; its window opens the technology with its condition met, its price and time;
+		/// the research takes the price and the centre's marker shows its timer.</summary>
+		[Fact]
+		public void TheAnalyticalCentreResearchesTheMutantsWeakPointsOnceAMutantIsKilled()
+		{
+			const string mutants = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
+			const string tech = "UI Root/Camera/AnalyticalCenterTechWindow(Clone)/";
+			var screens = Play(NewGame + Base + Build(9) + "tap " + mutants + "CrossHairRoot/CrossHair\nframes 30\ntap " + mutants
+				+ "CrossHairFrameRoot/CrossHairFrame\nframes 600\nframes 240\ntap UI Root/Camera/BattleWin(Clone)/Data/Continue\nframes 120\n"
+				+ "tap " + Map + "BuildingFx(Clone)#10\nframes 30\nscreens\ntap UI Root/Camera/BuildingAnalyticalCenter(Clone)/List/Grid/tech3\nframes 30\nscreens\n"
+				+ "tap " + tech + "Research/Button\nframes 30\nscreens\n");
+
+			Assert.Contains("BuildingAnalyticalCenter(Clone)/List/Grid/tech3/Name  \"Mutants: Mutant weak points\"", screens[1]);
+			Assert.Contains(tech + "Name  \"Mutant weak points\"", screens[2]);
+			Assert.Contains(tech + "Conditions/Grid/LabTechCondition(Clone)/State  \"1/1\"", screens[2]);
+			Assert.Contains(tech + "Research/Price/resItem_999999/Label  \"100\"", screens[2]);
+			Assert.Contains(tech + "Research/Time  \"00:05:00\"", screens[2]);
+			Assert.DoesNotContain("AnalyticalCenterTechWindow(Clone)", screens[3]);
+			Assert.Contains("BuildingIcon(Clone) AnalyticalCenter/Marker/Unit/Time  \"00:04:5", screens[3]);
+		}
 	}
 }
