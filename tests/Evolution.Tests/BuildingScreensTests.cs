@@ -151,7 +151,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>J18: the factory, built from the base's window, shows the pistol with its damage and the upgrade's gain, price and
-		/// time; the upgrade takes its price.</summary>
+		/// time, and its discount offer (the whole upgrade for crystals); the upgrade takes its price.</summary>
 		[Fact]
 		public void TheFactoryUpgradesThePistolsDamageForItsPrice()
 		{
@@ -162,6 +162,8 @@ namespace Evolution.Tests
 			Assert.Contains("Stats/Stat1/Count  \"10+4\"", screens[1]);
 			Assert.Contains("Right/Price/resItem_999999/Label  \"100\"", screens[1]);
 			Assert.Contains("Right/Time  \"00:10:00\"", screens[1]);
+			Assert.Contains("BuildingFactory(Clone)/Offer/Percent  \"50%\"", screens[1]);
+			Assert.Contains("BuildingFactory(Clone)/Offer/Price  \"2\"", screens[1]);
 			Assert.DoesNotContain("BuildingFactory(Clone)", screens[2]);
 			Assert.Contains("Money/Gold/Count  \"800\"", screens[2]);
 		}
