@@ -10,7 +10,7 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The buildings of the start location as the player has them (J16, J17): the built host in a process of its own, with a
+	/// The buildings of the start location as the player has them (J16-J25): the built host in a process of its own, with a
 	/// fresh save folder and the game-server stand-in on a free port (its answer gives the game its internet time, which mines
 	/// need), fed typed lines; the game's timers run on the clock, so the lines wait for a building's time between them.
 	/// </summary>
