@@ -1,13 +1,41 @@
+using System;
+using System.IO;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>The battle view's unit animations (UnitAnimationController).</summary>
+	/// <summary>The battle view's unit animations (UnitAnimationController); the battle HUD under the host, from a new game's start.</summary>
 	public class BattleViewTests
 	{
 		public BattleViewTests() { Engine.Reset(); }
+
+		/// <summary>A new game, its first dialog, then the mutant patrol tapped on the map and attacked.</summary>
+		const string ToBattle = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntype UI Root/Camera/UsernameScreen(Clone)/Input Ann\n" +
+			"tap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 60\ntap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\n" +
+			"tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\ntap " + Group + "CrossHairRoot/CrossHair\nframes 30\ntap " + Group + "CrossHairFrameRoot/CrossHairFrame\nframes 100\n";
+		const string Group = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
+		const string Hud = "UI Root/Camera/BattleHUD(Clone)/";
+
+		string[] Play(string lines)
+		{
+			var data = Path.Combine(Path.GetTempPath(), "evolution-battleview-" + Guid.NewGuid().ToString("N"));
+			try { return HostProcess.Play(data, ToBattle + lines); }
+			finally { try { Directory.Delete(data, true); } catch (IOException) { } }
+		}
+
+		/// <summary>J26/J27: the start bonus's two grenades are on the abilities panel; a tap throws one, its damage shows over the mutant.</summary>
+		[Fact]
+		public void TheGrenadeButtonThrowsAGrenadeWhoseDamageShowsOnTheTarget()
+		{
+			const string button = Hud + "Abilities/Panel/Buttons/Grid/AbilityButton(Clone)";
+			var screens = Play("screens\ntap " + button + "\nframes 5\nscreens\n");
+			Assert.Contains(button + "/Count  \"2\"", screens[1]);
+			Assert.DoesNotContain("Label  \"-40\"", screens[1]);
+			Assert.Contains(button + "/Count  \"1\"", screens[2]);
+			Assert.Contains("/Tween/Label  \"-40\"", screens[2]); // the grenade's damage (the item's 40) on the mutant's HUD
+		}
 
 		[Fact]
 		public void AdditiveAnimationFadesOutOverItsTime()
