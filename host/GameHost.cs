@@ -243,7 +243,7 @@ namespace Host
 			}
 		}
 
-		/// <summary>Runs one typed line: "frames N", "tree", "screens", "tap PATH", "drag PATH DX DY", "type PATH TEXT", "quit".</summary>
+		/// <summary>Runs one typed line: "frames N", "tree", "screens", "tap PATH", "drag PATH DX DY", "type PATH TEXT", "key NAME", "quit".</summary>
 		public void Execute(string line)
 		{
 			var parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -274,6 +274,13 @@ namespace Host
 				case "type":
 					TypeText(arg);
 					break;
+				case "key":
+					KeyCode key;
+					if (!Enum.TryParse(arg, true, out key)) break;
+					Input.Down.Add(key);
+					Step(1);
+					Input.Down.Clear();
+					break;
 				case "quit":
 				case "q":
 					// The player leaves the game: the device pauses it (it goes to the background), then it quits.
@@ -282,7 +289,7 @@ namespace Host
 					Quit = true;
 					break;
 				default:
-					Out.WriteLine("commands: frames N | tree | screens | tap PATH | drag PATH DX DY | type PATH TEXT | quit");
+					Out.WriteLine("commands: frames N | tree | screens | tap PATH | drag PATH DX DY | type PATH TEXT | key NAME | quit");
 					break;
 			}
 		}

@@ -151,7 +151,8 @@ namespace UnityEngine
 	/// <summary>The pointer and keys; the host sets them, nothing is read from a device.</summary>
 	public static class Input
 	{
-		internal static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
+		/// <summary>The keys the host presses: each is down and let go within the one frame it is pressed in.</summary>
+		public static readonly HashSet<KeyCode> Down = new HashSet<KeyCode>();
 		public static Vector3 mousePosition { get; set; }
 		public static Touch[] touches { get; set; } = new Touch[0];
 		public static int touchCount { get { return touches.Length; } }
@@ -163,7 +164,7 @@ namespace UnityEngine
 		public static bool GetMouseButtonUp(int button) { return false; }
 		public static bool GetKey(KeyCode key) { return Down.Contains(key); }
 		public static bool GetKeyDown(KeyCode key) { return Down.Contains(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
+		public static bool GetKeyUp(KeyCode key) { return Down.Contains(key); }
 		public static bool GetKeyDown(string key) { return false; }
 		public static float GetAxis(string axisName) { return 0f; }
 		public static bool GetButton(string name) { return false; }
