@@ -58,13 +58,16 @@ namespace Host
 		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera (whose
 		/// background colour BackgroundController sets), and
 		/// GameController (its state machine) and the launch bonus's day count (LaunchBonusUpdater) on GUIController's object, which GUIController keeps over the loads
-		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
-		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the tutorials, whose states
+		/// of the levels GameController goes to; the wait screen, the scene loader, the startup screen and the frame counter;
+		/// the sound, music and voice singletons that ModelGame.ResetSettings sets (a music track of each theme, its blank clip
+		/// in Resources/music); the tutorials, whose states
 		/// the save holds, with their hint window's prefab; GameController's atlases.
 		/// </summary>
 		static void BuildStartup()
 		{
-			Root("Sound", "SoundController", "MusicController", "VoiceController");
+			var music = Root("Sound", "SoundController", "MusicController", "VoiceController").GetComponent("MusicController");
+			foreach (var theme in new[] { "Gameplay", "Fight", "Boss", "MainMenu", "Runner" })
+				music?.GetType().GetField(theme + "Tracks").SetValue(music, new[] { theme.ToLowerInvariant() });
 			var tutorials = Root("Tutorials", "TutorialsController").GetComponent("TutorialsController");
 			tutorials?.GetType().GetField("TutorialWindowPrefab").SetValue(tutorials, Resources.Load("GUI/Tutorial/TutorialWindow"));
 			var uiRoot = Root("UI Root", "UIRoot");
@@ -98,6 +101,11 @@ namespace Host
 			var wait = Child(camera, "WaitScreen", false);
 			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));
 			t.GetField("FSMPrefab").SetValue(c, Resources.Load("GUI/GUIControllerFSM"));
+			// The frame counter (UIFPS, its label), which GUIController keeps over the loads: an admin's shows, anyone else's goes.
+			var fps = Child(camera, "FpsCounter", true);
+			var counter = Add(fps, "UIFPS");
+			counter?.GetType().GetField("FpsLabel").SetValue(counter, fps.AddComponent<UILabel>());
+			t.GetField("FpsCounter").SetValue(c, fps.transform);
 			// GameController's item, building and bot atlases: art not shipped, so blank placeholders.
 			var game = gui.GetComponent("GameController");
 			if (game == null) return;

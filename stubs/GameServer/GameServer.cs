@@ -21,6 +21,7 @@ namespace Evolution.StandIn
 
 		readonly HttpListener _listener = new HttpListener();
 		readonly GameServerPlayers _players;
+		public GameServerPlayers Players { get { return _players; } }
 		Thread _thread;
 
 		/// <summary>The server address the game is set to: EVOLUTION_SERVER, else DefaultUrl.</summary>

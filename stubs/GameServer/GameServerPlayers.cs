@@ -44,6 +44,8 @@ namespace Evolution.StandIn
 		}
 
 		readonly string _url;
+		/// <summary>The flags that each user gets (FriendsWinsServer.IsAdmin: 0x10), the setting EVOLUTION_USER_FLAGS; none unless set.</summary>
+		public string Flags = Environment.GetEnvironmentVariable("EVOLUTION_USER_FLAGS") ?? "0";
 		readonly object _lock = new object();
 		readonly Dictionary<int, Player> _players = new Dictionary<int, Player>();
 		readonly List<Fight> _fights = new List<Fight>();
@@ -166,9 +168,9 @@ namespace Evolution.StandIn
 			}
 		}
 
-		static string Users(Player player)
+		string Users(Player player)
 		{
-			var user = new Dictionary<string, object> { { "uid", player.Uid.ToString() }, { "flags", "0" } };
+			var user = new Dictionary<string, object> { { "uid", player.Uid.ToString() }, { "flags", Flags } };
 			return Json.Serialize(new Dictionary<string, object> { { "users", new Dictionary<string, object> { { "guid", user } } } });
 		}
 

@@ -383,15 +383,20 @@ namespace UnityEngine
 		public AudioRolloffMode rolloffMode { get; set; }
 		/// <summary>Nothing is heard: a clip "plays" until stopped, and isPlaying tells so.</summary>
 		public bool isPlaying { get; private set; }
-		public void Play() { isPlaying = clip != null; }
+		/// <summary>Says on the console which clip plays on which object.</summary>
+		public void Play()
+		{
+			isPlaying = clip != null;
+			if (isPlaying) System.Console.WriteLine("[audio] " + gameObject.name + " plays " + clip.name);
+		}
 		public void Play(ulong delay) { Play(); }
 		public void PlayDelayed(float delay) { Play(); }
 		public void Stop() { isPlaying = false; }
 		public void Pause() { isPlaying = false; }
 		public void PlayOneShot(AudioClip c) { }
 		public void PlayOneShot(AudioClip c, float volumeScale) { }
-		public static void PlayClipAtPoint(AudioClip c, Vector3 position) { }
-		public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume) { }
+		public static void PlayClipAtPoint(AudioClip c, Vector3 position) { PlayClipAtPoint(c, position, 1f); }
+		public static void PlayClipAtPoint(AudioClip c, Vector3 position, float volume) { System.Console.WriteLine("[audio] plays " + c.name + " at " + position); }
 	}
 
 	public class AudioListener : Behaviour
