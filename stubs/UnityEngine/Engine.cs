@@ -1,5 +1,5 @@
 // The Unity stand-in's own engine loop (no Unity API): the scene's objects, the frame as Unity runs it
-// (Start before the first Update, Update, coroutines, Invoke, LateUpdate, end of frame, Destroy, level
+// (Start before the first Update, Update, coroutines, Invoke, LateUpdate, each camera's OnPreRender and OnPostRender, end of frame, Destroy, level
 // loads), messages by name through reflection, and Instantiate's deep copy. The host drives it.
 using System;
 using System.Collections;
@@ -105,6 +105,9 @@ namespace UnityEngine.StandIn
 			}
 			foreach (var b in LiveBehaviours().ToList())
 				if (b.IsLive && b.Started) Call(b, "LateUpdate", null, out _);
+			foreach (var cam in LiveBehaviours().OfType<Camera>().ToList()) // each camera renders (nothing drawn): its scripts' OnPreRender, OnPostRender
+				foreach (var name in new[] { "OnPreRender", "OnPostRender" })
+					foreach (var b in cam.gameObject.Components.OfType<MonoBehaviour>().Where(x => x.IsLive && x.Started).ToList()) Call(b, name, null, out _);
 			foreach (var b in LiveBehaviours().OfType<MonoBehaviour>().ToList())
 				foreach (var c in b.Coroutines.ToList())
 					if (!c.Done && c.Waiting is WaitForEndOfFrame) Advance(c);
