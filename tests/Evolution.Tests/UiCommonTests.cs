@@ -17,10 +17,12 @@ namespace Evolution.Tests
 		readonly string _data = GameDataTests.TempDir("ui");
 		const string Menu = "UI Root/Camera/GameMenu(Clone)/Panel/Grid/";
 		const string Options = "UI Root/Camera/OptionsMenu(Clone)/Entries/Grid/";
-		const string NewGame = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\n"
+		const string Base = "tap UI Root/Camera/LocationMap(Clone)/Panel/Map/Buildings/BuildingFx(Clone)\nframes 30\n";
+		const string Location = "tap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\n"
 			+ "type UI Root/Camera/UsernameScreen(Clone)/Input Ann\ntap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 30\n"
-			+ "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\ntap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\n"
-			+ "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Menu\nframes 10\n";
+			+ "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\ntap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\n";
+		const string GameMenu = "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Menu\nframes 10\n";
+		const string NewGame = "frames 60\n" + Location + GameMenu;
 
 		public void Dispose()
 		{
@@ -99,6 +101,47 @@ namespace Evolution.Tests
 			Assert.DoesNotContain("Entries/Grid/Cloud", screens[3]);
 			Assert.Contains("EnergyRestore(Clone)/Count  \"100/100\"", screens[4]);
 			Assert.Contains("EnergyRestore(Clone)/FullRestore  [button, disabled]", screens[4]);
+		}
+
+		/// <summary>
+		/// J7, J12: an admin (the server's user flags 0x10) sees the frame counter and the game menu's console, where a
+		/// command that no one registered gets "unknown command"; the main menu's and the location's music play, the base's
+		/// window its building sound and its collected resource a coin's.
+		/// </summary>
+		[Fact]
+		public void AnAdminOpensTheConsoleAndTheGameSoundsItsEvents()
+		{
+			var port = HostProcess.FreePort();
+			using (var server = new GameServer("http://127.0.0.1:" + port + "/", Path.Combine(UnityEngine.Resources.Root, "ServerData")) { Log = x => { } })
+			{
+				server.Players.Flags = "16";
+				server.Start();
+				var screens = Play("frames 60\n" + Location + Base + Base + "tap UI Root/Camera/BuildingBase(Clone)/Close\nframes 10\n" + GameMenu
+					+ "tap " + Menu + "Console\nframes 10\ntype UI Root/Camera/DebugConsole(Clone)/Input help\nframes 5\nscreens\n", port);
+				Assert.Contains("[audio] Sound plays mainmenu", screens[0]);
+				Assert.Contains("[audio] Sound plays gameplay", screens[0]);
+				Assert.Contains("[audio] plays Coin", screens[0]);
+				Assert.Contains("[audio] Sound plays buildingsound_reactor", screens[0]);
+				Assert.Contains("FpsCounter  \"30.0 min", screens[1]);
+				Assert.Contains("DebugConsole(Clone)/Lines/Text  \"> help\\nunknown command: help\"", screens[1]);
+			}
+		}
+
+		/// <summary>
+		/// J4, J15: not signed in, the main menu shows the Google+ sign-in instead of the cloud storage and stays so when it
+		/// is tapped; a battle's camera post-processes its frames on the renderer stand-in without an error.
+		/// </summary>
+		[Fact]
+		public void TheMainMenuAsksForTheSignInAndABattlesCameraPostProcesses()
+		{
+			const string group = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
+			var output = HostProcess.Run(_data, "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StorageDisable/GooglePlus\nframes 10\nscreens\n"
+				+ Location
+				+ "tap " + group + "CrossHairRoot/CrossHair\nframes 30\ntap " + group + "CrossHairFrameRoot/CrossHairFrame\nframes 200\ntree\n");
+			Assert.Contains("MainMenu(Clone)/StorageDisable/GooglePlus  [button]", output);
+			Assert.DoesNotContain("MainMenu(Clone)/StorageEnable", output);
+			Assert.Contains("Camera [Camera, PostProcessor, PostProcessorFinalBlit]", output);
+			Assert.DoesNotContain("Exception", output);
 		}
 	}
 }
