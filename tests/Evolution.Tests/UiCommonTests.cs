@@ -105,8 +105,8 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J7, J12: an admin (the server's user flags 0x10) sees the frame counter and the game menu's console, where a
-		/// command that no one registered gets "unknown command"; the main menu's and the location's music play, the base's
-		/// window its building sound and its collected resource a coin's.
+		/// command that no one registered gets "unknown command"; the main menu's and the location's music play, the computer's
+		/// voice tells of the new mission, the base's window plays its building sound and its collected resource a coin's.
 		/// </summary>
 		[Fact]
 		public void AnAdminOpensTheConsoleAndTheGameSoundsItsEvents()
@@ -120,6 +120,7 @@ namespace Evolution.Tests
 					+ "tap " + Menu + "Console\nframes 10\ntype UI Root/Camera/DebugConsole(Clone)/Input help\nframes 5\nscreens\n", port);
 				Assert.Contains("[audio] Sound plays mainmenu", screens[0]);
 				Assert.Contains("[audio] Sound plays gameplay", screens[0]);
+				Assert.Contains("[audio] Sound plays computer_mission", screens[0]);
 				Assert.Contains("[audio] plays Coin", screens[0]);
 				Assert.Contains("[audio] Sound plays buildingsound_reactor", screens[0]);
 				Assert.Contains("FpsCounter  \"30.0 min", screens[1]);
