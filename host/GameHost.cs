@@ -144,6 +144,7 @@ namespace Host
 			var camera = Root("Camera", "CameraController");
 			c = camera.GetComponent("CameraController");
 			if (c != null) c.GetType().GetField("SingleCamera").SetValue(c, camera.AddComponent<Camera>());
+			Shadows();
 		}
 
 		/// <summary>
@@ -159,6 +160,13 @@ namespace Host
 			if (pool != null) pool.GetType().GetField("poolName").SetValue(pool, "DamagePrefab");
 			var camera = Object.Instantiate(Resources.Load("Battle/BattleCamera")) as GameObject;
 			if (camera != null) camera.name = "BattleCamera";
+			Shadows();
+		}
+
+		/// <summary>The units' shadows (ShadowsManager, its static I set in Start, on the scene's light), in the battle and the squad viewer.</summary>
+		static void Shadows()
+		{
+			Root("Shadows", "ShadowsManager", "UnityEngine.Light");
 		}
 
 		/// <summary>

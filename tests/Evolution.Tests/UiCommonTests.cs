@@ -130,10 +130,11 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J4, J15: not signed in, the main menu shows the Google+ sign-in instead of the cloud storage and stays so when it
-		/// is tapped; a battle's camera post-processes its frames on the renderer stand-in without an error.
+		/// is tapped; in a battle, the camera post-processes its frames and the units cast their shadows (the shadow camera
+		/// renders) on the renderer stand-in without an error.
 		/// </summary>
 		[Fact]
-		public void TheMainMenuAsksForTheSignInAndABattlesCameraPostProcesses()
+		public void TheMainMenuAsksForTheSignInAndABattleRendersItsEffects()
 		{
 			const string group = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
 			var output = HostProcess.Run(_data, "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StorageDisable/GooglePlus\nframes 10\nscreens\n"
@@ -142,6 +143,8 @@ namespace Evolution.Tests
 			Assert.Contains("MainMenu(Clone)/StorageDisable/GooglePlus  [button]", output);
 			Assert.DoesNotContain("MainMenu(Clone)/StorageEnable", output);
 			Assert.Contains("Camera [Camera, PostProcessor, PostProcessorFinalBlit]", output);
+			Assert.Contains("UnitView(Clone) [PlayMakerFSM, UnitView, ShadowCaster]", output);
+			Assert.Contains("ShadowCamera [Camera, ShadowCameraHelper]", output);
 			Assert.DoesNotContain("Exception", output);
 		}
 	}
