@@ -58,7 +58,7 @@ namespace Host
 		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera (whose
 		/// background colour BackgroundController sets), and
 		/// GameController (its state machine) and the launch bonus's day count (LaunchBonusUpdater) on GUIController's object, which GUIController keeps over the loads
-		/// of the levels GameController goes to; the wait screen, the scene loader, the startup screen and the frame counter;
+		/// of the levels GameController goes to; the wait screen (its message's label), the scene loader, the startup screen and the frame counter;
 		/// the sound, music and voice singletons that ModelGame.ResetSettings sets (a music track of each theme, its blank clip
 		/// in Resources/music); the tutorials, whose states
 		/// the save holds, with their hint window's prefab; GameController's atlases.
@@ -99,7 +99,9 @@ namespace Host
 			}
 			t.GetField("StartupRoot").SetValue(c, Child(camera, "Startup", true).transform);
 			var wait = Child(camera, "WaitScreen", false);
-			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));
+			var waitScreen = Add(wait, "WaitScreen");
+			waitScreen?.GetType().GetField("TextLabel").SetValue(waitScreen, Child(wait, "Text", true).AddComponent<UILabel>());
+			t.GetField("WaitScreenRoot").SetValue(c, waitScreen);
 			t.GetField("FSMPrefab").SetValue(c, Resources.Load("GUI/GUIControllerFSM"));
 			// The frame counter (UIFPS, its label), which GUIController keeps over the loads: an admin's shows, anyone else's goes.
 			var fps = Child(camera, "FpsCounter", true);

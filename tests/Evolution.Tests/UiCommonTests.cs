@@ -18,9 +18,10 @@ namespace Evolution.Tests
 		const string Menu = "UI Root/Camera/GameMenu(Clone)/Panel/Grid/";
 		const string Options = "UI Root/Camera/OptionsMenu(Clone)/Entries/Grid/";
 		const string Base = "tap UI Root/Camera/LocationMap(Clone)/Panel/Map/Buildings/BuildingFx(Clone)\nframes 30\n";
-		const string Location = "tap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\n"
-			+ "type UI Root/Camera/UsernameScreen(Clone)/Input Ann\ntap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 30\n"
+		const string StartGame = "tap UI Root/Camera/MainMenu(Clone)/StartGame\n";
+		const string Named = "frames 30\ntype UI Root/Camera/UsernameScreen(Clone)/Input Ann\ntap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 30\n"
 			+ "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\ntap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\n";
+		const string Location = StartGame + Named;
 		const string GameMenu = "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Menu\nframes 10\n";
 		const string NewGame = "frames 60\n" + Location + GameMenu;
 
@@ -129,23 +130,27 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J4, J15: not signed in, the main menu shows the Google+ sign-in instead of the cloud storage and stays so when it
-		/// is tapped; in a battle, the camera post-processes its frames and the units cast their shadows (the shadow camera
+		/// J4, J9, J15: not signed in, the main menu shows the Google+ sign-in instead of the cloud storage and stays so when it
+		/// is tapped; a new game's start shows the wait screen, a battle's load the scene loader with a hint, until the battle
+		/// starts; in the battle, the camera post-processes its frames and the units cast their shadows (the shadow camera
 		/// renders) on the renderer stand-in without an error.
 		/// </summary>
 		[Fact]
-		public void TheMainMenuAsksForTheSignInAndABattleRendersItsEffects()
+		public void TheMainMenuAsksForTheSignInTheLoadsShowTheirScreensAndABattleRendersItsEffects()
 		{
 			const string group = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
-			var output = HostProcess.Run(_data, "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StorageDisable/GooglePlus\nframes 10\nscreens\n"
-				+ Location
-				+ "tap " + group + "CrossHairRoot/CrossHair\nframes 30\ntap " + group + "CrossHairFrameRoot/CrossHairFrame\nframes 200\ntree\n");
-			Assert.Contains("MainMenu(Clone)/StorageDisable/GooglePlus  [button]", output);
-			Assert.DoesNotContain("MainMenu(Clone)/StorageEnable", output);
-			Assert.Contains("Camera [Camera, PostProcessor, PostProcessorFinalBlit]", output);
-			Assert.Contains("UnitView(Clone) [PlayMakerFSM, UnitView, ShadowCaster]", output);
-			Assert.Contains("ShadowCamera [Camera, ShadowCameraHelper]", output);
-			Assert.DoesNotContain("Exception", output);
+			var screens = Play("frames 60\ntap UI Root/Camera/MainMenu(Clone)/StorageDisable/GooglePlus\nframes 10\nscreens\n" + StartGame + "frames 8\nscreens\n" + Named
+				+ "tap " + group + "CrossHairRoot/CrossHair\nframes 30\ntap " + group + "CrossHairFrameRoot/CrossHairFrame\nframes 3\nscreens\nframes 200\nscreens\ntree\n");
+			Assert.Contains("MainMenu(Clone)/StorageDisable/GooglePlus  [button]", screens[1]);
+			Assert.DoesNotContain("MainMenu(Clone)/StorageEnable", screens[1]);
+			Assert.Contains("UI Root/Camera/WaitScreen/Text  \"Profile waiting message\"", screens[2]);
+			Assert.DoesNotContain("UI Root/Camera/WaitScreen", screens[3]);
+			Assert.Contains("UI Root/Camera/SceneLoader/Hint  \"", screens[3]);
+			Assert.DoesNotContain("UI Root/Camera/SceneLoader/Hint", screens[4]);
+			Assert.Contains("Camera [Camera, PostProcessor, PostProcessorFinalBlit]", screens[4]);
+			Assert.Contains("UnitView(Clone) [PlayMakerFSM, UnitView, ShadowCaster]", screens[4]);
+			Assert.Contains("ShadowCamera [Camera, ShadowCameraHelper]", screens[4]);
+			Assert.DoesNotContain("Exception", string.Join("", screens));
 		}
 	}
 }
