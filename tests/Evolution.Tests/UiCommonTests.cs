@@ -152,5 +152,20 @@ namespace Evolution.Tests
 			Assert.Contains("ShadowCamera [Camera, ShadowCameraHelper]", screens[4]);
 			Assert.DoesNotContain("Exception", string.Join("", screens));
 		}
+
+		/// <summary>
+		/// J9: the back key (GUIController.ProcessBack) leaves the quest list for the location, and on the location asks
+		/// whether to leave the game; "No" closes the box.
+		/// </summary>
+		[Fact]
+		public void TheBackKeyGoesBackAndOnTheLocationAsksToLeave()
+		{
+			var screens = Play("frames 60\n" + Location + "tap UI Root/Camera/RightMenu(Clone)/Grid/Tasks\nframes 30\nkey Escape\nframes 30\nscreens\n"
+				+ "key Escape\nframes 30\nscreens\ntap UI Root/Camera/Modal(Clone)/Button1\nframes 10\nscreens\n");
+			Assert.DoesNotContain("QuestList(Clone)", screens[1]);
+			Assert.DoesNotContain("Modal(Clone)", screens[1]);
+			Assert.Contains("Modal(Clone)/Text  \"Leave the game?\"", screens[2]);
+			Assert.DoesNotContain("Modal(Clone)", screens[3]);
+		}
 	}
 }
