@@ -121,7 +121,8 @@ namespace Host
 
 		/// <summary>
 		/// "farm", the level of the location, map and globe screens: WorldController (its static I, set in Awake, and
-		/// UICamera's generic handler) with the 3D world and the globe it makes from its prefabs, and its SWF root.
+		/// UICamera's generic handler) with the 3D world and the globe it makes from its prefabs, and its SWF root; the units'
+		/// shadows (the turret's and the polygon's windows show units in the 3D world).
 		/// </summary>
 		static void BuildFarm()
 		{
@@ -132,6 +133,7 @@ namespace Host
 			t.GetField("World3d").SetValue(c, Resources.Load("World/World3d"));
 			t.GetField("GlobePrefab").SetValue(c, Resources.Load("World/Globe"));
 			t.GetField("SwfRoot").SetValue(c, Child(world, "SwfRoot", true).transform);
+			Shadows();
 		}
 
 		/// <summary>
@@ -166,7 +168,7 @@ namespace Host
 			Shadows();
 		}
 
-		/// <summary>The units' shadows (ShadowsManager, its static I set in Start, on the scene's light), in the battle and the squad viewer.</summary>
+		/// <summary>The units' shadows (ShadowsManager, its static I set in Start, on the scene's light), in the battle, the squad viewer and the farm.</summary>
 		static void Shadows()
 		{
 			Root("Shadows", "ShadowsManager", "UnityEngine.Light");
