@@ -125,11 +125,13 @@ namespace Host
 		/// <summary>
 		/// "player_info", the viewer of a player's squad (GameController's PlayerInfoViewer state): PlayerInfoViewerController,
 		/// which takes the viewer's data and shows the units; CameraOrbitController (its static I, set in Start) with the
-		/// Target it moves; CameraController (its static I, set in Start) with the SingleCamera that the info windows follow.
+		/// Target it moves; CameraController (its static I, set in Start) with the SingleCamera that the info windows follow;
+		/// the battle's UnitViewCache (its static I), which makes the shown units' views.
 		/// </summary>
 		static void BuildPlayerInfo()
 		{
 			Root("PlayerInfoViewer", "PlayerInfoViewerController");
+			Root("UnitViewCache", "UnitViewCache");
 			var orbit = Root("CameraOrbit", "CameraOrbitController");
 			var c = orbit.GetComponent("CameraOrbitController");
 			if (c != null) c.GetType().GetField("Target").SetValue(c, Child(orbit, "Target", true).transform);
