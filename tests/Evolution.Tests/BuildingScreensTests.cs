@@ -25,7 +25,7 @@ namespace Evolution.Tests
 		/// A new game to the location, the clock let run for the server's answer, the first dialog tapped through and its
 		/// tutorial hint passed by the quest button (the quest list closed again).
 		/// </summary>
-		const string NewGame = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntype UI Root/Camera/UsernameScreen(Clone)/Input Rex\n"
+		internal const string NewGame = "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntype UI Root/Camera/UsernameScreen(Clone)/Input Rex\n"
 			+ "tap UI Root/Camera/UsernameScreen(Clone)/Continue\nframes 60\nwait 3\ntap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
 			+ "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot\nframes 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Tasks\nframes 30\n"
 			+ "tap UI Root/Camera/QuestList(Clone)/Back\nframes 30\n";
@@ -35,48 +35,9 @@ namespace Evolution.Tests
 			try { Directory.Delete(_data, true); } catch (IOException) { }
 		}
 
-		/// <summary>
-		/// Runs the game on the lines, where "wait N" lets N seconds of the clock pass before the next lines are typed; returns
-		/// what each "screens" line printed, in turn.
-		/// </summary>
 		string[] Play(string lines)
 		{
-			var port = HostProcess.FreePort();
-			var start = HostProcess.StartInfo(_data, port);
-			var output = new System.Text.StringBuilder();
-			var echoed = 0;
-			using (var game = Process.Start(start))
-			{
-				game.OutputDataReceived += (o, e) =>
-				{
-					if (e.Data == null) return;
-					lock (output)
-					{
-						output.Append(e.Data).Append('\n');
-						if (e.Data.StartsWith("> ")) echoed++;
-					}
-				};
-				game.BeginOutputReadLine();
-				var typed = 0;
-				foreach (var line in lines.Split('\n'))
-				{
-					if (line.StartsWith("wait "))
-					{
-						// the clock runs from when the game has run the lines typed so far
-						for (var i = 0; i < 60000 && Volatile.Read(ref echoed) < typed; i++) Thread.Sleep(2);
-						Thread.Sleep(int.Parse(line.Substring(5)) * 1000);
-						continue;
-					}
-					game.StandardInput.WriteLine(line);
-					game.StandardInput.Flush();
-					typed++;
-				}
-				game.StandardInput.WriteLine("quit");
-				game.StandardInput.Close();
-				Assert.True(game.WaitForExit(120000));
-				game.WaitForExit();
-				lock (output) return output.ToString().Split("> screens");
-			}
+			return HostProcess.Play(_data, lines);
 		}
 
 		/// <summary>

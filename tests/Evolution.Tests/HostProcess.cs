@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace Evolution.Tests
@@ -30,16 +32,43 @@ namespace Evolution.Tests
 			return start;
 		}
 
-		/// <summary>Runs the game on the lines, then "quit" (on a free port unless one is given); returns all it printed.</summary>
+		/// <summary>
+		/// Runs the game on the lines, then "quit" (on a free port unless one is given); returns all it printed. A line "wait N"
+		/// lets N seconds of the clock pass once the game has run the lines typed before it (the game's timers run on the clock).
+		/// </summary>
 		internal static string Run(string data, string lines, int port = 0)
 		{
+			var output = new StringBuilder();
+			var echoed = 0;
 			using (var game = Process.Start(StartInfo(data, port == 0 ? FreePort() : port)))
 			{
-				game.StandardInput.Write(lines + "quit\n");
+				game.OutputDataReceived += (o, e) =>
+				{
+					if (e.Data == null) return;
+					lock (output)
+					{
+						output.Append(e.Data).Append('\n');
+						if (e.Data.StartsWith("> ")) echoed++;
+					}
+				};
+				game.BeginOutputReadLine();
+				var typed = 0;
+				foreach (var line in (lines + "quit").Split('\n'))
+				{
+					if (line.StartsWith("wait "))
+					{
+						for (var i = 0; i < 60000 && Volatile.Read(ref echoed) < typed; i++) Thread.Sleep(2);
+						Thread.Sleep(int.Parse(line.Substring(5)) * 1000);
+						continue;
+					}
+					game.StandardInput.WriteLine(line);
+					game.StandardInput.Flush();
+					typed++;
+				}
 				game.StandardInput.Close();
-				var output = game.StandardOutput.ReadToEnd();
 				Assert.True(game.WaitForExit(120000));
-				return output;
+				game.WaitForExit();
+				lock (output) return output.ToString();
 			}
 		}
 

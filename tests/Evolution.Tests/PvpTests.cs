@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>The PvP window (J37) from the game's start under the host, against the game-server stand-in on a free port.</summary>
+	/// <summary>The PvP window, the attack (J37) and the player viewer (J39) from the game's start under the host, against the game-server stand-in on a free port.</summary>
 	public class PvpTests : IDisposable
 	{
 		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-pvp-" + Guid.NewGuid().ToString("N"));
@@ -120,6 +120,73 @@ namespace Evolution.Tests
 			_host.Execute("tap UI Root/Camera/WindowForceOutPVP(Clone)/Close");
 			_host.Execute("frames 30");
 			Assert.DoesNotContain("WindowForceOutPVP(Clone)/", Screens());
+		}
+
+		/// <summary>
+		/// A game of its own on this test's server (a player of its own there), started anew as name, run on the lines; returns
+		/// what each "screens" line printed.
+		/// </summary>
+		string[] Play(string name, string lines)
+		{
+			return HostProcess.Play(Path.Combine(_data, name), BuildingScreensTests.NewGame.Replace("Rex", name) + lines, new Uri(_server.Url).Port);
+		}
+
+		/// <summary>The base's window builds the airport (as #15 of its list), which stands with its helicopter after its time.</summary>
+		const string Airport = "tap " + Buildings + "BuildingFx(Clone)\nframes 30\ntap " + Buildings + "BuildingFx(Clone)\nframes 30\n"
+			+ "tap UI Root/Camera/BuildingBase(Clone)/items/list/grid/BuildingItem(Clone)#15/build\nframes 30\nwait 9\nframes 30\n"
+			+ "tap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\n";
+		const string Buildings = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Buildings/";
+		const string Window = "UI Root/Camera/WindowPVP(Clone)/";
+
+		/// <summary>
+		/// Bob's game has started on the server. Ann builds the airport; on the globe (after the radio call) a drag brings Bob
+		/// into the target and a tap attacks him: the fight is fought on the arena and won, the PvP win screen names both with
+		/// the loot and valour; Continue leads back to the globe, whose rating button opens the PvP window: Ann's won fight in
+		/// the fight log and her win in the world rating, as the server holds them.
+		/// </summary>
+		[Fact]
+		public void AnOpponentOnTheGlobeIsAttackedAndTheWonFightIsInTheRatingAndTheFightLog()
+		{
+			Play("Bob", "frames 30\n");
+			var screens = Play("Ann", Airport + "tap UI Root/Camera/GoalPanel(Clone)/Income\nframes 30\ntap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
+				+ "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map\nframes 60\nwait 1\nframes 60\ndrag UI Root/Camera/GlobeUI(Clone)/Target/Tap -40 -30\nframes 90\nscreens\n"
+				+ "tap UI Root/Camera/GlobeUI(Clone)/Target/Tap\nframes 100\nwait 1\nframes 200\nscreens\n"
+				+ "tap UI Root/Camera/BattleWinPVP(Clone)/Data/Continue\nframes 200\nwait 1\nframes 100\ntap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Rating\nframes 60\nwait 1\nframes 60\n"
+				+ "tap " + Window + "Tabs/FightLog\nframes 60\nscreens\n");
+
+			Assert.Contains("GlobeUI(Clone)/OpponentRoot/Title  \"Nickname pvp: Bob 1\"", screens[1]);
+			Assert.Contains("BattleWinPVP(Clone)/Data/Player  \"Nickname pvp: Ann 1\"", screens[2]);
+			Assert.Contains("BattleWinPVP(Clone)/Data/Opponent  \"Nickname pvp: Bob 1\"", screens[2]);
+			Assert.Contains("BattleWinPVP(Clone)/Data/Valour/LootCounter(Clone)/Count  \"+10\"", screens[2]);
+			Assert.Contains(Window + "Scroll/Screens/World/List/Grid/entry0/Nickname  \"Nickname pvp: Ann 1\"", screens[3]);
+			Assert.Contains(Window + "Scroll/Screens/World/List/Grid/entry0/Valour  \"1\"", screens[3]);
+			Assert.Contains(Window + "Scroll/Screens/FightLog/List/Entries/entry0/Nickname  \"Nickname pvp: Bob 1\"", screens[3]);
+			Assert.Contains(Window + "Scroll/Screens/FightLog/List/Entries/entry0/Attacked  \"Pvplog attacker\"", screens[3]);
+		}
+
+		/// <summary>
+		/// J39: Bob hires the sergeant at his barracks (his next start posts his squad). Ann's PvP window lists Bob; a tap on his
+		/// row loads the viewer of his squad, each unit with its info window; its Close leads back to the PvP window.
+		/// </summary>
+		[Fact]
+		public void ARatingRowShowsThePlayersSquadInTheViewerAndCloseReturnsToThePvpWindow()
+		{
+			Play("Bob", "tap " + Buildings + "BuildingFx(Clone)\nframes 30\ntap " + Buildings + "BuildingFx(Clone)\nframes 30\n"
+				+ "tap UI Root/Camera/BuildingBase(Clone)/items/list/grid/BuildingItem(Clone)#2/build\nframes 30\nwait 9\nframes 30\n"
+				+ "tap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\ntap " + Buildings + "BuildingFx(Clone)#3\nframes 30\n"
+				+ "tap UI Root/Camera/BuildingBarraks(Clone)/Training/List/Grid/UnitItem1_2/Train\nframes 30\n");
+			HostProcess.Run(Path.Combine(_data, "Bob"), "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 60\nwait 1\nframes 30\n", new Uri(_server.Url).Port);
+			var screens = Play("Ann", Airport + "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Rating\nframes 60\nwait 1\nframes 60\n"
+				+ "tap " + Window + "Scroll/Screens/World/List/Grid/entry0\nframes 60\nwait 1\nframes 120\nscreens\n"
+				+ "tap UI Root/Camera/PVPUserInfo(Clone)/Close\nframes 60\nwait 1\nframes 120\nscreens\n");
+
+			Assert.Contains("UI Root/UnitInfoWindow(Clone)/Name  \"Bob [1]\"", screens[1]);
+			Assert.Contains("UI Root/UnitInfoWindow(Clone)/Description/Line2/Col02  \"10\"", screens[1]);
+			Assert.Contains("UI Root/UnitInfoWindow(Clone)#2/Name  \"Sergeant\"", screens[1]);
+			Assert.Contains("UI Root/UnitInfoWindow(Clone)#2/Description/Line1/Col02  \"80\"", screens[1]);
+			Assert.Contains("PVPUserInfo(Clone)/Close  [button]", screens[1]);
+			Assert.DoesNotContain("UnitInfoWindow", screens[2]);
+			Assert.Contains(Window + "Close  [button]", screens[2]);
 		}
 	}
 }
