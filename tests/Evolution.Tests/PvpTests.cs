@@ -188,5 +188,28 @@ namespace Evolution.Tests
 			Assert.DoesNotContain("UnitInfoWindow", screens[2]);
 			Assert.Contains(Window + "Close  [button]", screens[2]);
 		}
+
+		/// <summary>
+		/// J38 from the globe: Bob's game has started. After the radio call Ann's globe brings the rating PvP point into the
+		/// target: her place and Bob, the next opponent above her; its Attack fights him and wins (the PvP win screen); the
+		/// point's Rating then opens the rating PvP window with Ann on the first place and the fight in its log.
+		/// </summary>
+		[Fact]
+		public void TheGlobesRatingPvpPointFightsTheNextOpponentAndOpensTheRatingWithTheFight()
+		{
+			Play("Bob", "frames 30\n");
+			const string Point = "drag UI Root/Camera/GlobeUI(Clone)/Target/Tap 20 -20\nframes 90\nwait 1\nframes 30\n";
+			var screens = Play("Ann", "tap UI Root/Camera/GoalPanel(Clone)/Income\nframes 30\ntap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
+				+ "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map\nframes 60\nwait 1\nframes 60\n" + Point + "screens\n"
+				+ "tap UI Root/Camera/GlobeUI(Clone)/ForceOutPVP/Attack\nframes 100\nwait 1\nframes 200\nscreens\n"
+				+ "tap UI Root/Camera/BattleWinPVP(Clone)/Data/Continue\nframes 200\nwait 1\nframes 100\n" + Point
+				+ "tap UI Root/Camera/GlobeUI(Clone)/ForceOutPVP/Rating\nframes 60\nwait 1\nframes 60\ntap UI Root/Camera/WindowForceOutPVP(Clone)/Tabs/FightLog\nframes 60\nscreens\n");
+
+			Assert.Contains("GlobeUI(Clone)/ForceOutPVP/Place  \"2\"", screens[1]);
+			Assert.Contains("GlobeUI(Clone)/ForceOutPVP/Next  \"Bob [1]\"", screens[1]);
+			Assert.Contains("BattleWinPVP(Clone)/Data/Opponent  \"Nickname pvp: Bob 1\"", screens[2]);
+			Assert.Contains("WindowForceOutPVP(Clone)/Scroll/Screens/Rating/List/Grid/entry0/Nickname  \"Nickname pvp: Ann 1\"", screens[3]);
+			Assert.Contains("WindowForceOutPVP(Clone)/Scroll/Screens/FightLog/List/Entries/entry0/Nickname  \"Nickname pvp: Bob 1\"", screens[3]);
+		}
 	}
 }
