@@ -9,8 +9,7 @@ namespace Evolution.Tests
 {
 	/// <summary>
 	/// An instance of the globe (J35) from the game's start under the host, against the game-server stand-in on a free port.
-	/// The globe shows instances only to a player whose airport has its helicopter; no screen builds the airport on this
-	/// branch yet, so it stands built as a save restores it (as PvpTests has it).
+	/// The globe shows instances only to a player whose airport has its helicopter: the player builds it from the base's window.
 	/// </summary>
 	public class QuestsInstanceTests : IDisposable
 	{
@@ -54,7 +53,12 @@ namespace Evolution.Tests
 		public void AnInstanceOnTheGlobeShowsItsMissionAndStartsItsBattle()
 		{
 			ProfileTests.ToLocation(_host);
-			Assert.True(ModelGame.I.CurrentLocation.Builder.GetBuilding(BuildingType.Airport, false).SetCurrentLevel(1));
+			// The base's window builds the airport (its first tap collects the base's gold); its eight seconds pass on the clock.
+			const string Base = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Buildings/BuildingFx(Clone)";
+			Run("tap " + Base, "frames 30", "tap " + Base, "frames 30", "tap UI Root/Camera/BuildingBase(Clone)/items/list/grid/BuildingItem(Clone)#15/build", "frames 30");
+			System.Threading.Thread.Sleep(9000);
+			Assert.Contains("BuildingComplete(Clone)/captionLabel  \"Airport\"", Run("frames 30", "screens"));
+			Run("tap UI Root/Camera/BuildingComplete(Clone)/Close", "frames 30");
 			// The radio call's dialog starts the map button's tutorial; the globe asks the server for opponents (input waits).
 			Run("tap UI Root/Camera/GoalPanel(Clone)/Income", "frames 30", "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30",
 				"tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map", "frames 30");
