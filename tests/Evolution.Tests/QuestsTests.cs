@@ -49,6 +49,19 @@ namespace Evolution.Tests
 			Assert.Contains(Camera + "QuestList(Clone)", screens[4]);
 		}
 
+		/// <summary>J33: the scout on the location map: a tap on its speak sign selects it (its frame says speak), the next
+		/// starts its talk from the data.</summary>
+		[Fact]
+		public void TheScoutOnTheMapStartsItsTalk()
+		{
+			const string npc = "tap " + Camera + "LocationMap(Clone)/Panel/Map/Mobs/npc_1_2/CrossHairRoot/CrossHair\nframes 30\nscreens\n";
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\ntap " + Camera + "QuestList(Clone)/Back\nframes 30\n" + npc + npc);
+
+			Assert.Contains("Mobs/npc_1_2/CrossHairFrameRoot/FrameLabel  \"'NpcSpeak'\"", screens[4]);
+			Assert.DoesNotContain("Scout here", screens[4]);
+			Assert.Contains(Camera + "DialogBubbleRight(Clone)/BgRoot/Bubble/Frame/Text  \"Scout here, Commander. The mutants hide north of the outpost.\"", screens[5]);
+		}
+
 		/// <summary>J30: the quest list shows the quest open at level 1; it opens in its info screen with its progress
 		/// and reward, and its start starts its battle.</summary>
 		[Fact]
