@@ -8,7 +8,8 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// An instance of the globe (J35) from the game's start under the host, against the game-server stand-in on a free port.
+	/// An instance of the globe (J35), and an assault quest of the location (J30), from the game's start under the host,
+	/// against the game-server stand-in on a free port.
 	/// The globe shows instances only to a player whose airport has its helicopter: the player builds it from the base's window.
 	/// </summary>
 	public class QuestsInstanceTests : IDisposable
@@ -77,6 +78,39 @@ namespace Evolution.Tests
 			Assert.DoesNotContain(Window + "Info", screen);
 			Assert.Contains("UI Root/Camera/BattleHUD(Clone)/TopRight/PauseButton  [button]", screen);
 			Assert.False(ModelGame.I.Instances.GetInstance(1).Cooldown.Done);
+		}
+
+		/// <summary>
+		/// A minute after the new game (the quest manager's assault period, on the clock) the patrol hunt starts: its mutant
+		/// patrol stands on the location. Its frame's Attack starts the battle; won, the location shows the quest-complete box
+		/// with the quest's rewards, and a tap on the gold takes it into the warehouse.
+		/// </summary>
+		[Fact]
+		public void AnAssaultQuestWonInBattleShowsTheQuestCompleteBoxAndItsRewardReachesTheWarehouse()
+		{
+			const string patrol = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0#2/";
+			const string box = "UI Root/Camera/QuestCompletelScreenModal(Clone)/";
+			ProfileTests.ToLocation(_host);
+			var quest = ModelGame.I.QuestManager.GetAssaultQuest(5);
+			for (var i = 0; i < 90 && !quest.IsStarted; i++)
+			{
+				System.Threading.Thread.Sleep(1000);
+				Run("frames 10");
+			}
+			Assert.Contains(patrol + "CrossHairRoot/CrossHair  sprite cross_hair  [button]", Run("frames 10", "screens"));
+
+			Run("tap " + patrol + "CrossHairRoot/CrossHair", "frames 30", "tap " + patrol + "CrossHairFrameRoot/CrossHairFrame");
+			for (var i = 0; i < 150 && GUIController.I.CurrentGUI != GUIType.BattleWin; i++) Run("frames 10");
+			Assert.Contains("BattleWin(Clone)/Data/Mission/Progress/Count  \"1/1\"", Run("frames 60", "screens"));
+			var screen = Run("frames 240", "tap UI Root/Camera/BattleWin(Clone)/Data/Continue", "frames 240", "screens");
+			Assert.Contains(box + "Title  \"Hunt the patrol\"", screen);
+			Assert.Contains(box + "Rewards/reward0/Label  \"100\"", screen);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"0\"", screen);
+
+			screen = Run("tap " + box + "Rewards/reward0", "frames 60", "screens");
+			Assert.DoesNotContain(box, screen);
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 100\"", screen);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"100\"", screen);
 		}
 	}
 }

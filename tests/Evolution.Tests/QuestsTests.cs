@@ -68,9 +68,9 @@ namespace Evolution.Tests
 		public void AQuestOpensInItsInfoAndItsStartStartsItsBattle()
 		{
 			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n"
-				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999998\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
+				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999997\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
 
-			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999998/Title  \"Patrol the outpost\"", screens[4]);
+			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999997/Title  \"Patrol the outpost\"", screens[4]);
 			Assert.Contains("QuestInfo(Clone)/Description  \"Kill three mutants near the base.\"", screens[5]);
 			Assert.Contains("QuestInfo(Clone)/Progress/Count  \"0/3\"", screens[5]);
 			Assert.Contains("QuestInfo(Clone)/Reward/Grid/resItem_999999/Label  \"100\"", screens[5]);
