@@ -58,13 +58,16 @@ namespace Host
 		/// "game_startup", loaded by ModelGame once the data is in: GUIController with its UI root and camera (whose
 		/// background colour BackgroundController sets), and
 		/// GameController (its state machine) and the launch bonus's day count (LaunchBonusUpdater) on GUIController's object, which GUIController keeps over the loads
-		/// of the levels GameController goes to; the wait screen, the scene loader and the startup screen;
-		/// the sound, music and voice singletons that ModelGame.ResetSettings sets; the tutorials, whose states
+		/// of the levels GameController goes to; the wait screen (its message's label), the scene loader, the startup screen and the frame counter;
+		/// the sound, music and voice singletons that ModelGame.ResetSettings sets (a music track of each theme, its blank clip
+		/// in Resources/music); the tutorials, whose states
 		/// the save holds, with their hint window's prefab; GameController's atlases.
 		/// </summary>
 		static void BuildStartup()
 		{
-			Root("Sound", "SoundController", "MusicController", "VoiceController");
+			var music = Root("Sound", "SoundController", "MusicController", "VoiceController").GetComponent("MusicController");
+			foreach (var theme in new[] { "Gameplay", "Fight", "Boss", "MainMenu", "Runner" })
+				music?.GetType().GetField(theme + "Tracks").SetValue(music, new[] { theme.ToLowerInvariant() });
 			var tutorials = Root("Tutorials", "TutorialsController").GetComponent("TutorialsController");
 			tutorials?.GetType().GetField("TutorialWindowPrefab").SetValue(tutorials, Resources.Load("GUI/Tutorial/TutorialWindow"));
 			var uiRoot = Root("UI Root", "UIRoot");
@@ -96,8 +99,15 @@ namespace Host
 			}
 			t.GetField("StartupRoot").SetValue(c, Child(camera, "Startup", true).transform);
 			var wait = Child(camera, "WaitScreen", false);
-			t.GetField("WaitScreenRoot").SetValue(c, Add(wait, "WaitScreen"));
+			var waitScreen = Add(wait, "WaitScreen");
+			waitScreen?.GetType().GetField("TextLabel").SetValue(waitScreen, Child(wait, "Text", true).AddComponent<UILabel>());
+			t.GetField("WaitScreenRoot").SetValue(c, waitScreen);
 			t.GetField("FSMPrefab").SetValue(c, Resources.Load("GUI/GUIControllerFSM"));
+			// The frame counter (UIFPS, its label), which GUIController keeps over the loads: an admin's shows, anyone else's goes.
+			var fps = Child(camera, "FpsCounter", true);
+			var counter = Add(fps, "UIFPS");
+			counter?.GetType().GetField("FpsLabel").SetValue(counter, fps.AddComponent<UILabel>());
+			t.GetField("FpsCounter").SetValue(c, fps.transform);
 			// GameController's item, building and bot atlases: art not shipped, so blank placeholders.
 			var game = gui.GetComponent("GameController");
 			if (game == null) return;
@@ -136,6 +146,7 @@ namespace Host
 			var camera = Root("Camera", "CameraController");
 			c = camera.GetComponent("CameraController");
 			if (c != null) c.GetType().GetField("SingleCamera").SetValue(c, camera.AddComponent<Camera>());
+			Shadows();
 		}
 
 		/// <summary>
@@ -151,6 +162,13 @@ namespace Host
 			if (pool != null) pool.GetType().GetField("poolName").SetValue(pool, "DamagePrefab");
 			var camera = Object.Instantiate(Resources.Load("Battle/BattleCamera")) as GameObject;
 			if (camera != null) camera.name = "BattleCamera";
+			Shadows();
+		}
+
+		/// <summary>The units' shadows (ShadowsManager, its static I set in Start, on the scene's light), in the battle and the squad viewer.</summary>
+		static void Shadows()
+		{
+			Root("Shadows", "ShadowsManager", "UnityEngine.Light");
 		}
 
 		/// <summary>
@@ -243,7 +261,7 @@ namespace Host
 			}
 		}
 
-		/// <summary>Runs one typed line: "frames N", "tree", "screens", "tap PATH", "drag PATH DX DY", "type PATH TEXT", "quit".</summary>
+		/// <summary>Runs one typed line: "frames N", "tree", "screens", "tap PATH", "drag PATH DX DY", "type PATH TEXT", "key NAME", "quit".</summary>
 		public void Execute(string line)
 		{
 			var parts = line.Trim().Split(new[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
@@ -274,6 +292,13 @@ namespace Host
 				case "type":
 					TypeText(arg);
 					break;
+				case "key":
+					KeyCode key;
+					if (!Enum.TryParse(arg, true, out key)) break;
+					Input.Down.Add(key);
+					Step(1);
+					Input.Down.Clear();
+					break;
 				case "quit":
 				case "q":
 					// The player leaves the game: the device pauses it (it goes to the background), then it quits.
@@ -282,7 +307,7 @@ namespace Host
 					Quit = true;
 					break;
 				default:
-					Out.WriteLine("commands: frames N | tree | screens | tap PATH | drag PATH DX DY | type PATH TEXT | quit");
+					Out.WriteLine("commands: frames N | tree | screens | tap PATH | drag PATH DX DY | type PATH TEXT | key NAME | quit");
 					break;
 			}
 		}
