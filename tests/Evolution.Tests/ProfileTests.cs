@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using Evolution.GameModel;
-using Evolution.Protocols.Game;
 using Evolution.StandIn;
 using Host;
 using Xunit;
@@ -65,9 +64,10 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// Experience (as a won fight brings it) raises the level: the new level's box, then the box of the item it opens; the
-		/// location's profile button then shows, opens the profile with the player's rank and stats, whose rank opens the
-		/// rank list; back returns to the profile and to the location.
+		/// The pairs game won on the location's second minigame point brings the experience of a level (its drop): the new
+		/// level's box, then the box of the item it opens; the location's profile button then shows (the level's profile news),
+		/// opens the profile with the player's rank and stats, whose rank opens the rank list; back returns to the profile and
+		/// to the location.
 		/// </summary>
 		[Fact]
 		public void ALevelUpShowsItsBoxesAndTheProfileButtonOpensTheProfileAndItsRankList()
@@ -75,8 +75,16 @@ namespace Evolution.Tests
 			ToLocation(_host);
 			Assert.DoesNotContain("Buttons/Profile", Screens());
 
-			ModelGame.I.Player.AddDrop(ModelGame.I.ServerData.Items[5], 150, UnitExpChanged.ReasonE.ExpAddedFromFight);
-			_host.Execute("frames 30");
+			const string Grid = "UI Root/Camera/PairGame(Clone)/Grid/";
+			foreach (var line in new[] { "tap UI Root/Camera/LocationMap(Clone)/Panel/Map/Explorer/LocationGamePoint(Clone)#2/Frame", "frames 20",
+				"tap UI Root/Camera/PairGame(Clone)/StartButton", "frames 150" })
+				_host.Execute(line);
+			var shown = Screens();
+			foreach (var i in System.Linq.Enumerable.Range(0, 6))
+				if (shown.Contains(Grid + "P" + i + "/A  [button]\n"))
+					foreach (var line in new[] { "tap " + Grid + "P" + i + "/A", "tap " + Grid + "P" + i + "/B", "frames 10" })
+						_host.Execute(line);
+			_host.Execute("frames 150");
 			Assert.Contains("NewLevelScreenModal(Clone)/Level  \"2\"", Screens());
 			_host.Execute("tap UI Root/Camera/NewLevelScreenModal(Clone)/Ok");
 			_host.Execute("frames 30");
@@ -107,16 +115,21 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// Entering the embassy (as its tap on the location does) asks for the Facebook login first: the box offers the
-		/// login reward; a tap asks the device's sign-in, which is not signed in, so the box stays and the player closes it.
+		/// The embassy, built from the base's window (its time passes on the clock), asks at its tap on the location for the
+		/// Facebook login first: the box offers the login reward; a tap asks the device's sign-in, which is not signed in, so
+		/// the box stays and the player closes it.
 		/// </summary>
 		[Fact]
 		public void TheEmbassyAsksForTheFacebookLoginAndTheBoxStaysWhenNotSignedIn()
 		{
 			ToLocation(_host);
-			var embassy = (ModelBuildingEmbassy)ModelGame.I.CurrentLocation.Builder.GetBuilding(BuildingType.Embassy, false);
-			Assert.False(embassy.TryEnterInBuilding());
-			_host.Execute("frames 30");
+			const string Buildings = "tap UI Root/Camera/LocationMap(Clone)/Panel/Map/Buildings/BuildingFx(Clone)";
+			foreach (var line in new[] { Buildings, "frames 30", Buildings, "frames 30",
+				"tap UI Root/Camera/BuildingBase(Clone)/items/list/grid/BuildingItem(Clone)#16/build", "frames 30" })
+				_host.Execute(line);
+			System.Threading.Thread.Sleep(9000); // the embassy's build time
+			foreach (var line in new[] { "frames 30", "tap UI Root/Camera/BuildingComplete(Clone)/Close", "frames 30", Buildings + "#17", "frames 30" })
+				_host.Execute(line);
 			Assert.Contains("FacebookLogin(Clone)/Continue/Label  \"Embassy login: 10\"", Screens());
 
 			_host.Execute("tap UI Root/Camera/FacebookLogin(Clone)/Continue");
