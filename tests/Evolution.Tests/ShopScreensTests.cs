@@ -36,8 +36,8 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// What an earlier game of this test process left behind, and a new process starts without: the input locks, and
-		/// DoOnMainThread's singleton, which holds itself quit once its object is destroyed.
+		/// What an earlier game of this test process left behind, and a new process starts without: the input locks,
+		/// DoOnMainThread's singleton, which holds itself quit once its object is destroyed, and the shops shown.
 		/// </summary>
 		static void AsInANewProcess()
 		{
@@ -47,6 +47,7 @@ namespace Evolution.Tests
 			var type = typeof(Assets.Plugins.Common.DoOnMainThread);
 			type.GetField("_applicationIsQuitting", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			type.GetField("_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			((System.Collections.IList)typeof(Assets.Scripts.GUI.ShopController).GetField("_contextStack", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
 		}
 
 		public void Dispose()
@@ -67,6 +68,31 @@ namespace Evolution.Tests
 		static int Count(Item.TypeE type)
 		{
 			return ModelGame.I.Warehouse.GetCountableCountByType(type);
+		}
+
+		/// <summary>
+		/// J40: the trader come to the location (the globe's trader timer starts his visit on a terraformed location) and his
+		/// capture window's payoff button (ShopController.Show(trader)) open the trader's shop: his goods by the trader's tabs;
+		/// a disc sold pays its price once.
+		/// </summary>
+		[Fact]
+		public void TheTraderBuysADiscForItsPrice()
+		{
+			var trader = ModelGame.I.CurrentLocation.Trader;
+			trader.StartMission();
+			Assets.Scripts.GUI.ShopController.Show(trader);
+			var disc = "UI Root/Camera/Shop(Clone)/Panel/Grid/fgood_99999990/";
+			var screen = Run("frames 30");
+			Assert.Contains("Shop(Clone)/Filter2/Label  \"Sell\"", screen);
+			Assert.Contains("Shop(Clone)/Panel/Grid/egood_99999991/Title  \"Grenade\"", screen);
+			Assert.Contains(disc + "Reward/Value/Label  \"20\"", screen);
+
+			screen = Run("tap " + disc + "_button_puton", "frames 10");
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 20\"", screen);
+			Assert.Contains(disc + "_button_puton  sprite (none)  [button, disabled]", screen);
+			Assert.Equal(20, Count(Item.TypeE.Gold));
+			Assert.Equal(4, Count(Item.TypeE.Disc));
+			Assert.False(trader.HasShopGoodWithId(9));
 		}
 
 		/// <summary>J41: the money bar opens the bank; a pack goes to the store, which answers unpaid: no crystals, the bank's message.</summary>
