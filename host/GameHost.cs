@@ -139,7 +139,8 @@ namespace Host
 		/// <summary>
 		/// "player_info", the viewer of a player's squad (GameController's PlayerInfoViewer state): PlayerInfoViewerController,
 		/// which takes the viewer's data and shows the units; CameraOrbitController (its static I, set in Start) with the
-		/// Target it moves; CameraController (its static I, set in Start) with the SingleCamera that the info windows follow.
+		/// Target it moves; CameraController (its static I, set in Start) with the SingleCamera that the info windows follow
+		/// (the shown units' views come from game_startup's UnitViewCache).
 		/// </summary>
 		static void BuildPlayerInfo()
 		{

@@ -49,15 +49,28 @@ namespace Evolution.Tests
 			Assert.Contains(Camera + "QuestList(Clone)", screens[4]);
 		}
 
+		/// <summary>J33: the scout on the location map: a tap on its speak sign selects it (its frame says speak), the next
+		/// starts its talk from the data.</summary>
+		[Fact]
+		public void TheScoutOnTheMapStartsItsTalk()
+		{
+			const string npc = "tap " + Camera + "LocationMap(Clone)/Panel/Map/Mobs/npc_1_2/CrossHairRoot/CrossHair\nframes 30\nscreens\n";
+			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\ntap " + Camera + "QuestList(Clone)/Back\nframes 30\n" + npc + npc);
+
+			Assert.Contains("Mobs/npc_1_2/CrossHairFrameRoot/FrameLabel  \"'NpcSpeak'\"", screens[4]);
+			Assert.DoesNotContain("Scout here", screens[4]);
+			Assert.Contains(Camera + "DialogBubbleRight(Clone)/BgRoot/Bubble/Frame/Text  \"Scout here, Commander. The mutants hide north of the outpost.\"", screens[5]);
+		}
+
 		/// <summary>J30: the quest list shows the quest open at level 1; it opens in its info screen with its progress
 		/// and reward, and its start starts its battle.</summary>
 		[Fact]
 		public void AQuestOpensInItsInfoAndItsStartStartsItsBattle()
 		{
 			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n"
-				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999998\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
+				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999997\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
 
-			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999998/Title  \"Patrol the outpost\"", screens[4]);
+			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999997/Title  \"Patrol the outpost\"", screens[4]);
 			Assert.Contains("QuestInfo(Clone)/Description  \"Kill three mutants near the base.\"", screens[5]);
 			Assert.Contains("QuestInfo(Clone)/Progress/Count  \"0/3\"", screens[5]);
 			Assert.Contains("QuestInfo(Clone)/Reward/Grid/resItem_999999/Label  \"100\"", screens[5]);
