@@ -4,7 +4,8 @@
 // object (HostPointed: its enabled collider is what the raycast would hit), moves (HostOffset), presses
 // and releases (HostDown). The event camera's Update reads that as NGUI reads the mouse and sends NGUI's
 // messages to the touched object: OnHover, OnPress, OnSelect, OnDrag, OnClick, and OnInput to the
-// selected object; each also to genericEventHandler.
+// selected object; each also to genericEventHandler. The host's pointer is also the device's one finger:
+// while it is down it is the one touch of Input.touches (what FingerGestures reads).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -145,6 +146,7 @@ public class UICamera : MonoBehaviour
 		current = hitCamera ?? this;
 		currentCamera = current.camera;
 		ProcessMouse(hitCamera != null ? HostPointed : null, col, down && !mWasDown, !down && mWasDown);
+		Input.touches = down && hitCamera != null ? new[] { new Touch { position = mMouse.pos, phase = mWasDown ? TouchPhase.Moved : TouchPhase.Began } } : new Touch[0];
 		mWasDown = down;
 		var input = Input.inputString;
 		if (mSel != null && !string.IsNullOrEmpty(input)) Notify(mSel, "OnInput", input);

@@ -18,6 +18,8 @@ namespace Evolution.Tests
 		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-runner-" + Guid.NewGuid().ToString("N"));
 		const string Camera = "UI Root/Camera/";
 		const string Point = Camera + "LocationMap(Clone)/Panel/Map/Explorer/LocationTrashGamePoint(Clone)#2/";
+		/// <summary>A swipe on the HUD: a drag from its missile button (a click on it too).</summary>
+		const string Swipe = Camera + "RunnerHud(Clone)/BottomLeft/Missile/ButtonMissile";
 
 		public void Dispose()
 		{
@@ -26,17 +28,20 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// A minute after the new game (the quest manager's assault period, on the device's clock) the runner quest starts and its
-		/// point shows on the location; its tap loads the "runner" scene, whose HUD shows the intro and the run; the spider, out
-		/// of the robodog's lane, gets away (RunnerLose with its fail text), and the close goes back to the location.
+		/// point shows on the location; its tap loads the "runner" scene, whose HUD shows the intro and the run. A swipe (a drag,
+		/// the device's touch) steers the robodog: swiped into the right lane it never has the spider in its sights, the spider gets
+		/// away (RunnerLose with its fail text) and the close goes back to the location; run again and swiped into the left lane,
+		/// where the spider runs, it shoots the spider down (RunnerWin with the run's stats), and Continue goes back to the
+		/// location without the quest's point.
 		/// </summary>
 		[Fact]
-		public void TheRunnerQuestsPointRunsTheRunnerAndComesBackToTheLocation()
+		public void TheRunnerQuestsPointRunsTheRunnerSteeredBySwipesToALossThenAWin()
 		{
 			var screens = Play("frames 60\ntap " + Camera + "MainMenu(Clone)/StartGame\nframes 30\ntype " + Camera + "UsernameScreen(Clone)/Input Rex\n"
 				+ "tap " + Camera + "UsernameScreen(Clone)/Continue\nframes 30\ntap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
 				+ "tap " + Camera + "DialogBubbleRight(Clone)/BgRoot\nframes 30\nscreens\n",
-				"frames 4\nscreens\ntap " + Point + "Image\nframes 30\ntap " + Point + "FrameRoot/Frame\nframes 200\nscreens\nframes 1000\nscreens\n"
-				+ "tap " + Camera + "WindowExit(Clone)\nframes 60\nscreens\n");
+				"frames 4\nscreens\n" + Run("drag " + Swipe + " 200 0\nframes 170\nscreens\nframes 1000\nscreens\ntap " + Camera + "WindowExit(Clone)\nframes 60\nscreens\n")
+				+ Run("drag " + Swipe + " -200 0\nframes 600\nscreens\ntap " + Camera + "RunnerWin(Clone)/Data/Continue\nframes 60\nscreens\n"));
 
 			Assert.DoesNotContain(Point, screens[1]);
 			Assert.Contains(Point + "Image  sprite   [button]", screens[2]);
@@ -45,6 +50,17 @@ namespace Evolution.Tests
 			Assert.Contains(Camera + "RunnerLose(Clone)/FailText  \"Runner lose text2\"", screens[4]);
 			Assert.Contains("GUI After Switch  RunnerLose  >>  Location", screens[4]);
 			Assert.Contains(Point + "Image  sprite   [button]", screens[5]);
+			Assert.Contains(Camera + "RunnerWin(Clone)/Title/Text  \"Runner win text\"", screens[6]);
+			Assert.Contains(Camera + "RunnerWin(Clone)/Data/Obstacles/Text  \"0\"", screens[6]);
+			Assert.Contains(Camera + "RunnerWin(Clone)/Data/Continue  [button]", screens[6]);
+			Assert.Contains("GUI After Switch  RunnerWin  >>  Location", screens[6]);
+			Assert.DoesNotContain(Point, screens[7]);
+		}
+
+		/// <summary>The lines that run the runner from its point on the location, the swipe's lines first.</summary>
+		static string Run(string lines)
+		{
+			return "tap " + Point + "Image\nframes 30\ntap " + Point + "FrameRoot/Frame\nframes 30\n" + lines;
 		}
 
 		/// <summary>Runs the game on the lines; after a minute the other lines; returns what each "screens" line printed, in turn (after the part before the first).</summary>
