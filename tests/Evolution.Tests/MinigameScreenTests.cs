@@ -164,6 +164,26 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
+		/// J48: the puzzle on the location's third minigame point (its data cuts the field into one figure). The piece, taken from
+		/// the desk and dragged 297, -268 screen pixels, lands on the field's corner, where it sits; with every piece sitting the
+		/// puzzle is solved: help is off and the win group shows the drop; the close goes back to the location, the point is gone
+		/// and its drop is collected.
+		/// </summary>
+		[Fact]
+		public void ThePuzzleIsSolvedOnceItsPiecesAreDraggedToTheirPlaces()
+		{
+			const string Game = "UI Root/Camera/PuzzleGame(Clone)/";
+			Run("tap " + Map + "Explorer/LocationGamePoint(Clone)#3/Frame", "frames 20");
+			var solved = Run("drag " + Game + "Puzzle_00_0/Puzzle 297 -268", "frames 200", "screens");
+			Assert.Contains(Game + "Help  [button, disabled]", solved);
+			Assert.Matches(Regex.Escape(Game) + @"Win/Grid/LootCounter\(Clone\)\S*/Count  ""30""", solved);
+			var back = Run("tap UI Root/Camera/WindowExit(Clone)", "frames 300", "screens");
+			Assert.DoesNotContain("PuzzleGame(Clone)", back);
+			Assert.DoesNotContain("Explorer/LocationGamePoint(Clone)#3", back);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"30\"", back);
+		}
+
+		/// <summary>
 		/// J49: the location's second search point, not opened yet: its search is paid (a disc) and runs with a squad (its timer and
 		/// the hurry button show); the point tapped again shows the extra search progress (fights still to win) and opens for its price.
 		/// </summary>
