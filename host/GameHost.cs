@@ -109,10 +109,12 @@ namespace Host
 
 		/// <summary>
 		/// "farm", the level of the location, map and globe screens: WorldController (its static I, set in Awake, and
-		/// UICamera's generic handler) with the 3D world and the globe it makes from its prefabs, and its SWF root.
+		/// UICamera's generic handler) with the 3D world and the globe it makes from its prefabs, and its SWF root; and FxManager
+		/// (its static I, set in Awake), which makes the match-3 game's effects.
 		/// </summary>
 		static void BuildFarm()
 		{
+			Root("FxManager", "FxManager");
 			var world = Root("World", "WorldController");
 			var c = world.GetComponent("WorldController");
 			if (c == null) return;

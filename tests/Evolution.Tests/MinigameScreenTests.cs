@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace Evolution.Tests
@@ -161,6 +162,32 @@ namespace Evolution.Tests
 			var won = Run("frames 100", "screens");
 			Assert.DoesNotContain("PairGame(Clone)", won);
 			Assert.DoesNotContain("Explorer/LocationGamePoint(Clone)#3", won);
+		}
+
+		/// <summary>
+		/// J45: a minute into the game (the offer group's delay, on the device's clock) the gold mine, a match-3 offer, joins the
+		/// starter pack: the offer button lists both, the mine's window takes it and its match-3 board starts (tiles of the data's
+		/// one colour, a bonus in the top row). A drag from the tile under the bonus down its column (a tile is 78 board units,
+		/// 74.7 screen pixels) chains five tiles: they fall, the bonus reaches the bottom and is collected; at the time's end
+		/// the collected gold is paid into the warehouse and the game goes back.
+		/// </summary>
+		[Fact]
+		public void TheMatch3OffersChainsMakeTilesFallAndItsEndPaysTheCollectedBonus()
+		{
+			const string Game = "UI Root/Camera/Match3Game(Clone)/";
+			Thread.Sleep(61000);
+			Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Offer", "frames 30", "tap UI Root/Camera/OfferList(Clone)/Content/Panel/Grid/entry_00999997", "frames 30");
+			var board = Run("tap UI Root/Camera/OfferWindow(Clone)/BuyButton2", "frames 90", "screens");
+			var bonus = int.Parse(Regex.Match(board, Regex.Escape(Game) + @"Tile(\d+)  sprite bonus_frame").Groups[1].Value);
+			Assert.True(bonus < 6);
+
+			var fallen = Run("drag " + Game + "Tile" + (bonus + 6) + " 0 -298.8", "frames 60", "screens");
+			Assert.Contains(Game + "Gui/Gold/Count  \"50\"", fallen);
+			Assert.Contains(Game + "Fx(Clone)#5", fallen);
+			var paid = Run("frames 600", "screens", "tap UI Root/Camera/OfferList(Clone)/Close", "frames 30", "screens");
+			Assert.DoesNotContain("Match3Game(Clone)", paid);
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 50\"", paid);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"50\"", paid);
 		}
 
 		/// <summary>
