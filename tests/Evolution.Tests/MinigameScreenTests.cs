@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xunit;
 
 namespace Evolution.Tests
@@ -161,6 +162,52 @@ namespace Evolution.Tests
 			var won = Run("frames 100", "screens");
 			Assert.DoesNotContain("PairGame(Clone)", won);
 			Assert.DoesNotContain("Explorer/LocationGamePoint(Clone)#3", won);
+		}
+
+		/// <summary>
+		/// J45: a minute into the game (the offer group's delay, on the device's clock) the gold mine, a match-3 offer, joins the
+		/// starter pack: the offer button lists both, the mine's window takes it and its match-3 board starts (tiles of the data's
+		/// one colour, a bonus in the top row). A drag from the tile under the bonus down its column (a tile is 78 board units,
+		/// 74.7 screen pixels) chains five tiles: they fall, the bonus reaches the bottom and is collected; at the time's end
+		/// the collected gold is paid into the warehouse and the game goes back.
+		/// </summary>
+		[Fact]
+		public void TheMatch3OffersChainsMakeTilesFallAndItsEndPaysTheCollectedBonus()
+		{
+			const string Game = "UI Root/Camera/Match3Game(Clone)/";
+			Thread.Sleep(61000);
+			Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Offer", "frames 30", "tap UI Root/Camera/OfferList(Clone)/Content/Panel/Grid/entry_00999997", "frames 30");
+			var board = Run("tap UI Root/Camera/OfferWindow(Clone)/BuyButton2", "frames 90", "screens");
+			var bonus = int.Parse(Regex.Match(board, Regex.Escape(Game) + @"Tile(\d+)  sprite bonus_frame").Groups[1].Value);
+			Assert.True(bonus < 6);
+
+			var fallen = Run("drag " + Game + "Tile" + (bonus + 6) + " 0 -298.8", "frames 60", "screens");
+			Assert.Contains(Game + "Gui/Gold/Count  \"50\"", fallen);
+			Assert.Contains(Game + "Fx(Clone)#5", fallen);
+			var paid = Run("frames 600", "screens", "tap UI Root/Camera/OfferList(Clone)/Close", "frames 30", "screens");
+			Assert.DoesNotContain("Match3Game(Clone)", paid);
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 50\"", paid);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"50\"", paid);
+		}
+
+		/// <summary>
+		/// J48: the puzzle on the location's third minigame point (its data cuts the field into one figure). The piece, taken from
+		/// the desk and dragged 297, -268 screen pixels, lands on the field's corner, where it sits; with every piece sitting the
+		/// puzzle is solved: help is off and the win group shows the drop; the close goes back to the location, the point is gone
+		/// and its drop is collected.
+		/// </summary>
+		[Fact]
+		public void ThePuzzleIsSolvedOnceItsPiecesAreDraggedToTheirPlaces()
+		{
+			const string Game = "UI Root/Camera/PuzzleGame(Clone)/";
+			Run("tap " + Map + "Explorer/LocationGamePoint(Clone)#3/Frame", "frames 20");
+			var solved = Run("drag " + Game + "Puzzle_00_0/Puzzle 297 -268", "frames 200", "screens");
+			Assert.Contains(Game + "Help  [button, disabled]", solved);
+			Assert.Matches(Regex.Escape(Game) + @"Win/Grid/LootCounter\(Clone\)\S*/Count  ""30""", solved);
+			var back = Run("tap UI Root/Camera/WindowExit(Clone)", "frames 300", "screens");
+			Assert.DoesNotContain("PuzzleGame(Clone)", back);
+			Assert.DoesNotContain("Explorer/LocationGamePoint(Clone)#3", back);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"30\"", back);
 		}
 
 		/// <summary>
