@@ -151,5 +151,21 @@ namespace Evolution.Tests
 			Assert.Contains("TopPanel(Clone)/Exp/Label  \"Exp progress: 20\"", screen);
 			Assert.DoesNotContain("Exception", screen);
 		}
+
+		/// <summary>
+		/// J54: when the base's assault comes (its wave after 90 s), AssaultInterfaceController slides the right menu off the screen's
+		/// right side; once the attacker falls to two taps, the menu slides back.
+		/// </summary>
+		[Fact]
+		public void TheBaseAssaultSlidesTheRightMenuAwayUntilItsAttackerFalls()
+		{
+			const string unit = "tap UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/AssaultUnit(Clone)/Tap";
+			var menu = UnityEngine.Object.FindObjectOfType<LocationRigthMenuController>().transform.GetChild(0);
+			var home = menu.localPosition.x;
+			Run("frames 2700");
+			Assert.Equal(500f, menu.localPosition.x);
+			Run(unit, "frames 5", unit, "frames 150");
+			Assert.Equal(home, menu.localPosition.x);
+		}
 	}
 }
