@@ -3,6 +3,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using Xunit;
 
 namespace Evolution.Tests
@@ -47,6 +49,28 @@ namespace Evolution.Tests
 		internal static string[] Play(string data, string lines, int port = 0)
 		{
 			return Run(data, lines, port).Split("> screens");
+		}
+
+		/// <summary>
+		/// As Play, for the game's clock: once the lines have run, a minute (and a second) of real time passes before the later
+		/// lines (the game's minute timers run on the device's clock).
+		/// </summary>
+		internal static string[] PlayAMinuteLater(string data, string lines, string aMinuteLater)
+		{
+			using (var game = Process.Start(StartInfo(data, FreePort())))
+			{
+				game.StandardInput.Write(lines + "tap end-of-lines\n");
+				game.StandardInput.Flush();
+				var output = new StringBuilder();
+				for (var line = game.StandardOutput.ReadLine(); line != null && !line.StartsWith("no active object at 'end-of-lines"); line = game.StandardOutput.ReadLine())
+					output.Append(line).Append('\n');
+				Thread.Sleep(61000);
+				game.StandardInput.Write(aMinuteLater + "quit\n");
+				game.StandardInput.Close();
+				output.Append(game.StandardOutput.ReadToEnd());
+				Assert.True(game.WaitForExit(120000));
+				return output.ToString().Split("> screens");
+			}
 		}
 	}
 }

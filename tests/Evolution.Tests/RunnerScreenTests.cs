@@ -32,7 +32,7 @@ namespace Evolution.Tests
 		[Fact]
 		public void TheRunnerQuestsPointRunsTheRunnerAndComesBackToTheLocation()
 		{
-			var screens = Play("frames 60\ntap " + Camera + "MainMenu(Clone)/StartGame\nframes 30\ntype " + Camera + "UsernameScreen(Clone)/Input Rex\n"
+			var screens = HostProcess.PlayAMinuteLater(_data, "frames 60\ntap " + Camera + "MainMenu(Clone)/StartGame\nframes 30\ntype " + Camera + "UsernameScreen(Clone)/Input Rex\n"
 				+ "tap " + Camera + "UsernameScreen(Clone)/Continue\nframes 30\ntap " + Camera + "DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
 				+ "tap " + Camera + "DialogBubbleRight(Clone)/BgRoot\nframes 30\nscreens\n",
 				"frames 4\nscreens\ntap " + Point + "Image\nframes 30\ntap " + Point + "FrameRoot/Frame\nframes 200\nscreens\nframes 1000\nscreens\n"
@@ -45,27 +45,6 @@ namespace Evolution.Tests
 			Assert.Contains(Camera + "RunnerLose(Clone)/FailText  \"Runner lose text2\"", screens[4]);
 			Assert.Contains("GUI After Switch  RunnerLose  >>  Location", screens[4]);
 			Assert.Contains(Point + "Image  sprite   [button]", screens[5]);
-		}
-
-		/// <summary>Runs the game on the lines; after a minute the other lines; returns what each "screens" line printed, in turn (after the part before the first).</summary>
-		string[] Play(string lines, string aMinuteLater)
-		{
-			var port = HostProcess.FreePort();
-			var start = HostProcess.StartInfo(_data, port);
-			using (var game = Process.Start(start))
-			{
-				game.StandardInput.Write(lines + "tap end-of-lines\n");
-				game.StandardInput.Flush();
-				var output = new StringBuilder();
-				for (var line = game.StandardOutput.ReadLine(); line != null && !line.StartsWith("no active object at 'end-of-lines"); line = game.StandardOutput.ReadLine())
-					output.Append(line).Append('\n');
-				Thread.Sleep(61000);
-				game.StandardInput.Write(aMinuteLater + "quit\n");
-				game.StandardInput.Close();
-				output.Append(game.StandardOutput.ReadToEnd());
-				Assert.True(game.WaitForExit(120000));
-				return output.ToString().Split("> screens");
-			}
 		}
 	}
 }
