@@ -77,5 +77,27 @@ namespace Evolution.Tests
 		{
 			return Run(data, lines, port).Split("> screens");
 		}
+
+		/// <summary>
+		/// As Play, for the game's clock: once the lines have run, a minute (and a second) of real time passes before the later
+		/// lines (the game's minute timers run on the device's clock).
+		/// </summary>
+		internal static string[] PlayAMinuteLater(string data, string lines, string aMinuteLater)
+		{
+			using (var game = Process.Start(StartInfo(data, FreePort())))
+			{
+				game.StandardInput.Write(lines + "tap end-of-lines\n");
+				game.StandardInput.Flush();
+				var output = new StringBuilder();
+				for (var line = game.StandardOutput.ReadLine(); line != null && !line.StartsWith("no active object at 'end-of-lines"); line = game.StandardOutput.ReadLine())
+					output.Append(line).Append('\n');
+				Thread.Sleep(61000);
+				game.StandardInput.Write(aMinuteLater + "quit\n");
+				game.StandardInput.Close();
+				output.Append(game.StandardOutput.ReadToEnd());
+				Assert.True(game.WaitForExit(120000));
+				return output.ToString().Split("> screens");
+			}
+		}
 	}
 }
