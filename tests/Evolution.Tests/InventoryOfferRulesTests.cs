@@ -45,7 +45,8 @@ namespace Evolution.Tests
 				Assert.Equal(OfferEvent.EventTypeE.Use, Assert.Single(events).EventType);
 				Assert.Null(group.CurrentOffer);
 				Assert.False(offer.IsAvailable);
-				Assert.False(game.Offers.GenerateEvent());
+				game.Offers.GenerateEvent();
+				Assert.Null(group.CurrentOffer);
 			});
 		}
 
