@@ -63,6 +63,10 @@ namespace Evolution.Tests
 			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"40\"", screens[2]);
 		}
 
+		/// <summary>The top panel's health, filled for a crystal.</summary>
+		const string Restore = "tap UI Root/Camera/TopPanel(Clone)/Energy\nframes 30\ntap UI Root/Camera/EnergyRestore(Clone)/FullRestore\nframes 30\n"
+			+ "tap UI Root/Camera/EnergyRestore(Clone)/Close\nframes 30\n";
+
 		/// <summary>Taps a group's cross-hair on the map, then its frame.</summary>
 		static string Select(string group)
 		{
@@ -80,7 +84,7 @@ namespace Evolution.Tests
 		/// cross-hair; his attack first asks for health, bought back with the crystal that the patrol dropped) and the last win's dialog starts the terraform
 		/// tutorial: the terraform panel's start (confirmed) makes it the clean Outpost, with its base and mine. A minute after the new
 		/// game the globe's timers bring the mine's saboteurs and the overlord: the saboteurs' capture window (CaptureWindow) is paid
-		/// off, the overlord's is attacked, and the won battle ends his mission.
+		/// off, the overlord's is attacked (the health filled first), and the won battle ends his mission.
 		/// </summary>
 		[Fact]
 		public void TheTerraformedOutpostsSaboteursArePaidOffAndItsOverlordBeaten()
@@ -90,7 +94,7 @@ namespace Evolution.Tests
 				+ "tap UI Root/Camera/QuestList(Clone)/Back\nframes 30\n" + Fight("_1_0") + talk + Select("_1_1")
 				+ "tap UI Root/Camera/EnergyRestore(Clone)/FullRestore\nframes 30\ntap UI Root/Camera/EnergyRestore(Clone)/Close\nframes 30\n" + Fight("_1_1") + talk
 				+ "screens\ntap UI Root/Camera/TerraformPanel(Clone)/Root/Terra/Start\nframes 30\ntap UI Root/Camera/Modal(Clone)/Button2\nframes 120\nscreens\n",
-				"frames 30\n" + Select("_4_0") + "screens\ntap " + window + "Payoff\nframes 60\nscreens\n" + Select("_4_0") + "screens\ntap " + window + "Attack\n"
+				"frames 30\n" + Select("_4_0") + "screens\ntap " + window + "Payoff\nframes 60\nscreens\n" + Restore + Select("_4_0") + "screens\ntap " + window + "Attack\n"
 				+ "frames 900\nscreens\ntap UI Root/Camera/BattleWin(Clone)/Data/Continue\nframes 300\nscreens\n");
 
 			Assert.Contains("TerraformPanel(Clone)/Root/Terra/Start  [button]", screens[1]);
