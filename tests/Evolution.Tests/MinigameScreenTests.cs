@@ -191,17 +191,19 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J48: the puzzle on the location's third minigame point (its data cuts the field into one figure). The piece, taken from
-		/// the desk and dragged 297, -268 screen pixels, lands on the field's corner, where it sits; with every piece sitting the
-		/// puzzle is solved: help is off and the win group shows the drop; the close goes back to the location, the point is gone
-		/// and its drop is collected.
+		/// J48: the puzzle on the location's third minigame point (its data cuts the field into one figure). The field's sprite
+		/// shows its side (GameBack: the corner on the left, GameBackRight: on the right); the piece, taken from the desk and
+		/// dragged about 297, -268 screen pixels, a little toward the side of the field's cut (293 on the left, 302 on the right),
+		/// lands on the field's corner, where it sits; with every piece sitting the puzzle is solved: help is off and the win group
+		/// shows the drop; the close goes back to the location, the point is gone and its drop is collected.
 		/// </summary>
 		[Fact]
 		public void ThePuzzleIsSolvedOnceItsPiecesAreDraggedToTheirPlaces()
 		{
 			const string Game = "UI Root/Camera/PuzzleGame(Clone)/";
-			Run("tap " + Map + "Explorer/LocationGamePoint(Clone)#3/Frame", "frames 20");
-			var solved = Run("drag " + Game + "Puzzle_00_0/Puzzle 297 -268", "frames 200", "screens");
+			var field = Run("tap " + Map + "Explorer/LocationGamePoint(Clone)#3/Frame", "frames 20", "screens");
+			var dx = field.Contains(Game + "Field  sprite GameBackRight") ? 302 : 293;
+			var solved = Run("drag " + Game + "Puzzle_00_0/Puzzle " + dx + " -268", "frames 200", "screens");
 			Assert.Contains(Game + "Help  [button, disabled]", solved);
 			Assert.Matches(Regex.Escape(Game) + @"Win/Grid/LootCounter\(Clone\)\S*/Count  ""30""", solved);
 			var back = Run("tap UI Root/Camera/WindowExit(Clone)", "frames 300", "screens");
