@@ -64,7 +64,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>Taps a group's cross-hair on the map, then its frame.</summary>
-		static string Select(string group)
+		internal static string Select(string group)
 		{
 			return "tap " + Map + "Mobs/" + group + "/CrossHairRoot/CrossHair\nframes 30\ntap " + Map + "Mobs/" + group + "/CrossHairFrameRoot/CrossHairFrame\nframes 30\n";
 		}
@@ -75,23 +75,29 @@ namespace Evolution.Tests
 			return Select(group) + "frames 900\ntap UI Root/Camera/BattleWin(Clone)/Data/Continue\nframes 300\n";
 		}
 
+		/// <summary>From the new game to the terraformed Outpost (a "screens" before the terraform and one after), in a minute's first part.</summary>
+		internal static readonly string Terraform = NewGame + "frames 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Tasks\nframes 30\n"
+			+ "tap UI Root/Camera/QuestList(Clone)/Back\nframes 30\n" + Fight("_1_0") + Talk + Select("_1_1") + Restore + Fight("_1_1") + Talk
+			+ "screens\ntap UI Root/Camera/TerraformPanel(Clone)/Root/Terra/Start\nframes 30\ntap UI Root/Camera/Modal(Clone)/Button2\nframes 120\nscreens\n";
+		const string Talk = "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 60\n";
+		/// <summary>The health asked for before an attack, bought back (when it isn't asked for, the taps find nothing).</summary>
+		const string Restore = "tap UI Root/Camera/EnergyRestore(Clone)/FullRestore\nframes 30\ntap UI Root/Camera/EnergyRestore(Clone)/Close\nframes 30\n";
+
 		/// <summary>
 		/// J56 sabotage, capture and overlord: the Outpost is cleared (its patrol; the first win's dialog shows its leader's
 		/// cross-hair; his attack first asks for health, bought back with the crystal that the patrol dropped) and the last win's dialog starts the terraform
 		/// tutorial: the terraform panel's start (confirmed) makes it the clean Outpost, with its base and mine. A minute after the new
-		/// game the globe's timers bring the mine's saboteurs and the overlord: the saboteurs' capture window (CaptureWindow) is paid
-		/// off, the overlord's is attacked, and the won battle ends his mission.
+		/// game the globe's timers bring the trader (Mobs/_4_0), the mine's saboteurs and the overlord: the saboteurs' capture window
+		/// (CaptureWindow) is paid off, the overlord's is attacked (health low after the patrol's fights is bought back with the second
+		/// crystal dropped), and the won battle ends his mission.
 		/// </summary>
 		[Fact]
 		public void TheTerraformedOutpostsSaboteursArePaidOffAndItsOverlordBeaten()
 		{
-			const string talk = "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 60\n", window = "UI Root/Camera/CaptureWindow(Clone)/";
-			var screens = HostProcess.PlayAMinuteLater(_data, NewGame + "frames 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Tasks\nframes 30\n"
-				+ "tap UI Root/Camera/QuestList(Clone)/Back\nframes 30\n" + Fight("_1_0") + talk + Select("_1_1")
-				+ "tap UI Root/Camera/EnergyRestore(Clone)/FullRestore\nframes 30\ntap UI Root/Camera/EnergyRestore(Clone)/Close\nframes 30\n" + Fight("_1_1") + talk
-				+ "screens\ntap UI Root/Camera/TerraformPanel(Clone)/Root/Terra/Start\nframes 30\ntap UI Root/Camera/Modal(Clone)/Button2\nframes 120\nscreens\n",
-				"frames 30\n" + Select("_4_0") + "screens\ntap " + window + "Payoff\nframes 60\nscreens\n" + Select("_4_0") + "screens\ntap " + window + "Attack\n"
-				+ "frames 900\nscreens\ntap UI Root/Camera/BattleWin(Clone)/Data/Continue\nframes 300\nscreens\n");
+			const string window = "UI Root/Camera/CaptureWindow(Clone)/";
+			var screens = HostProcess.PlayAMinuteLater(_data, Terraform,
+				"frames 30\n" + Select("_4_0#2") + "screens\ntap " + window + "Payoff\nframes 60\nscreens\n" + Select("_4_0#2") + "screens\ntap " + window + "Attack\n"
+				+ "frames 30\n" + Restore + Select("_4_0#2") + "tap " + window + "Attack\nframes 900\nscreens\ntap UI Root/Camera/BattleWin(Clone)/Data/Continue\nframes 300\nscreens\n");
 
 			Assert.Contains("TerraformPanel(Clone)/Root/Terra/Start  [button]", screens[1]);
 			Assert.Contains("BuildingIcon(Clone) Mine/Marker/Label  \"Metal mine\"", screens[2]);
@@ -99,11 +105,11 @@ namespace Evolution.Tests
 			Assert.Contains(window + "Desc  \"Kill three mutants.\"", screens[3]);
 			Assert.Contains(window + "Payoff/Label  \"Pay off\"", screens[3]);
 			Assert.DoesNotContain(window, screens[4]);
-			Assert.DoesNotContain("Mobs/_4_0#2", screens[4]);
+			Assert.DoesNotContain("Mobs/_4_0#3", screens[4]);
 			Assert.Contains(window + "Desc  \"The overlord is here.\"", screens[5]);
 			Assert.Contains(window + "Overlord/Timer  \"59:", screens[5]);
 			Assert.Contains("BattleWin(Clone)/Data/Mission/Label  \"Clear the outpost\"", screens[6]);
-			Assert.DoesNotContain("Mobs/_4_0", screens[7]);
+			Assert.DoesNotContain("Mobs/_4_0#2", screens[7]);
 			Assert.DoesNotContain("Exception", string.Join("", screens));
 		}
 	}

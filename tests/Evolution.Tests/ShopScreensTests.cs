@@ -71,28 +71,28 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J40: the trader come to the location (the globe's trader timer starts his visit on a terraformed location) and his
-		/// capture window's payoff button (ShopController.Show(trader)) open the trader's shop: his goods by the trader's tabs;
-		/// a disc sold pays its price once.
+		/// J40: the trader comes to the terraformed Outpost (MapEventTests' path; a minute after the new game the globe's trader
+		/// timer starts his visit, and the map sets him in his zone, Mobs/_4_0); his capture window's trade button opens his shop:
+		/// his goods by the trader's tabs; a disc sold pays its price once.
 		/// </summary>
 		[Fact]
 		public void TheTraderBuysADiscForItsPrice()
 		{
-			var trader = ModelGame.I.CurrentLocation.Trader;
-			trader.StartMission();
-			Assets.Scripts.GUI.ShopController.Show(trader);
-			var disc = "UI Root/Camera/Shop(Clone)/Panel/Grid/fgood_99999990/";
-			var screen = Run("frames 30");
-			Assert.Contains("Shop(Clone)/Filter2/Label  \"Sell\"", screen);
-			Assert.Contains("Shop(Clone)/Panel/Grid/egood_99999991/Title  \"Grenade\"", screen);
-			Assert.Contains(disc + "Reward/Value/Label  \"20\"", screen);
+			const string window = "UI Root/Camera/CaptureWindow(Clone)/", disc = "UI Root/Camera/Shop(Clone)/Panel/Grid/fgood_99999990/";
+			var screens = HostProcess.PlayAMinuteLater(GameDataTests.TempDir("shop-trader"), MapEventTests.Terraform, "frames 30\n"
+				+ MapEventTests.Select("_4_0") + "screens\ntap " + window + "Payoff\nframes 30\nscreens\ntap " + disc + "_button_puton\nframes 10\nscreens\n"
+				+ "tap UI Root/Camera/Shop(Clone)/Close\nframes 30\ntap " + window + "Close\nframes 30\nscreens\n");
 
-			screen = Run("tap " + disc + "_button_puton", "frames 10");
-			Assert.Contains("ItemPopup(Clone)/Count  \"+ 20\"", screen);
-			Assert.Contains(disc + "_button_puton  sprite (none)  [button, disabled]", screen);
-			Assert.Equal(20, Count(Item.TypeE.Gold));
-			Assert.Equal(4, Count(Item.TypeE.Disc));
-			Assert.False(trader.HasShopGoodWithId(9));
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"140\"", screens[2]);
+			Assert.Contains(window + "Desc  \"Want to trade?\"", screens[3]);
+			Assert.Contains(window + "Payoff/Label  \"Trade\"", screens[3]);
+			Assert.Contains("Shop(Clone)/Filter2/Label  \"Sell\"", screens[4]);
+			Assert.Contains("Shop(Clone)/Panel/Grid/egood_99999991/Title  \"Grenade\"", screens[4]);
+			Assert.Contains(disc + "Reward/Value/Label  \"20\"", screens[4]);
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 20\"", screens[5]);
+			Assert.Contains(disc + "ResCount  \"4\"", screens[5]);
+			Assert.Contains(disc + "_button_puton  sprite (none)  [button, disabled]", screens[5]);
+			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"160\"", screens[6]);
 		}
 
 		/// <summary>J41: the money bar opens the bank; a pack goes to the store, which answers unpaid: no crystals, the bank's message.</summary>
