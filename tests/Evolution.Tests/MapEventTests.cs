@@ -81,7 +81,7 @@ namespace Evolution.Tests
 			+ "screens\ntap UI Root/Camera/TerraformPanel(Clone)/Root/Terra/Start\nframes 30\ntap UI Root/Camera/Modal(Clone)/Button2\nframes 120\nscreens\n";
 		const string Talk = "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 60\n";
 		/// <summary>The health asked for before an attack, bought back (when it isn't asked for, the taps find nothing).</summary>
-		const string Restore = "tap UI Root/Camera/EnergyRestore(Clone)/FullRestore\nframes 30\ntap UI Root/Camera/EnergyRestore(Clone)/Close\nframes 30\n";
+		const string Restore = "tap UI Root/Camera/EnergyRestore(Clone)/FullRestore\nframes 30\n";
 
 		/// <summary>
 		/// J56 sabotage, capture and overlord: the Outpost is cleared (its patrol; the first win's dialog shows its leader's

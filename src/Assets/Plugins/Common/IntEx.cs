@@ -25,7 +25,18 @@ namespace Assets.Plugins.Common
 			return value.Val;
 		}
 
-		public override string ToString()
+		/// <summary>Two boxes are equal when they hold the same value (as the game's code compares them).</summary>
+		public static bool operator ==(IntEx a, IntEx b)
+		{
+			return ReferenceEquals(a, b) || (!ReferenceEquals(a, null) && !ReferenceEquals(b, null) && a.Val == b.Val);
+		}
+
+		public static bool operator !=(IntEx a, IntEx b)
+		{
+			return !(a == b);
+		}
+
+				public override string ToString()
 		{
 			return Val.ToString();
 		}
