@@ -118,7 +118,7 @@ namespace Evolution.StandIn
 			catch (Exception e)
 			{
 				Log("[server] " + e.Message);
-				response.StatusCode = 500;
+				try { response.StatusCode = 500; } catch (ObjectDisposedException) { } // the game quit while it was asking
 			}
 			finally
 			{
