@@ -111,22 +111,38 @@ namespace Evolution.Tests
 			Assert.Contains("Money/Gold/Count  \"460\"", screens[4]);
 		}
 
-		/// <summary>J18: the factory, built from the base's window, shows the pistol with its damage and the upgrade's gain, price and
-		/// time, and its discount offer (the whole upgrade for crystals); the upgrade takes its price.</summary>
+		/// <summary>J18: the factory, built from the base's window after the crystal mine (its 5 crystals collected) and a rifle
+		/// bought in the shop, shows the pistol with its damage and the upgrade's gain, price and time, and its discount offer
+		/// (the whole upgrade for crystals); the rifle's offer upgrades it fully for 2 crystals, which shows its sell button and
+		/// price; sold (its dialog), its price goes to the warehouse and the rifle leaves the factory; the pistol's upgrade takes
+		/// its price.</summary>
 		[Fact]
-		public void TheFactoryUpgradesThePistolsDamageForItsPrice()
+		public void TheFactoryUpgradesThePistolsDamageAndSellsAFullyUpgradedRifle()
 		{
-			var screens = Play(NewGame + Base + Build(8) + "tap " + Map + "BuildingFx(Clone)#9\nframes 30\nscreens\n"
-				+ "tap UI Root/Camera/BuildingFactory(Clone)/Panel/Right/Train\nframes 30\nscreens\n");
+			const string factory = "UI Root/Camera/BuildingFactory(Clone)/", yes = "tap UI Root/Camera/Modal(Clone)/Button2\nframes 30\nscreens\n";
+			var screens = Play(NewGame + Base + Build(7) + "tap " + Map + "BuildingFx(Clone)#8\nframes 90\n" + Build(7)
+				+ "tap UI Root/Camera/RightMenu(Clone)/Grid/Shop\nframes 30\ntap UI Root/Camera/Shop(Clone)/Panel/Grid/dgood_99999997/_button_gold\nframes 10\n"
+				+ "tap UI Root/Camera/Shop(Clone)/Close\nframes 30\ntap " + Map + "BuildingFx(Clone)#9\nframes 30\nscreens\ntap " + factory + "Items/Right\nframes 30\n"
+				+ "tap " + factory + "Offer\nframes 30\n" + yes + "tap " + factory + "Panel/Right/Sell\nframes 30\nscreens\n" + yes
+				+ "tap " + factory + "Panel/Right/Train\nframes 30\nscreens\n");
 
-			Assert.Contains("BuildingFactory(Clone)/Panel/Left/Name  \"Pistol Item equipment\"", screens[1]);
+			Assert.Contains(factory + "Panel/Left/Name  \"Pistol Item equipment\"", screens[1]);
 			Assert.Contains("Stats/Stat1/Count  \"10+4\"", screens[1]);
 			Assert.Contains("Right/Price/resItem_999999/Label  \"100\"", screens[1]);
 			Assert.Contains("Right/Time  \"00:10:00\"", screens[1]);
-			Assert.Contains("BuildingFactory(Clone)/Offer/Percent  \"50%\"", screens[1]);
-			Assert.Contains("BuildingFactory(Clone)/Offer/Price  \"2\"", screens[1]);
-			Assert.DoesNotContain("BuildingFactory(Clone)", screens[2]);
-			Assert.Contains("Money/Gold/Count  \"800\"", screens[2]);
+			Assert.Contains(factory + "Offer/Percent  \"50%\"", screens[1]);
+			Assert.Contains(factory + "Offer/Price  \"2\"", screens[1]);
+			Assert.Contains("Money/Gold/Count  \"300\"", screens[1]);
+			Assert.Contains(factory + "Panel/Left/Name  \"Assault rifle\"", screens[2]);
+			Assert.Contains("Money/Diamond/Count  \"3\"", screens[2]);
+			Assert.Contains("Right/Sell/Label  \"Deconstruct\"", screens[2]);
+			Assert.Contains("Right/Price/resItem_999999/Label  \"250\"", screens[2]);
+			Assert.Contains("Modal(Clone)/Text  \"Sell this weapon?\"", screens[3]);
+			Assert.Contains("Money/Gold/Count  \"550\"", screens[4]);
+			Assert.Contains(factory + "Panel/Left/Name  \"Pistol Item equipment\"", screens[4]);
+			Assert.DoesNotContain(factory + "Items/Right", screens[4]);
+			Assert.DoesNotContain("BuildingFactory(Clone)", screens[5]);
+			Assert.Contains("Money/Gold/Count  \"450\"", screens[5]);
 		}
 
 		/// <summary>J21: the polygon, built after the barracks hired the sergeant, shows him as a private with the corporal's gain,
