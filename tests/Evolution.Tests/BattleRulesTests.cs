@@ -227,8 +227,8 @@ namespace Evolution.Tests
 		{
 			Begin(true);
 			var ally = _battle.PlayerUnits.Find(x => x.Model.Role == ModelUnit.RoleE.Ally);
-			Assert.Equal(180, _player.Model.MaxHealth.CurrentValue); // the commander's 100 and the sergeant's 80
-			Assert.Equal(180, _player.CurrentHealth);
+			Assert.Equal(200, _player.Model.MaxHealth.CurrentValue); // the commander's 100 with his field armour's 20, and the sergeant's 80
+			Assert.Equal(200, _player.CurrentHealth);
 			var allyHealth = ally.CurrentHealth;
 			var playerHealth = _player.CurrentHealth;
 
@@ -245,7 +245,7 @@ namespace Evolution.Tests
 			Assert.Equal(5, _player.Model.Armor); // the field armour he wears
 			var shot = Shot(_bot, _player, new ShotDamageCalculation.ShotParams(_bot.Model.CurrentInBattleWeaponParams) { NeverDodge = true, NeverCrit = true, SpendAmmo = false });
 			Assert.InRange(shot.Damage, 4, 6); // the pistol's 10 (give or take 10%) less 5
-			Assert.Equal(100 - shot.Damage, _player.CurrentHealth);
+			Assert.Equal(120 - shot.Damage, _player.CurrentHealth); // his 100 and the armour's endurance 20
 		}
 	}
 }

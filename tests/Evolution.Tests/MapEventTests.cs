@@ -77,7 +77,7 @@ namespace Evolution.Tests
 
 		/// <summary>From the new game to the terraformed Outpost (a "screens" before the terraform and one after), in a minute's first part.</summary>
 		internal static readonly string Terraform = NewGame + "frames 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Tasks\nframes 30\n"
-			+ "tap UI Root/Camera/QuestList(Clone)/Back\nframes 30\n" + Fight("_1_0") + Talk + Select("_1_1") + Restore + Fight("_1_1") + Talk
+			+ "tap UI Root/Camera/QuestList(Clone)/Back\nframes 30\n" + Fight("_1_0") + Talk + "tap UI Root/Camera/TopPanel(Clone)/Energy\nframes 10\n" + Restore + Fight("_1_1") + Talk
 			+ "screens\ntap UI Root/Camera/TerraformPanel(Clone)/Root/Terra/Start\nframes 30\ntap UI Root/Camera/Modal(Clone)/Button2\nframes 120\nscreens\n";
 		const string Talk = "tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 60\n";
 		/// <summary>The health asked for before an attack, bought back (when it isn't asked for, the taps find nothing).</summary>
@@ -85,7 +85,7 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J56 sabotage, capture and overlord: the Outpost is cleared (its patrol; the first win's dialog shows its leader's
-		/// cross-hair; his attack first asks for health, bought back with the crystal that the patrol dropped) and the last win's dialog starts the terraform
+		/// cross-hair; the health the patrol took is bought back in the top panel's energy window with the crystal that the patrol dropped) and the last win's dialog starts the terraform
 		/// tutorial: the terraform panel's start (confirmed) makes it the clean Outpost, with its base and mine. A minute after the new
 		/// game the globe's timers bring the trader (Mobs/_4_0), the mine's saboteurs and the overlord: the saboteurs' capture window
 		/// (CaptureWindow) is paid off, the overlord's is attacked (health low after the patrol's fights is bought back with the second

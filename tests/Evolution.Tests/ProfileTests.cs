@@ -96,7 +96,7 @@ namespace Evolution.Tests
 			_host.Execute("frames 30");
 			var profile = Screens();
 			Assert.Contains("Summary/Rank/Title  \"Private\"", profile);
-			Assert.Contains("Stats/Health/Counter  \"100\"", profile);
+			Assert.Contains("Stats/Health/Counter  \"120\"", profile); // his 100 and the field armour's endurance 20
 			Assert.Contains("Stats/Damage/Counter  \"10\"", profile);
 
 			_host.Execute("tap UI Root/Camera/Profile(Clone)/Scroll/Screens/Summary/Rank");

@@ -181,6 +181,7 @@ namespace Evolution.Tests
 				+ "tap UI Root/Camera/PVPUserInfo(Clone)/Close\nframes 60\nwait 1\nframes 120\nscreens\n");
 
 			Assert.Contains("UI Root/UnitInfoWindow(Clone)/Name  \"Bob [1]\"", screens[1]);
+			Assert.Contains("UI Root/UnitInfoWindow(Clone)/Description/Line1/Col02  \"20\"", screens[1]); // his field armour's endurance
 			Assert.Contains("UI Root/UnitInfoWindow(Clone)/Description/Line2/Col02  \"10\"", screens[1]);
 			Assert.Contains("UI Root/UnitInfoWindow(Clone)#2/Name  \"Sergeant\"", screens[1]);
 			Assert.Contains("UI Root/UnitInfoWindow(Clone)#2/Description/Line1/Col02  \"80\"", screens[1]);

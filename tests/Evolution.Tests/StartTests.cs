@@ -57,7 +57,7 @@ namespace Evolution.Tests
 			Assert.Contains("UI Root/Camera/Modal(Clone)/Text  \"User name screen warning\"", screens[1]);
 			Assert.DoesNotContain("UsernameScreen(Clone)", screens[2]);
 			Assert.DoesNotContain("Modal(Clone)", screens[2]);
-			Assert.Contains("TopPanel(Clone)/Energy/Label  \"100/100\"", screens[2]);
+			Assert.Contains("TopPanel(Clone)/Energy/Label  \"120/120\"", screens[2]); // the commander's 100 and his field armour's 20
 			Assert.Contains("TopPanel(Clone)/Exp/Level  \"1\"", screens[2]);
 		}
 

@@ -100,7 +100,7 @@ namespace Evolution.Tests
 			Assert.Contains("GoogleDrive Query save: not signed in to Google", screens[2]);
 			Assert.Contains("UI Root/Camera/OptionsMenu(Clone)", screens[3]);
 			Assert.DoesNotContain("Entries/Grid/Cloud", screens[3]);
-			Assert.Contains("EnergyRestore(Clone)/Count  \"100/100\"", screens[4]);
+			Assert.Contains("EnergyRestore(Clone)/Count  \"120/120\"", screens[4]); // the commander's 100 and his field armour's 20
 			Assert.Contains("EnergyRestore(Clone)/FullRestore  [button, disabled]", screens[4]);
 		}
 
