@@ -40,6 +40,18 @@ namespace Evolution.Tests
 			return _out.ToString();
 		}
 
+		/// <summary>Bob's game signs in at the friends server, posts its squad (Ann's, renamed) and wins a fight against Ann (a rating fight with "&amp;pvp_rating=1").</summary>
+		void BobBeatsAnn(ModelGame game, string rating)
+		{
+			Post("friends/", "Bob", "");
+			var bob = (string)Post("friends/", "Bob", ", \"action\": \"register\", \"country\": \"DE\"")["users"]["guid"]["uid"];
+			var squad = JsonNode.Parse(game.Client.Player.WriteToText());
+			squad["name"] = "Bob";
+			Post("pvp/&act=set_user_data", "Bob", ", \"uid\": \"" + bob + "\", \"user_data\": " + squad.ToJsonString());
+			var fight = (int)Post("pvp/&act=start_fight" + rating + "&opponentId=" + game.AuthServer.UserId, "Bob", ", \"uid\": \"" + bob + "\"")["fight_id"];
+			Post("pvp/&act=fight_result&winner=1" + rating + "&fight_id=" + fight, "Bob", ", \"uid\": \"" + bob + "\"");
+		}
+
 		/// <summary>Another player's game asks the server (signed in by its device), as ServerInterface posts it.</summary>
 		JsonNode Post(string path, string name, string body)
 		{
@@ -58,14 +70,7 @@ namespace Evolution.Tests
 			ProfileTests.ToLocation(_host);
 			var game = ModelGame.I;
 			for (var i = 0; i < 300 && game.Client.State != Evolution.Client.GameClient.StateE.Connected; i++) _host.Execute("frames 1");
-			// Bob's game signs in, posts its squad and wins a fight against Ann.
-			Post("friends/", "Bob", "");
-			var bob = (string)Post("friends/", "Bob", ", \"action\": \"register\", \"country\": \"DE\"")["users"]["guid"]["uid"];
-			var squad = JsonNode.Parse(game.Client.Player.WriteToText());
-			squad["name"] = "Bob";
-			Post("pvp/&act=set_user_data", "Bob", ", \"uid\": \"" + bob + "\", \"user_data\": " + squad.ToJsonString());
-			var fight = (int)Post("pvp/&act=start_fight&opponentId=" + game.AuthServer.UserId, "Bob", ", \"uid\": \"" + bob + "\"")["fight_id"];
-			Post("pvp/&act=fight_result&winner=1&fight_id=" + fight, "Bob", ", \"uid\": \"" + bob + "\"");
+			BobBeatsAnn(game, "");
 
 			// The airport stands built (as a save restores it), with its helicopter; the panel shows it at the next screen switch.
 			Assert.True(game.CurrentLocation.Builder.GetBuilding(BuildingType.Airport, false).SetCurrentLevel(1));
@@ -99,13 +104,7 @@ namespace Evolution.Tests
 			ProfileTests.ToLocation(_host);
 			var game = ModelGame.I;
 			for (var i = 0; i < 300 && game.Client.State != Evolution.Client.GameClient.StateE.Connected; i++) _host.Execute("frames 1");
-			Post("friends/", "Bob", "");
-			var bob = (string)Post("friends/", "Bob", ", \"action\": \"register\", \"country\": \"DE\"")["users"]["guid"]["uid"];
-			var squad = JsonNode.Parse(game.Client.Player.WriteToText());
-			squad["name"] = "Bob";
-			Post("pvp/&act=set_user_data", "Bob", ", \"uid\": \"" + bob + "\", \"user_data\": " + squad.ToJsonString());
-			var fight = (int)Post("pvp/&act=start_fight&pvp_rating=1&opponentId=" + game.AuthServer.UserId, "Bob", ", \"uid\": \"" + bob + "\"")["fight_id"];
-			Post("pvp/&act=fight_result&winner=1&pvp_rating=1&fight_id=" + fight, "Bob", ", \"uid\": \"" + bob + "\"");
+			BobBeatsAnn(game, "&pvp_rating=1");
 
 			WindowForceOutPVPRating.Show();
 			for (var i = 0; i < 300 && !Screens().Contains("Rating/List/Grid/entry0/Nickname"); i++) _host.Execute("frames 1");
