@@ -15,35 +15,10 @@ namespace Evolution.Tests
 	/// A battle under the host (J26-J29): a new game at the location, a battle with a bot group there (tapped on the map),
 	/// fought by the shipped unit FSM with its views, HUD and end screens.
 	/// </summary>
-	public class BattleModelTests : IDisposable
+	public class BattleModelTests : HostInProcess
 	{
-		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-battle-" + Guid.NewGuid().ToString("N"));
-		readonly StringWriter _out = new StringWriter();
-		readonly GameHost _host;
-
-		public BattleModelTests()
+		public BattleModelTests() : base("battle")
 		{
-			var port = HostProcess.FreePort();
-			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
-			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", "http://127.0.0.1:" + port + "/");
-			_host = new GameHost { Out = _out };
-		}
-
-		public void Dispose()
-		{
-			// The next test's game starts with no input lock and no objects of this one (the stand-in's statics).
-			UnityEngine.StandIn.Engine.Reset();
-			UICamera.ResetInputLock();
-			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
-			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", null);
-			try { Directory.Delete(_data, true); } catch (IOException) { }
-		}
-
-		string Run(params string[] lines)
-		{
-			_out.GetStringBuilder().Clear();
-			foreach (var line in lines) _host.Execute(line);
-			return _out.ToString();
 		}
 
 		/// <summary>Frames pass until the battle that start begins (a tap, or the model's call) is fought.</summary>

@@ -8,43 +8,19 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>The globe, the map panel and the location explorer, reached from the game's start with typed lines.</summary>
-	public class MapScreenTests : IDisposable
+	public class MapScreenTests : HostInProcess
 	{
 		const string Explorer = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Explorer/";
 		const string Globe = "UI Root/Camera/GlobeUI(Clone)/";
-		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-map-" + Guid.NewGuid().ToString("N"));
-		readonly StringWriter _out = new StringWriter();
-		readonly GameHost _host;
 
-		public MapScreenTests()
+		public MapScreenTests() : base("map")
 		{
-			var port = HostProcess.FreePort();
-			Environment.SetEnvironmentVariable("EVOLUTION_DATA", _data);
-			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", "http://127.0.0.1:" + port + "/");
-			_host = new GameHost { Out = _out };
 			_host.Start();
 			// A new game starts with no input lock (the stand-in keeps the count over the games of one test run).
 			UICamera.ResetInputLock();
 			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 30",
 				"type UI Root/Camera/UsernameScreen(Clone)/Input Ann", "tap UI Root/Camera/UsernameScreen(Clone)/Continue", "frames 60",
 				"tap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot", "frames 30", "tap UI Root/Camera/DialogBubbleRight(Clone)/BgRoot", "frames 30");
-		}
-
-		public void Dispose()
-		{
-			// The next test's game, too, starts with no input lock.
-			UnityEngine.StandIn.Engine.Reset();
-			UICamera.ResetInputLock();
-			Environment.SetEnvironmentVariable("EVOLUTION_DATA", null);
-			Environment.SetEnvironmentVariable("EVOLUTION_SERVER", null);
-			try { Directory.Delete(_data, true); } catch (IOException) { }
-		}
-
-		string Run(params string[] lines)
-		{
-			_out.GetStringBuilder().Clear();
-			foreach (var line in lines) _host.Execute(line);
-			return _out.ToString();
 		}
 
 		/// <summary>
