@@ -88,13 +88,13 @@ namespace Evolution.Tests
 			Assert.Contains("Mobs/_1_1", screen);
 		}
 
-		/// <summary>A battle with two raiders: the fallen player is offered resurrection, gives up, the lose screen shows and its exit leads back to the location.</summary>
+		/// <summary>A battle with three raiders: the fallen player is offered resurrection, gives up, the lose screen shows and its exit leads back to the location.</summary>
 		[Fact]
 		public void AFallenPlayerIsOfferedResurrectionAndGivingUpShowsTheLoseScreenThenTheLocation()
 		{
 			NewGame();
 			// (a location bot group that beats a new player is not in the shipped data: the battle is started as ModelGame.StartBattle is)
-			Fight(location => ModelGame.I.StartBattle(location, new List<ServerData.Unit> { ModelGame.I.ServerData.Units[2], ModelGame.I.ServerData.Units[2] }, null, 2, null));
+			Fight(location => ModelGame.I.StartBattle(location, new List<ServerData.Unit> { ModelGame.I.ServerData.Units[2], ModelGame.I.ServerData.Units[2], ModelGame.I.ServerData.Units[2] }, null, 2, null));
 			var screen = Run("screens");
 			for (var i = 0; i < 100 && !screen.Contains("Give up"); i++) screen = Run("frames 10", "screens");
 			Assert.Contains("Modal(Clone)/Text  \"You fell. Stand up again for 5 crystals?\"", screen);
