@@ -5,7 +5,8 @@ using Assets.Plugins.Common;
 namespace ServerData
 {
     /// <summary>
-    /// Search point (mine, ordeal) of a location: its price (with the search time) and the fight result that opens it.
+    /// Search point (mine, ordeal) of a location: its price (with the search time), the items a search finds (its drop: item and
+    /// parts) and the fight result that opens it.
     /// </summary>
     public class SearchPoint : ServerDataEntry
     {
@@ -14,6 +15,7 @@ namespace ServerData
         private readonly int _Location;
         private readonly IntEx LevelReq_countable_helper__ = IntEx.Create();
         private BagElement[] _Price;
+        private BagElement[] _Drop;
         internal readonly object OpenCondition;
 
         internal SearchPoint(SearchPoint other)
@@ -24,6 +26,7 @@ namespace ServerData
             _Location = other._Location;
             LevelReq_countable_helper__.Val = other.LevelReq_countable_helper__.Val;
             _Price = other._Price;
+            _Drop = other._Drop;
             OpenCondition = other.OpenCondition;
         }
 
@@ -36,6 +39,7 @@ namespace ServerData
             getValues.Get(out _Location, "location", 0);
             LevelReq_countable_helper__.Val = JsonUtils.JsonGetInt("levelReq", hash, 0);
             _Price = getValues.GetArray("price", StorageBase.IsValidVersionFilter, objHash => new BagElement(storage, objHash));
+            _Drop = getValues.GetArray("drop", StorageBase.IsValidVersionFilter, objHash => new BagElement(storage, objHash));
             {
                 Dictionary<string, object> openConditionHash;
                 getValues.Get(out openConditionHash, "openCondition");
@@ -50,6 +54,7 @@ namespace ServerData
             int Location_,
             int LevelReq_,
             BagElement[] Price_,
+            BagElement[] Drop_,
             object OpenCondition_)
             : base(id)
         {
@@ -58,6 +63,7 @@ namespace ServerData
             _Location = Location_;
             LevelReq = LevelReq_;
             _Price = Price_;
+            _Drop = Drop_;
             OpenCondition = OpenCondition_;
         }
 
@@ -82,13 +88,19 @@ namespace ServerData
             get { return _Price; }
         }
 
+        internal BagElement[] Drop
+        {
+            get { return _Drop; }
+        }
+
         public override string ToString()
         {
-            return string.Format("Title={0}, Location={1}, LevelReq={2}, Price={3}, OpenCondition={4}"
+            return string.Format("Title={0}, Location={1}, LevelReq={2}, Price={3}, Drop={4}, OpenCondition={5}"
                 , Utils.ToString(Title)
                 , Utils.ToString(_Location)
                 , Utils.ToString(LevelReq)
                 , Utils.ToString(_Price)
+                , Utils.ToString(_Drop)
                 , Utils.ToString(OpenCondition)
                 );
         }

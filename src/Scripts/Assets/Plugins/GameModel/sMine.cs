@@ -106,7 +106,7 @@ namespace Assets.Plugins.GameModel
 		{
 			get
 			{
-				BonusElement[] bonusElements = Utils.ConvertAll(Point.Price, x => new BonusElement(x.Storage, 100, x.Item.Id, x.Count, GiveAlways: true, DropFromBaseAttackers: false));
+				BonusElement[] bonusElements = Utils.ConvertAll(Point.Drop, x => new BonusElement(x.Storage, 100, x.Item.Id, x.Count, GiveAlways: true, DropFromBaseAttackers: false));
 				var bonus = new Bonus(Point.Storage, 0, bonusElements,
 					DropAll: true, GiveCount: 1);
 				return bonus;
