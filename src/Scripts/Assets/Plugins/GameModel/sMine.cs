@@ -85,6 +85,7 @@ namespace Assets.Plugins.GameModel
 			if(State == StateE.InProgress)
 			{
 				Timer.StartFromSerializationString(progress);
+				ModelGame.I.SearchQuads.StartWork();
 			}
 
 			InitSubscription();

@@ -182,6 +182,12 @@ namespace Evolution.GameModel {
           AnomalyGenerator.NewAnomaly(zone);
         }
       }
+      foreach (Dictionary<string, object> data in json.GetList("searchPoints")) {
+        _searchPoints.Add(new Mine(this, JsonUtils.JsonGetInt("id", data), JsonUtils.JsonGetString("zone", data),
+          (Mine.StateE)JsonUtils.JsonGetInt("state", data), JsonUtils.JsonGetString("progress", data), JsonUtils.JsonGetInt("lootId", data),
+          JsonUtils.JsonGetInt("lootCount", data), JsonUtils.JsonGetBool("opened", data), JsonUtils.JsonGetBool("firstShown", data),
+          JsonUtils.JsonGetInt("openProgress", data), JsonUtils.JsonGetInt("openProgressMax", data), ZonesMasks));
+      }
       InitSubscriptions();
       VideoStarted = JsonUtils.JsonGetBool("videoStarted", json, false);
       if (VideoStarted) {
@@ -293,6 +299,15 @@ namespace Evolution.GameModel {
       foreach (ModelAnomaly m in AnomalyGenerator.AnomalyList) {
         asv.AddListElement(
             "zone", m.Zone
+            );
+      }
+
+      Common.JsonSaver ssv = save.AddList("searchPoints");
+      foreach (Mine m in SearchPoints) {
+        ssv.AddListElement(
+            "id", m.Point.Id, "zone", m.ZoneName, "state", (int)m.State, "progress", m.Timer.GetSerializationString(),
+            "lootId", m.GiveItem == null ? 0 : m.GiveItem.Id, "lootCount", m.GiveCount, "opened", m.IsOpened,
+            "firstShown", m.IsFirstShown, "openProgress", m.OpenProgressCount, "openProgressMax", m.OpenProgressMax
             );
       }
     }
