@@ -21,7 +21,7 @@ namespace Evolution.Tests
 	{
 		const string Map = "UI Root/Camera/LocationMap(Clone)/Panel/Map/";
 		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-minigames-" + Guid.NewGuid().ToString("N"));
-		readonly Process _game;
+		Process _game;
 		int _marks;
 
 		public MinigameScreenTests()
@@ -36,12 +36,25 @@ namespace Evolution.Tests
 
 		public void Dispose()
 		{
+			Quit();
+			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		void Quit()
+		{
 			_game.StandardInput.Write("quit\n");
 			_game.StandardInput.Close();
 			_game.StandardOutput.ReadToEnd();
 			_game.WaitForExit(60000);
 			_game.Dispose();
-			try { Directory.Delete(_data, true); } catch (IOException) { }
+		}
+
+		/// <summary>The player leaves the game and starts it again: the main menu's start continues the saved game.</summary>
+		void Continue()
+		{
+			Quit();
+			_game = Process.Start(HostProcess.StartInfo(_data, HostProcess.FreePort()));
+			Run("frames 60", "tap UI Root/Camera/MainMenu(Clone)/StartGame", "frames 60");
 		}
 
 		/// <summary>Types the lines; what the game printed for them (up to a tap on a path that is not there, its end mark).</summary>
@@ -144,20 +157,26 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J46: pairs on the location's second minigame point. The start takes a disk (the start price), the cards show and hide;
+		/// a game lost by its time goes back by the fail box's close, and the point offers a new game (full time, the start on);
 		/// a wrong pair costs one more, a right pair stays open, and once every pair is open the game is won, closes and the point is gone.
 		/// </summary>
 		[Fact]
 		public void PairsOnTheLocationsMinigamePointCostADiskForAWrongPairAndAreWonWhenAllAreOpen()
 		{
 			const string Grid = "UI Root/Camera/PairGame(Clone)/Grid/";
-			Run("tap " + Map + "Explorer/LocationGamePoint(Clone)#2/Frame", "frames 20", "tap UI Root/Camera/PairGame(Clone)/StartButton");
+			const string Point = "tap " + Map + "Explorer/LocationGamePoint(Clone)#2/Frame";
+			Run(Point, "frames 20", "tap UI Root/Camera/PairGame(Clone)/StartButton");
+			var again = Run("frames 2000", "tap UI Root/Camera/Modal(Clone)/Button1", "frames 60", Point, "frames 20", "screens");
+			Assert.Contains("PairGame(Clone)/Timer/Label  \"00:01:00\"", again);
+			Assert.Contains("PairGame(Clone)/StartButton  [button]\n", again);
+			Run("tap UI Root/Camera/PairGame(Clone)/StartButton");
 			var shown = Run("frames 150", "screens");
-			Assert.Contains("PairGame(Clone)/Disks/Label  \"4\"", shown);
+			Assert.Contains("PairGame(Clone)/Disks/Label  \"3\"", shown);
 			var pairs = Enumerable.Range(0, 6).Where(i => shown.Contains(Grid + "P" + i + "/A  [button]\n")).ToList();
 			Assert.Equal(5, pairs.Count);
 
 			var wrong = Run("tap " + Grid + "P" + pairs[0] + "/A", "tap " + Grid + "P" + pairs[1] + "/A", "frames 10", "screens");
-			Assert.Contains("PairGame(Clone)/Disks/Label  \"3\"", wrong);
+			Assert.Contains("PairGame(Clone)/Disks/Label  \"2\"", wrong);
 			Run(pairs.SelectMany(i => new[] { "tap " + Grid + "P" + i + "/A", "tap " + Grid + "P" + i + "/B", "frames 10" }).ToArray());
 			var won = Run("frames 100", "screens");
 			Assert.DoesNotContain("PairGame(Clone)", won);
@@ -215,9 +234,11 @@ namespace Evolution.Tests
 		/// <summary>
 		/// J49: the location's second search point, not opened yet: its search is paid (a disc) and runs with a squad (its timer and
 		/// the hurry button show); the point tapped again shows the extra search progress (fights still to win) and opens for its price.
+		/// Its time passed, the search window comes with its loot (the point's drop, the revolver); the first point then shows its own
+		/// state. Its search, started, runs on after a continue (its point is on the map) and gives its loot (the rifle).
 		/// </summary>
 		[Fact]
-		public void ASearchIsPaidAndRunsAndAnUnopenedPointOpensForItsPrice()
+		public void ASearchIsPaidAndRunsAndAnUnopenedPointOpensForItsPriceAndASearchGivesItsLoot()
 		{
 			const string Search = "UI Root/Camera/SearchWindow(Clone)/CanFind/";
 			const string Discs = "TopPanel(Clone)/Resources/List/Grid/ordeal_00999999#9/Count  \"";
@@ -234,6 +255,16 @@ namespace Evolution.Tests
 			var opened = Run("tap UI Root/Camera/ExtraSearch(Clone)/ButtonOpen", "frames 20", "screens", "tap UI Root/Camera/WindowExit(Clone)", "frames 10", "screens");
 			Assert.Contains("ExtraSearch(Clone)/Opened/Congrats  sprite (none)\n", opened);
 			Assert.Contains(Discs + "3\"", opened);
+
+			Thread.Sleep(3000);
+			Assert.Contains("SearchWindow(Clone)/Loot/Info  \"Search complete item Revolver\"", Run("frames 30", "screens"));
+			var first = Run("tap UI Root/Camera/WindowExit(Clone)", "frames 10", "tap " + Map + "Mobs/search_point_button(Clone)", "frames 20", "screens");
+			Assert.Contains(Search + "SearchButton/Label  \"Start search\"", first);
+			Run("tap " + Search + "SearchButton", "frames 10");
+			Continue();
+			Assert.Contains(Map + "Mobs/search_point_button(Clone)  sprite search_search", Run("screens"));
+			Thread.Sleep(3000);
+			Assert.Contains("SearchWindow(Clone)/Loot/Info  \"Search complete item Assault rifle\"", Run("frames 30", "screens"));
 		}
 	}
 }
