@@ -163,7 +163,7 @@ namespace Evolution.Tests
 			Assert.Equal(60, ModelGame.I.GetActiveFlagItem().Id);
 		}
 
-		/// <summary>J44: the inventory lists the bag by kind; wearing a revolver takes off the pistol; bullets show count and limit.</summary>
+		/// <summary>J44: the inventory lists the bag by kind; wearing a revolver takes off the pistol; bullets show count and limit; a cell opens its popup.</summary>
 		[Fact]
 		public void WearingAnItemTakesOffTheWornOneOfItsKind()
 		{
@@ -180,6 +180,14 @@ namespace Evolution.Tests
 			Assert.Contains(pistols + "inv_00999999#2/Wear/WearButton/Label  \"Wearing\"", screen);
 			Assert.Contains(pistols + "inv_00999999/Frame/Title  \"Worn\" (hidden)", screen);
 			Assert.Equal(26, ModelGame.I.Player.Weapon.Id);
+
+			// each cell of the player's tab opens its popup: a bullet its box, a grenade and a bonus their item's popup
+			const string cells = "UI Root/Camera/Inventory(Clone)/Pages/PlayerTab/";
+			Assert.Contains("Modal(Clone)/Button2/Label  \"Go to shop\"", Run("tap " + cells + "Bullets/InvBullet(Clone)", "frames 30"));
+			Assert.Contains("PolygonPopup(Clone)/Name  \"Grenade\"", Run("tap UI Root/Camera/Modal(Clone)/Button1", "frames 30", "tap " + cells + "Ammo/ammo_00999999", "frames 30"));
+			screen = Run("tap UI Root/Camera/PolygonPopup(Clone)/Cancel", "frames 30", "tap " + cells + "Bonuses/bonus_00999999", "frames 30");
+			Assert.Contains("PolygonPopup(Clone)/Name  \"Ammo belts\"", screen);
+			Assert.DoesNotContain("Grenade", screen);
 		}
 	}
 }
