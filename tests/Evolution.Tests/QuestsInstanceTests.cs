@@ -94,8 +94,8 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// A minute after the new game (the quest manager's assault period, on the clock) the patrol hunt starts: its mutant
-		/// patrol stands on the location. Its frame's Attack starts the battle; won, the location shows the quest-complete box
-		/// with the quest's rewards, and a tap on the gold takes it into the warehouse.
+		/// patrol stands on the location, and the quest list shows the hunt at 0/1. Its frame's Attack starts the battle; won,
+		/// the location shows the quest-complete box with the quest's rewards, and a tap on the gold takes it into the warehouse.
 		/// </summary>
 		[Fact]
 		public void AnAssaultQuestWonInBattleShowsTheQuestCompleteBoxAndItsRewardReachesTheWarehouse()
@@ -110,6 +110,11 @@ namespace Evolution.Tests
 				Run("frames 10");
 			}
 			Assert.Contains(patrol + "CrossHairRoot/CrossHair  sprite cross_hair  [button]", Run("frames 10", "screens"));
+			// the quest list shows the hunt's progress: the patrol stands
+			var list = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Tasks", "frames 30", "screens");
+			Assert.Contains("Grid/quest_00999999/Title  \"Hunt the patrol\"", list);
+			Assert.Contains("Grid/quest_00999999/Start/Label  \"0/1\"", list);
+			Run("tap UI Root/Camera/QuestList(Clone)/Back", "frames 30");
 
 			Run("tap " + patrol + "CrossHairRoot/CrossHair", "frames 30", "tap " + patrol + "CrossHairFrameRoot/CrossHairFrame");
 			for (var i = 0; i < 150 && GUIController.I.CurrentGUI != GUIType.BattleWin; i++) Run("frames 10");
