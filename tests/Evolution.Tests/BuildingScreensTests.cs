@@ -115,7 +115,7 @@ namespace Evolution.Tests
 		/// bought in the shop, shows the pistol with its damage and the upgrade's gain, price and time, and its discount offer
 		/// (the whole upgrade for crystals); the rifle's offer upgrades it fully for 2 crystals, which shows its sell button and
 		/// price; sold (its dialog), its price goes to the warehouse and the rifle leaves the factory; the pistol's upgrade takes
-		/// its price.</summary>
+		/// its price; ended at once for a crystal, its popup shows the gain and fades.</summary>
 		[Fact]
 		public void TheFactoryUpgradesThePistolsDamageAndSellsAFullyUpgradedRifle()
 		{
@@ -124,7 +124,8 @@ namespace Evolution.Tests
 				+ "tap UI Root/Camera/RightMenu(Clone)/Grid/Shop\nframes 30\ntap UI Root/Camera/Shop(Clone)/Panel/Grid/dgood_99999997/_button_gold\nframes 10\n"
 				+ "tap UI Root/Camera/Shop(Clone)/Close\nframes 30\ntap " + Map + "BuildingFx(Clone)#9\nframes 30\nscreens\ntap " + factory + "Items/Right\nframes 30\n"
 				+ "tap " + factory + "Offer\nframes 30\n" + yes + "tap " + factory + "Panel/Right/Sell\nframes 30\nscreens\n" + yes
-				+ "tap " + factory + "Panel/Right/Train\nframes 30\nscreens\n");
+				+ "tap " + factory + "Panel/Right/Train\nframes 30\nscreens\ntap " + Map + "BuildingFx(Clone)#9\nframes 30\n"
+				+ "tap UI Root/Camera/PolygonPopup(Clone)/Complete\nframes 30\nscreens\nframes 90\nscreens\n");
 
 			Assert.Contains(factory + "Panel/Left/Name  \"Pistol Item equipment\"", screens[1]);
 			Assert.Contains("Stats/Stat1/Count  \"10+4\"", screens[1]);
@@ -143,6 +144,8 @@ namespace Evolution.Tests
 			Assert.DoesNotContain(factory + "Items/Right", screens[4]);
 			Assert.DoesNotContain("BuildingFactory(Clone)", screens[5]);
 			Assert.Contains("Money/Gold/Count  \"450\"", screens[5]);
+			Assert.Contains("UpgradePopup(Clone)/Desc  \"Item popup upgrade\\nDamage + 4\"\n", screens[6]);
+			Assert.Contains("UpgradePopup(Clone)/Desc  \"Item popup upgrade\\nDamage + 4\" (transparent)", screens[7]);
 		}
 
 		/// <summary>J21: the polygon, built after the barracks hired the sergeant, shows him as a private with the corporal's gain,
