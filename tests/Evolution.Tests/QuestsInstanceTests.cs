@@ -48,7 +48,7 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// A drag brings the Supply run's point into the globe's target; a tap opens its window with its NPC, its info and
-		/// its mission with the mission's reward; Attack starts the instance's battle.
+		/// its mission with the mission's reward; Attack starts the instance's battle, whose win screen leads back to the globe.
 		/// </summary>
 		[Fact]
 		public void AnInstanceOnTheGlobeShowsItsMissionAndStartsItsBattle()
@@ -78,12 +78,24 @@ namespace Evolution.Tests
 			Assert.DoesNotContain(Window + "Info", screen);
 			Assert.Contains("UI Root/Camera/BattleHUD(Clone)/TopRight/PauseButton  [button]", screen);
 			Assert.False(ModelGame.I.Instances.GetInstance(1).Cooldown.Done);
+
+			// Won, the instance's win screen counts the kills and the mission done; its reward is taken, and Continue leads back to the globe.
+			for (var i = 0; i < 150 && GUIController.I.CurrentGUI != GUIType.BattleWinInst; i++) Run("frames 10");
+			const string Win = "UI Root/Camera/BattleWinInst(Clone)/Data/";
+			screen = Run("frames 240", "screens");
+			Assert.Contains(Win + "Kills  \"2\"", screen);
+			Assert.Contains(Win + "Rewards/reward0/Stat/Label  \"1/1\"", screen);
+			Assert.Contains(Win + "Continue  [button]", screen);
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 5\"", Run("tap " + Win + "Rewards/reward0/Take", "frames 30", "screens"));
+			screen = Run("tap " + Win + "Continue", "frames 240", "screens");
+			Assert.DoesNotContain("BattleWinInst", screen);
+			Assert.Contains(Globe + "Target/Tap", screen);
 		}
 
 		/// <summary>
 		/// A minute after the new game (the quest manager's assault period, on the clock) the patrol hunt starts: its mutant
-		/// patrol stands on the location. Its frame's Attack starts the battle; won, the location shows the quest-complete box
-		/// with the quest's rewards, and a tap on the gold takes it into the warehouse.
+		/// patrol stands on the location, and the quest list shows the hunt at 0/1. Its frame's Attack starts the battle; won,
+		/// the location shows the quest-complete box with the quest's rewards, and a tap on the gold takes it into the warehouse.
 		/// </summary>
 		[Fact]
 		public void AnAssaultQuestWonInBattleShowsTheQuestCompleteBoxAndItsRewardReachesTheWarehouse()
@@ -98,6 +110,11 @@ namespace Evolution.Tests
 				Run("frames 10");
 			}
 			Assert.Contains(patrol + "CrossHairRoot/CrossHair  sprite cross_hair  [button]", Run("frames 10", "screens"));
+			// the quest list shows the hunt's progress: the patrol stands
+			var list = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Tasks", "frames 30", "screens");
+			Assert.Contains("Grid/quest_00999999/Title  \"Hunt the patrol\"", list);
+			Assert.Contains("Grid/quest_00999999/Start/Label  \"0/1\"", list);
+			Run("tap UI Root/Camera/QuestList(Clone)/Back", "frames 30");
 
 			Run("tap " + patrol + "CrossHairRoot/CrossHair", "frames 30", "tap " + patrol + "CrossHairFrameRoot/CrossHairFrame");
 			for (var i = 0; i < 150 && GUIController.I.CurrentGUI != GUIType.BattleWin; i++) Run("frames 10");
