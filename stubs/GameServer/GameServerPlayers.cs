@@ -5,8 +5,9 @@
 //   friend_add_win, friend_take_wins, debug_add_win;
 // - pvp/ (ServerInterface "incomeUrl", act=...): set_user_data keeps the posted player; get_enemy_list,
 //   get_enemy_data, start_fight and fight_result play against the other players that posted (the rating
-//   is the count of won fights); get_rating, set_user_shield, the rating PvP (pvp_rating_list,
-//   pvp_rating_next_fight, get_pvp_rating_fights); promo_code knows no codes.
+//   is the valour the fights earned, by the honours of the shipped settingsPvP); get_rating (each row's place,
+//   and its change since the place last given), set_user_shield, the rating PvP (pvp_rating_list,
+//   pvp_rating_next_fight, get_pvp_rating_fights); promo_code pays the codes of EVOLUTION_PROMO_CODES once a player.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +29,8 @@ namespace Evolution.StandIn
 			public string Country = string.Empty;
 			public int Wins;
 			public DateTime ShieldUntil = DateTime.MinValue;
+			public readonly HashSet<string> PromoCodes = new HashSet<string>();
+			public readonly Dictionary<string, int> Places = new Dictionary<string, int>();
 		}
 
 		class Fight
@@ -40,12 +43,15 @@ namespace Evolution.StandIn
 			public bool Victory;
 			public int TurretId;
 			public int Damage;
+			public int Rfid;
 			public DateTime Time;
 		}
 
 		readonly string _url;
 		/// <summary>The flags that each user gets (FriendsWinsServer.IsAdmin: 0x10), the setting EVOLUTION_USER_FLAGS; none unless set.</summary>
 		public string Flags = Environment.GetEnvironmentVariable("EVOLUTION_USER_FLAGS") ?? "0";
+		/// <summary>The promo codes it knows, "CODE=bonus id" comma-separated, the setting EVOLUTION_PROMO_CODES; none unless set.</summary>
+		public string PromoCodes = Environment.GetEnvironmentVariable("EVOLUTION_PROMO_CODES") ?? "";
 		readonly object _lock = new object();
 		readonly Dictionary<int, Player> _players = new Dictionary<int, Player>();
 		readonly List<Fight> _fights = new List<Fight>();
@@ -221,7 +227,7 @@ namespace Evolution.StandIn
 						break;
 					case "start_fight":
 						if (!_players.TryGetValue(QueryInt(query, "opponentId"), out enemy) || enemy.Data == null) return Answer(0, "ERROR_NOT_FOUND_USER");
-						var fight = new Fight { Id = _fights.Count + 1, Attacker = player.Uid, Defender = enemy.Uid, RatingPvp = query.ContainsKey("pvp_rating"), Time = now };
+						var fight = new Fight { Id = _fights.Count + 1, Attacker = player.Uid, Defender = enemy.Uid, RatingPvp = query.ContainsKey("pvp_rating"), Rfid = QueryInt(query, "rfid"), Time = now };
 						_fights.Add(fight);
 						result["fight_id"] = fight.Id;
 						result["enemy"] = enemy.Uid;
@@ -241,9 +247,9 @@ namespace Evolution.StandIn
 						break;
 					case "get_rating":
 						var all = _players.Values.Where(x => x.Data != null).OrderByDescending(Rating).ToList();
-						result["globalrating"] = Table(all);
-						result["localrating"] = Table(all.Where(x => x.Country == player.Country));
-						result["levelrating"] = Table(all.Where(x => x.Level == player.Level));
+						result["globalrating"] = Table("global", all);
+						result["localrating"] = Table("local " + player.Country, all.Where(x => x.Country == player.Country));
+						result["levelrating"] = Table("level " + player.Level, all.Where(x => x.Level == player.Level));
 						result["fights"] = FightLog(player, false);
 						break;
 					case "set_user_shield":
@@ -282,8 +288,14 @@ namespace Evolution.StandIn
 						result["fights"] = FightLog(player, true);
 						break;
 					case "promo_code":
-						result["status"] = 0;
-						result["error"] = "ERROR_NOT_FOUND_PROMOCODE";
+						string code;
+						query.TryGetValue("promo_code", out code);
+						var bonus = PromoCodes.Split(',').Select(x => x.Split('=')).FirstOrDefault(x => x.Length == 2 && x[0].Trim() == code);
+						if (bonus == null) return Answer(0, "ERROR_NOT_FOUND_PROMOCODE");
+						if (!player.PromoCodes.Add(code)) return Answer(0, "ERROR_PROMOCODE_USED");
+						result["uid"] = player.Uid;
+						result["promo_code"] = code;
+						result["bonus_id"] = ToInt(bonus[1].Trim());
 						break;
 					default:
 						return Answer(0, "ERROR_UNKNOWN_ACT");
@@ -294,7 +306,19 @@ namespace Evolution.StandIn
 
 		int Rating(Player player)
 		{
-			return _fights.Count(x => x.Done && x.Victory && x.Attacker == player.Uid);
+			return Math.Max(0, _fights.Where(x => x.Done).Sum(x => Valour(x, player.Uid)));
+		}
+
+		static readonly Lazy<Dictionary<string, object>> SettingsPvP = new Lazy<Dictionary<string, object>>(() => Json.Deserialize(
+			System.IO.File.ReadAllText(System.IO.Path.Combine(UnityEngine.Resources.Root, "ServerData", "json", "settingsPvP.json"))) as Dictionary<string, object>);
+
+		/// <summary>The valour that a fight earned the player (the honours of the shipped settingsPvP, as BattleData gives them; a rating PvP fight none).</summary>
+		static int Valour(Fight fight, int uid)
+		{
+			if (fight.RatingPvp || (fight.Attacker != uid && fight.Defender != uid)) return 0;
+			var settings = Dict(SettingsPvP.Value, "settingsPvP");
+			if (fight.Attacker == uid) return fight.Victory ? Int(settings, "honorVictoryInAttack") : -Int(settings, "honorLossInAttack");
+			return fight.Victory ? -Int(settings, "honorLossInDefence") : Int(settings, "honorVictoryInDefence");
 		}
 
 		int RatingPvpWins(Player player)
@@ -311,15 +335,24 @@ namespace Evolution.StandIn
 		{
 			return new Dictionary<string, object>
 			{
-				{ "uid", player.Uid }, { "name", player.Name }, { "level", player.Level }, { "rank", 0 }, { "diff", 0 },
+				{ "uid", player.Uid }, { "name", player.Name }, { "level", player.Level },
 				{ "rating", Rating(player) }, { "country", player.Country }, { "flag", player.Flag }
 			};
 		}
 
-		Dictionary<string, object> Table(IEnumerable<Player> players)
+		/// <summary>The rows of a rating with each one's place ("rank") and its rise since the place this table last gave ("diff").</summary>
+		Dictionary<string, object> Table(string name, IEnumerable<Player> players)
 		{
 			var table = new Dictionary<string, object>();
-			foreach (var player in players) table[table.Count.ToString()] = Record(player);
+			foreach (var player in players)
+			{
+				var entry = Record(player);
+				int was, place = table.Count + 1;
+				entry["rank"] = place;
+				entry["diff"] = player.Places.TryGetValue(name, out was) ? was - place : 0;
+				player.Places[name] = place;
+				table[table.Count.ToString()] = entry;
+			}
 			return table;
 		}
 
@@ -335,7 +368,8 @@ namespace Evolution.StandIn
 					// the common log tells the player's own victory; the rating PvP log the attacker's (PVPLogRecord reads them so)
 					{ "id", fight.Id }, { "attacker", attacker }, { "is_victory", (ratingPvp ? fight.Victory : fight.Victory == attacker) ? 1 : 0 },
 					{ "opponentUid", other.Uid }, { "opponentName", other.Name }, { "opponentLevel", other.Level },
-					{ "opponentCountry", other.Country }, { "flag", other.Flag }, { "rating", Rating(other) }, { "revenge", 0 },
+					{ "opponentCountry", other.Country }, { "flag", other.Flag }, { "rating", Valour(fight, player.Uid) },
+					{ "revenge", fight.Rfid > 0 || _fights.Any(x => x.Rfid == fight.Id) ? 1 : 0 },
 					{ "stime", UnixTime(fight.Time) }, { "turretId", fight.TurretId }, { "dmg", fight.Damage }
 				};
 			}

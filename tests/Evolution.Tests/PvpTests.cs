@@ -40,8 +40,8 @@ namespace Evolution.Tests
 			return _out.ToString();
 		}
 
-		/// <summary>Bob's game signs in at the friends server, posts its squad (Ann's, renamed) and wins a fight against Ann (a rating fight with "&amp;pvp_rating=1").</summary>
-		void BobBeatsAnn(ModelGame game, string rating)
+		/// <summary>Bob's game signs in at the friends server, posts its squad (Ann's, renamed) and wins a fight against Ann (a rating fight with "&amp;pvp_rating=1"); returns Bob's uid.</summary>
+		string BobBeatsAnn(ModelGame game, string rating)
 		{
 			Post("friends/", "Bob", "");
 			var bob = (string)Post("friends/", "Bob", ", \"action\": \"register\", \"country\": \"DE\"")["users"]["guid"]["uid"];
@@ -50,6 +50,7 @@ namespace Evolution.Tests
 			Post("pvp/&act=set_user_data", "Bob", ", \"uid\": \"" + bob + "\", \"user_data\": " + squad.ToJsonString());
 			var fight = (int)Post("pvp/&act=start_fight" + rating + "&opponentId=" + game.AuthServer.UserId, "Bob", ", \"uid\": \"" + bob + "\"")["fight_id"];
 			Post("pvp/&act=fight_result&winner=1" + rating + "&fight_id=" + fight, "Bob", ", \"uid\": \"" + bob + "\"");
+			return bob;
 		}
 
 		/// <summary>Another player's game asks the server (signed in by its device), as ServerInterface posts it.</summary>
@@ -61,8 +62,9 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// Once the airport has its helicopter the location's rating button opens the PvP window: Bob, another player of the
-		/// server who beat Ann's defence, stands in the rating, and the fight log holds the lost defence with its revenge
-		/// button. With the server gone, the window gives the code's connection message.
+		/// server who beat Ann's defence, stands in the rating on the first place, and the fight log holds the lost defence with
+		/// its revenge button; once Ann's game has taken its revenge (a won fight against Bob for that one, as the game asks it),
+		/// the lost defence's revenge button is off. With the server gone, the window gives the code's connection message.
 		/// </summary>
 		[Fact]
 		public void TheRatingButtonShowsTheServersRatingAndFightLogAndTheConnectionMessageWhenTheServerIsDown()
@@ -70,7 +72,7 @@ namespace Evolution.Tests
 			ProfileTests.ToLocation(_host);
 			var game = ModelGame.I;
 			for (var i = 0; i < 300 && game.Client.State != Evolution.Client.GameClient.StateE.Connected; i++) _host.Execute("frames 1");
-			BobBeatsAnn(game, "");
+			var bob = BobBeatsAnn(game, "");
 
 			// The airport stands built (as a save restores it), with its helicopter; the panel shows it at the next screen switch.
 			Assert.True(game.CurrentLocation.Builder.GetBuilding(BuildingType.Airport, false).SetCurrentLevel(1));
@@ -82,7 +84,19 @@ namespace Evolution.Tests
 			Assert.Contains("World/List/Grid/entry0/Nickname  \"Nickname pvp: Bob 1\"", window);
 			Assert.Contains("World/UserEntry/Nickname  \"Nickname pvp: Ann 1\"", window);
 			Assert.Contains("FightLog/List/Entries/entry0/Nickname  \"Nickname pvp: Bob 1\"", window);
+			Assert.Contains("World/List/Grid/entry0/Place  \"1\"", window);
 			Assert.Contains("FightLog/List/Entries/entry0/Attack  [button]", window);
+
+			_host.Execute("tap UI Root/Camera/WindowPVP(Clone)/Close");
+			_host.Execute("frames 30");
+			var ann = ", \"uid\": \"" + game.AuthServer.UserId + "\"";
+			var revenge = (int)Post("pvp/&act=start_fight&opponentId=" + bob + "&rfid=1", "Ann", ann)["fight_id"];
+			Post("pvp/&act=fight_result&winner=1&fight_id=" + revenge, "Ann", ann);
+			_host.Execute("tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Rating");
+			for (var i = 0; i < 300 && !Screens().Contains("FightLog/List/Entries/entry1/"); i++) _host.Execute("frames 1");
+			window = Screens();
+			Assert.Contains("World/List/Grid/entry0/Nickname  \"Nickname pvp: Ann 1\"", window);
+			Assert.Contains("Attack  [button, disabled]", window);
 
 			_host.Execute("tap UI Root/Camera/WindowPVP(Clone)/Close");
 			_host.Execute("frames 30");
@@ -158,14 +172,17 @@ namespace Evolution.Tests
 			Assert.Contains("BattleWinPVP(Clone)/Data/Opponent  \"Nickname pvp: Bob 1\"", screens[2]);
 			Assert.Contains("BattleWinPVP(Clone)/Data/Valour/LootCounter(Clone)/Count  \"+10\"", screens[2]);
 			Assert.Contains(Window + "Scroll/Screens/World/List/Grid/entry0/Nickname  \"Nickname pvp: Ann 1\"", screens[3]);
-			Assert.Contains(Window + "Scroll/Screens/World/List/Grid/entry0/Valour  \"1\"", screens[3]);
+			Assert.Contains(Window + "Scroll/Screens/World/List/Grid/entry0/Valour  \"10\"", screens[3]);
+			Assert.Contains(Window + "Scroll/Screens/World/List/Grid/entry0/Place  \"1\"", screens[3]);
 			Assert.Contains(Window + "Scroll/Screens/FightLog/List/Entries/entry0/Nickname  \"Nickname pvp: Bob 1\"", screens[3]);
 			Assert.Contains(Window + "Scroll/Screens/FightLog/List/Entries/entry0/Attacked  \"Pvplog attacker\"", screens[3]);
+			Assert.Contains(Window + "Scroll/Screens/FightLog/List/Entries/entry0/Income  \"+10\"", screens[3]);
 		}
 
 		/// <summary>
 		/// J39: Bob hires the sergeant at his barracks (his next start posts his squad). Ann's PvP window lists Bob; a tap on his
-		/// row loads the viewer of his squad, each unit with its info window; its Close leads back to the PvP window.
+		/// row loads the viewer of his squad, each unit with its info window; its Close leads back to the PvP window. Cid's row
+		/// (a player with no ally) shows him alone, as a player.
 		/// </summary>
 		[Fact]
 		public void ARatingRowShowsThePlayersSquadInTheViewerAndCloseReturnsToThePvpWindow()
@@ -175,9 +192,11 @@ namespace Evolution.Tests
 				+ "tap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\ntap " + Buildings + "BuildingFx(Clone)#3\nframes 30\n"
 				+ "tap UI Root/Camera/BuildingBarraks(Clone)/Training/List/Grid/UnitItem1_2/Train\nframes 30\n");
 			HostProcess.Run(Path.Combine(_data, "Bob"), "frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 60\nwait 1\nframes 30\n", new Uri(_server.Url).Port);
+			Play("Cid", "frames 30\n");
 			var screens = Play("Ann", Airport + "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Rating\nframes 60\nwait 1\nframes 60\n"
 				+ "tap " + Window + "Scroll/Screens/World/List/Grid/entry0\nframes 60\nwait 1\nframes 120\nscreens\n"
-				+ "tap UI Root/Camera/PVPUserInfo(Clone)/Close\nframes 60\nwait 1\nframes 120\nscreens\n");
+				+ "tap UI Root/Camera/PVPUserInfo(Clone)/Close\nframes 60\nwait 1\nframes 120\nscreens\n"
+				+ "tap " + Window + "Scroll/Screens/World/List/Grid/entry1\nframes 60\nwait 1\nframes 120\nscreens\n");
 
 			Assert.Contains("UI Root/UnitInfoWindow(Clone)/Name  \"Bob [1]\"", screens[1]);
 			Assert.Contains("UI Root/UnitInfoWindow(Clone)/Description/Line1/Col02  \"20\"", screens[1]); // his field armour's endurance
@@ -187,6 +206,8 @@ namespace Evolution.Tests
 			Assert.Contains("PVPUserInfo(Clone)/Close  [button]", screens[1]);
 			Assert.DoesNotContain("UnitInfoWindow", screens[2]);
 			Assert.Contains(Window + "Close  [button]", screens[2]);
+			Assert.Contains("UI Root/UnitInfoWindow(Clone)/Name  \"Cid [1]\"", screens[3]);
+			Assert.DoesNotContain("UnitInfoWindow(Clone)#2", screens[3]);
 		}
 
 		/// <summary>

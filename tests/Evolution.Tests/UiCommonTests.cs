@@ -61,18 +61,30 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J9, J11: the location's menu, then its settings: the sound volume dragged down is kept for the next start; a
-		/// promo code goes to the server, whose "not found" comes back as the code's message box, which its button closes;
-		/// restart, confirmed in its message box, starts the game over at the main menu with a new game.
+		/// promo code that the server knows (its setting: WELCOME pays bonus 5, 40 gold) pays its bonus once; sent again, the
+		/// server's "used" comes back as the code's message box, which its button closes; restart, confirmed in its message
+		/// box, starts the game over at the main menu with a new game.
 		/// </summary>
 		[Fact]
 		public void OptionsKeepTheVolumeAndAPromoCodeGetsTheServersAnswer()
 		{
-			var screens = Play(NewGame + "tap " + Menu + "Settings\nframes 10\ndrag " + Options + "Sound/Bar/Thumb -20 0\n"
-				+ "tap " + Options + "PromoCode\nframes 5\ntype UI Root/Camera/PromoCodePopup(Clone)/Code WELCOME\n"
-				+ "tap UI Root/Camera/PromoCodePopup(Clone)/Send\nframes 90\nscreens\ntap UI Root/Camera/Modal(Clone)/Button1\nframes 5\nscreens\n");
-			Assert.Contains("Modal(Clone)/Text  \"Promo code error invalid promo code\"", screens[1]);
-			Assert.DoesNotContain("Modal(Clone)", screens[2]);
-			Assert.Contains("Sound/Bar  scroll 0.59", screens[2]);
+			const string Code = "tap " + Options + "PromoCode\nframes 5\ntype UI Root/Camera/PromoCodePopup(Clone)/Code WELCOME\n"
+				+ "tap UI Root/Camera/PromoCodePopup(Clone)/Send\nframes 90\nscreens\n";
+			var port = HostProcess.FreePort();
+			string[] screens;
+			using (var server = new GameServer("http://127.0.0.1:" + port + "/", Path.Combine(UnityEngine.Resources.Root, "ServerData")) { Log = x => { } })
+			{
+				server.Players.PromoCodes = "WELCOME=5";
+				server.Start();
+				screens = Play(NewGame + "tap " + Menu + "Settings\nframes 10\ndrag " + Options + "Sound/Bar/Thumb -20 0\n"
+					+ Code + Code + "tap UI Root/Camera/Modal(Clone)/Button1\nframes 5\nscreens\n", port);
+			}
+			Assert.Contains("Money/Gold/Count  \"40\"", screens[1]);
+			Assert.DoesNotContain("Modal(Clone)", screens[1]);
+			Assert.Contains("Modal(Clone)/Text  \"Promo code error used promo code\"", screens[2]);
+			Assert.Contains("Money/Gold/Count  \"40\"", screens[2]);
+			Assert.DoesNotContain("Modal(Clone)", screens[3]);
+			Assert.Contains("Sound/Bar  scroll 0.59", screens[3]);
 
 			var again = Play("frames 60\ntap UI Root/Camera/MainMenu(Clone)/StartGame\nframes 30\ntap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Menu\nframes 10\n"
 				+ "tap " + Menu + "Settings\nframes 10\nscreens\ntap " + Options + "Restart\nframes 5\nscreens\n"

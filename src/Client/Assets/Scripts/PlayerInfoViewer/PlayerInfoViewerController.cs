@@ -98,7 +98,7 @@ public class PlayerInfoViewerController : MonoBehaviour
             case 1:
             {
                 x.Add(0);
-                playerInfo = false;
+                playerInfo = obj.Units[0].Unit.BotPrivateData == null;
             }
             break;
 
