@@ -100,7 +100,7 @@ namespace UnityEngine.StandIn.Device
 
 		public void getSocialAuthorization(string network) { SendNetworkError(network, "IOSCallNetworkAuthorization"); }
 		public void getGplusAuthorization() { Send("IOSCallSocialAuthorizationStatusChanged", "gplus=" + AuthStatusNotConnected); }
-		public int getGplusAuthorizationStatus() { return AuthStatusNotConnected; }
+		public int getGplusAuthorizationStatus() { return UnityPlayer.GplusStatus; }
 		public void logoutCurrentUser(string network) { }
 		public void getSocialUserId(string network) { SendNetworkError(network, "IOSCallNetworkUserId"); }
 		public void getSocialUserName(string network) { SendNetworkError(network, "IOSCallNetworkUserName"); }

@@ -14,8 +14,14 @@ namespace UnityEngine.StandIn.Device
 			get { return _activity ?? (_activity = new GameActivity()); }
 		}
 
+		/// <summary>The Google+ sign-in status the device last told the game (IOSCallSocialAuthorizationStatusChanged "gplus=N"):
+		/// not connected until a test's own call sends the game another.</summary>
+		internal static int GplusStatus = GameActivity.AuthStatusNotConnected;
+
 		public static void UnitySendMessage(string objectName, string methodName, string message)
 		{
+			if (methodName == "IOSCallSocialAuthorizationStatusChanged" && message.StartsWith("gplus="))
+				GplusStatus = int.Parse(message.Substring(6));
 			Engine.NativeMessages.Enqueue(() =>
 			{
 				var target = GameObject.Find(objectName);

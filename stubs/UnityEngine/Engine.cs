@@ -43,6 +43,7 @@ namespace UnityEngine.StandIn
 			_toDestroy.Clear();
 			_pendingLevel = null;
 			NativeMessages.Clear();
+			Device.UnityPlayer.GplusStatus = Device.GameActivity.AuthStatusNotConnected;
 			Time.Restart();
 			LoadedLevelName = "";
 		}

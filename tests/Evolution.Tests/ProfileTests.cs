@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using Assets.Plugins.Common;
 using Evolution.GameModel;
 using Evolution.StandIn;
 using Host;
+using UnityEngine.StandIn.Device;
 using Xunit;
 
 namespace Evolution.Tests
@@ -117,10 +119,13 @@ namespace Evolution.Tests
 		/// <summary>
 		/// The embassy, built from the base's window (its time passes on the clock), asks at its tap on the location for the
 		/// Facebook login first: the box offers the login reward; a tap asks the device's sign-in, which is not signed in, so
-		/// the box stays and the player closes it.
+		/// the box stays. The windows of a signed-in player (J25, J4) open when the device's answers come, here handed to the
+		/// game by the test as a signed-in device sends them: the Facebook sign-in opens the embassy (its friend requests still
+		/// get the stand-in's "not connected"); the Google+ sign-in lets the cloud look for saves, and its save of a level 5
+		/// commander opens the cloud window; the main menu then offers the cloud storage, whose window shows the linked account.
 		/// </summary>
 		[Fact]
-		public void TheEmbassyAsksForTheFacebookLoginAndTheBoxStaysWhenNotSignedIn()
+		public void TheEmbassyAsksForTheFacebookLoginAndTheSignedInWindowsOpenOnTheDevicesAnswer()
 		{
 			ToLocation(_host);
 			const string Buildings = "tap UI Root/Camera/LocationMap(Clone)/Panel/Map/Buildings/BuildingFx(Clone)";
@@ -137,9 +142,40 @@ namespace Evolution.Tests
 			Assert.Contains("FacebookLogin(Clone)/Continue/Label", Screens());
 			Assert.False(ModelGame.I.Facebook.Logged.CurrentValue);
 
-			_host.Execute("tap UI Root/Camera/FacebookLogin(Clone)/Close");
+			// The device signs in (as a signed-in device answers the sign-in, then the user id): the box opens the embassy.
+			UnityPlayer.UnitySendMessage("__ioscallbacks", "IOSCallNetworkAuthorization", "{\"socialId\":\"Facebook\",\"data\":true}");
+			_host.Execute("frames 2");
+			UnityPlayer.UnitySendMessage("__ioscallbacks", "IOSCallNetworkUserId", "{\"socialId\":\"Facebook\",\"data\":\"100001\"}");
+			_host.Execute("frames 60");
+			var embassy = Screens();
+			Assert.DoesNotContain("FacebookLogin(Clone)/", embassy);
+			Assert.Contains("UI Root/Camera/BuildingEmbassy(Clone)/Loader", embassy);
+			Assert.Contains("Modal(Clone)/Text  \"Your friends could not be loaded\"", embassy); // the device's friend requests: not connected
+			foreach (var line in new[] { "tap UI Root/Camera/Modal(Clone)/Button1", "frames 30", "tap UI Root/Camera/WindowExit(Clone)", "frames 30" })
+				_host.Execute(line);
+
+			// Google+: the cloud lists its saves (the device answers the keys), then reads the newest (its bytes, as saved).
+			UnityPlayer.UnitySendMessage("__ioscallbacks", "IOSCallSocialAuthorizationStatusChanged", "gplus=2");
+			_host.Execute("frames 5");
+			UnityPlayer.UnitySendMessage("__ioscallbacks", "IcloudCallback", "{\"keys\":[\"save_5\"]}");
+			_host.Execute("frames 5");
+			var save = "{\"game\": {\"date\": \"2026-01-02 03:04:05\", \"player\": {\"level\": 5, \"userName\": \"Zed\"}}}".GetBytes();
+			save.Apply();
+			UnityPlayer.UnitySendMessage("__ioscallbacks", "IcloudCallback", "{\"data\":\"" + Convert.ToBase64String(save) + "\"}");
 			_host.Execute("frames 30");
-			Assert.DoesNotContain("FacebookLogin(Clone)/", Screens());
+			var cloud = Screens();
+			Assert.Contains("iCloudWindow(Clone)/Cloud/Name  \"Zed\"", cloud);
+			Assert.Contains("iCloudWindow(Clone)/Cloud/Date  \"Level save date label: 5 ", cloud);
+			Assert.Contains("iCloudWindow(Clone)/Device/Name  \"Ann\"", cloud);
+
+			foreach (var line in new[] { "tap UI Root/Camera/iCloudWindow(Clone)/Device", "frames 30", "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Menu", "frames 10",
+				"tap UI Root/Camera/GameMenu(Clone)/Panel/Grid/Settings", "frames 10", "tap UI Root/Camera/OptionsMenu(Clone)/Entries/Grid/MainMenu", "frames 60",
+				"tap UI Root/Camera/MainMenu(Clone)/StorageEnable/MailStorage", "frames 30" })
+				_host.Execute(line);
+			var storage = Screens();
+			Assert.Contains("StorageWindow(Clone)/Grid/GooglePlus/SignOut  \"GooglePlus: sign out\"", storage);
+			Assert.Contains("StorageWindow(Clone)/Grid/Facebook/SignIn", storage);
+			Assert.Contains("StorageWindow(Clone)/Load  [button]", storage);
 		}
 	}
 }

@@ -31,9 +31,17 @@ namespace Assets.Plugins.Common
 				onDisable();
 		}
 
+		// Answered at the next frame, as the service answers (the storage window asks in its OnEnable, before its Start).
 		public void CheckLinkGooglePlus(Action<bool> onResult)
 		{
-			onResult(IsSignedIn);
+			var signedIn = IsSignedIn;
+			ModelGame.I.StartCoroutine(Answer(() => onResult(signedIn)));
+		}
+
+		private static System.Collections.IEnumerator Answer(Action answer)
+		{
+			yield return null;
+			answer();
 		}
 
 		// Whether the account of that network is linked to the save (nothing is linked without a sign-in).
