@@ -88,7 +88,7 @@ namespace Evolution.Tests
 			Assert.Contains("Mobs/_1_1", screen);
 		}
 
-		/// <summary>A battle with three raiders: the fallen player is offered resurrection, gives up, the lose screen shows and its exit leads back to the location.</summary>
+		/// <summary>A battle with three raiders: the fallen player is offered resurrection, has too few crystals for it (the bank, closed, brings the offer back), gives up, the lose screen shows and its exit leads back to the location.</summary>
 		[Fact]
 		public void AFallenPlayerIsOfferedResurrectionAndGivingUpShowsTheLoseScreenThenTheLocation()
 		{
@@ -99,7 +99,9 @@ namespace Evolution.Tests
 			for (var i = 0; i < 100 && !screen.Contains("Give up"); i++) screen = Run("frames 10", "screens");
 			Assert.Contains("Modal(Clone)/Text  \"You fell. Stand up again for 5 crystals?\"", screen);
 			Assert.Contains("Modal(Clone)/Button1/Label  \"Resurrect\"", screen);
-			Run("frames 30", "tap UI Root/Camera/Modal(Clone)/Button2");
+			Assert.Contains("Bank(Clone)/Close  [button]", Run("frames 30", "tap UI Root/Camera/Modal(Clone)/Button1", "frames 30", "screens")); // too few crystals: the bank
+			Assert.Contains("Modal(Clone)/Text  \"You fell. Stand up again for 5 crystals?\"", Run("tap UI Root/Camera/Bank(Clone)/Close", "frames 30", "screens"));
+			Run("tap UI Root/Camera/Modal(Clone)/Button2");
 			screen = FramesUntil(GUIType.BattleLose);
 			Assert.Contains("BattleLose(Clone)/Exit  [button]", screen);
 			screen = Run("tap UI Root/Camera/BattleLose(Clone)/Exit", "frames 120", "screens");

@@ -44,6 +44,9 @@ public class BattleController : MonoBehaviour
 	/// <summary>Открыто окно воскрешения (ShowRessurectionWindow), закрывает GUIController</summary>
 	internal bool IsRessurectionMode;
 
+	/// <summary>Цена воскрешения в открытом окне (окно снова после банка)</summary>
+	private int _ressurectionPrice;
+
 	private CompositeDisposable _subscriptions;
 
 	/// <summary>Вид юнита игрока</summary>
@@ -107,6 +110,8 @@ public class BattleController : MonoBehaviour
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<BossIncome>(x => IsBossIncome = true));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<BossIntroFinished>(x => IsBossIncome = false));
 		_subscriptions.Add(CommandsStreams.Main.Subscribe<ShowRessurectionWindow>(OnShowRessurectionWindow));
+		_subscriptions.Add(CommandsStreams.Main.Subscribe<RessurectionShowBank>(x => IsRessurectionMode = true));
+		_subscriptions.Add(CommandsStreams.Main.Subscribe<GUISwitch>(OnGUISwitch));
 	}
 
 	private void OnDisable()
@@ -150,6 +155,7 @@ public class BattleController : MonoBehaviour
 	private void OnShowRessurectionWindow(ShowRessurectionWindow msg)
 	{
 		IsRessurectionMode = true;
+		_ressurectionPrice = msg.Price;
 		GUIController.I.ShowMessageBoxText(
 			ModelGame.I.ServerData.GetPhrase("RessurectionWindowText").F(msg.Price),
 			ModelGame.I.ServerData.GetPhrase("RessurectionWindowOk"),
@@ -157,6 +163,17 @@ public class BattleController : MonoBehaviour
 			() => Answer(GUIShowRessurectionWindowResult.ResultE.Ressurect),
 			() => Answer(GUIShowRessurectionWindowResult.ResultE.Cancel),
 			true, false);
+	}
+
+	/// <summary>
+	/// Банк закрыт (кристаллов на воскрешение не хватило, RessurectionShowBank): окно воскрешения снова
+	/// </summary>
+	private void OnGUISwitch(GUISwitch msg)
+	{
+		if (msg.Current == GUIType.Bank && IsRessurectionMode)
+		{
+			OnShowRessurectionWindow(new ShowRessurectionWindow(_ressurectionPrice));
+		}
 	}
 
 	private void Answer(GUIShowRessurectionWindowResult.ResultE result)
