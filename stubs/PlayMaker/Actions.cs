@@ -1,5 +1,6 @@
 // Stands in for PlayMaker's standard actions (HutongGames.PlayMaker.Actions, not rebuilt) that the FSM
-// assets use: SetBoolValue and SetFloatValue set a variable on entering the state and finish.
+// assets use: SetBoolValue and SetFloatValue set a variable on entering the state and finish; DestroySelf destroys the
+// FSM's game object.
 namespace HutongGames.PlayMaker.Actions
 {
 	public class SetBoolValue : FsmStateAction
@@ -22,6 +23,15 @@ namespace HutongGames.PlayMaker.Actions
 		public override void OnEnter()
 		{
 			floatVariable.Value = floatValue.Value;
+			Finish();
+		}
+	}
+
+	public class DestroySelf : FsmStateAction
+	{
+		public override void OnEnter()
+		{
+			UnityEngine.Object.Destroy(Owner);
 			Finish();
 		}
 	}

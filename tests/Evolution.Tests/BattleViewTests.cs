@@ -25,18 +25,21 @@ namespace Evolution.Tests
 			finally { try { Directory.Delete(data, true); } catch (IOException) { } }
 		}
 
-		/// <summary>J26/J27: the weapon button shows the pistol; the start bonus's two grenades are on the abilities panel; a tap throws one, its damage shows over the mutant.</summary>
+		/// <summary>J26/J27/J28: the weapon button shows the pistol; the start bonus's two grenades are on the abilities panel; a tap throws one
+		/// (the player's view enters its throw state, whose grenade flies to the mutant and is gone), its damage shows over the mutant.</summary>
 		[Fact]
 		public void TheGrenadeButtonThrowsAGrenadeWhoseDamageShowsOnTheTarget()
 		{
 			const string button = Hud + "Abilities/Panel/Buttons/Grid/AbilityButton(Clone)";
-			var screens = Play("screens\ntap " + button + "\nframes 5\nscreens\n");
+			var screens = Play("screens\ntap " + button + "\nframes 5\ntree\nscreens\nframes 40\ntree\nscreens\n");
 			Assert.Contains(button + "/Count  \"2\"", screens[1]);
 			Assert.Contains(Hud + "Weapons/First/Icon  sprite pistol", screens[1]); // the weapon button: the pistol in hand, its ammo without end
 			Assert.Contains(Hud + "Weapons/First/TotalAmmo  \"\u221e\"", screens[1]);
 			Assert.DoesNotContain("Label  \"-40\"", screens[1]);
 			Assert.Contains(button + "/Count  \"1\"", screens[2]);
-			Assert.Contains("/Tween/Label  \"-40\"", screens[2]); // the grenade's damage (the item's 40) on the mutant's HUD
+			Assert.Contains("Grenade(Clone) [GrenadeController, PlayMakerFSM]", screens[1]); // in flight (the tree after the tap), thrown by the view's throw state
+			Assert.DoesNotContain("Grenade(Clone)", screens[2]); // landed: gone (the tree 40 frames later)
+			Assert.Contains("/Tween/Label  \"-40\"", screens[3]); // the grenade's damage (the item's 40) on the mutant's HUD
 		}
 
 		[Fact]
