@@ -63,12 +63,15 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>J30: the quest list shows the quest open at level 1; it opens in its info screen with its progress
-		/// and reward, and its start starts its battle.</summary>
+		/// and reward, and its start starts its battle. The battle lost (given up), the lose screen's exit returns to the
+		/// quest info over the location map, whose start starts the battle again.</summary>
 		[Fact]
 		public void AQuestOpensInItsInfoAndItsStartStartsItsBattle()
 		{
 			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\nscreens\n"
-				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999997\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
+				+ "tap " + Camera + "QuestList(Clone)/Panel/Grid/quest_00999997\nframes 30\nscreens\ntap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n"
+				+ "frames 370\ntap " + Camera + "Modal(Clone)/Button2\nframes 200\ntap " + Camera + "BattleLose(Clone)/Exit\nframes 60\nscreens\n"
+				+ "tap " + Camera + "QuestInfo(Clone)/Start\nframes 30\nscreens\n");
 
 			Assert.Contains("QuestList(Clone)/Panel/Grid/quest_00999997/Title  \"Patrol the outpost\"", screens[4]);
 			Assert.Contains("QuestInfo(Clone)/Description  \"Kill three mutants near the base.\"", screens[5]);
@@ -76,6 +79,11 @@ namespace Evolution.Tests
 			Assert.Contains("QuestInfo(Clone)/Reward/Grid/resItem_999999/Label  \"100\"", screens[5]);
 			Assert.Contains("Quest.Start 3", screens[5]);
 			Assert.Contains("PUSH >> Battle", screens[5]);
+			Assert.Contains("SWITCH BattleLose", screens[6]); // fallen, given up
+			Assert.Contains(Camera + "QuestInfo(Clone)/Start  [button]", screens[7]); // the lose screen's exit: the quest info over the location map
+			Assert.Contains(Camera + "LocationMap(Clone)", screens[7]);
+			Assert.Contains("PUSH >> Battle", screens[7]); // its start: the battle again
+			Assert.DoesNotContain("Exception", screens[7]);
 		}
 
 		/// <summary>J31: the radio panel shows the incoming call; tapping it opens the radio dialog, and once that is
