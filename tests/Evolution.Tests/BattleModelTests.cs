@@ -59,7 +59,7 @@ namespace Evolution.Tests
 			// The player taps the mutant patrol on the map (its cross-hair), then its frame's Attack.
 			const string group = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
 			Run("tap " + group + "CrossHairRoot/CrossHair", "frames 30");
-			Assert.Contains(group + "CrossHairFrameRoot/FrameLabel  \"'Attack'\"", Run("screens"));
+			Assert.Contains(group + "CrossHairFrameRoot/FrameLabel  \"Attack\"", Run("screens"));
 			Fight(location => Run("tap " + group + "CrossHairFrameRoot/CrossHairFrame").Contains("[tap]"));
 			var battle = ModelGame.I.BattleData;
 			Assert.Equal("arena_001", Application.loadedLevelName);

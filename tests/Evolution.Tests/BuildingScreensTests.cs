@@ -164,25 +164,27 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>J24: the airport's window shows the helicopter it offers. J25: the embassy, with no account signed in, shows
-		/// the code's sign-in window, which stays while the sign-in answers not signed in. J23: the turret's window shows its power
-		/// and its upgrade's price; the upgrade takes it and its timer runs, with its speed-up for crystals.</summary>
+		/// the code's sign-in window, which stays while the sign-in answers not signed in. J23: the missile battery stands with its
+		/// missile and its window opens; the turret's window shows its power and its upgrade's
+		/// price; the upgrade takes it and its timer runs, with its speed-up for crystals.</summary>
 		[Fact]
 		public void TheAirportShowsItsHelicopterTheEmbassyAsksForSignInAndTheTurretIsUpgradedForItsPrice()
 		{
 			var screens = Play(NewGame + Base + Build(15) + "tap " + Map + "BuildingFx(Clone)#16\nframes 30\nscreens\n"
 				+ "tap UI Root/Camera/BuildingAirport(Clone)/Close\nframes 30\n" + Build(15) + "tap " + Map + "BuildingFx(Clone)#17\nframes 30\n"
 				+ "tap UI Root/Camera/FacebookLogin(Clone)/Continue\nframes 30\nscreens\ntap UI Root/Camera/FacebookLogin(Clone)/Close\nframes 30\n"
-				+ Build(11) + "tap " + Map + "BuildingFx(Clone)#12\nframes 30\nscreens\ntap UI Root/Camera/BuildingTurel(Clone)/Panel/Improve/Button\nframes 30\nscreens\n");
+				+ Build(13) + "tap " + Map + "BuildingFx(Clone)#14\nframes 30\nscreens\ntap UI Root/Camera/BuildingZrk(Clone)/Close\nframes 30\n" + Build(11) + "tap " + Map + "BuildingFx(Clone)#12\nframes 30\nscreens\ntap UI Root/Camera/BuildingTurel(Clone)/Panel/Improve/Button\nframes 30\nscreens\n");
 
 			Assert.Contains("BuildingAirport(Clone)/Units/Scroll/Grid/unit1  [button]", screens[1]);
 			Assert.Contains("BuildingAirport(Clone)/Units/Models/FactoryItemPrefab(Clone)", screens[1]);
 			Assert.Contains("FacebookLogin(Clone)/Continue/Label  \"Embassy login: 10\"", screens[2]);
 			Assert.DoesNotContain("BuildingEmbassy", screens[2]);
-			Assert.Contains("BuildingTurel(Clone)/Panel/Power  \"10\"", screens[3]);
-			Assert.Contains("Improve/Price/resItem_999999/Label  \"200\"", screens[3]);
-			Assert.Contains("Money/Gold/Count  \"400\"", screens[4]);
-			Assert.Contains("Improve/Timer/Label  \"00:01:5", screens[4]);
-			Assert.Contains("Improve/Button/Label  \"Search accelerate pvp: 1\"", screens[4]);
+			Assert.Contains("BuildingZrk(Clone)/Use/Label  \"Missile ready\"", screens[3]);
+			Assert.Contains("BuildingTurel(Clone)/Panel/Power  \"10\"", screens[4]);
+			Assert.Contains("Improve/Price/resItem_999999/Label  \"200\"", screens[4]);
+			Assert.Contains("Money/Gold/Count  \"300\"", screens[5]);
+			Assert.Contains("Improve/Timer/Label  \"00:01:5", screens[5]);
+			Assert.Contains("Improve/Button/Label  \"Search accelerate pvp: 1\"", screens[5]);
 		}
 
 		/// <summary>J19: the analytical centre, built from the base's window, offers the mutants' weak points once the player's battle

@@ -54,7 +54,7 @@ namespace Evolution.Tests
 			screen = Run(map, "frames 30", "drag " + Globe + "Target/Tap -20 5", "frames 90", "screens");
 			Assert.Contains(Globe + "Title  \"Geo location not available title\"", screen);
 			screen = Run("tap " + Globe + "Target/Tap", "frames 10", "screens");
-			Assert.Contains("Modal(Clone)/Text  \"This sector is closed: reach the level it asks for\"", screen);
+			Assert.Contains("Modal(Clone)/Text  \"This sector is closed: clear the location before it\"", screen);
 
 			screen = Run("tap UI Root/Camera/Modal(Clone)/Button1", "frames 30", map, "frames 30", "screens");
 			Assert.DoesNotContain(Globe + "Title", screen);

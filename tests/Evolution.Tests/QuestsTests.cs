@@ -57,7 +57,7 @@ namespace Evolution.Tests
 			const string npc = "tap " + Camera + "LocationMap(Clone)/Panel/Map/Mobs/npc_1_2/CrossHairRoot/CrossHair\nframes 30\nscreens\n";
 			var screens = Play(NewGame + FirstDialog + "tap " + Camera + "RightMenu(Clone)/Grid/Tasks\nframes 30\ntap " + Camera + "QuestList(Clone)/Back\nframes 30\n" + npc + npc);
 
-			Assert.Contains("Mobs/npc_1_2/CrossHairFrameRoot/FrameLabel  \"'NpcSpeak'\"", screens[4]);
+			Assert.Contains("Mobs/npc_1_2/CrossHairFrameRoot/FrameLabel  \"Talk\"", screens[4]);
 			Assert.DoesNotContain("Scout here", screens[4]);
 			Assert.Contains(Camera + "DialogBubbleRight(Clone)/BgRoot/Bubble/Frame/Text  \"Scout here, Commander. The mutants hide north of the outpost.\"", screens[5]);
 		}

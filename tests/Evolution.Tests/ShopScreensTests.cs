@@ -127,24 +127,29 @@ namespace Evolution.Tests
 			Assert.Equal(1, ModelGame.I.Warehouse.GetUniqueItem(ModelGame.I.ServerData.Items[11]).Count);
 		}
 
-		/// <summary>J42: the offer button shows the data's offer with its timer; closed, it hides; taken, it is paid and gives its loot once.</summary>
+		/// <summary>J42: the offer button shows the data's offer with its timer; closed, it hides; taken, it is paid with the
+		/// crystals of the crystal mine built from the base's window (the game's timers run on the clock) and gives its loot once.</summary>
 		[Fact]
 		public void AnOfferIsTakenForItsPriceOnce()
 		{
-			var screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Offer", "frames 30");
-			Assert.Contains("OfferWindow(Clone)/Time  \"Offer time left 1439:59:", screen);
-			Assert.Contains("OfferWindow(Clone)/Loot/Grid/ordeal_00999998/Label  \"Assault rifle\"", screen);
-			Assert.Contains("OfferWindow(Clone)/NewPrice/Label  \"10\"", screen);
-			screen = Run("tap UI Root/Camera/OfferWindow(Clone)/Close", "frames 30");
-			Assert.DoesNotContain("UI Root/Camera/OfferWindow(Clone)", screen);
+			const string window = "UI Root/Camera/OfferWindow(Clone)/", map = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Buildings/";
+			const string offer = "tap UI Root/Camera/RightMenu(Clone)/Grid/Offer\nframes 30\nscreens\n";
+			var screens = HostProcess.Play(GameDataTests.TempDir("shop-offer"), BuildingScreensTests.NewGame + offer + "tap " + window + "Close\nframes 30\n"
+				+ "tap " + map + "BuildingFx(Clone)\nframes 30\ntap " + map + "BuildingFx(Clone)\nframes 30\n"
+				+ "tap UI Root/Camera/BuildingBase(Clone)/items/list/grid/BuildingItem(Clone)#7/build\nframes 30\nwait 9\nframes 30\n"
+				+ "tap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\ntap " + map + "BuildingFx(Clone)#8\nframes 90\nscreens\n"
+				+ offer + "tap " + window + "BuyButton1\nframes 30\nscreens\n");
 
-			ModelGame.I.Warehouse.AddResources(Item.TypeE.Diamond, 10);
-			screen = Run("tap UI Root/Camera/RightMenu(Clone)/Grid/Offer", "frames 30", "tap UI Root/Camera/OfferWindow(Clone)/BuyButton1", "frames 30");
-			Assert.DoesNotContain("UI Root/Camera/OfferWindow(Clone)", screen);
-			Assert.Equal(0, Count(Item.TypeE.Diamond));
-			Assert.Equal(1, ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[11]));
-			Assert.Equal(5, ModelGame.I.Warehouse.GetTotalCount(ModelGame.I.ServerData.Items[31]));
-			Assert.Empty(ModelGame.I.Offers.GetActiveOffers());
+			Assert.Contains(window + "Time  \"Offer time left 1439:5", screens[1]);
+			Assert.Contains(window + "Loot/Grid/ordeal_00999998/Label  \"Assault rifle\"", screens[1]);
+			Assert.Contains(window + "NewPrice/Label  \"5\"", screens[1]);
+			Assert.DoesNotContain(window, screens[2]);
+			Assert.Contains("Money/Diamond/Count  \"5\"", screens[2]);
+			Assert.DoesNotContain(window, screens[4]);
+			Assert.Contains("ItemPopup(Clone)/TotalCount  \"Total: 1\"", screens[4]);
+			Assert.Contains("ItemPopup(Clone)#2/Count  \"+ 5\"", screens[4]);
+			Assert.Contains("Money/Diamond/Count  \"0\"", screens[4]);
+			Assert.DoesNotContain("RightMenu(Clone)/Grid/Offer", screens[4]);
 		}
 
 		/// <summary>J43: the profile's flag button opens the flag shop; a flag is bought once for its price and worn.</summary>
