@@ -29,10 +29,10 @@ namespace Evolution.Tests
 				var medkit = game.ServerData.Items[31];
 				var events = new List<OfferEvent>();
 				CommandsStreams.Main.Subscribe<OfferEvent>(events.Add);
-				game.Warehouse.AddItem(crystals, 9 - game.Warehouse.GetTotalCount(crystals));
+				game.Warehouse.AddItem(crystals, 4 - game.Warehouse.GetTotalCount(crystals));
 
 				Assert.False(offer.Accept(null));
-				Assert.Equal(9, game.Warehouse.GetTotalCount(crystals));
+				Assert.Equal(4, game.Warehouse.GetTotalCount(crystals));
 				Assert.Null(game.Warehouse.GetUniqueItem(rifle));
 				Assert.Same(offer, group.CurrentOffer);
 
