@@ -160,7 +160,7 @@ namespace Evolution.Tests
 			Assert.Contains("UI Root/Camera/SceneLoader/Hint  \"", screens[3]);
 			Assert.DoesNotContain("UI Root/Camera/SceneLoader/Hint", screens[4]);
 			Assert.Contains("Camera [Camera, PostProcessor, PostProcessorFinalBlit]", screens[4]);
-			Assert.Contains("UnitView(Clone) [PlayMakerFSM, UnitView, ShadowCaster]", screens[4]);
+			Assert.Contains("UnitView(Clone) [PlayMakerFSM, UnitView, Animation, UnitAnimationController, ShadowCaster]", screens[4]);
 			Assert.Contains("ShadowCamera [Camera, ShadowCameraHelper]", screens[4]);
 			Assert.DoesNotContain("Exception", string.Join("", screens));
 		}
