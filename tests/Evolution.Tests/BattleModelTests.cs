@@ -101,7 +101,7 @@ namespace Evolution.Tests
 			Assert.Contains("Modal(Clone)/Button1/Label  \"Resurrect\"", screen);
 			Assert.Contains("Bank(Clone)/Close  [button]", Run("frames 30", "tap UI Root/Camera/Modal(Clone)/Button1", "frames 30", "screens")); // too few crystals: the bank
 			Assert.Contains("Modal(Clone)/Text  \"You fell. Stand up again for 5 crystals?\"", Run("tap UI Root/Camera/Bank(Clone)/Close", "frames 30", "screens"));
-			Run("tap UI Root/Camera/Modal(Clone)/Button2");
+			Run("tap UI Root/Camera/Modal(Clone)/Close"); // the box's X gives up
 			screen = FramesUntil(GUIType.BattleLose);
 			Assert.Contains("BattleLose(Clone)/Exit  [button]", screen);
 			screen = Run("tap UI Root/Camera/BattleLose(Clone)/Exit", "frames 120", "screens");

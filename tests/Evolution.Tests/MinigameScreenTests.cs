@@ -157,7 +157,7 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// J46: pairs on the location's second minigame point. The start takes a disk (the start price), the cards show and hide;
-		/// a game lost by its time goes back by the fail box's close, and the point offers a new game (full time, the start on);
+		/// a game lost by its time goes back by the fail box's X (its Close answer), and the point offers a new game (full time, the start on);
 		/// a wrong pair costs one more, a right pair stays open, and once every pair is open the game is won, closes and the point is gone.
 		/// </summary>
 		[Fact]
@@ -166,7 +166,7 @@ namespace Evolution.Tests
 			const string Grid = "UI Root/Camera/PairGame(Clone)/Grid/";
 			const string Point = "tap " + Map + "Explorer/LocationGamePoint(Clone)#2/Frame";
 			Run(Point, "frames 20", "tap UI Root/Camera/PairGame(Clone)/StartButton");
-			var again = Run("frames 2000", "tap UI Root/Camera/Modal(Clone)/Button1", "frames 60", Point, "frames 20", "screens");
+			var again = Run("frames 2000", "tap UI Root/Camera/Modal(Clone)/Close", "frames 60", Point, "frames 20", "screens");
 			Assert.Contains("PairGame(Clone)/Timer/Label  \"00:01:00\"", again);
 			Assert.Contains("PairGame(Clone)/StartButton  [button]\n", again);
 			Run("tap UI Root/Camera/PairGame(Clone)/StartButton");

@@ -96,6 +96,7 @@ namespace Evolution.Tests
 			for (var i = 0; i < 300 && !Screens().Contains("FightLog/List/Entries/entry1/"); i++) _host.Execute("frames 1");
 			window = Screens();
 			Assert.Contains("World/List/Grid/entry0/Nickname  \"Nickname pvp: Ann 1\"", window);
+			Assert.Contains("World/List/Grid/entry1/Nickname  \"Nickname pvp: Bob 1\"", window); // the row her own was at, last time
 			Assert.Contains("Attack  [button, disabled]", window);
 
 			_host.Execute("tap UI Root/Camera/WindowPVP(Clone)/Close");

@@ -48,7 +48,8 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// A drag brings the Supply run's point into the globe's target; a tap opens its window with its NPC, its info and
-		/// its mission with the mission's reward; Attack starts the instance's battle, whose win screen leads back to the globe.
+		/// its mission with the mission's reward; Attack starts the instance's battle, whose win screen's Trade opens the instance shop,
+		/// whose back leads to the globe.
 		/// </summary>
 		[Fact]
 		public void AnInstanceOnTheGlobeShowsItsMissionAndStartsItsBattle()
@@ -79,7 +80,7 @@ namespace Evolution.Tests
 			Assert.Contains("UI Root/Camera/BattleHUD(Clone)/TopRight/PauseButton  [button]", screen);
 			Assert.False(ModelGame.I.Instances.GetInstance(1).Cooldown.Done);
 
-			// Won, the instance's win screen counts the kills and the mission done; its reward is taken, and Continue leads back to the globe.
+			// Won, the instance's win screen counts the kills and the mission done; its reward is taken, and Trade opens the instance shop.
 			for (var i = 0; i < 150 && GUIController.I.CurrentGUI != GUIType.BattleWinInst; i++) Run("frames 10");
 			const string Win = "UI Root/Camera/BattleWinInst(Clone)/Data/";
 			screen = Run("frames 240", "screens");
@@ -87,8 +88,10 @@ namespace Evolution.Tests
 			Assert.Contains(Win + "Rewards/reward0/Stat/Label  \"1/1\"", screen);
 			Assert.Contains(Win + "Continue  [button]", screen);
 			Assert.Contains("ItemPopup(Clone)/Count  \"+ 5\"", Run("tap " + Win + "Rewards/reward0/Take", "frames 30", "screens"));
-			screen = Run("tap " + Win + "Continue", "frames 240", "screens");
-			Assert.DoesNotContain("BattleWinInst", screen);
+			screen = Run("tap " + Win + "Trade", "frames 240", "screens");
+			Assert.Contains("Shop(Clone)/Panel/Grid/hgood_99999989/Title  \"Airstrike\"", screen); // the instance shop
+			screen = Run("key Escape", "frames 240", "screens");
+			Assert.DoesNotContain("Shop(Clone)", screen);
 			Assert.Contains(Globe + "Target/Tap", screen);
 		}
 

@@ -454,7 +454,7 @@ public class MiniGameController : MonoBehaviour
 			StartButtonLabel.color = (Color)Constants.ColorsValues[Constants.ColorsNames.ButtonGrayText];
 			var exitBtn = GUIController.I.UIRoot.transform.GetComponentInChildren<WindowExit>();
 			if (exitBtn != null)
-				GUIController.I.HideGUIPart(exitBtn.gameObject);
+				GUIController.I.HideGUIPart(exitBtn.gameObject, false);
 			BattleMessageController.I.ShowText(ModelGame.I.ServerData.GetPhrase("MiniGameStartAlert"), true, false);
 			BattleMessageController.I.LabelMessage.color = (Color)Constants.ColorsValues[Constants.ColorsNames.ButtonOrangeText];
 			BattleMessageController.I.LabelMessage.effectColor = Color.black;

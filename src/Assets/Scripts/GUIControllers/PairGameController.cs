@@ -348,7 +348,7 @@ public class PairGameController : MonoBehaviour {
 			if (show) {
 				GUIController.I.ShowGUIPart(windowExit.gameObject, true);
 			} else {
-				GUIController.I.HideGUIPart(windowExit.gameObject);
+				GUIController.I.HideGUIPart(windowExit.gameObject, false);
 			}
 		}
 	}

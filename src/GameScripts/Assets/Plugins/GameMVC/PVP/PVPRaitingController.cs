@@ -100,6 +100,7 @@ public class PVPRaitingController : MonoBehaviour
 				_items.Add(pVPRaitingEntry);
 			}
 			pVPRaitingEntry.name = "entry" + j;
+			pVPRaitingEntry.gameObject.SetActive(true);
 			i++;
 			pVPRaitingEntry.Init(raiting);
 			ProfileDraggableContents component = pVPRaitingEntry.GetComponent<ProfileDraggableContents>();

@@ -1433,7 +1433,8 @@ public class GUIController : MonoBehaviour
 
         _queue.Add(new Tuple<GUIType, FuncD<bool>, ActionD>(gui, predicate, action));
 
-        Dequeue();
+        if (!IsInStateChange)
+            Dequeue();
     }
 
     public bool Dequeue()
@@ -1885,6 +1886,7 @@ public class GUIController : MonoBehaviour
         Utils.Log("GUI After Switch ", cur, " >> ", I.NextGUI);
         CommandsStreams.Main.OnNext(new GUIAfterSwitch(cur, I.NextGUI));
         CommandsStreams.Main.OnNext(new GUIFinishSwitch());
+        Dequeue();
     }
 
     internal void EndFrameTransitionIn(FsmStateAction act, TransitionData data)

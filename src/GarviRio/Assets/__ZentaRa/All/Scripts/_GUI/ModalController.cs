@@ -21,6 +21,7 @@ public class ModalController : ModalControllerBase
 
 	private ActionD _action1;
 	private ActionD _action2;
+	private ActionD _closeAction;
 
 	private static string Phrase(string phraseId)
 	{
@@ -54,6 +55,8 @@ public class ModalController : ModalControllerBase
 		SetButton(Button2, Button2Label, Button2Sprite, button2Text, buttonColor2);
 		_action1 = button1Action;
 		_action2 = button2Action;
+		// The X answers as the box's cancel: its first button, unless that one is the orange (paid) answer.
+		_closeAction = buttonColor1 == GUIController.ButtonColor.Orange ? button2Action : button1Action;
 		if (CloseButton != null)
 			CloseButton.SetActive(true);
 	}
@@ -67,6 +70,7 @@ public class ModalController : ModalControllerBase
 			Button2.SetActive(false);
 		_action1 = buttonAction;
 		_action2 = null;
+		_closeAction = null;
 		if (CloseButton != null)
 			CloseButton.SetActive(!undead);
 	}
@@ -109,13 +113,14 @@ public class ModalController : ModalControllerBase
 
 	private void OnCloseClick(GameObject sender)
 	{
-		Close(null);
+		Close(_closeAction);
 	}
 
 	private void Close(ActionD action)
 	{
 		_action1 = null;
 		_action2 = null;
+		_closeAction = null;
 		GUIController.I.HideMessageBox();
 		if (action != null)
 			action();
