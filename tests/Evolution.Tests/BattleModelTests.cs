@@ -48,7 +48,7 @@ namespace Evolution.Tests
 
 		/// <summary>
 		/// A new game at the location. The player taps a bot group there and attacks it: the unit FSMs fight on their
-		/// own, the player pauses and resumes, the second wave comes in, the win screen shows the loot and leads back to the
+		/// own, the player pauses and resumes, the second wave comes in, the win screen shows the loot and the damage dealt and leads back to the
 		/// location without that group.
 		/// </summary>
 		[Fact]
@@ -81,7 +81,8 @@ namespace Evolution.Tests
 			Assert.Empty(battle.OpponentQueue); // the second wave came in and fell too
 			Assert.Contains("BattleWin(Clone)/Data/Reward/Loot/LootCounter(Clone)/Count  \"30\"", screen);
 			Assert.Contains("BattleWin(Clone)/Data/Stats/Duration/Text", screen);
-			screen = Run("frames 240", "tap UI Root/Camera/BattleWin(Clone)/Data/Continue", "frames 120", "screens");
+			Assert.Contains("BattleWin(Clone)/Data/Stats/DamageCaused/Text  \"120\"", Run("frames 240", "screens")); // the two mutants' health
+			screen = Run("tap UI Root/Camera/BattleWin(Clone)/Data/Continue", "frames 120", "screens");
 			Assert.Equal("farm", Application.loadedLevelName);
 			Assert.Equal(GUIType.Location, GUIController.I.CurrentGUI);
 			Assert.DoesNotContain("Mobs/_1_0", screen); // the beaten group is gone from the map

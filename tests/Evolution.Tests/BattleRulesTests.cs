@@ -223,6 +223,29 @@ namespace Evolution.Tests
 		}
 
 		[Fact]
+		public void APaidRessurectionStandsThePlayerUpAndSlowsTheOpponentsForTheSettingsTime()
+		{
+			Begin();
+			_game.Warehouse.AddItem(_game.ServerData.Items[2], 5); // the price's crystals
+			var weapon = _bot.Model.CurrentInBattleWeaponParams;
+			for (int i = 0; i < 20 && !_player.IsNoHealth; i++)
+			{
+				Shot(_bot, _player, new ShotDamageCalculation.ShotParams(weapon) { NeverDodge = true, SpendAmmo = false });
+			}
+			for (int i = 0; i < 100 && _battle._battleStateMachineData._currentState != BattleData.BattleFsmStateE.RessurectWindow; i++)
+			{
+				Engine.Step();
+			}
+
+			CommandsStreams.Main.OnNext(new GUIShowRessurectionWindowResult(GUIShowRessurectionWindowResult.ResultE.Ressurect));
+			Engine.Steps(2);
+			Assert.False(_player.IsNoHealth);
+			Assert.Equal(0, _game.Warehouse.GetTotalCount(_game.ServerData.Items[2]));
+			Assert.Equal(0.5f, _bot.TimeK); // settingsBattle: half speed for 3 s, then the battle's time lifts it
+			Assert.InRange(_bot.SlowTimeLeft, 2.8f, 3f);
+		}
+
+		[Fact]
 		public void TheSquadSharesOneHealthSoAShotAtTheAllyHurtsThePlayer()
 		{
 			Begin(true);

@@ -21,6 +21,7 @@ namespace Evolution.Tests
 		const string Base = "tap " + Map + "BuildingFx(Clone)\nframes 30\n";
 		const string List = "UI Root/Camera/BuildingBase(Clone)/items/list/grid/";
 		const string Mine = "UI Root/Camera/BuildingMine(Clone)/";
+		const string Mutants = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
 		/// <summary>
 		/// A new game to the location, the clock let run for the server's answer, the first dialog tapped through and its
 		/// tutorial hint passed by the quest button (the quest list closed again).
@@ -169,14 +170,18 @@ namespace Evolution.Tests
 		/// <summary>J24: the airport's window shows the helicopter it offers. J25: the embassy, with no account signed in, shows
 		/// the code's sign-in window, which stays while the sign-in answers not signed in. J23: the missile battery stands with its
 		/// missile and its window opens; the turret's window shows its power and its upgrade's
-		/// price; the upgrade takes it and its timer runs, with its speed-up for crystals.</summary>
+		/// price; the upgrade takes it and its timer runs, with its speed-up for crystals. The armed missile strikes the mutants
+		/// tapped on the map; the battery's window then shows its recharge, and a strike asked before it ends gets the code's message.</summary>
 		[Fact]
 		public void TheAirportShowsItsHelicopterTheEmbassyAsksForSignInAndTheTurretIsUpgradedForItsPrice()
 		{
 			var screens = Play(NewGame + Base + Build(15) + "tap " + Map + "BuildingFx(Clone)#16\nframes 30\nscreens\n"
 				+ "tap UI Root/Camera/BuildingAirport(Clone)/Close\nframes 30\n" + Build(15) + "tap " + Map + "BuildingFx(Clone)#17\nframes 30\n"
 				+ "tap UI Root/Camera/FacebookLogin(Clone)/Continue\nframes 30\nscreens\ntap UI Root/Camera/FacebookLogin(Clone)/Close\nframes 30\n"
-				+ Build(13) + "tap " + Map + "BuildingFx(Clone)#14\nframes 30\nscreens\ntap UI Root/Camera/BuildingZrk(Clone)/Close\nframes 30\n" + Build(11) + "tap " + Map + "BuildingFx(Clone)#12\nframes 30\nscreens\ntap UI Root/Camera/BuildingTurel(Clone)/Panel/Improve/Button\nframes 30\nscreens\n");
+				+ Build(13) + "tap " + Map + "BuildingFx(Clone)#14\nframes 30\nscreens\ntap UI Root/Camera/BuildingZrk(Clone)/Close\nframes 30\n" + Build(11) + "tap " + Map + "BuildingFx(Clone)#12\nframes 30\nscreens\ntap UI Root/Camera/BuildingTurel(Clone)/Panel/Improve/Button\nframes 30\nscreens\n"
+				+ "tap UI Root/Camera/BuildingTurel(Clone)/Close\nframes 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Nuke\nframes 30\ntap " + Mutants + "CrossHairRoot/CrossHair\nframes 30\n"
+				+ "tap " + Mutants + "CrossHairFrameRoot/CrossHairFrame\nframes 120\nscreens\ntap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
+				+ "tap " + Map + "BuildingFx(Clone)#14\nframes 30\nscreens\ntap UI Root/Camera/BuildingZrk(Clone)/Close\nframes 30\ntap UI Root/Camera/RightMenu(Clone)/Grid/Nuke\nframes 30\nscreens\n");
 
 			Assert.Contains("BuildingAirport(Clone)/Units/Scroll/Grid/unit1  [button]", screens[1]);
 			Assert.Contains("BuildingAirport(Clone)/Units/Models/FactoryItemPrefab(Clone)", screens[1]);
@@ -188,6 +193,11 @@ namespace Evolution.Tests
 			Assert.Contains("Money/Gold/Count  \"300\"", screens[5]);
 			Assert.Contains("Improve/Timer/Label  \"00:01:5", screens[5]);
 			Assert.Contains("Improve/Button/Label  \"Search accelerate pvp: 1\"", screens[5]);
+			Assert.Contains(Mutants, screens[5]);
+			Assert.DoesNotContain("Mobs/_1_0", screens[6]); // struck
+			Assert.DoesNotContain("(input is locked", screens[7]);
+			Assert.Contains("BuildingZrk(Clone)/Recharge/Time  \"00:59:5", screens[7]);
+			Assert.Contains("Modal(Clone)/Text  \"The missile is not ready yet\"", screens[8]);
 		}
 
 		/// <summary>J19: the analytical centre, built from the base's window, offers the mutants' weak points once the player's battle

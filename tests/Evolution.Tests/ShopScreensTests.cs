@@ -168,7 +168,7 @@ namespace Evolution.Tests
 			Assert.Equal(60, ModelGame.I.GetActiveFlagItem().Id);
 		}
 
-		/// <summary>J44: the inventory lists the bag by kind; wearing a revolver takes off the pistol; bullets show count and limit; a cell opens its popup.</summary>
+		/// <summary>J44: the inventory lists the bag by kind; wearing a revolver takes off the pistol (the next battle's weapon button shows it); bullets show count and limit; a cell opens its popup.</summary>
 		[Fact]
 		public void WearingAnItemTakesOffTheWornOneOfItsKind()
 		{
@@ -193,6 +193,13 @@ namespace Evolution.Tests
 			screen = Run("tap UI Root/Camera/PolygonPopup(Clone)/Cancel", "frames 30", "tap " + cells + "Bonuses/bonus_00999999", "frames 30");
 			Assert.Contains("PolygonPopup(Clone)/Name  \"Ammo belts\"", screen);
 			Assert.DoesNotContain("Grenade", screen);
+
+			// the worn revolver in the next battle: its weapon button (J27)
+			const string patrol = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
+			screen = Run("tap UI Root/Camera/PolygonPopup(Clone)/Cancel", "frames 30", "tap UI Root/Camera/Profile(Clone)/Back", "frames 30",
+				"tap " + patrol + "CrossHairRoot/CrossHair", "frames 30", "tap " + patrol + "CrossHairFrameRoot/CrossHairFrame", "frames 150");
+			Assert.Contains("BattleHUD(Clone)/Weapons/First/Icon  sprite revolver", screen);
+			Assert.DoesNotContain("Exception", screen); // no error box
 		}
 	}
 }

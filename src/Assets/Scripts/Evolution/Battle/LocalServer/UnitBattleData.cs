@@ -572,6 +572,15 @@ namespace Evolution.Battle.LocalServer
 			{
 				target._damagesTimes.Add(_battleData != null ? _battleData.BattleTime : Time.time);
 				target.ReceivedDamage += applied;
+				// the win screen's damage: what the player's side deals, the player's own and the allies'
+				if (_battleData != null && attacker != null && attacker.IsPlayerSide && !target.IsPlayerSide)
+				{
+					_battleData.StatTotalDamages += applied;
+					if (attacker.Model.Role == ModelUnit.RoleE.Player)
+						_battleData.StatTotalDamagesPlayer += applied;
+					else
+						_battleData.StatTotalDamagesAlly += applied;
+				}
 			}
 			if (onApplied != null)
 			{
