@@ -60,15 +60,20 @@ namespace Host
 		/// GameController (its state machine) and the launch bonus's day count (LaunchBonusUpdater) on GUIController's object, which GUIController keeps over the loads
 		/// of the levels GameController goes to; the wait screen (its message's label), the scene loader, the startup screen and the frame counter;
 		/// the sound, music and voice singletons that ModelGame.ResetSettings sets (a music track of each theme, its blank clip
-		/// in Resources/music); the unit views' cache (UnitViewCache, kept over the loads: the battle's and the turret's, polygon's
+		/// in Resources/music; a button sound of each kind, in Resources/sounds/gui); the unit views' cache (UnitViewCache, kept over the loads: the battle's and the turret's, polygon's
 		/// and airport's windows take their units from it); the tutorials, whose states
 		/// the save holds, with their hint window's prefab; GameController's atlases.
 		/// </summary>
 		static void BuildStartup()
 		{
-			var music = Root("Sound", "SoundController", "MusicController", "VoiceController").GetComponent("MusicController");
+			var sound = Root("Sound", "SoundController", "MusicController", "VoiceController");
+			var music = sound.GetComponent("MusicController");
 			foreach (var theme in new[] { "Gameplay", "Fight", "Boss", "MainMenu", "Runner" })
 				music?.GetType().GetField(theme + "Tracks").SetValue(music, new[] { theme.ToLowerInvariant() });
+			// the buttons' sounds of each kind (blank clips in Resources/sounds/gui, named after the kind)
+			var sounds = sound.GetComponent("SoundController");
+			foreach (var kind in new[] { "Default", "Production", "ResourceNotEnough", "ResourceSpent", "TapBot" })
+				sounds?.GetType().GetField("ButtonSounds" + kind).SetValue(sounds, new[] { "button_" + kind.ToLowerInvariant() });
 			Root("UnitViewCache", "UnitViewCache");
 			var tutorials = Root("Tutorials", "TutorialsController").GetComponent("TutorialsController");
 			tutorials?.GetType().GetField("TutorialWindowPrefab").SetValue(tutorials, Resources.Load("GUI/Tutorial/TutorialWindow"));

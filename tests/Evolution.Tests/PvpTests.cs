@@ -163,7 +163,7 @@ namespace Evolution.Tests
 		{
 			Play("Bob", "frames 30\n");
 			var screens = Play("Ann", Airport + "tap UI Root/Camera/GoalPanel(Clone)/Income\nframes 30\ntap UI Root/Camera/DialogBubbleLeft(Clone)/BgRoot\nframes 30\n"
-				+ "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map\nframes 60\nwait 1\nframes 60\ndrag UI Root/Camera/GlobeUI(Clone)/Target/Tap 80 20\nframes 90\nscreens\n"
+				+ "tap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Map\nframes 60\nwait 1\nframes 60\ndrag UI Root/Camera/GlobeUI(Clone)/Target/Tap -40 -20\nframes 90\nscreens\n"
 				+ "tap UI Root/Camera/GlobeUI(Clone)/Target/Tap\nframes 100\nwait 1\nframes 200\nscreens\n"
 				+ "tap UI Root/Camera/BattleWinPVP(Clone)/Data/Continue\nframes 200\nwait 1\nframes 100\ntap UI Root/Camera/MapLeftBottomPanel(Clone)/Buttons/Rating\nframes 60\nwait 1\nframes 60\n"
 				+ "tap " + Window + "Tabs/FightLog\nframes 60\nscreens\n");

@@ -140,7 +140,7 @@ namespace Evolution.Tests
 				+ "tap UI Root/Camera/BuildingComplete(Clone)/Close\nframes 30\ntap " + map + "BuildingFx(Clone)#8\nframes 90\nscreens\n"
 				+ offer + "tap " + window + "BuyButton1\nframes 30\nscreens\n");
 
-			Assert.Contains(window + "Time  \"Offer time left 1439:5", screens[1]);
+			Assert.Contains(window + "Time  \"Offer time left 23:59:5", screens[1]);
 			Assert.Contains(window + "Loot/Grid/ordeal_00999998/Label  \"Assault rifle\"", screens[1]);
 			Assert.Contains(window + "NewPrice/Label  \"5\"", screens[1]);
 			Assert.DoesNotContain(window, screens[2]);
