@@ -66,12 +66,12 @@ namespace Host
 		/// </summary>
 		static void BuildStartup()
 		{
-			var sound = Root("Sound", "SoundController", "MusicController", "VoiceController");
-			var music = sound.GetComponent("MusicController");
+			var soundRoot = Root("Sound", "SoundController", "MusicController", "VoiceController");
+			var music = soundRoot.GetComponent("MusicController");
 			foreach (var theme in new[] { "Gameplay", "Fight", "Boss", "MainMenu", "Runner" })
 				music?.GetType().GetField(theme + "Tracks").SetValue(music, new[] { theme.ToLowerInvariant() });
 			// the buttons' sounds of each kind (blank clips in Resources/sounds/gui, named after the kind)
-			var sounds = sound.GetComponent("SoundController");
+			var sounds = soundRoot.GetComponent("SoundController");
 			foreach (var kind in new[] { "Default", "Production", "ResourceNotEnough", "ResourceSpent", "TapBot" })
 				sounds?.GetType().GetField("ButtonSounds" + kind).SetValue(sounds, new[] { "button_" + kind.ToLowerInvariant() });
 			Root("UnitViewCache", "UnitViewCache");

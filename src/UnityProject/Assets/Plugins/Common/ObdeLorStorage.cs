@@ -35,13 +35,7 @@ namespace Assets.Plugins.Common
 		public void CheckLinkGooglePlus(Action<bool> onResult)
 		{
 			var signedIn = IsSignedIn;
-			ModelGame.I.StartCoroutine(Answer(() => onResult(signedIn)));
-		}
-
-		private static System.Collections.IEnumerator Answer(Action answer)
-		{
-			yield return null;
-			answer();
+			ModelGame.I.StartCoroutine(Utils.DoFrameLater(ModelGame.I, () => onResult(signedIn)));
 		}
 
 		// Whether the account of that network is linked to the save (nothing is linked without a sign-in).
