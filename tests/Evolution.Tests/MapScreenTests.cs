@@ -85,7 +85,7 @@ namespace Evolution.Tests
 			Assert.True(ModelGame.I.CurrentLocation.Explorer.ExpPoints[0].IsOpen);
 
 			screen = Run("tap " + Explorer + "LocationTrashGamePoint(Clone)/Image", "frames 30", "screens");
-			Assert.Contains("LocationTrashGamePoint(Clone)/FrameRoot/Frame/Label  \"'Collect'\"", screen);
+			Assert.Contains("LocationTrashGamePoint(Clone)/FrameRoot/Frame/Label  \"Collect\"", screen);
 			screen = Run("tap " + Explorer + "LocationTrashGamePoint(Clone)/FrameRoot/Frame", "frames 60", "screens");
 			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"30\"", screen);
 			Assert.Contains("TopPanel(Clone)/Exp/Label  \"Exp progress: 10\"", screen);
@@ -121,7 +121,7 @@ namespace Evolution.Tests
 			var screen = Run("frames 60", "screens");
 			Assert.Contains(anomaly + "CrossHairRoot/CrossHairIco  sprite collect_ico", screen);
 			screen = Run("tap " + anomaly + "CrossHairRoot/CrossHair", "frames 30", "screens");
-			Assert.Contains(anomaly + "CrossHairFrameRoot/FrameLabel  \"'Collect'\"", screen);
+			Assert.Contains(anomaly + "CrossHairFrameRoot/FrameLabel  \"Collect\"", screen);
 			screen = Run("tap " + anomaly + "CrossHairFrameRoot/CrossHairFrame", "frames 60", "screens");
 			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"100\"", screen);
 			Assert.Contains("TopPanel(Clone)/Exp/Label  \"Exp progress: 20\"", screen);

@@ -86,10 +86,12 @@ namespace Evolution.Tests
 			screen = Run("frames 240", "screens");
 			Assert.Contains(Win + "Kills  \"2\"", screen);
 			Assert.Contains(Win + "Rewards/reward0/Stat/Label  \"1/1\"", screen);
+			Assert.Contains(Win + "Valour/LootCounter(Clone)/Count  \"6\"", screen); // the kills' tactical points
 			Assert.Contains(Win + "Continue  [button]", screen);
 			Assert.Contains("ItemPopup(Clone)/Count  \"+ 5\"", Run("tap " + Win + "Rewards/reward0/Take", "frames 30", "screens"));
 			screen = Run("tap " + Win + "Trade", "frames 240", "screens");
-			Assert.Contains("Shop(Clone)/Panel/Grid/hgood_99999989/Title  \"Airstrike\"", screen); // the instance shop
+			Assert.Contains("Shop(Clone)/Panel/Grid/hgood_99999989/Title  \"Medkit\"", screen); // the instance shop, bought with them
+			Assert.Contains("ItemPopup(Clone)/Count  \"+ 1\"", Run("tap UI Root/Camera/Shop(Clone)/Panel/Grid/hgood_99999989/_button_gold", "frames 30", "screens"));
 			screen = Run("key Escape", "frames 240", "screens");
 			Assert.DoesNotContain("Shop(Clone)", screen);
 			Assert.Contains(Globe + "Target/Tap", screen);
