@@ -96,6 +96,7 @@ namespace Evolution.Tests
 			NewGame();
 			// (a location bot group that beats a new player is not in the shipped data: the battle is started as ModelGame.StartBattle is)
 			Fight(location => ModelGame.I.StartBattle(location, new List<ServerData.Unit> { ModelGame.I.ServerData.Units[2], ModelGame.I.ServerData.Units[2], ModelGame.I.ServerData.Units[2] }, null, 2, null));
+			ModelGame.I.BattleData.PlayerUnit.Model.SetHealth(15); // the raiders' first shots fell him before his own win the battle
 			var screen = Run("screens");
 			for (var i = 0; i < 100 && !screen.Contains("Give up"); i++) screen = Run("frames 10", "screens");
 			Assert.Contains("Modal(Clone)/Text  \"You fell. Stand up again for 5 crystals?\"", screen);

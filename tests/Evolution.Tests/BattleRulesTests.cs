@@ -227,6 +227,7 @@ namespace Evolution.Tests
 		{
 			Begin();
 			_game.Warehouse.AddItem(_game.ServerData.Items[2], 5); // the price's crystals
+			_player.Model.SetHealth(15); // a few shots fell him before his own shots win the battle
 			var weapon = _bot.Model.CurrentInBattleWeaponParams;
 			for (int i = 0; i < 20 && !_player.IsNoHealth; i++)
 			{
