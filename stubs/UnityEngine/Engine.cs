@@ -45,6 +45,7 @@ namespace UnityEngine.StandIn
 			NativeMessages.Clear();
 			Device.UnityPlayer.GplusStatus = Device.GameActivity.AuthStatusNotConnected;
 			Time.Restart();
+			UnityEngine.Random.seed = 1; // each game starts as a new process does, so runs repeat exactly
 			LoadedLevelName = "";
 		}
 
