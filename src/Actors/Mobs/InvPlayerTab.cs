@@ -78,7 +78,8 @@ public class InvPlayerTab : MonoBehaviour
             if (ModelGame.I.Baffs.IsBullets(buff) || ModelGame.I.Baffs.IsExploration(buff) ||
                 ModelGame.I.Baffs.IsBonusShowHealthNumbersInFight(buff) || ModelGame.I.Baffs.IsBonusDropValourPointsForBaseAttackers(buff))
             {
-                AddBonus(n++, buff).name = Utils.F("bonus_{0:D8}", 999999 - i);
+                AddBonus(n, buff).name = Utils.F("bonus_{0:D8}", 999999 - n);
+                n++;
             }
         }
 
