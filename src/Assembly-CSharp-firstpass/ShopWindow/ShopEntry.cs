@@ -193,7 +193,8 @@ public class ShopEntry : MonoBehaviour
 		Lock.enabled = monopoly;
 		LockLevel.enabled = monopoly;
 
-		ItemIco.spriteName = !monopoly ? ItemIco.spriteName : ItemIco.spriteName + "_sepia";
+		var baseSprite = ItemIco.spriteName.EndsWith("_sepia") ? ItemIco.spriteName.Substring(0, ItemIco.spriteName.Length - "_sepia".Length) : ItemIco.spriteName;
+		ItemIco.spriteName = !monopoly ? baseSprite : baseSprite + "_sepia";
 		ItemIco.MakePixelPerfect();
 
 		if (monopoly)
@@ -334,6 +335,8 @@ public class ShopEntry : MonoBehaviour
 		}
 		else
 		{
+			_timerSubscription.Dispose();
+			_timerSubscription = AnonymousDisposable.Noop;
 			UsingLabel.enabled = false;
 			OnTimeLeft(TimeSpan.Zero);
 		}
