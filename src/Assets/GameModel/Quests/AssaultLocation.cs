@@ -40,7 +40,7 @@ namespace Evolution.GameModel.Quests
         public void AddRefZone(string zone)
         {
             int value;
-            if (Zones.TryGetValue(zone, out value))
+            if (Zones != null && Zones.TryGetValue(zone, out value))
             {
                 Zones[zone] = value + 1;
             }
@@ -50,6 +50,10 @@ namespace Evolution.GameModel.Quests
         {
             int val = 0;
             var zones = new List<string>();
+            if (Zones == null)
+            {
+                return null;
+            }
             foreach (var zone in Zones)
             {
                 if (val > zone.Value || zones.Count == 0)
@@ -75,7 +79,7 @@ namespace Evolution.GameModel.Quests
         public void ReleaseZone(string zone)
         {
             int value;
-            if(Zones.TryGetValue(zone, out value))
+            if(Zones != null && Zones.TryGetValue(zone, out value))
             {
                 Zones[zone] = value - 1;
             }
