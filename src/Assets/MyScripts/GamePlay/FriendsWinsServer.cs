@@ -479,7 +479,6 @@ internal class FriendsWinsServer : LogBase
 			{
 				hasAny = true;
 				takenWins.AddUnique(x.Uid);
-				x._wins = 0;
 			}
 			return x.TakeWins;
 		});
@@ -488,9 +487,14 @@ internal class FriendsWinsServer : LogBase
 			SingleShotRequest(requestText, (x=>{
 				//взяли, стоп
 				SyncStateTakeFriendsWins = SyncStateE.Synced;
+				ForeachFriend(z=>{
+					if (takenWins.Contains(z.Uid))
+						z._wins = 0;
+				});
 				AddActionRemoveTaken(takenWins);
 				Log("SyncFriendsTakeWins success " + x + " REQUEST " + requestText);
 			}), (errorMsg=>{
+				SyncStateTakeFriendsWins = SyncStateE.Dirty;
 				Log("SyncFriendsTakeWins failed " + errorMsg);
 			}));
 		}
@@ -566,6 +570,7 @@ internal class FriendsWinsServer : LogBase
 		{
 			var t = GetRequestThread();
 			t.OnError = (errorMsg=>{
+				SyncStateFriendsUids = SyncStateE.Dirty;
 				Log("SyncFriendsUids failed " + errorMsg);
 			});
 			var requestText = builder.ToString();
@@ -590,11 +595,11 @@ internal class FriendsWinsServer : LogBase
 	void SyncAddWin()
 	{
 		int preCount = _addWins;
+		_addWins -= preCount;
 		
 		var requestText = "{\"action\":\"friend_add_win\"," + UidAuthJsonText() + ", \"data\" : { \"count\":" + preCount.ToString() + " }}";
 		SingleShotRequest(requestText, (x=>{
 			//отослали, стоп
-			_addWins -= preCount;
 			if (_addWins <= 0)
 			{
 				_addWins = 0;
@@ -602,6 +607,8 @@ internal class FriendsWinsServer : LogBase
 			}
 			Log("SyncAddWin success " + requestText + " ANSWER " + x);
 		}), (errorMsg=>{
+			_addWins += preCount;
+			SyncStateAddWin = SyncStateE.Dirty;
 			Log("SyncAddWin failed " + errorMsg);
 		}));
 	}
