@@ -130,8 +130,7 @@ class HttpRequestInThread : LogBase, IDisposable
 		catch (Exception e) 
 		{
             Trace("HTTPREQUEST error " + e.Message);
-            OnError(e.Message);
-		    return null;
+		    throw;
 		} 
 		finally 
 		{
@@ -167,6 +166,7 @@ class HttpRequestInThread : LogBase, IDisposable
                         continue;
 
                     haveError = true;
+                    _requestText = null;
                     if (OnError != null)
                         OnError(e.Message);
                 }
