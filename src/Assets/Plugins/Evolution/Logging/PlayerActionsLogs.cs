@@ -1199,7 +1199,7 @@ namespace Assets.Plugins.Evolution.Logging
             WriteJsonList(sb, "ally", model.Allies.Units, null, x =>
             {
                 WriteJson(sb, "id", x.Id, true);
-                WriteJson(sb, "rank", x.Rank.Id, false);
+                WriteJson(sb, "rank", x.Rank.Id, x.SquadStatus == SquadMemberStatus.InSquad);
                 if (x.SquadStatus == SquadMemberStatus.InSquad)
                 {
                     WriteJson(sb, "in_squad", true, false);
