@@ -177,6 +177,7 @@ namespace Assets.Plugins.Evolution
                 go.transform.rotation = Quaternion.identity;
                 go.SetActive(false);
                 list.Add(go);
+                Object.DontDestroyOnLoad(go);
             }
         }
 
