@@ -161,7 +161,7 @@ public class BuildingFactoryController : MonoBehaviour
 			{
 				OnLeftClick(gameObject);
 			}
-			else if (_items.Count >= 2)
+			else if (_items.Count >= 2 && _items[1].Model != null)
 			{
 				var unit = _items[1];
 				CurrentItem = unit;
@@ -217,6 +217,9 @@ public class BuildingFactoryController : MonoBehaviour
 	{
 		SellGrayButton.gameObject.SetActive(false);
 		SellButton.gameObject.SetActive(false);
+
+		if (_currentItem == null)
+			return;
 
 		var skillCode = GetSelectedSkillCode();
 		var skillUpgrade = _currentItem.Model.GetSkillUpgrade(skillCode);
@@ -534,7 +537,7 @@ public class BuildingFactoryController : MonoBehaviour
 		Utils.LogWarning(">>>>>>>>>>>>>RIGHT");
 		var index = CurrentItemIndex();
 		Utils.LogWarning("index", index);
-		if (index != -1 && index + 1 < _items.Count)
+		if (index != -1 && index + 1 < _items.Count && _items[index + 1].Model != null)
 		{
 			SelectItem(_items[index + 1], false);
 		}
