@@ -61,7 +61,8 @@ public class TrainingPanelController : MonoBehaviour
 	{
 		if (msg.Current == GUIType.BuildingBarraks)
 		{
-			ModelGame.I.Dialogs.CheckBuildingCompleteDialog(Model.CurrentLevel.Building);
+			if (Model.CurrentLevel != null)
+				ModelGame.I.Dialogs.CheckBuildingCompleteDialog(Model.CurrentLevel.Building);
 
 			if (ModelGame.I.IsAllyRankUp)
 			{
