@@ -83,7 +83,7 @@ public class WeaponParams {
 		get {
 			float result = 1.5f;
 			ServerData.Item weapon = OwnerUnit==null ? FictiveWeapon : OwnerUnit.CurrentInBattleWeapon;
-			if( weapon.Reload.ShotTime>0 ) {
+			if( weapon.Reload!=null && weapon.Reload.ShotTime>0 ) {
 				result = weapon.Reload.ShotTime.FromMillisecondsToSeconds();//в милиссекундах
 			}
 			if( OwnerUnit!=null && OwnerUnit.Pose==Evolution.Protocols.Battle.ChangePose.PoseE.Sit ) {
@@ -318,7 +318,7 @@ public class WeaponParams {
 				if( skillAmmo!=null ) {
 					result += skillAmmo.ValueAsInt;
 				}
-				if( OwnerUnit.Role==ModelUnit.RoleE.Player ) {
+				if( OwnerUnit!=null && OwnerUnit.Role==ModelUnit.RoleE.Player ) {
 					Assets.Plugins.GameModel.ModelWarehouse.UniqueItem uitem = OwnerUnit.GetWeaponUniqueItem(item);
 					if( uitem!=null ) {
 						result = uitem.GetUpgradedValue("Bullets", result);
