@@ -127,6 +127,7 @@ public class UnitShaderController : MonoBehaviour
 
                         foreach (Material m in mtls)
                         {
+                            if (m == null) continue;
                             m.SetColor("_Color", ColorSloMo);
                             m.SetVector("_ColorTransform", _sepia);
                             m.SetFloat("_ColorTransformFactor", k);
@@ -150,6 +151,7 @@ public class UnitShaderController : MonoBehaviour
 
                         foreach (Material m in mtls)
                         {
+                            if (m == null) continue;
                             m.SetColor("_Color", ColorSloMo);
                             m.SetVector("_ColorTransform", _sepia);
                             m.SetFloat("_ColorTransformFactor", k);
@@ -159,6 +161,17 @@ public class UnitShaderController : MonoBehaviour
 
                     if (_transitionTimer >= TransitionDuration)
                     {
+                        foreach (Renderer r in _renderers)
+                        {
+                            Material[] mtls = r.materials;
+
+                            foreach (Material m in mtls)
+                            {
+                                if (m == null) continue;
+                                m.SetColor("_Color", Color.white);
+                            }
+                            r.materials = mtls;
+                        }
                         if (_isGuardianActivated)
                         {
                             SwitchState(InternalState.CaptainBuffIntro);
@@ -177,6 +190,7 @@ public class UnitShaderController : MonoBehaviour
 
                         foreach (Material m in mtls)
                         {
+                            if (m == null) continue;
                             m.SetColor("_OutlineColor", ColorOutline);
                             m.SetFloat("_Outline", ModelGame.I.ServerData.Settings.OutlineWidth * CameraController.I.SingleCamera.fieldOfView / 45f);
                         }
@@ -192,6 +206,7 @@ public class UnitShaderController : MonoBehaviour
 
                         foreach (Material m in mtls)
                         {
+                            if (m == null) continue;
                             m.SetColor("_Color", ColorCaptainBuff);
                             m.SetVector("_ColorTransform", _sepia);
                             m.SetFloat("_ColorTransformFactor", k);
@@ -217,6 +232,7 @@ public class UnitShaderController : MonoBehaviour
 
                         foreach (Material m in mtls)
                         {
+                            if (m == null) continue;
 
                             m.SetColor("_Color", ColorCaptainBuff);
                             m.SetVector("_ColorTransform", _sepia);
@@ -242,6 +258,7 @@ public class UnitShaderController : MonoBehaviour
 
                         foreach (Material m in mtls)
                         {
+                            if (m == null) continue;
 
                             m.SetColor("_Color", ColorCaptainBuff);
                             m.SetVector("_ColorTransform", _sepia);
@@ -262,6 +279,7 @@ public class UnitShaderController : MonoBehaviour
 
                             foreach (Material m in mtls)
                             {
+                                if (m == null) continue;
                                 m.SetColor("_Color", Color.white);
                             }
                             r.materials = mtls;
@@ -424,6 +442,7 @@ public class UnitShaderController : MonoBehaviour
 
             foreach (Material m in mtls)
             {
+                if (m == null) continue;
                 m.SetFloat("_DissolveMix", amount);
                 m.SetFloat("_DissolveWidth", dw);
             }
@@ -558,7 +577,7 @@ public class UnitShaderController : MonoBehaviour
 
                 foreach (Material m in mtls)
                 {
-                    if (DefaultShaderMap.Contains(m.shader.name))
+                    if (m != null && DefaultShaderMap.Contains(m.shader.name))
                     {
                         m.shader = currentMtlShader;
                     }
@@ -583,6 +602,10 @@ public class UnitShaderController : MonoBehaviour
             Material[] mtls = r.materials;
             foreach (Material m in mtls)
             {
+                if (m == null)
+                {
+                    continue;
+                }
                 m.SetFloat("_AlphaFlag", 1);
 
                 if (_unitController != null)
@@ -638,7 +661,7 @@ public class UnitShaderController : MonoBehaviour
 
             foreach(Material m in mtls)
             {
-                if (DefaultShaderMap.Contains(m.shader.name))
+                if (m != null && DefaultShaderMap.Contains(m.shader.name))
                 {
                     m.shader = Shader.Find(EVO_CHAR_DEFAULT);
                     m.SetVector("_ColorTransform", _sepia);
