@@ -70,7 +70,7 @@ public class InvPlayerTab : MonoBehaviour
     private void UpdateBonuses()
     {
         var baffs = ModelGame.I.Baffs.GetList();
-        baffs.Sort((item1, item2) => item1.SortOrder > item2.SortOrder ? -1 : 1);
+        baffs.Sort((item1, item2) => item2.SortOrder.CompareTo(item1.SortOrder));
         var n = 0;
         for (var i = 0; i < baffs.Count; ++i)
         {
@@ -124,7 +124,7 @@ public class InvPlayerTab : MonoBehaviour
                 result.Add(unq);
             }
         }
-        result.Sort((item1, item2) => item1.Item.SortOrder > item2.Item.SortOrder ? -1 : 1);
+        result.Sort((item1, item2) => item2.Item.SortOrder.CompareTo(item1.Item.SortOrder));
         for (var i = 0; i < result.Count; ++i)
         {
             AddAmmo(n++, result[i].Item, result[i].Count).name = Utils.F("ammo_{0:D8}", 999999 - i);

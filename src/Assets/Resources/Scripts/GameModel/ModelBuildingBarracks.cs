@@ -30,15 +30,25 @@ namespace Evolution.GameModel
 
         int LevelAllysSort(ServerData.Building.Barracks.Ally a, ServerData.Building.Barracks.Ally b)
         {
+            bool aOwned = false;
+            bool bOwned = false;
             foreach (ModelUnit unit in ModelGame.I.Allies.Units)
             {
                 if (a.Unit.Id == unit.Id)
                 {
-                    return -1;
-                }   
+                    aOwned = true;
+                }
+                if (b.Unit.Id == unit.Id)
+                {
+                    bOwned = true;
+                }
             }
 
-            return 0;
+            if (aOwned == bOwned)
+            {
+                return 0;
+            }
+            return aOwned ? -1 : 1;
         }
 
         private void SetExtData()
