@@ -219,6 +219,7 @@ public class FlagShopController : MonoBehaviour
     private void RemoveItem(StoreGood storeGood)
     {
         FlagShopEntry first = _flagEntries.Find(e => e.GetStoreGood() == storeGood);
+        if (first == null) return;
         _flagEntries.Remove(first);
         EliminateFlagShopEntry(first);
     }
