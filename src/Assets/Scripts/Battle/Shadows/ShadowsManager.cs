@@ -195,7 +195,10 @@ public class ShadowsManager: MonoBehaviour
 	
 	public bool RemoveCaster(ShadowCaster caster)
 	{
-		return this._casters.Remove (caster);
+		bool removed = this._casters.Remove (caster);
+		if (removed)
+			SetShaderKeywordToCatersCount();
+		return removed;
 	}
 	
 	internal void OnPostRender()
@@ -269,10 +272,10 @@ public class ShadowsManager: MonoBehaviour
 	}
 
 	private void SetShaderKeywordToCatersCount() {	
-		for (int i = 0; i < MAX_CASTERS_COUNT; i++) {
+		for (int i = 0; i <= MAX_CASTERS_COUNT; i++) {
 			Shader.DisableKeyword (String.Format (SHADER_WORD_FORMAT, i));
 		}
-		Shader.EnableKeyword (String.Format (SHADER_WORD_FORMAT, _casters.Count));
+		Shader.EnableKeyword (String.Format (SHADER_WORD_FORMAT, Mathf.Min(_casters.Count, MAX_CASTERS_COUNT)));
 	}
 
 	public static Matrix4x4 CreateShadowMatrix(Light light, Transform plane)
