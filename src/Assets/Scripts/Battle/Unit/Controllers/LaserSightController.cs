@@ -50,6 +50,7 @@ public class LaserSightController : MonoBehaviour
 
    private void Update()
    {
+      if (_lineRenderer == null || _firePoint == null || _targetPoint == null || _targetRoot == null) return;
       _lineRenderer.SetPosition(1, _targetPoint.position);
       _targetRoot.transform.LookAt(_firePoint);
 
@@ -147,6 +148,7 @@ public class LaserSightController : MonoBehaviour
 
    private void OnStartBattle(StartBattle obj)
    {
+      if (_targetRoot == null) return;
       _standUpY = _targetRoot.transform.parent.position.y;
    }
 
@@ -161,6 +163,7 @@ public class LaserSightController : MonoBehaviour
 
    internal void EnableLaserSight(float time, bool enable = true)
    {
+      if (_targetPoint == null || _anim == null) return;
       _duration = time;
 
       _targetPoint.animation.Rewind();
