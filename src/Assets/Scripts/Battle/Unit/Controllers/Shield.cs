@@ -78,7 +78,7 @@ public class Shield : MonoBehaviour
       }
       else
       {
-         transform.parent = _bone;
+         if (transform.parent != _bone) return;
          var localPos = new Vector3();
          var localRot = Quaternion.identity;
 
