@@ -73,6 +73,7 @@ public class UnitAnimationController : MonoBehaviour
             if (_anims[i].Anim == anim)
             {
                _anims[i].FadeOutTime = fadeOutTime;
+               _anims[i].FadeOutTimer = null;
                animExists = true;
             }
          }
