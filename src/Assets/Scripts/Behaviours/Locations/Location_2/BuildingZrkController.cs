@@ -83,7 +83,7 @@ public class BuildingZrkController : MonoBehaviour
 
     private void OnGUIBeforeSwitch(GUIBeforeSwitch msg)
     {
-        if (msg.Current == GUIType.BuildingAirport)
+        if (msg.Current == GUIType.BuildingZrk)
             ModelGame.I.Dialogs.CheckBuildingCompleteDialog(_building.CurrentLevel.Building);
     }
 
@@ -204,7 +204,7 @@ public class BuildingZrkController : MonoBehaviour
 
         if (_building.State == ModelBuildingZrk.StateE.ProduceMissle)
         {
-            if (_building.ProduceTimer.Done)
+            if (!_building.ProduceTimer.Done)
             {
                 TimeSpan timerTimeLeft = _building.ProduceTimer.TimeLeft;
                 TimerLabel.text = Utils.GetHoursMinutesSecondText(timerTimeLeft);
