@@ -303,6 +303,7 @@ public class SwfBot : MonoBehaviour, ILocationActor
 
         if (_swfList.Length >= 2)
         {
+            CrossHair.MakePixelPerfect();
             CrossHair.transform.localScale = CrossHair.transform.localScale + new Vector3(1.0f, 1.0f, 0.0f)*C_GROUP_OFFSET*2.0f;
         } else
         {
