@@ -93,8 +93,8 @@ public class UIVertexGrid : UISprite
             Vector2 up = new Vector2(mOuterUV.xMin, mOuterUV.yMax);
             Vector2 bl = new Vector2(mOuterUV.xMax, mOuterUV.yMin);
 
-            Vector2 texstep = new Vector2((bl.x - up.x)/(_numVertY - 1), (bl.y - up.y)/(_numVertY - 1));
-            Vector2 step = new Vector2(1.0f/(_numVertX - 1), 1.0f/(_numVertX - 1));
+            Vector2 texstep = new Vector2((bl.x - up.x)/(_numVertX - 1), (bl.y - up.y)/(_numVertY - 1));
+            Vector2 step = new Vector2(1.0f/(_numVertX - 1), 1.0f/(_numVertY - 1));
 
             for (int i = 0; i < _numVertX - 1; i++)
             {
