@@ -1588,6 +1588,7 @@ namespace Evolution.Battle.LocalServer
 		{
 			if (this._lockBullets.Update(deltaTime))
 			{
+				this._useAmmoByPlayer = false;
 				CommandsStreams.Main.OnNext(new AbilityAvailable(ServerData.Item.TypeE.Ammo, false));
 			}
 			if (this._lockHealByPlayer.Update(deltaTime))
@@ -2351,9 +2352,9 @@ namespace Evolution.Battle.LocalServer
 						Utils.IncValue(this.KilledEnemiesByPsyShot, botPrivateData);
 					}
 				}
-				if (this.CalculateTacticsPoint)
+				if (this.CalculateTacticsPoint && botPrivateData != null)
 				{
-					this._tacticsPoints += unit.Model.BotPrivateData.RewardTacticalPoints;
+					this._tacticsPoints += botPrivateData.RewardTacticalPoints;
 				}
 				if (this.PlayerUnit._currentTargetId == unit.Id)
 				{
