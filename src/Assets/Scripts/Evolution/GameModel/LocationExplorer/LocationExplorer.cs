@@ -200,7 +200,7 @@ namespace Evolution.GameModel.LocationExplorer
         {
             var result = 0;
             foreach (var point in GamePoints)
-                if (!point.IsCompleted)
+                if (point.IsCompleted)
                     result++;
             return result;
         }
