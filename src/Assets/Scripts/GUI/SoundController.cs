@@ -492,6 +492,7 @@ public class SoundController : MonoBehaviour
 		if (sound != null)
 		{
 			AudioSource source = null;
+			_sourceBuffer.RemoveAll(src => src == null);
 			foreach (AudioSource src in _sourceBuffer)
 			{
 				if (!src.isPlaying)
@@ -527,6 +528,8 @@ public class SoundController : MonoBehaviour
 	public void StopRunnerSound(string soundName)
 	{
 		_activeSources.RemoveAll(item =>{
+			if (item == null)
+				return true;
 			if (item.clip.name == soundName)
 			{
 				item.Stop();
@@ -547,6 +550,7 @@ public class SoundController : MonoBehaviour
 		if ( sound != null )
 		{
 			AudioSource source = null;
+			_sourceBuffer.RemoveAll( src => src == null );
 			foreach ( AudioSource src in _sourceBuffer )
 			{
 				if ( !src.isPlaying )
