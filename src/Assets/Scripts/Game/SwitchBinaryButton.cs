@@ -4,6 +4,7 @@ using UnityEngine;
 [ExecuteInEditMode]
 public class SwitchBinaryButton: MonoBehaviour {
     private UIScrollBar _scrollBar;
+    private bool _lastLeft;
 
     public UILabel LeftLabel;
     public UILabel RightLabel;
@@ -24,6 +25,7 @@ public class SwitchBinaryButton: MonoBehaviour {
     }
 
     private void UpdateLabels() {
+        _lastLeft = IsCurrentLeft;
         if (IsCurrentLeft) {
             LeftLabel.active = false;
             RightLabel.active = true;
@@ -48,7 +50,7 @@ public class SwitchBinaryButton: MonoBehaviour {
             sb.scrollValue = 0;
             switched = true;
         }
-        if (switched) {
+        if (IsCurrentLeft != _lastLeft) {
             UpdateLabels();
         }
     }
