@@ -261,7 +261,7 @@ public class ModelTrader : IDisposable
 
 	private void Invalidate()
 	{
-		IsStartMission = false;
+		SetStartMission(false);
 		_goods.Clear();
 		Timer.ForceDone();
 	}
