@@ -70,7 +70,7 @@ public class BuildingSquadBarController : MonoBehaviour
 				timeSpan = new TimeSpan(0, 0, Main.TimeToEndInSec(modelBuildingZrk.ProduceTimer));
 			}
 			BuildProgressLabel.SetNamedColor((!Slot.Building.IsBroken || Slot.Type == BuilderSquadController.ProcessType.RepeairBuilding) ? Assets.Plugins.GameModel.Constants.ColorsNames.ButtonBlueOuterLabel : Assets.Plugins.GameModel.Constants.ColorsNames.TextRed);
-			BuildProgressLabel.text = timeSpan.Hours.ToString("D2") + ":" + timeSpan.Minutes.ToString("D2") + ":" + timeSpan.Seconds.ToString("D2");
+			BuildProgressLabel.text = ((int)timeSpan.TotalHours).ToString("D2") + ":" + timeSpan.Minutes.ToString("D2") + ":" + timeSpan.Seconds.ToString("D2");
 			if (timeSpan == TimeSpan.Zero)
 			{
 				BuilderSquadController.I.FinishProcess(Slot, false);

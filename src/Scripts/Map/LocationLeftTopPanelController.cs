@@ -243,7 +243,7 @@ using Yarx;
              ? TimeEvents.Main.TimeToEndInSec(_building1.RepairTimer)
              : TimeEvents.Main.TimeToEndInSec(_building1.BuildTimer));
 
-         Build1ProgressLabel.text = timeToEnd.Hours.ToString("D2") + ":" + timeToEnd.Minutes.ToString("D2") + ":" +
+         Build1ProgressLabel.text = ((int)timeToEnd.TotalHours).ToString("D2") + ":" + timeToEnd.Minutes.ToString("D2") + ":" +
                                     timeToEnd.Seconds.ToString("D2");
        }
      }
@@ -257,7 +257,7 @@ using Yarx;
              ? TimeEvents.Main.TimeToEndInSec(_building2.RepairTimer)
              : TimeEvents.Main.TimeToEndInSec(_building2.BuildTimer));
 
-         Build2ProgressLabel.text = timeToEnd.Hours.ToString("D2") + ":" + timeToEnd.Minutes.ToString("D2") + ":" +
+         Build2ProgressLabel.text = ((int)timeToEnd.TotalHours).ToString("D2") + ":" + timeToEnd.Minutes.ToString("D2") + ":" +
                                     timeToEnd.Seconds.ToString("D2");
        }
      }

@@ -268,7 +268,7 @@ public class BuildingIconController : MonoBehaviour
         if (_building.IsBuildProcess)
         {
             TimeSpan timer = new TimeSpan(0, 0, Assets.Plugins.TimeEvents.Main.TimeToEndInSec(_building.BuildTimer));
-            Label.text = timer.Hours.ToString("D2") + ":" + timer.Minutes.ToString("D2") + ":" + timer.Seconds.ToString("D2");
+            Label.text = ((int)timer.TotalHours).ToString("D2") + ":" + timer.Minutes.ToString("D2") + ":" + timer.Seconds.ToString("D2");
             AdjustStateIcon();
         }
 
