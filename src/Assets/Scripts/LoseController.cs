@@ -93,6 +93,10 @@ public class LoseController : MonoBehaviour
 			}
 			if (storeGood2 != null)
 			{
+				while (_resultList.Count < 2)
+				{
+					_resultList.Add(null);
+				}
 				_resultList.Add(new ItemAmmoStruct
 				{
 					Ammo = storeGood2
