@@ -91,6 +91,7 @@ internal class FacebookGifts : LogBase
             {
                 incomeGiftData.TakeFailed();
                 this.TakeGiftsState.OnNext(TakeGiftsStateE.Error);
+                FreeRequestToDelete(dataText);
             }
             else
             {
