@@ -86,7 +86,9 @@ public class PuzzleController : MonoBehaviour
 			Mesh colliderMesh = null;
 			if(OnDesk) colliderMesh = GetQuadroMeshForCollider();
 			else colliderMesh = SolidWidget.GetMeshForCollider();
+			var oldMesh = MeshCollider.sharedMesh;
 			MeshCollider.sharedMesh = colliderMesh;
+			if (oldMesh != null && oldMesh != colliderMesh) Destroy(oldMesh);
 		}
 		MeshCollider.enabled = UseCollider;
 	}
