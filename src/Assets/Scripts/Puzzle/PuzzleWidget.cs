@@ -142,17 +142,31 @@ namespace DT
 		protected List<Vector3[]> BorderQuads()
 		{
 			List<Vector3[]> result = new List<Vector3[]>();
+			float sign = SignedArea() < 0f ? -1f : 1f;
 			for (int i = 0; i < _vertices.Count; i++)
 			{
 				Vector3 a = ToPixels(_vertices[i]);
 				Vector3 b = ToPixels(_vertices[(i + 1) % _vertices.Count]);
 				Vector3 dir = (b - a).normalized;
-				Vector3 normal = new Vector3(-dir.y, dir.x, 0f) * BorderWidth;
+				Vector3 normal = new Vector3(-dir.y, dir.x, 0f) * BorderWidth * sign;
 				Vector3 outer = _borderInside ? Vector3.zero : normal * -0.5f;
 				Vector3 inner = _borderInside ? normal : normal * 0.5f;
 				result.Add(new[] { a + outer, b + outer, b + inner, a + inner });
 			}
 			return result;
+		}
+
+		/// <summary>Ориентированная площадь контура в пикселях (больше нуля - против часовой стрелки)</summary>
+		private float SignedArea()
+		{
+			float area = 0f;
+			for (int i = 0; i < _vertices.Count; i++)
+			{
+				Vector3 a = ToPixels(_vertices[i]);
+				Vector3 b = ToPixels(_vertices[(i + 1) % _vertices.Count]);
+				area += a.x * b.y - b.x * a.y;
+			}
+			return area * 0.5f;
 		}
 
 		public override void OnFill(BetterList<Vector3> verts, BetterList<Vector2> uvs, BetterList<Color32> cols)
