@@ -113,6 +113,14 @@ namespace Evolution.Tests
 			Assert.Equal(0, dodged.Damage);
 			Assert.Equal(60 - hit.Damage - crit.Damage, _bot.CurrentHealth);
 			Assert.Equal(9, weapon.AmmoCount);
+
+			var damages = new List<int>(); // the dispersion goes both ways: shots below the pistol's 10 too
+			for (int i = 0; i < 8; i++)
+			{
+				_bot.Model.SetHealth(60);
+				damages.Add(Shot(_player, _bot, new ShotDamageCalculation.ShotParams(weapon) { NeverDodge = true, NeverCrit = true }).Damage);
+			}
+			Assert.Contains(9, damages);
 		}
 
 		[Fact]

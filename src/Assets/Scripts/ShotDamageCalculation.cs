@@ -550,7 +550,7 @@ namespace Evolution.Battle.LocalServer
 					var acc = battleData._random.Random(0, 2 * dispersion + 1) - dispersion;
 					if (acc != 0)
 					{
-						AddDamagePercent(damagesList, acc);
+						ApplyDamagePercent(damagesList, 100 + acc, "damage dispersion");
 					}
 				}
 
