@@ -32,9 +32,9 @@ internal class TimeEventsQueue : IDisposable
 	List<Data> _changeableTimeLeft = new List<Data>();
 	internal void Update(float dt)
 	{
+		_inUpdate = true;
 		var f = _first;
 		if (f != null) {
-			_inUpdate = true;
 				
 			for (; f != null; f = f.Next) {
 				f.WaitTime -= dt;
@@ -172,6 +172,11 @@ internal class TimeEventsQueue : IDisposable
 
 	internal void StopAllWithName(string name)
 	{
+		foreach (var data in _changeableTimeLeft) {
+			if(data.Name == name)
+				data.Dead = true;
+		}
+
 		var f = _first;
 		if(f == null) return;
 
