@@ -134,7 +134,7 @@ public class PostProcessor : MonoBehaviour
 
     private void OnCameraStateChanged(CameraStateChanged obj)
     {
-        if (obj.Unit != null && obj.Unit.Model.IsAdrenalineAvailable)
-            _isAdrenalineActive = obj.State == CameraStateChanged.CameraState.BotOnNearDistance;
+        _isAdrenalineActive = obj.Unit != null && obj.Unit.Model.IsAdrenalineAvailable
+            && obj.State == CameraStateChanged.CameraState.BotOnNearDistance;
     }
 }
