@@ -304,7 +304,7 @@ public class UnitElementController : UnityEngine.MonoBehaviour
         else
         {
             var nextRank = GetNextRank(_userUnit.Rank);
-            if (nextRank != null)
+            if (nextRank != null && _barrackUnit.BarrackBuildingRequrement.Level <= _currentBarraksLevel)
             {
                 if (nextRank.Order > ModelGame.I.Player.Rank.Order)
                 {
