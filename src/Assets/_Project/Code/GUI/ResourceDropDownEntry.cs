@@ -92,7 +92,7 @@ public class ResourceDropDownEntry : MonoBehaviour, System.IDisposable
     private void OnResourceChange(Dictionary<Tuple<Item.TypeE>, Tuple<int, int>> dict)
     {
         Tuple<int, int> t = dict[_chanKey];
-        bool b = t.Item1 != _lastCount
+        bool b = t.Item1 != _count
                  || _limitCount != t.Item2;
         if (!b) return;
         _lastCount = _count;
