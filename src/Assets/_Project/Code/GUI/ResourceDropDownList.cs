@@ -31,7 +31,7 @@ public class ResourceDropDownList : MonoBehaviour
     private void Start()
     {
         UpdateItems();
-        _subscriptions = new CompositeDisposable();
+        if (_subscriptions == null) _subscriptions = new CompositeDisposable();
     }
 
     private void OnDestroy()
@@ -42,7 +42,12 @@ public class ResourceDropDownList : MonoBehaviour
 
     private void OnEnable()
     {
-        if (_subscriptions == null) _subscriptions = new CompositeDisposable();
+        if (_subscriptions == null)
+        {
+            _subscriptions = new CompositeDisposable();
+            foreach (var e in _entryList)
+                _subscriptions.Add(e.Item.Count.Subscribe(OnResourceChange));
+        }
         ListOpened = true;
         OpenList(false, true);
     }
