@@ -52,6 +52,8 @@ public class InstWinController : MonoBehaviour
 		ButtonContinue.gameObject.SetActive(false);
 		ButtonTrade.gameObject.SetActive(false);
 		_startTime = 0;
+		_rewardsTime = 0;
+		_rewardsDigitTime = 0;
 		EvolutionSpecific.SetInternationalAtlas(TitleLabel);
 		InstButtonLabel.text = Constants.MakeSymbol(Constants.IconTPoints, Constants.ColorsNames.White) + ModelGame.I.ServerData.GetPhrase("InstWinShop");
 		UpdateData();
