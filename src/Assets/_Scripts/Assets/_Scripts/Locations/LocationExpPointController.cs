@@ -46,17 +46,17 @@ public class LocationExpPointController : MonoBehaviour {
         switch (ExpPoint.Direction) {
             case ServerData.ExplorationPoint.DirectionE.NorthEast:
                 Utils.SetSprite(Arrow, spriteName, true);
-                Arrow.transform.localScale = new Vector3(-Arrow.transform.localScale.x, -Arrow.transform.localScale.y, 1);
+                Arrow.transform.localScale = new Vector3(-Mathf.Abs(Arrow.transform.localScale.x), -Mathf.Abs(Arrow.transform.localScale.y), 1);
                 _dirVec = MaskSpaceModel.ConvertIsoToDecart(new Vector3(-1, 0, 0));
                 break;
             case ServerData.ExplorationPoint.DirectionE.NorthWest:
                 Utils.SetSprite(Arrow, spriteName, true);
-                Arrow.transform.localScale = new Vector3(Arrow.transform.localScale.x, -Arrow.transform.localScale.y, 1);
+                Arrow.transform.localScale = new Vector3(Mathf.Abs(Arrow.transform.localScale.x), -Mathf.Abs(Arrow.transform.localScale.y), 1);
                 _dirVec = MaskSpaceModel.ConvertIsoToDecart(new Vector3(0, 1, 0));
                 break;
             case ServerData.ExplorationPoint.DirectionE.SouthEast:
                 Utils.SetSprite(Arrow, spriteName, true);
-                Arrow.transform.localScale = new Vector3(-Arrow.transform.localScale.x, Arrow.transform.localScale.y, 1);
+                Arrow.transform.localScale = new Vector3(-Mathf.Abs(Arrow.transform.localScale.x), Mathf.Abs(Arrow.transform.localScale.y), 1);
                 _dirVec = MaskSpaceModel.ConvertIsoToDecart(new Vector3(0, -1, 0));
                 break;
             case ServerData.ExplorationPoint.DirectionE.SouthWest:
