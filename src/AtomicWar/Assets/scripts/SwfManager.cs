@@ -261,7 +261,7 @@ public class SwfManager : MonoBehaviour {
     private void RemoveSwf(GameObject instGO, MovieClip mc) {
         int index = _swfList.FindIndex(delegate (SwfInst item)
         {
-            return instGO ? (item.instGO == instGO) : (item.instMC == mc);
+            return !ReferenceEquals(instGO, null) ? ReferenceEquals(item.instGO, instGO) : (item.instMC == mc);
         });
         SwfInst swf = null;
         if(index != -1) {
@@ -270,7 +270,7 @@ public class SwfManager : MonoBehaviour {
         } else {
             index = _swfMortalList.FindIndex(delegate (SwfInst item)
             {
-                return instGO ? (item.instGO == instGO) : (item.instMC == mc);
+                return !ReferenceEquals(instGO, null) ? ReferenceEquals(item.instGO, instGO) : (item.instMC == mc);
             });
             if(index != -1) {
                 swf = _swfMortalList[index];
