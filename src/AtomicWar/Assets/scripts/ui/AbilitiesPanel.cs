@@ -78,6 +78,14 @@ public class AbilitiesPanel : MonoBehaviour
 
     void OnLoadContent(LoadContent obj)
     {
+        PlayerAbilities.Clear();
+        for (int i = ButtonsGrid.transform.GetChildCount() - 1; i >= 0; i--)
+        {
+            var child = ButtonsGrid.transform.GetChild(i);
+            child.parent = null;
+            Destroy(child.gameObject);
+        }
+
         foreach (var playerInfo in obj.Players)
         {
             foreach (var abilityInfo in playerInfo.Abilities)
