@@ -84,6 +84,14 @@ public class AbilitiesPanel3 : MonoBehaviour
 
     void OnLoadContent(LoadContent obj)
     {
+        PlayerAbilities.Clear();
+        for (int i = ButtonsGrid.transform.GetChildCount() - 1; i >= 0; i--)
+        {
+            var oldButton = ButtonsGrid.transform.GetChild(i);
+            oldButton.parent = null;
+            Destroy(oldButton.gameObject);
+        }
+
         foreach (var playerInfo in obj.Players)
         {
             foreach (var abilityInfo in playerInfo.Abilities)
