@@ -154,7 +154,7 @@ namespace ServerData
 
         // A PvP opponent: no price, its bag is also its bag in PvP, no Facebook post.
         internal Player(Storage storage, int id, string title, string picture, int npcId, bool fakePlayer, bool special, int level, string model, string swfName, int dialogId, int weaponId, int armorUpId, int armorId, int soundProfile, BagElement[] bag, Skill[] skills, string head, string hair, int rankPricePercentsK, string desc, int meleeWeaponId, bool armored, bool healInPvP)
-            : this(storage, id, title, picture, npcId, fakePlayer, special, level, model, swfName, dialogId, weaponId, armorUpId, armorId, soundProfile, bag, skills, head, hair, null, rankPricePercentsK, desc, meleeWeaponId, bag, armored, healInPvP)
+            : this(storage, id, title, picture, npcId, fakePlayer, special, level, model, swfName, dialogId, weaponId, armorUpId, armorId, soundProfile, bag, skills, head, hair, new Dictionary<int, int>(), rankPricePercentsK, desc, meleeWeaponId, bag, armored, healInPvP)
         {
         }
 

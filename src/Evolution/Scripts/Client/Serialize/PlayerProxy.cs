@@ -300,7 +300,7 @@ namespace Evolution.Client
                                     unitData.Weapon == null ? -1 : unitData.Weapon.Id,
                                     (unitData.ArmorUp == null ? -1 : unitData.ArmorUp.Id),
                                     (unitData.Armor == null ? -1 : unitData.Armor.Id), -1,
-                                    bag, skills, unitData.Head, unitData.Hair, null, 1, String.Empty,
+                                    bag, skills, unitData.Head, unitData.Hair, new Dictionary<int, int>(), 1, String.Empty,
                                     unitData.MeleeWeapon == null ? -1 : unitData.MeleeWeapon.Id, bag,
                                     unitData.Armored, false);
             return result;
