@@ -134,7 +134,8 @@ public class LocationTerraformingController : MonoBehaviour
 		foreach (BagElement bagElement in _currentLocation.CleanPrice)
 		{
 			var item = ModelGame.I.Warehouse.GetCountableById(bagElement.Item);
-			_subs.Add(item.Count.Subscribe(OnItemCountCountChanged));
+			if (item != null)
+				_subs.Add(item.Count.Subscribe(OnItemCountCountChanged));
 		}
 		
 		foreach (var x in _subs)
