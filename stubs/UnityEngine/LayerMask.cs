@@ -14,5 +14,12 @@ namespace UnityEngine
 		static readonly string[] Names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "",
 			"GUI_01", "Unit", "UnitController", "LaserSight", "ObjectRenderLayer" };
 		public static int NameToLayer(string layerName) { return string.IsNullOrEmpty(layerName) ? -1 : System.Array.IndexOf(Names, layerName); }
+		public static int GetMask(params string[] layerNames)
+		{
+			int mask = 0;
+			foreach (var name in layerNames)
+				if (NameToLayer(name) >= 0) mask |= 1 << NameToLayer(name);
+			return mask;
+		}
 	}
 }

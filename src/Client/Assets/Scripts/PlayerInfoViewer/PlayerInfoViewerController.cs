@@ -237,7 +237,7 @@ public class PlayerInfoViewerController : MonoBehaviour
                 Ray ray = CameraController.I.SingleCamera.ScreenPointToRay(Input.mousePosition);
 
                 RaycastHit ri;
-                if (Physics.Raycast(ray, out ri, 100f, LayerMask.NameToLayer("GUI_01")))
+                if (Physics.Raycast(ray, out ri, 100f, LayerMask.GetMask("GUI_01")))
                 {
                     UnitController unit = ri.collider.GetComponent<UnitController>();
 
