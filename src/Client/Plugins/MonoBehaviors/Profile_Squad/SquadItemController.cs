@@ -255,8 +255,8 @@ public class SquadItemController : MonoBehaviour
         if (unit.DamageMainChemical > 0)
             return unit.DamageMainChemical;
 
-        if (unit.DamageCombastion > 0)
-            return unit.DamageCombastion;
+        if (unit.DamageMainCombastion > 0)
+            return unit.DamageMainCombastion;
 
         return 0;
     }
