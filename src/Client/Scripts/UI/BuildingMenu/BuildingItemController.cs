@@ -137,11 +137,6 @@ public class BuildingItemController : MonoBehaviour
 			var cell = CreateResCell("ItemCondCell", grid, "cell" + (num++));
 			cell.transform.FindChild("label").GetComponent<UILabel>().text = condition;
 		}
-		if (condition != null)
-		{
-			var cell = CreateResCell("ItemCondCell", grid, "cell" + (num++));
-			cell.transform.FindChild("label").GetComponent<UILabel>().text = condition;
-		}
 
 		grid.Reposition();
         grid.repositionNow = true;
