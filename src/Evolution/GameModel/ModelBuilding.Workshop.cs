@@ -189,6 +189,14 @@ namespace Evolution.GameModel
       {
         return;
       }
+      if (!ProduceDone)
+      {
+        ModelGame.I.BuildSquadInWork--;
+        if(ModelGame.I.BuildSquadInWork < 0)
+        {
+          ModelGame.I.BuildSquadInWork = 0;
+        }
+      }
       Timer.ForceDone();
       var oldProduct = CurProduct;
       CurProduct = null;
