@@ -57,6 +57,11 @@ public class SquadController : MonoBehaviour
         Initialize();
     }
 
+    private void OnDestroy()
+    {
+        Destroy();
+    }
+
     private void Destroy()
     {
         Utils.DisposeAndSetNull(ref _subscriptions);
