@@ -380,10 +380,10 @@ namespace Evolution.Client
                 var allAlliesAdded = false;
                 if (addAllAllies && inner.ContainsKey(JSON_KEY_ALL_ALLIES))
                 {
-                    var allAllies = inner[JSON_KEY_ALL_ALLIES] as Dictionary<string, object>;
+                    var allAllies = inner[JSON_KEY_ALL_ALLIES] as System.Collections.IList;
                     if (allAllies != null && allAllies.Count > 0)
                     {
-                        foreach (Dictionary<string, object> cell in allAllies.Values)
+                        foreach (Dictionary<string, object> cell in allAllies)
                         {
                             var allyId = JsonUtils.JsonGetInt(JSON_KEY_ALLY_ID, cell);
                             if (allyId != -1)
