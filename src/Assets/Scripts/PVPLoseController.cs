@@ -111,6 +111,11 @@ public class PVPLoseController : MonoBehaviour
 		RootData.transform.localPosition = _startDataPos;
 		num += StartIntroTime;
 		FinishBattle battleStats = BattleController.I.BattleStats;
+		foreach (var oldCounter in _lootItems)
+		{
+			oldCounter.transform.parent = null;
+			Destroy(oldCounter.gameObject);
+		}
 		_lootItems.Clear();
 		GameObject gameObject = Utils.MakeGameObj(LootCounterPrefab, ValourLootRoot.transform, string.Empty);
 		gameObject.transform.localScale = new Vector3(1f, 0f, 1f);

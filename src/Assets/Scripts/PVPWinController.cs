@@ -131,6 +131,11 @@ public class PVPWinController : MonoBehaviour
 		FinishBattle battleStats = BattleController.I.BattleStats;
 		ServerData.BonusElement[] items = battleStats.PVPDrop.Items;
 		Utils.Sort(items, SortItems);
+		foreach (var oldCounter in _lootItems)
+		{
+			oldCounter.transform.parent = null;
+			Destroy(oldCounter.gameObject);
+		}
 		_lootItems.Clear();
 		ServerData.BonusElement[] array = items;
 		foreach (ServerData.BonusElement bonusElement in array)

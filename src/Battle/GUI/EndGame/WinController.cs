@@ -183,6 +183,11 @@ public class WinController: MonoBehaviour {
             var items = ModelGame.I.Warehouse.Drop;
             items.Sort(SortItems);
 
+            foreach (var oldCounter in _lootItems)
+            {
+                oldCounter.transform.parent = null;
+                Destroy(oldCounter.gameObject);
+            }
             _lootItems.Clear();
 
             foreach (var i in items)

@@ -108,6 +108,11 @@ public class InstWinController : MonoBehaviour
 
 		time += StartIntroTime;
 		NumKillsLabel.text = Constants.MakeSymbol(BattleController.I.BattleStats.NumKills.ToString(), Constants.ColorsNames.Bisque1);
+		foreach (var oldCounter in _lootItems)
+		{
+			oldCounter.transform.parent = null;
+			Destroy(oldCounter.gameObject);
+		}
 		_lootItems.Clear();
 
 		var go = Utils.MakeGameObj(LootCounterPrefab, ValourLootRoot, string.Empty, true);

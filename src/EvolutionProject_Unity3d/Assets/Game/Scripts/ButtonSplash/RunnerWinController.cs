@@ -128,6 +128,11 @@ public class RunnerWinController : MonoBehaviour
 		var drop = ModelGame.I.Warehouse.Drop;
 		drop.Sort(SortItems);
 
+		foreach (var oldCounter in _lootItems)
+		{
+			oldCounter.transform.parent = null;
+			Destroy(oldCounter.gameObject);
+		}
 		_lootItems.Clear();
 		foreach (var item in drop)
 		{
