@@ -18,6 +18,7 @@ public class UnitPopupController : BasePopupController
 
 		var scale = Bg.transform.localScale;
 		scale.x = showRank ? 583 : 463;
+		Bg.transform.localScale = scale;
 		
 		NewRankRoot.SetActive(showRank);
 		NewUnit.SetActive(!showRank);
