@@ -43,7 +43,7 @@ public class LaunchBonusController : MonoBehaviour
 	private void Init()
 	{
         NpcController.Left.Init("Trader", false);
-		int max = Mathf.Max(ModelGame.I.ServerData.Settings.DaysReward.Length, Items.Length);
+		int max = Items.Length;
 		for (int i = 0; i < max; i++)
 		{
 			Items[i].Init(i);
