@@ -75,7 +75,7 @@ public class LaunchBonusUpdater : MonoBehaviour
                 var min = ModelGame.I.ServerData.Settings.PeriodGameStartMinutes;
                 if (min > 0)
                 {
-                    dif = nowDate - last.ToLocalTime();
+                    dif = now.ToLocalTime() - last.ToLocalTime();
                     isNewDay = dif.TotalMinutes > min;
                 }
 
