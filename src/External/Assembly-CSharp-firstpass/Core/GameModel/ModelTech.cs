@@ -141,6 +141,7 @@ namespace Evolution.GameModel.Technologies
     {
       var old = IsExplored;
       var newV = CheckExplored();
+      IsExplored = newV;
 
       if(old != newV)
         if (newV)
