@@ -11,7 +11,7 @@ namespace Evolution.Protocols.Game
         public BattleStarted(int energySpend, ModelLocation location, ModelQuest quest, UnitsGroup group, string uid)
         {
             EnergySpend = energySpend;
-            Quest = null;
+            Quest = quest;
             Location = location;
             UnitsGroup = group;
             Uid = uid;
