@@ -217,7 +217,7 @@ public class SummaryController : MonoBehaviour
 		var icon = Constants.BulletSymbol;
 		var damage = GetDamage(out icon);
 
-		StatDamage.Counter.text = Utils.F("{0}{1}", icon, damage.ValueAsInt);
+		StatDamage.Counter.text = Utils.F("{0}{1}", icon, damage != null ? (object)damage.ValueAsInt : 0);
 
 		StatMaxAmmo.Counter.text = Utils.F("{0}{1}", Constants.ClipSymbol, ModelGame.I.Player.CurrentWeaponParams.MaxAmmo);
 
