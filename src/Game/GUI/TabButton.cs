@@ -79,7 +79,8 @@ public class TabButton : MonoBehaviour
     {
         if ( Tab != null )
 		{
-            _tabStartPos = Tab.transform.localPosition;
+            if (Tab.transform.localPosition != new Vector3(10000, 0, 0))
+                _tabStartPos = Tab.transform.localPosition;
             Tab.SetActive(true);
         }
     }
