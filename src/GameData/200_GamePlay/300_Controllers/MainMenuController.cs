@@ -340,6 +340,7 @@ public class MainMenuController : MonoBehaviour
 
     private void OnStartClick()
     {
+        if (_buttonUsed) return;
         _buttonUsed = true;
         StartCoroutine(DoStartClick());
     }
