@@ -47,12 +47,16 @@ namespace Assets.Plugins.Common {
         }
 
         public void Execute(IEnumerator enumerator) {
-            _executeOnMainThread.Enqueue(enumerator);
+            lock (_executeOnMainThread) {
+                _executeOnMainThread.Enqueue(enumerator);
+            }
         }
 
         public void Update() {
-            while (_executeOnMainThread.Count > 0) {
-                StartCoroutine(_executeOnMainThread.Dequeue());
+            lock (_executeOnMainThread) {
+                while (_executeOnMainThread.Count > 0) {
+                    StartCoroutine(_executeOnMainThread.Dequeue());
+                }
             }
         }
 
