@@ -28,7 +28,10 @@ public class QuestCompletelScreenModalController : ModalControllerBase
 			var cell = i < RewardGrid.transform.childCount ? RewardGrid.transform.GetChild(i).gameObject : Utils.MakeGameObj(RewardCellPrefab, RewardGrid.transform, "reward" + i);
 			cell.GetComponent<PVPCellItem>().SetResItem(drop[i].Item1, drop[i].Item2, ColorsNames.Snow);
 			cell.GetComponent<UIButtonMessage>().target = gameObject;
+			cell.SetActive(true);
 		}
+		for (int j = drop != null ? drop.Count : 0; j < RewardGrid.transform.childCount; j++)
+			RewardGrid.transform.GetChild(j).gameObject.SetActive(false);
 		RewardGrid.Reposition();
 	}
 
