@@ -214,6 +214,7 @@ public partial class InventoryController2 : MonoBehaviour
 	private void RemoveItem(UniqueItem uniqueItem)
 	{
 		var inventoryEntry = _entries.Find(e => e.GetUniqueItem() == uniqueItem);
+		if (inventoryEntry == null) return;
 		_entries.Remove(inventoryEntry);
 		EliminateInventoryEntry(inventoryEntry);
 	}
@@ -432,7 +433,7 @@ public partial class InventoryController2 : MonoBehaviour
 			{
 				var result = ModelGame.I.ServerData.StoreInvs.FirstOrDefaultValue(x => x.Item.Id == myItem.Item.Id);
 
-				if (result != null)
+				if (result != null && entry.GetUniqueItem().Item.Id == myItem.Item.Id)
 				{
 					return entry;
 				}
