@@ -1351,13 +1351,17 @@ internal class DialogsController : MonoBehaviour
             }
         }
 
-        while (i < _dialogs.Count)
+        if (_dialogs.Count > 0)
         {
             if (_frameNumber == Time.frameCount)
             {
                 return;
             }
             _frameNumber = Time.frameCount;
+        }
+
+        while (i < _dialogs.Count)
+        {
             ShowDialogData data = _dialogs[i];
             CurrentDialog = data;
             if (!data.IsDone)
@@ -1508,6 +1512,7 @@ internal class DialogsController : MonoBehaviour
         var q = RadioDialogs.Find(delegate(ShowDialogData x) { return x.DialogData.Id == id; });
         if (q != null)
         {
+            RadioDialogs.Remove(q);
             if (q.DialogData._RemovedDialogs.Count > 0)
             {
                 for (int i = 0; i < q.DialogData._RemovedDialogs.Count; i++)
@@ -1517,7 +1522,6 @@ internal class DialogsController : MonoBehaviour
                 }
             }
             ModelGame.I.Values.Set(q.DialogVarName, true);
-            RadioDialogs.Remove(q);
         }
     }
 
