@@ -292,6 +292,20 @@ public class RunnerController : MonoBehaviour
             DoubleObstacleProb = ModelGame.I.RunnerData.DoubleObstacleProb;
             MissileBonusPercent = ModelGame.I.RunnerData.MissileBonusPercent;
             MissileBonusProb = ModelGame.I.RunnerData.MissileBonusProb;
+
+            if (FidoStartSpeed > FidoMaxSpeed)
+            {
+                FidoStartSpeed = FidoMaxSpeed;
+            }
+            _fidoCurrentSpeed = FidoStartSpeed;
+
+            if (EnemyStartSpeed > EnemyMaxSpeed)
+            {
+                EnemyStartSpeed = EnemyMaxSpeed;
+            }
+            _enemyCurrentSpeed = EnemyStartSpeed;
+
+            ResetDurations();
         }
 
         SetStartPositions();
