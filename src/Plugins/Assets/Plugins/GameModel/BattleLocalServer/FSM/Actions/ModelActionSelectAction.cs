@@ -358,7 +358,7 @@ namespace Evolution.Battle.LocalServer
 			{
 				//Вернул досрочный выход из метода, поэтому _swapGrenadesLock в конце возможно не будет автоматически выключен
 				//Фиксим это
-				if (_isLastEnterIsShot && !isLeaveAttack && !doubleDo)
+				if (_isLastEnterIsShot && !isLeaveAttack && !doubleDo && unitData != null)
 				{
 					unitData._swapGrenadesLock = false;
 				}
