@@ -81,6 +81,7 @@ public class MineTileController : MonoBehaviour
 
     public void ForceY(int y, int takenCount)
     {
+        Y = y;
         _tr.localPosition = new Vector3(X*78, LOW_MOST_NEW + (takenCount - Y)*78, -1);
     }
 
