@@ -980,7 +980,7 @@ internal class GameController : MonoBehaviour
                     if ( mine.DropItems.Find(x => x.Item.Id == msg.Item.Id) != null)
                     {
                         ModelGame.I.GoTo(mine);
-                        break;
+                        return;
                     }
                 }
             }
