@@ -58,7 +58,7 @@ public class ControllerActionAnimateScaleTimeWithPause : FsmStateAction {
 
     public override void OnUpdate() {
         if (IsPaused.Value) {
-            _pausedTime += currentTime;
+            _pausedTime = Mathf.Max(_pausedTime, currentTime);
             currentTime = 0;
             startTime = FsmTime.RealtimeSinceStartup;
             floatVariable.Value = 0;
@@ -70,7 +70,7 @@ public class ControllerActionAnimateScaleTimeWithPause : FsmStateAction {
             currentTime = _pausedTime + FsmTime.RealtimeSinceStartup - startTime;
         }
         else {
-            currentTime += Time.deltaTime;
+            currentTime = Mathf.Max(currentTime, _pausedTime) + Time.deltaTime;
         }
 
         if (animCurve != null && animCurve.curve != null && floatVariable != null) {
