@@ -1561,7 +1561,7 @@ public class LocationMapController : MonoBehaviour
 
         // Show the air strike trail
         GameObject gameObj = WorldController.I.FxManager.NewFx(FxAirStrikePath, new FxParams(1, true, true));
-        if (gameObj == null) yield break;
+        if (gameObj == null) { UICamera.UnlockInput(); yield break; }
 
         gameObj.transform.position = worldPos + new Vector3(-1, 1)*2;
         Go.to(gameObj.transform, 1, new TweenConfig().position(worldPos, false));
