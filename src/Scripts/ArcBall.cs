@@ -34,7 +34,7 @@ public class ArcBall : MonoBehaviour
                 var ray = ObjectCamera.ScreenPointToRay( Input.mousePosition );
                 RaycastHit hit;
 
-                if( Physics.Raycast( ray, out hit, LayerMask.NameToLayer("ObjectRenderLayer") ) )
+                if( Physics.Raycast( ray, out hit, Mathf.Infinity, 1 << LayerMask.NameToLayer("ObjectRenderLayer") ) )
                 {
                     if( hit.collider.gameObject.layer == LayerMask.NameToLayer( "ObjectRenderLayer" ) )
                     {
