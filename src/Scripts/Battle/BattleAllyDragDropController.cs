@@ -83,7 +83,7 @@ public class BattleAllyDragDropController : MonoBehaviour
                     }
                     break;
                 case 2:
-                    if (_waitSecondTouch && !_secondTouchFired)
+                    if (_waitSecondTouch && !_secondTouchFired && _ally != null)
                     {
                         var target = CheckRaycast(Input.touches[1].position, null);
                         if (target != null && target.Role == ModelUnit.RoleE.Bot)
@@ -194,7 +194,7 @@ public class BattleAllyDragDropController : MonoBehaviour
         var screenPoint = inputPos;
         var ray = cam.ScreenPointToRay(screenPoint + (offset ?? Vector3.zero));
         RaycastHit hit;
-        if (Physics.Raycast(ray, out hit, 100, LayerMask.NameToLayer("GUI_01")))
+        if (Physics.Raycast(ray, out hit, 100, 1 << LayerMask.NameToLayer("GUI_01")))
         {
             var unit = hit.collider.GetComponent<UnitController>();
             return unit;
