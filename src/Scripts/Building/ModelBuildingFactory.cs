@@ -152,6 +152,9 @@ namespace Evolution.GameModel
             if(CurProduct == null)
                 return;
 
+            if(!ProductDone && ModelGame.I.BuildSquadInWork > 0)
+                ModelGame.I.BuildSquadInWork--;
+
             Timer.ForceDone();
  
             CurProduct = null;

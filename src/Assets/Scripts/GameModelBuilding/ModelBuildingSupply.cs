@@ -158,6 +158,7 @@ namespace Evolution.GameModel {
 
 	    public void CancelProduce() {
             if (CurProduct == null) return;
+            if (!ProductDone && ModelGame.I.BuildSquadInWork > 0) ModelGame.I.BuildSquadInWork--;
             Timer.ForceDone();
             CurProduct = null;
             CurProductIndex = -1;
