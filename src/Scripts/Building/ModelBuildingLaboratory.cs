@@ -123,6 +123,9 @@ namespace Evolution.GameModel
             if(CurTech == null)
                 return;
 
+            if(!TechDone && ModelGame.I.BuildSquadInWork > 0)
+                ModelGame.I.BuildSquadInWork--;
+
             Timer.ForceDone();
  
             CurTech = null;
