@@ -140,6 +140,9 @@ namespace Evolution.GameModel
             if(TrainUnit == null)
                 return;
 
+            if(!TrainDone && ModelGame.I.BuildSquadInWork > 0)
+                ModelGame.I.BuildSquadInWork--;
+
             Timer.ForceDone();
  
             var sendUnit = TrainUnit;
