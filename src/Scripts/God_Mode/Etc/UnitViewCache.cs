@@ -124,6 +124,7 @@ public class UnitViewCache : MonoBehaviour
             if (wp != null && !string.IsNullOrEmpty(wp.Prefab)) _stringBuilder.AppendLine(wp.Prefab);
         }
         _stringBuilder.AppendLine(hasShield.ToString());
+        _stringBuilder.AppendLine(hasWings.ToString());
         return _stringBuilder.ToString();
     }
 
