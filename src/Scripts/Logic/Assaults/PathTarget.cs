@@ -50,9 +50,9 @@ namespace Evolution.GameModel.Assaults
                 if (checkTile)
                 {
                     Path.Tile tile = Owner.GetTile(coord);
-                    if (tile != null && tile.refCount == 0)
+                    if (tile == null)
                     {
-                        ++tile.refCount;
+                        Owner.TileAddRef(coord);
                         return coord;
                     }
                 }
