@@ -596,7 +596,7 @@ public class MineGameController : MonoBehaviour
         var chainCount = _chain.Count;
         if (chainCount == 0)
         {
-            if (_eggTimer.IsRunning)
+            if (_eggTimer.IsRunning && LockInputTimer <= Time.realtimeSinceStartup)
             {
                 GrabFirstTile(index);
             }
