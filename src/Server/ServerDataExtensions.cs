@@ -234,7 +234,7 @@ internal static class ServerDataExtensions
 
         while (level == null && levelNumber > 0)
         {
-            level = storage.GetLevel(levelNumber, type);
+            level = storage.GetLevel(levelNumber, type, false);
             levelNumber--;
             if (level != null)
             {
@@ -799,7 +799,7 @@ internal static class ServerDataExtensions
     // is valid for this range of values
     public static bool IsValidLevel(this ServerData.BotTag tag, int levelMin, int levelMax)
     {
-        for (int i = levelMin; i < System.Math.Max(levelMax, levelMin + 1000); i++)
+        for (int i = levelMin; i <= System.Math.Min(levelMax, levelMin + 1000); i++)
         {
             if (tag.IsValidLevel(i))
             {
