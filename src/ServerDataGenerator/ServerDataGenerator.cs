@@ -706,7 +706,7 @@ namespace ServerData.CodeGenerator
                             var word = GetWord(tt.Key.ToString(), out vl);
                             CheckedWord(entry, tt.Key.ToString(), vl);
                             sb.AppendLine(word + @",");
-                            sbConstructor.AppendLine("if({0} == \"{1}\") this.{2} = {3}.{1};".F(selName, word, trySc, enumName));
+                            sbConstructor.AppendLine("if({0} == \"{1}\") this.{2} = {3}.{4};".F(selName, tt.Key.ToString(), trySc, enumName, word));
                         }
                     sb.AppendLine("};");
                     sb.AppendLine("internal readonly {0} {1};".F(enumName, trySc));
@@ -801,7 +801,7 @@ namespace ServerData.CodeGenerator
                     var struct_name2 = objTypeName.CamelName();
                     sb.AppendLine("internal readonly {0} {1};".F(struct_name2, trySc));
                     sbConstructor.AppendLine("this.{0} = new {1}(storage, data[\"{2}\"] as Dictionary<string,object>);".F(trySc, struct_name2, pair.Key));
-                    sbCopyConstructor.AppendLine("this.{0} = {1};".F(trySc, struct_name2, pair.Key));
+                    sbCopyConstructor.AppendLine("this.{0} = {2};".F(trySc, struct_name2, pair.Key));
                     sbCopyConstructorParams.Append(", {0} {1}".F(struct_name2, pair.Key));
                 }
                 else
