@@ -1120,7 +1120,7 @@ namespace Evolution.GameModel
                 {
                     p = Photo.GetNativeTexturePtr();
                 }
-               Utils.LogWarning("ModelBuildingEmbassy.SetPhoto bytes.Size=" + bytes.Length + " res=" + res + " ptr=" + p.ToInt32() + " width=" + (Photo != null ? Photo.width : 0) + " height=" + (Photo != null ? Photo.height : 0));
+               Utils.LogWarning("ModelBuildingEmbassy.SetPhoto bytes.Size=" + bytes.Length + " res=" + res + " ptr=" + p.ToInt64() + " width=" + (Photo != null ? Photo.width : 0) + " height=" + (Photo != null ? Photo.height : 0));
                 return res;
             }
 
