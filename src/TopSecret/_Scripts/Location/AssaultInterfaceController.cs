@@ -55,7 +55,7 @@ public class AssaultInterfaceController : MonoBehaviour {
                 Vector3 target = tuple.Item2;
                 if (tuple.Item1.localPosition.Eqv(target)) {
                     Go.killAllTweensWithTarget(tuple.Item1);
-                    return;
+                    continue;
                 }
                 TweenConfig tc = new TweenConfig().localPosition(target, false).setDelay(1).setEaseType(EaseType.QuadOut);
                 Go.killAllTweensWithTarget(tuple.Item1);
