@@ -32,6 +32,10 @@ public class ControllerActionBattleLoseCameraZoom : FsmStateAction
         else
         {
             var unit = BattleController.I.Players[ArenaSideE.Right].Units.FirstOrDefault(u => u.Model.IsActiveInBattle && !u.Model.IsDead);
+            if (unit != null)
+            {
+                _targetPoint = unit.transform.position;
+            }
         }
 
         if (_targetPoint.y < 0.5f)
