@@ -31,7 +31,8 @@ public class ControllerActionBattleWinCameraZoom : FsmStateAction
         }
         else
         {
-            _targetPoint = BattleController.I.Players[ArenaSideE.Right].Units.FirstOrDefault(u => u.gameObject.activeSelf).transform;
+            var unit = BattleController.I.Players[ArenaSideE.Right].Units.FirstOrDefault(u => u.gameObject.activeSelf);
+            _targetPoint = unit != null ? unit.transform : null;
         }
     }
 
