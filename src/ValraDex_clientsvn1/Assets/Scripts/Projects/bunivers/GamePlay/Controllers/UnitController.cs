@@ -115,7 +115,8 @@ public class UnitController : MonoBehaviour
 			if (_myContentFxs == null)
 			{
 				_myContentFxs = gameObject.GetComponentInChildren<ContentFxs>();
-				RefreshBonesCache();
+				if (_myContentFxs != null)
+					RefreshBonesCache();
 			}
 			return _myContentFxs;
 		}
