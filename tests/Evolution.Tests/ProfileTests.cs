@@ -100,6 +100,9 @@ namespace Evolution.Tests
 			Assert.Contains("Summary/Rank/Title  \"Private\"", profile);
 			Assert.Contains("Stats/Health/Counter  \"120\"", profile); // his 100 and the field armour's endurance 20
 			Assert.Contains("Stats/Damage/Counter  \"10\"", profile);
+			ModelGame.I.Player.AddValour(25); // half of the Corporal's 50, as kills in battle add it: the rank bar fills half
+			var bar = UnityEngine.Object.FindObjectOfType<RankProgressBar>();
+			Assert.Equal(bar.Bg.transform.localScale.x / 2, bar.Fg.transform.localScale.x, 3);
 
 			_host.Execute("tap UI Root/Camera/Profile(Clone)/Scroll/Screens/Summary/Rank");
 			_host.Execute("frames 30");

@@ -421,7 +421,8 @@ namespace Evolution.GameModel
             if (switched)
             {
                 RecalculateDamages();
-                _unitBattleData.WeaponSwitched(oldParams, isPrimaryWeaponActive: true);
+                if (_unitBattleData != null)
+                    _unitBattleData.WeaponSwitched(oldParams, isPrimaryWeaponActive: true);
             }
         }
 
@@ -879,7 +880,7 @@ namespace Evolution.GameModel
                 if (nextRank == null)
                     return 1f;
                 var valourValue = Valour.CurrentValue;
-                valourValue = Utils.Clamp(valourValue, 0, Rank.Valour);
+                valourValue = Utils.Clamp(valourValue, 0, nextRank.Valour);
                 return (float)((double)valourValue / (double)nextRank.Valour);
             }
         }
