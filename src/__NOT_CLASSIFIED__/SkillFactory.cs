@@ -49,7 +49,7 @@ namespace ServerData
         {
             try
             {
-                int basicValue = int.Parse(this.Value);
+                int basicValue = !String.IsNullOrEmpty(this.Value) ? int.Parse(this.Value) : 0;
                 int hiddenChange = 0;
                 if (!String.IsNullOrEmpty(this.ValueHidden))
                 {
