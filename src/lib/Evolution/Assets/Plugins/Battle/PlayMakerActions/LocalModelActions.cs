@@ -773,6 +773,11 @@ namespace Assets.Plugins.GameModel.BattleLocalServer
 
         public override void OnExit()
         {
+            if (_unit == null)
+            {
+                base.OnExit();
+                return;
+            }
             if (_state == StateE.PrepareShield || _state == StateE.Shield)
             {
                 CommandsStreams.Main.OnNext(new StopFullReloadAmmo(_unit.Id));
@@ -797,9 +802,12 @@ namespace Assets.Plugins.GameModel.BattleLocalServer
             _unit = battleData.GetUnitData(Id.Value);
             _calledResetShieldForAllGroup = false;
             _standOnExit = false;
-            _unit.InShield = false;
-            _unit._shieldOrThreatTimer = 0f;
-            _unit._ignoreShield = false;
+            if (_unit != null)
+            {
+                _unit.InShield = false;
+                _unit._shieldOrThreatTimer = 0f;
+                _unit._ignoreShield = false;
+            }
             if (time.Value <= 0 || _unit == null || (_unit != null && _unit.IsDead))
             {
                 Fsm.Event(finishEvent);
