@@ -117,7 +117,8 @@ public class WindowForceOutPVPRating : MonoBehaviour
         }
 
         if ((state.Item1 == UpdateStateE.Fail && state.Item2 == UpdateStateE.Success)
-            || (state.Item1 == UpdateStateE.Success && state.Item2 == UpdateStateE.Fail))
+            || (state.Item1 == UpdateStateE.Success && state.Item2 == UpdateStateE.Fail)
+            || (state.Item1 == UpdateStateE.Fail && state.Item2 == UpdateStateE.Fail))
         {
             GUIController.I.ShowMessageBox("PVPConnectionError", "Close", () => { }, false, true, false);
         }
