@@ -100,7 +100,7 @@ namespace Assets.Plugins.GameModel
 			{
 				SkillInt dmPercSkillData = item.GetSkillNT<SkillInt>(SkillNames.GrenadeDamageMaxHealthPercent);
 
-				if(dmPercSkillData != null && dmPercSkillData.ValueAsInt >= 0)
+				if(dmPercSkillData != null && dmPercSkillData.ValueAsInt > 0)
 				{
 					DamagesList.Clear();
 					DamagesList.Add(new DamageAndType(SkillNames.Damage, ModelGame.I.MaxHealth.CurrentValue.GetPercent(dmPercSkillData.ValueAsInt)));
