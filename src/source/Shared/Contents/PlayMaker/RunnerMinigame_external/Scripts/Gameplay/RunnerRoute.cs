@@ -111,6 +111,10 @@ public class RunnerRoute : MonoBehaviour
 			{
 				Splines.Add(new CRSpline(trajectory));
 			}
+			else
+			{
+				Splines.Add(null);
+			}
 		}
 	}
 
@@ -127,7 +131,10 @@ public class RunnerRoute : MonoBehaviour
 		}
 		foreach (CRSpline spline in Splines)
 		{
-			spline.GizmoDraw(0f);
+			if (spline != null)
+			{
+				spline.GizmoDraw(0f);
+			}
 		}
 	}
 
