@@ -464,8 +464,9 @@ namespace Evolution.GameModel {
         else {
           building.RestoreStateInBuildProcess(buildTimeV3);
         }
+        return building;
       }
-      return building;
+      return null;
     }
 
     private bool _focused = false;
