@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>The barracks of the Outpost hire allies (J20).</summary>
+	/// <summary>The barracks of the Outpost hire allies.</summary>
 	public class BarracksRulesTests
 	{
 		[Fact]

@@ -12,7 +12,7 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// A battle under the host (J26-J29): a new game at the location, a battle with a bot group there (tapped on the map),
+	/// A battle under the host: a new game at the location, a battle with a bot group there (tapped on the map),
 	/// fought by the shipped unit FSM with its views, HUD and end screens.
 	/// </summary>
 	public class BattleModelTests : HostInProcess

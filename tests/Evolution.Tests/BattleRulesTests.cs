@@ -12,7 +12,7 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The local battle model (J26, J29) on the shipped data: ModelGame starts a battle with a shipped bot, the
+	/// The local battle model on the shipped data: ModelGame starts a battle with a shipped bot, the
 	/// battle scene loads, the view's part (content loaded) is answered, and the battle runs its process.
 	/// </summary>
 	public class BattleRulesTests : IDisposable

@@ -25,7 +25,7 @@ namespace Evolution.Tests
 			finally { try { Directory.Delete(data, true); } catch (IOException) { } }
 		}
 
-		/// <summary>J26/J27/J28: the weapon button shows the pistol; the start bonus's two grenades are on the abilities panel; a tap throws one
+		/// <summary>The weapon button shows the pistol; the start bonus's two grenades are on the abilities panel; a tap throws one
 		/// (the player's view enters its throw state, whose grenade flies to the mutant and is gone), its damage shows over the mutant.</summary>
 		[Fact]
 		public void TheGrenadeButtonThrowsAGrenadeWhoseDamageShowsOnTheTarget()

@@ -10,7 +10,7 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The buildings of the start location as the player has them (J16-J25): the built host in a process of its own, with a
+	/// The buildings of the start location as the player has them: the built host in a process of its own, with a
 	/// fresh save folder and the game-server stand-in on a free port (its answer gives the game its internet time, which mines
 	/// need), fed typed lines; the game's timers run on the clock, so the lines wait for a building's time between them.
 	/// </summary>
@@ -48,11 +48,11 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J16: the base's first tap collects its stored gold, the next opens its window, which lists the location's buildings
+		/// The base's first tap collects its stored gold, the next opens its window, which lists the location's buildings
 		/// to build; the mine is paid and built by the one squad (its marker shows the build icon and timer), the workshop then
 		/// waits for a squad (the code's message box sells a second one); when its time is up the mine stands (the
-		/// building-complete window). So does the crystal mine. J17: a new mine stands full: a tap moves its crystals, or
-		/// metal, into the warehouse (the top panel); the mine's window shows its income an hour and its storage. J16: the
+		/// building-complete window). So does the crystal mine. A new mine stands full: a tap moves its crystals, or
+		/// metal, into the warehouse (the top panel); the mine's window shows its income an hour and its storage. The
 		/// window upgrades it for its price, ended at once for a crystal.
 		/// </summary>
 		[Fact]
@@ -88,7 +88,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J20 and J22: the barracks, then the workshop, built from the base's window; the barracks' window hires the sergeant
+		/// The barracks, then the workshop, built from the base's window; the barracks' window hires the sergeant
 		/// for his price, the workshop's window puts a medkit to craft for its price.
 		/// </summary>
 		[Fact]
@@ -112,7 +112,7 @@ namespace Evolution.Tests
 			Assert.Contains("Money/Gold/Count  \"460\"", screens[4]);
 		}
 
-		/// <summary>J18: the factory, built from the base's window after the crystal mine (its 5 crystals collected) and a rifle
+		/// <summary>The factory, built from the base's window after the crystal mine (its 5 crystals collected) and a rifle
 		/// bought in the shop, shows the pistol with its damage and the upgrade's gain, price and time, and its discount offer
 		/// (the whole upgrade for crystals); the rifle's offer upgrades it fully for 2 crystals, which shows its sell button and
 		/// price; sold (its dialog), its price goes to the warehouse and the rifle leaves the factory; the pistol's upgrade takes
@@ -149,7 +149,7 @@ namespace Evolution.Tests
 			Assert.Contains("UpgradePopup(Clone)/Desc  \"Item popup upgrade\\nDamage + 4\" (transparent)", screens[7]);
 		}
 
-		/// <summary>J21: the polygon, built after the barracks hired the sergeant, shows him as a private with the corporal's gain,
+		/// <summary>The polygon, built after the barracks hired the sergeant, shows him as a private with the corporal's gain,
 		/// price and time; training takes the price and the building's popup then shows the time left and its speed-up.</summary>
 		[Fact]
 		public void ThePolygonTrainsTheHiredSergeantToCorporalForItsPrice()
@@ -167,8 +167,8 @@ namespace Evolution.Tests
 			Assert.Contains("PolygonPopup(Clone)/Time  \"00:59:5", screens[2]);
 		}
 
-		/// <summary>J24: the airport's window shows the helicopter it offers. J25: the embassy, with no account signed in, shows
-		/// the code's sign-in window, which stays while the sign-in answers not signed in. J23: the missile battery stands with its
+		/// <summary>The airport's window shows the helicopter it offers. The embassy, with no account signed in, shows
+		/// the code's sign-in window, which stays while the sign-in answers not signed in. The missile battery stands with its
 		/// missile and its window opens; the turret's window shows its power and its upgrade's
 		/// price; the upgrade takes it and its timer runs, with its speed-up for crystals. The armed missile strikes the mutants
 		/// tapped on the map; the battery's window then shows its recharge, and a strike asked before it ends gets the code's message.</summary>
@@ -200,7 +200,7 @@ namespace Evolution.Tests
 			Assert.Contains("Modal(Clone)/Text  \"The missile is not ready yet\"", screens[8]);
 		}
 
-		/// <summary>J19: the analytical centre, built from the base's window, offers the mutants' weak points once the player's battle
+		/// <summary>The analytical centre, built from the base's window, offers the mutants' weak points once the player's battle
 		/// with the map's mutants has killed one; its window opens the technology with its condition met, its price and time;
 		/// the research takes the price and the centre's marker shows its timer.</summary>
 		[Fact]

@@ -81,7 +81,7 @@ namespace Evolution.Tests
 			Assert.True(_game.Warehouse.LimitReached(_game.ServerData.Items[1]));
 		}
 
-		/// <summary>J40: buying a good takes its price and gives the item; without the price it gives nothing.</summary>
+		/// <summary>Buying a good takes its price and gives the item; without the price it gives nothing.</summary>
 		[Fact]
 		public void TheShopGivesAGoodOnlyForItsPrice()
 		{
@@ -98,7 +98,7 @@ namespace Evolution.Tests
 			Assert.Equal("+ 1", UnityEngine.Object.FindObjectOfType<ItemPopupController>().Count.text);
 		}
 
-		/// <summary>J13: lost health comes back with time at the settings' rate, and is full when the regeneration timer ends.</summary>
+		/// <summary>Lost health comes back with time at the settings' rate, and is full when the regeneration timer ends.</summary>
 		[Fact]
 		public void HealthRegeneratesWithTime()
 		{
@@ -122,7 +122,7 @@ namespace Evolution.Tests
 			Assert.Equal(max, (int)game.Health.CurrentValue);
 		}
 
-		/// <summary>J13: health is bought back for crystals (the settings' price per 100 points, at least one); without them, none.</summary>
+		/// <summary>Health is bought back for crystals (the settings' price per 100 points, at least one); without them, none.</summary>
 		[Fact]
 		public void BoughtHealthIsPaidInCrystals()
 		{
@@ -138,7 +138,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J18: a weapon sells only once one of its upgrades is at the top level, for the part of its sell price that its
+		/// A weapon sells only once one of its upgrades is at the top level, for the part of its sell price that its
 		/// top-level upgrades make; sold, it leaves the bag and counts as sold. Each upgrade level costs more than the last.
 		/// </summary>
 		[Fact]
@@ -160,7 +160,7 @@ namespace Evolution.Tests
 			Assert.True(_game.Warehouse.IsSelled(rifle.Item));
 		}
 
-		/// <summary>J41: a bank purchase goes to the store, which answers unpaid: no crystals are given, the bank hears it failed.</summary>
+		/// <summary>A bank purchase goes to the store, which answers unpaid: no crystals are given, the bank hears it failed.</summary>
 		[Fact]
 		public void AnUnpaidBankPurchaseGivesNothing()
 		{
@@ -178,7 +178,7 @@ namespace Evolution.Tests
 			Assert.Empty(_posted.OfType<OperationSuccessfully<BuyInBank>>());
 		}
 
-		/// <summary>J36: the daily bonus is earned by won assault quests of the daily groups, given once when taken, and renewed the next day.</summary>
+		/// <summary>The daily bonus is earned by won assault quests of the daily groups, given once when taken, and renewed the next day.</summary>
 		[Fact]
 		public void TheDailyBonusIsEarnedByVictoriesAndGivenOnce()
 		{

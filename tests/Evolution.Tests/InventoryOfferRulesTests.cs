@@ -9,11 +9,11 @@ using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>Inventory and equipment (J44), the flag shop (J43) and special offers (J42) in a new game.</summary>
+	/// <summary>Inventory and equipment, the flag shop and special offers in a new game.</summary>
 	public class InventoryOfferRulesTests
 	{
 		/// <summary>
-		/// J42: the group's first offer is on at the player's level; taken, it is paid at its new price (not without it),
+		/// The group's first offer is on at the player's level; taken, it is paid at its new price (not without it),
 		/// gives its items and units, and is used up: the group holds no offer and this one comes no more.
 		/// </summary>
 		[Fact]
@@ -59,7 +59,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J44: the Wear button of an inventory entry puts its item on and takes off the worn item of its kind (a pistol
+		/// The Wear button of an inventory entry puts its item on and takes off the worn item of its kind (a pistol
 		/// for a pistol; a heavy weapon goes beside the pistol); the player fights with what is worn and keeps his health.
 		/// </summary>
 		[Fact]
@@ -91,7 +91,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J44: the machinegun ammo that the player can hold is his skill's; an active bullets bonus adds its percent while
+		/// The machinegun ammo that the player can hold is his skill's; an active bullets bonus adds its percent while
 		/// its time lasts. Ammo added past the limit stops at it.
 		/// </summary>
 		[Fact]
@@ -142,7 +142,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J43: a flag of the flag shop is bought once, for its price; then its entry puts it on and off, and a flag put on
+		/// A flag of the flag shop is bought once, for its price; then its entry puts it on and off, and a flag put on
 		/// takes off the flag worn before.
 		/// </summary>
 		[Fact]

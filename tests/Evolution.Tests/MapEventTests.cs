@@ -28,7 +28,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J54: the Outpost's assault wave comes after its interval (90 s): an attacker (GUI/Location/AssaultUnit) sets out from
+		/// The Outpost's assault wave comes after its interval (90 s): an attacker (GUI/Location/AssaultUnit) sets out from
 		/// the enemies' zone for the base and the goal panel calls the attack; two taps kill it (its damage shows), and its drop
 		/// (30 gold) is taken.
 		/// </summary>
@@ -49,7 +49,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J56 bonuses: the Outpost's resource generator (BonusGenerator) lays a bonus of 40 gold in its zone every 120 s; the map
+		/// Bonuses: the Outpost's resource generator (BonusGenerator) lays a bonus of 40 gold in its zone every 120 s; the map
 		/// shows it when the player comes back to it (here from the quest list), and a tap takes it.
 		/// </summary>
 		[Fact]
@@ -84,7 +84,7 @@ namespace Evolution.Tests
 		const string Restore = "tap UI Root/Camera/EnergyRestore(Clone)/FullRestore\nframes 30\n";
 
 		/// <summary>
-		/// J56 sabotage, capture and overlord: the Outpost is cleared (its patrol; the first win's dialog shows its leader's
+		/// Sabotage, capture and overlord: the Outpost is cleared (its patrol; the first win's dialog shows its leader's
 		/// cross-hair; the health the patrol took is bought back in the top panel's energy window with the crystal that the patrol dropped) and the last win's dialog starts the terraform
 		/// tutorial: the terraform panel's start (confirmed) makes it the clean Outpost, with its base and mine. A minute after the new
 		/// game the globe's timers bring the trader (Mobs/_4_0), the mine's saboteurs and the overlord: the saboteurs' capture window

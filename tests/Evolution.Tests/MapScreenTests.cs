@@ -24,7 +24,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J51/J52: the map button (shown once its tutorial starts, at the end of the radio call's dialog) turns to the globe,
+		/// The map button (shown once its tutorial starts, at the end of the radio call's dialog) turns to the globe,
 		/// which shows the location the player is on, and the map's terraforming (none yet, as the sector's screen
 		/// says from the strongbox); a tap on the target enters the location. On the globe again, a drag brings
 		/// the next location into the target: the Ruined town, closed by level, says so when tapped; the map button
@@ -63,7 +63,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J53: the Outpost's explorer points are on the map; the exploration point opens its fogged zone (and goes),
+		/// The Outpost's explorer points are on the map; the exploration point opens its fogged zone (and goes),
 		/// the scrap heap is selected, then collected, and its loot (30 gold, 10 experience) is in the top panel. The map
 		/// panel's location info opens the zone's progress.
 		/// </summary>
@@ -91,7 +91,7 @@ namespace Evolution.Tests
 			Assert.Contains("TopPanel(Clone)/Exp/Label  \"Exp progress: 10\"", screen);
 		}
 
-		/// <summary>J55: the Outpost's enemy bots walk their zone's tiles (the shipped tile map, by the pathfinder) as the frames pass.</summary>
+		/// <summary>The Outpost's enemy bots walk their zone's tiles (the shipped tile map, by the pathfinder) as the frames pass.</summary>
 		[Fact]
 		public void TheBotsWalkTheirZone()
 		{
@@ -113,7 +113,7 @@ namespace Evolution.Tests
 			Assert.All(moved, Assert.True);
 		}
 
-		/// <summary>J56: the Outpost's anomaly comes with the clock in its zone; selected and collected, its drop (100 gold, 20 experience) is taken.</summary>
+		/// <summary>The Outpost's anomaly comes with the clock in its zone; selected and collected, its drop (100 gold, 20 experience) is taken.</summary>
 		[Fact]
 		public void AnAnomalyComesAndIsCollected()
 		{
@@ -129,7 +129,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J54: when the base's assault comes (its wave after 90 s), AssaultInterfaceController slides the right menu off the screen's
+		/// When the base's assault comes (its wave after 90 s), AssaultInterfaceController slides the right menu off the screen's
 		/// right side; once the attacker falls to two taps, the menu slides back.
 		/// </summary>
 		[Fact]

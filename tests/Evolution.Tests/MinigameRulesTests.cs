@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>The minigames (J45-J50), on their screens as the GUI holds them, in the game that KillemAll starts.</summary>
+	/// <summary>The minigames, on their screens as the GUI holds them, in the game that KillemAll starts.</summary>
 	public class MinigameRulesTests
 	{
 		/// <summary>A screen part as its prefab holds it (fields left unset get blank placeholders), made live.</summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The minigames (J45-J50) as the player reaches them: the host (the built Host.dll) in a process of its own, a new game
+	/// The minigames as the player reaches them: the host (the built Host.dll) in a process of its own, a new game
 	/// (main menu, a name, the location) with a fresh save folder and the server stand-in on a free port, then typed lines
 	/// on the location's minigame and search points, each answered before the next is typed.
 	/// </summary>
@@ -70,7 +70,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J50: the laboratory hack on the location's first minigame point. Its start takes the start price (a disc); the player
+		/// The laboratory hack on the location's first minigame point. Its start takes the start price (a disc); the player
 		/// joins each colour's heads (a head's colour is in its name, Head0_C, the heads made row by row over the cells shown as
 		/// HeadTailBack) by drags from cell to cell (at most four cells a drag, a cell is 96 screen pixels; a line goes on from its
 		/// last cell); once every pair is joined the game is won, its screen closes, the point is gone and its drop is collected.
@@ -156,7 +156,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J46: pairs on the location's second minigame point. The start takes a disk (the start price), the cards show and hide;
+		/// Pairs on the location's second minigame point. The start takes a disk (the start price), the cards show and hide;
 		/// a game lost by its time goes back by the fail box's X (its Close answer), and the point offers a new game (full time, the start on);
 		/// a wrong pair costs one more, a right pair stays open, and once every pair is open the game is won, closes and the point is gone.
 		/// </summary>
@@ -184,7 +184,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J45: a minute into the game (the offer group's delay, on the device's clock) the gold mine, a match-3 offer, joins the
+		/// A minute into the game (the offer group's delay, on the device's clock) the gold mine, a match-3 offer, joins the
 		/// starter pack: the offer button lists both, the mine's window takes it and its match-3 board starts (tiles of the data's
 		/// one colour, a bonus in the top row). A drag from the tile under the bonus down its column (a tile is 78 board units,
 		/// 74.7 screen pixels) chains five tiles: they fall, the bonus reaches the bottom and is collected; at the time's end
@@ -210,7 +210,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J48: the puzzle on the location's third minigame point (its data cuts the field into one figure). The field's sprite
+		/// The puzzle on the location's third minigame point (its data cuts the field into one figure). The field's sprite
 		/// shows its side (GameBack: the corner on the left, GameBackRight: on the right); the piece, taken from the desk and
 		/// dragged about 297, -268 screen pixels, a little toward the side of the field's cut (293 on the left, 302 on the right),
 		/// lands on the field's corner, where it sits; with every piece sitting the puzzle is solved: help is off and the win group
@@ -232,7 +232,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J49: the location's second search point, not opened yet: its search is paid (a disc) and runs with a squad (its timer and
+		/// The location's second search point, not opened yet: its search is paid (a disc) and runs with a squad (its timer and
 		/// the hurry button show); the point tapped again shows the extra search progress (fights still to win) and opens for its price.
 		/// Its time passed, the search window comes with its loot (the point's drop, the revolver); the first point then shows its own
 		/// state. Its search, started, runs on after a continue (its point is on the map) and gives its loot (the rifle).

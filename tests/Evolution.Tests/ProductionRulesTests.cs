@@ -10,9 +10,9 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The Outpost's working buildings: the polygon trains ally ranks (J21), the workshop crafts (J22), the factory upgrades
-	/// weapons (J18), the missile battery makes and fires its missile, the radar sells shield time (J23), the supply centre
-	/// delivers, the airport sells helicopters, the storage holds (J24).
+	/// The Outpost's working buildings: the polygon trains ally ranks, the workshop crafts, the factory upgrades
+	/// weapons, the missile battery makes and fires its missile, the radar sells shield time, the supply centre
+	/// delivers, the airport sells helicopters, the storage holds.
 	/// </summary>
 	public class ProductionRulesTests
 	{

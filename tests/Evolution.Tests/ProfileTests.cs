@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>The profile, its rank list, the level-up boxes (J57) and the Facebook login box (J58), from the game's start under the host.</summary>
+	/// <summary>The profile, its rank list, the level-up boxes and the Facebook login box, from the game's start under the host.</summary>
 	public class ProfileTests : IDisposable
 	{
 		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-profile-" + Guid.NewGuid().ToString("N"));
@@ -122,7 +122,7 @@ namespace Evolution.Tests
 		/// <summary>
 		/// The embassy, built from the base's window (its time passes on the clock), asks at its tap on the location for the
 		/// Facebook login first: the box offers the login reward; a tap asks the device's sign-in, which is not signed in, so
-		/// the box stays. The windows of a signed-in player (J25, J4) open when the device's answers come, here handed to the
+		/// the box stays. The windows of a signed-in player open when the device's answers come, here handed to the
 		/// game by the test as a signed-in device sends them: the Facebook sign-in opens the embassy (its friend requests still
 		/// get the stand-in's "not connected"); the Google+ sign-in lets the cloud look for saves, and its save of a level 5
 		/// commander opens the cloud window; the main menu then offers the cloud storage, whose window shows the linked account.

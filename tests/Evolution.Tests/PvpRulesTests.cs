@@ -15,7 +15,7 @@ using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>PvP (J37, J38) and the server link's request queue (J6), against the game-server stand-in on a free port.</summary>
+	/// <summary>PvP and the server link's request queue, against the game-server stand-in on a free port.</summary>
 	public class PvpRulesTests
 	{
 		/// <summary>A new game whose server setting points at a game-server stand-in on a free 127.0.0.1 port, signed in there by its device.</summary>

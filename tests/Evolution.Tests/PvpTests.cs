@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Evolution.Tests
 {
-	/// <summary>The PvP window, the attack (J37) and the player viewer (J39) from the game's start under the host, against the game-server stand-in on a free port.</summary>
+	/// <summary>The PvP window, the attack and the player viewer from the game's start under the host, against the game-server stand-in on a free port.</summary>
 	public class PvpTests : IDisposable
 	{
 		readonly string _data = Path.Combine(Path.GetTempPath(), "evolution-pvp-" + Guid.NewGuid().ToString("N"));
@@ -181,7 +181,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J39: Bob hires the sergeant at his barracks (his next start posts his squad). Ann's PvP window lists Bob; a tap on his
+		/// Bob hires the sergeant at his barracks (his next start posts his squad). Ann's PvP window lists Bob; a tap on his
 		/// row loads the viewer of his squad, each unit with its info window; its Close leads back to the PvP window. Cid's row
 		/// (a player with no ally) shows him alone, as a player.
 		/// </summary>
@@ -212,7 +212,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J38 from the globe: Bob's game has started. After the radio call Ann's globe brings the rating PvP point into the
+		/// From the globe: Bob's game has started. After the radio call Ann's globe brings the rating PvP point into the
 		/// target: her place and Bob, the next opponent above her; its Attack fights him and wins (the PvP win screen); the
 		/// point's Rating then opens the rating PvP window with Ann on the first place and the fight in its log.
 		/// </summary>

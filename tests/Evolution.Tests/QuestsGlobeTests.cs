@@ -39,7 +39,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J32: a drag brings the Signal tower, closed by its ordeal, into the globe's target; a tap there starts the
+		/// A drag brings the Signal tower, closed by its ordeal, into the globe's target; a tap there starts the
 		/// ordeal in its window (the location, the three aims and the condition, the location's reward); the complete
 		/// button pays its price (a disc of the start bonus's five) and completes it, and the window closes to the globe, where the Signal tower is open.
 		/// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// An instance of the globe (J35), and an assault quest of the location (J30), from the game's start under the host,
+	/// An instance of the globe, and an assault quest of the location, from the game's start under the host,
 	/// against the game-server stand-in on a free port.
 	/// The globe shows instances only to a player whose airport has its helicopter: the player builds it from the base's window.
 	/// </summary>

@@ -32,7 +32,7 @@ namespace Evolution.Tests
 			return HostProcess.Play(_data, lines);
 		}
 
-		/// <summary>J33, J34: the new game's first dialog shows at the location, taps go through its lines, and its
+		/// <summary>The new game's first dialog shows at the location, taps go through its lines, and its
 		/// tutorial hint points at the quest button, passed by tapping that button.</summary>
 		[Fact]
 		public void TheFirstDialogIsTappedThroughAndItsTutorialHintIsPassedByTheQuestButton()
@@ -49,7 +49,7 @@ namespace Evolution.Tests
 			Assert.Contains(Camera + "QuestList(Clone)", screens[4]);
 		}
 
-		/// <summary>J33: the scout on the location map: a tap on its speak sign selects it (its frame says speak), the next
+		/// <summary>The scout on the location map: a tap on its speak sign selects it (its frame says speak), the next
 		/// starts its talk from the data.</summary>
 		[Fact]
 		public void TheScoutOnTheMapStartsItsTalk()
@@ -62,7 +62,7 @@ namespace Evolution.Tests
 			Assert.Contains(Camera + "DialogBubbleRight(Clone)/BgRoot/Bubble/Frame/Text  \"Scout here, Commander. The mutants hide north of the outpost.\"", screens[5]);
 		}
 
-		/// <summary>J30: the quest list shows the quest open at level 1; it opens in its info screen with its progress
+		/// <summary>The quest list shows the quest open at level 1; it opens in its info screen with its progress
 		/// and reward, and its start starts its battle. The battle lost (given up), the lose screen's exit returns to the
 		/// quest info over the location map, whose start starts the battle again.</summary>
 		[Fact]
@@ -86,7 +86,7 @@ namespace Evolution.Tests
 			Assert.DoesNotContain("Exception", screens[7]);
 		}
 
-		/// <summary>J31: the radio panel shows the incoming call; tapping it opens the radio dialog, and once that is
+		/// <summary>The radio panel shows the incoming call; tapping it opens the radio dialog, and once that is
 		/// passed the panel shows the current goal.</summary>
 		[Fact]
 		public void TheIncomingCallOpensTheRadioDialogAndThenTheGoalShows()
@@ -99,7 +99,7 @@ namespace Evolution.Tests
 			Assert.Contains(Camera + "GoalPanel(Clone)/Goal/Text  \"- Build a metal mine\"", screens[5]);
 		}
 
-		/// <summary>J36: the game menu's bonus button shows the day bonuses of a first start, the first day's to take;
+		/// <summary>The game menu's bonus button shows the day bonuses of a first start, the first day's to take;
 		/// taken, it reaches the warehouse (the item popup) and shows as taken.</summary>
 		[Fact]
 		public void TheDaysLaunchBonusIsShownAndTaken()
@@ -114,7 +114,7 @@ namespace Evolution.Tests
 			Assert.Contains(Camera + "ItemPopup(Clone)/Count  \"+ 100\"", screens[5]);
 		}
 
-		/// <summary>J33: the game menu's story button opens the story window (the book of a new game: no page opened
+		/// <summary>The game menu's story button opens the story window (the book of a new game: no page opened
 		/// yet), and its close goes back to the menu.</summary>
 		[Fact]
 		public void TheStoryWindowOpensFromTheGameMenu()

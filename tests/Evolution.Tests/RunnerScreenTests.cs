@@ -10,7 +10,7 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The runner minigame (J47) as the player reaches it: the host (the built Host.dll) in a process of its own, a new game with a
+	/// The runner minigame as the player reaches it: the host (the built Host.dll) in a process of its own, a new game with a
 	/// fresh save folder and the server stand-in on a free port, typed lines from the main menu to the runner and back.
 	/// </summary>
 	public class RunnerScreenTests : IDisposable

@@ -10,7 +10,7 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The shop's screens (J40-J44) under the host: a new game from the main menu to the location and through its first
+	/// The shop's screens under the host: a new game from the main menu to the location and through its first
 	/// dialog, then typed taps.
 	/// </summary>
 	public class ShopScreensTests : IDisposable
@@ -71,7 +71,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J40: the trader comes to the terraformed Outpost (MapEventTests' path; a minute after the new game the globe's trader
+		/// The trader comes to the terraformed Outpost (MapEventTests' path; a minute after the new game the globe's trader
 		/// timer starts his visit, and the map sets him in his zone, Mobs/_4_0); his capture window's trade button opens his shop:
 		/// his goods by the trader's tabs; a disc sold pays its price once.
 		/// </summary>
@@ -95,7 +95,7 @@ namespace Evolution.Tests
 			Assert.Contains("TopPanel(Clone)/Money/Gold/Count  \"160\"", screens[6]);
 		}
 
-		/// <summary>J41: the money bar opens the bank; a pack goes to the store, which answers unpaid: no crystals, the bank's message.</summary>
+		/// <summary>The money bar opens the bank; a pack goes to the store, which answers unpaid: no crystals, the bank's message.</summary>
 		[Fact]
 		public void TheBankListsItsPacksAndAnUnpaidPurchaseGivesNothing()
 		{
@@ -108,7 +108,7 @@ namespace Evolution.Tests
 			Assert.Equal(0, Count(Item.TypeE.Diamond));
 		}
 
-		/// <summary>J40: the shop lists its goods by tab; a good that can't be paid sends to the bank; one paid for is given.</summary>
+		/// <summary>The shop lists its goods by tab; a good that can't be paid sends to the bank; one paid for is given.</summary>
 		[Fact]
 		public void TheShopSellsAGoodOnlyForItsPrice()
 		{
@@ -127,7 +127,7 @@ namespace Evolution.Tests
 			Assert.Equal(1, ModelGame.I.Warehouse.GetUniqueItem(ModelGame.I.ServerData.Items[11]).Count);
 		}
 
-		/// <summary>J42: the offer button shows the data's offer with its timer; closed, it hides; taken, it is paid with the
+		/// <summary>The offer button shows the data's offer with its timer; closed, it hides; taken, it is paid with the
 		/// crystals of the crystal mine built from the base's window (the game's timers run on the clock) and gives its loot once.</summary>
 		[Fact]
 		public void AnOfferIsTakenForItsPriceOnce()
@@ -152,7 +152,7 @@ namespace Evolution.Tests
 			Assert.DoesNotContain("RightMenu(Clone)/Grid/Offer", screens[4]);
 		}
 
-		/// <summary>J43: the profile's flag button opens the flag shop; a flag is bought once for its price and worn.</summary>
+		/// <summary>The profile's flag button opens the flag shop; a flag is bought once for its price and worn.</summary>
 		[Fact]
 		public void AFlagIsBoughtOnceAndWorn()
 		{
@@ -168,7 +168,7 @@ namespace Evolution.Tests
 			Assert.Equal(60, ModelGame.I.GetActiveFlagItem().Id);
 		}
 
-		/// <summary>J44: the inventory lists the bag by kind; wearing a revolver takes off the pistol (the next battle's weapon button shows it); bullets show count and limit; a cell opens its popup.</summary>
+		/// <summary>The inventory lists the bag by kind; wearing a revolver takes off the pistol (the next battle's weapon button shows it); bullets show count and limit; a cell opens its popup.</summary>
 		[Fact]
 		public void WearingAnItemTakesOffTheWornOneOfItsKind()
 		{
@@ -194,7 +194,7 @@ namespace Evolution.Tests
 			Assert.Contains("PolygonPopup(Clone)/Name  \"Ammo belts\"", screen);
 			Assert.DoesNotContain("Grenade", screen);
 
-			// the worn revolver in the next battle: its weapon button (J27)
+			// the worn revolver in the next battle: its weapon button
 			const string patrol = "UI Root/Camera/LocationMap(Clone)/Panel/Map/Mobs/_1_0/";
 			screen = Run("tap UI Root/Camera/PolygonPopup(Clone)/Cancel", "frames 30", "tap UI Root/Camera/Profile(Clone)/Back", "frames 30",
 				"tap " + patrol + "CrossHairRoot/CrossHair", "frames 30", "tap " + patrol + "CrossHairFrameRoot/CrossHairFrame", "frames 150");

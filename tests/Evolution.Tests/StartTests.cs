@@ -30,7 +30,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J1: KillemAll builds the content database and Storage from the shipped data and adds ModelGame, which loads
+		/// KillemAll builds the content database and Storage from the shipped data and adds ModelGame, which loads
 		/// "game_startup"; GameController starts a new game at the start menu, goes to "farm" and pushes the main menu
 		/// over the location map, with no error box on the way.
 		/// </summary>
@@ -47,7 +47,7 @@ namespace Evolution.Tests
 			Assert.DoesNotContain("Modal(Clone)", screens[1]);
 		}
 
-		/// <summary>J2: a new game asks the player's name (an empty one gets the message box) and comes to the location and its top panel.</summary>
+		/// <summary>A new game asks the player's name (an empty one gets the message box) and comes to the location and its top panel.</summary>
 		[Fact]
 		public void ANewGameTakesTheNameAndComesToTheLocation()
 		{
@@ -61,7 +61,7 @@ namespace Evolution.Tests
 			Assert.Contains("TopPanel(Clone)/Exp/Level  \"1\"", screens[2]);
 		}
 
-		/// <summary>J3: leaving the game saves it; the next start offers to continue, and goes on at the location.</summary>
+		/// <summary>Leaving the game saves it; the next start offers to continue, and goes on at the location.</summary>
 		[Fact]
 		public void TheNextStartContinuesTheSavedGame()
 		{

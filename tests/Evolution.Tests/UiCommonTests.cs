@@ -9,8 +9,8 @@ using Xunit;
 namespace Evolution.Tests
 {
 	/// <summary>
-	/// The common screens (UI-COMMON: J9, J11, J13, J14 and J7's credits) and the start's data and server link (BOOT: J5,
-	/// J6) as the player has them: the host in a process of its own (as StartTests runs it), a new game, typed taps.
+	/// The common screens (the credits among them) and the start's data and server link
+	/// as the player has them: the host in a process of its own (as StartTests runs it), a new game, typed taps.
 	/// </summary>
 	public class UiCommonTests : IDisposable
 	{
@@ -38,7 +38,7 @@ namespace Evolution.Tests
 
 
 		/// <summary>
-		/// J5, J6: at the start the content database takes the newer items table that the server serves; the new game
+		/// At the start the content database takes the newer items table that the server serves; the new game
 		/// registers and logs in at the friends server and posts the player to the PvP server, whose answer comes back.
 		/// </summary>
 		[Fact]
@@ -60,7 +60,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J9, J11: the location's menu, then its settings: the sound volume dragged down is kept for the next start; a
+		/// The location's menu, then its settings: the sound volume dragged down is kept for the next start; a
 		/// promo code that the server knows (its setting: WELCOME pays bonus 5, 40 gold) pays its bonus once; sent again, the
 		/// server's "used" comes back as the code's message box, which its button closes; restart, confirmed in its message
 		/// box, starts the game over at the main menu with a new game.
@@ -96,7 +96,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J14, J7, J4, J13: the game menu's FAQ shows the questions of the data and closes back to the menu; the options'
+		/// The game menu's FAQ shows the questions of the data and closes back to the menu; the options'
 		/// developers show the credits; not signed in, the options have no cloud button and their old-save restore gets the
 		/// device's "not signed in" (no window); the top panel's energy opens the restore window (health full: its buttons are off).
 		/// </summary>
@@ -117,7 +117,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J7, J12: an admin (the server's user flags 0x10) sees the frame counter and the game menu's console, where a
+		/// An admin (the server's user flags 0x10) sees the frame counter and the game menu's console, where a
 		/// command that no one registered gets "unknown command"; the main menu's and the location's music play, the computer's
 		/// voice tells of the new mission, the base's window plays its building sound and its collected resource a coin's.
 		/// </summary>
@@ -142,7 +142,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J4, J9, J15: not signed in, the main menu shows the Google+ sign-in instead of the cloud storage and stays so when it
+		/// Not signed in, the main menu shows the Google+ sign-in instead of the cloud storage and stays so when it
 		/// is tapped; a new game's start shows the wait screen, a battle's load the scene loader with a hint, until the battle
 		/// starts; in the battle, the camera post-processes its frames and the units cast their shadows (the shadow camera
 		/// renders) on the renderer stand-in without an error.
@@ -166,7 +166,7 @@ namespace Evolution.Tests
 		}
 
 		/// <summary>
-		/// J9: the back key (GUIController.ProcessBack) leaves the quest list for the location, and on the location asks
+		/// The back key (GUIController.ProcessBack) leaves the quest list for the location, and on the location asks
 		/// whether to leave the game; "No" closes the box.
 		/// </summary>
 		[Fact]
