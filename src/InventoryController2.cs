@@ -402,6 +402,7 @@ public partial class InventoryController2 : MonoBehaviour
 	void OnDestroy () 
 	{
 		_subscriptions.Dispose();
+		Utils.DisposeAndSetNull(ref _subscriptions2);
 
 		if (_bagSubscription != null)
 		{

@@ -1019,7 +1019,9 @@ namespace ServerData.CodeGenerator
                     CheckedWord(templateEntry, c.Value.ToString(), vl);
                 }
             sb.AppendLine("};");
-            GenParam(param.AdminLabel, typeName, sb);
+            var varName = GenParam(param.AdminLabel, typeName, sb);
+            templateEntry.sbCopyConstructor.AppendLine("this.{0} = other.{0};".F(varName));
+            templateEntry.sbConstructor.AppendLine("this.{0} = ({2}) System.Enum.ToObject(typeof({2}), g.GetInt(\"{1}\", 0));".F(varName, param.AdminLabel, typeName));
             param.TypeName = typeName; param.VariableTypeName = typeName;
         }
 

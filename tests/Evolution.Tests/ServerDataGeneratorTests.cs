@@ -18,6 +18,9 @@ namespace Evolution.Tests
 			var storeGood = File.ReadAllText(Path.Combine(outDir, "StoreGood.cs"));
 			Assert.Contains("internal Items Item { get{ return Utils.GetFrom( this, Storage.Items, _Item, \"Item\" ); } }", storeGood);
 			Assert.Contains("Weapon = 1,", storeGood);
+			// a flags field is read from the data and copied, like a select
+			Assert.Contains("this.Marks = (MarksE) System.Enum.ToObject(typeof(MarksE), g.GetInt(\"marks\", 0));", storeGood);
+			Assert.Contains("this.Marks = other.Marks;", storeGood);
 			var storage = File.ReadAllText(Path.Combine(outDir, "Storage.cs"));
 			Assert.Contains("internal readonly Dictionary<int,StoreGood> StoreGoods = new Dictionary<int,StoreGood>();", storage);
 			Assert.Contains("internal SettingsMain SettingsMain { get{ return _SettingsMain; } }", storage);

@@ -213,6 +213,7 @@ public class InventoryController : MonoBehaviour
     private void OnDisable()
     {
         _subscriptions.Dispose();
+        Utils.DisposeAndSetNull(ref _subscriptions2);
     }
 
     public static int SortForInventory(UniqueItem uniqueItem)

@@ -116,6 +116,8 @@ namespace Assets.Plugins.SocialAspect
 				case UsersEvent.EventTypeE.UserId:
 					SocialId = JsonUtils.JsonGetString("data", msg.Args, null);
 					State = StateE.AuthorizationDone;
+					FirstToken = null;
+					SecondToken = null;
 					UnityApi.GetSocialAccessToken(Network.GetNetIdMR());
 					if (IsNeedSecondToken)
 						UnityApi.GetSocialAccessSecret(Network.GetNetIdMR());
@@ -149,14 +151,17 @@ namespace Assets.Plugins.SocialAspect
 				OnNewFriends();
 		}
 
-		// A token answer names no network: it is ours while we wait for our tokens.
+		// A token answer names no network: it is ours while we wait for that token (asked for at UserId).
 		private void OnSocialNetworkDataEvent(SocialNetworkDataEvent msg)
 		{
 			if (State != StateE.AuthorizationDone)
 				return;
 			if (msg.EventType == SocialNetworkDataEvent.EventTypeE.AccessToken)
-				SetToken(0, msg.Data);
-			else
+			{
+				if (FirstToken == null)
+					SetToken(0, msg.Data);
+			}
+			else if (IsNeedSecondToken && SecondToken == null)
 				SetToken(1, msg.Data);
 		}
 
